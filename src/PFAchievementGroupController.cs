@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class PFAchievementGroupController : MonoBehaviour
+{	
+	public void Load()
+	{
+		
+	}
+
+	private void Start()
+	{
+	}
+
+	private void Update()
+	{
+	}
+}
