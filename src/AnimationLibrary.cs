@@ -5,6 +5,15 @@ public class AnimationLibrary : BaseLibrary
 {
     public static readonly AnimationLibrary Instance = new AnimationLibrary();
 
+    /// <summary>
+    /// Animation ids the dog plays by id (DogController); the animation data must keep them.
+    /// </summary>
+    public const int ANIMATION_6 = 6;
+    public const int ANIMATION_7 = 7;
+    public const int ANIMATION_8 = 8;
+    public const int ANIMATION_9 = 9;
+    public const int ANIMATION_10 = 10;
+
     public AnimationLibrary()
     {
     }

@@ -16,7 +16,7 @@ public class AppVersionChecker
     {
         Garmerel.Server.RequestLib.AppVersion((status, response) =>
         {
-            if (status != Request.ResponseStatus.Success)
+            if (status != Request.ResponseStatus.OK)
             {
                 callback(true, null);
                 return;

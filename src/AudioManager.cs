@@ -127,7 +127,7 @@ public class AudioManager : MonoBehaviour
 
         switch (sceneName)
         {
-            case "intro":
+            case "Intro":
                 songName = "game_theme_sketch_1_1";
                 break;
 			

@@ -4,6 +4,15 @@ using UnityEngine.UI;
 [Serializable]
 public class BankLibItem : BaseLibItem, IPurchasable
 {
+    /// <summary>
+    /// Values of type for the special offers, as BankLibrary.Type.
+    /// </summary>
+    public static class SpecialOfferType
+    {
+        public const int fail = (int)BankLibrary.Type.FailSpecialOffer;
+        public const int bird = (int)BankLibrary.Type.FirstPay;
+    }
+
     public int karma;
     public int type;
     public int targeting;

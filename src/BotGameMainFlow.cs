@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Gameplay;
-using I2.Loc;
 using UnityEngine;
-using Gameplay.Models;
-using Gameplay.Models.Boosts;
-using GlobalData;
 using UnityEngine.SceneManagement;
 using Debug = UnityEngine.Debug;
 

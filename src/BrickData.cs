@@ -122,7 +122,7 @@ public class BrickData
     /// <summary>
     /// Both flags are ignored, and only caterpillars refuse to fall.
     /// </summary>
-    public bool TestIsValidForFall(bool diagonalMode, bool conrinueMode)
+    public bool TestIsValidForFall(bool diagonalMode, bool conrinueMode = false)
     {
         return !isCaterpillar;
     }

@@ -258,7 +258,7 @@ public sealed class CellData
         }
     }
 
-    public bool TestIsAbleToPassOutBrick(bool diagonalMode)
+    public bool TestIsAbleToPassOutBrick(bool diagonalMode = false)
     {
         if (diagonalMode)
         {
@@ -268,7 +268,7 @@ public sealed class CellData
         return fallIncomingBrickSourceType != 0 && _cachedModifiersAllowToPassOutBrickVer;
     }
 
-    public bool TestIsAbleToPassInBrick(bool diagonalMode)
+    public bool TestIsAbleToPassInBrick(bool diagonalMode = false)
     {
         return diagonalMode ? _cachedAbleToPassInBrickDiag : _cachedAbleToPassInBrickVer;
     }
@@ -297,7 +297,7 @@ public sealed class CellData
         return diagonalMode ? _cachedModifiersAllowToPassOutBrickDiag : _cachedModifiersAllowToPassOutBrickVer;
     }
 
-    public bool TestIsValidForBrickFallIn(bool diagonalMode)
+    public bool TestIsValidForBrickFallIn(bool diagonalMode = false)
     {
         // The cell must hold no resting or passing tile, be unlocked and be enabled.
         if (incomingBrick != null || fixedBrick != null || fallLockCount > 0 || !isEnabled)

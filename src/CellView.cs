@@ -81,7 +81,7 @@ public sealed class CellView : ICellDataListener
 		}
 	}
 
-	public void SetPos(int x, int y)
+	public void SetPos(float x, float y)
 	{
 		// y is negated so a larger y places the cell lower on screen.
 		frontLayer.localPosition = new Vector3(x, -y);

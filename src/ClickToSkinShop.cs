@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Objects;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;

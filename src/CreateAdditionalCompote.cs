@@ -41,11 +41,11 @@ public class CreateAdditionalCompote : TutorialStep
 		LevelRoundFlow.LevelComplete += OnLevelComplete;
 		// A brick whose state is not SimpleBrickState casts to null. That fails the check below,
 		// as does any colour id other than 5.
-		SimpleBrickState simpleBrickState = LevelScreen.Instance.Level.field.GetCell(3, 2, dontCheckInputState: false).fixedBrick.State as SimpleBrickState;
-		SimpleBrickState simpleBrickState2 = LevelScreen.Instance.Level.field.GetCell(4, 2, dontCheckInputState: false).fixedBrick.State as SimpleBrickState;
-		SimpleBrickState simpleBrickState3 = LevelScreen.Instance.Level.field.GetCell(5, 0, dontCheckInputState: false).fixedBrick.State as SimpleBrickState;
-		SimpleBrickState simpleBrickState4 = LevelScreen.Instance.Level.field.GetCell(5, 1, dontCheckInputState: false).fixedBrick.State as SimpleBrickState;
-		SimpleBrickState simpleBrickState5 = LevelScreen.Instance.Level.field.GetCell(5, 3, dontCheckInputState: false).fixedBrick.State as SimpleBrickState;
+		SimpleBrickState simpleBrickState = LevelScreen.Instance.Level.field.GetCell(3, 2, checkLimits: false).fixedBrick.State as SimpleBrickState;
+		SimpleBrickState simpleBrickState2 = LevelScreen.Instance.Level.field.GetCell(4, 2, checkLimits: false).fixedBrick.State as SimpleBrickState;
+		SimpleBrickState simpleBrickState3 = LevelScreen.Instance.Level.field.GetCell(5, 0, checkLimits: false).fixedBrick.State as SimpleBrickState;
+		SimpleBrickState simpleBrickState4 = LevelScreen.Instance.Level.field.GetCell(5, 1, checkLimits: false).fixedBrick.State as SimpleBrickState;
+		SimpleBrickState simpleBrickState5 = LevelScreen.Instance.Level.field.GetCell(5, 3, checkLimits: false).fixedBrick.State as SimpleBrickState;
 		// Shows only if all five cells hold colour-5 simple bricks. For example, moving (5,3) to
 		// (5,2) lines it up with (5,0), (5,1) and with (3,2), (4,2).
 		if (simpleBrickState == null || simpleBrickState.Color.id != 5 || simpleBrickState2 == null || simpleBrickState2.Color.id != 5 || simpleBrickState3 == null || simpleBrickState3.Color.id != 5 || simpleBrickState4 == null || simpleBrickState4.Color.id != 5 || simpleBrickState5 == null || simpleBrickState5.Color.id != 5)

@@ -258,7 +258,7 @@ public class DLCManager
     /// Uses the same full URL and version as the download, so it matches what
     /// LoadFromCacheOrDownload stored.
     /// </summary>
-    public static bool IsCached(string url, int version)
+    public static bool IsCached(string url, int version = 0)
     {
         return Caching.IsVersionCached(Main.staticUrl + url, version);
     }

@@ -150,7 +150,7 @@ public class DecorLibrary : BaseLibrary
             var decorLibItem = (DecorLibItem)decorItem.Value;
             if (decorLibItem.location == null)
             {
-                return decorItems;
+                continue;
             }
             if (Array.IndexOf(decorLibItem.location, id) >= 0)
             {

@@ -45,7 +45,7 @@ public class DoorController : DecorController {
         }
         Debug.Log("YANKEE, GO HOME!");
         // The UI is hidden before the scene load starts.
-        FindObjectOfType<LocationUI>().HideUI(panels: true, done: true, extraDone: true, progress: true, screenButtons: true);
+        FindObjectOfType<LocationUI>().HideUI(true, true, true, true, true);
         switch (_scene) {
             case ScenesInfo.Names.NamesEnum.LocationGarden:
                 SceneLoader.LoadLocationGarden();

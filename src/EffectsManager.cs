@@ -1090,7 +1090,7 @@ public class EffectsManager
 		}
 	}
 
-	public void Shuffle(Action<bool> callback)
+	public void Shuffle(Action<bool> callback = null)
 	{
 		Debug.Log("Shuffle started");
 		
@@ -1448,7 +1448,7 @@ public class EffectsManager
 		}
 	}
 	
-	public void BoostShuffle(Action callback)
+	public void BoostShuffle(Action callback = null)
 	{
 		if (_listener != null)
 		{

@@ -157,7 +157,7 @@ public class EventDataItem : ISpecialOfferListener
         evn.collectedTurns = 0;
         evn.isShown = false;
         UserData.Instance.Save();
-        RequestSync.Default();
+        Garmerel.Server.RequestSync.Default();
     }
 
     public int MoveCount

@@ -48,7 +48,7 @@ public class EventSkinWindow : WindowController
 			_sendCallback = false;
 			WindowsManager.Instance.ShowAlertWindow(Localization.Instance.locale.alerts.eventEnd
 			.titleTimeOut, Localization.Instance.locale.alerts.eventEnd.descriptionTimeOut,
-				onButtonClick: _onClose);
+				callback: _onClose);
 		}
 		else
 		{

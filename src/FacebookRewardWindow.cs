@@ -1,4 +1,3 @@
-using Obderix.Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using ZalmeNex;
+using UnityEngine;
 using System.Linq;
 using Garmerel;
 using UnityEngine.Purchasing;

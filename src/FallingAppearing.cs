@@ -16,7 +16,7 @@ public class FallingAppearing {
         _y = toY;
     }
 
-    public void ShowAppearanceAnim(System.Action onComplete) {
+    public void ShowAppearanceAnim(System.Action onComplete = null) {
         // Альфа анимация
         _view.DOFade(1, 0.5f * DURATION);
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Garmerel;
 using Garmerel.Server;
 using ZalmeNex;

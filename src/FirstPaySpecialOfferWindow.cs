@@ -9,7 +9,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using TMPro;
-using Peldatro.CrossPlat.Analytics;
 
 /// <summary>
 /// Sells the one-time first-pay offer. Load copies the bank item and fills in prices and boosts,

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Constants;
 
 /// <summary>
 /// Spreads fog by one neighbouring cell per Play. This happens only if fog already existed at the

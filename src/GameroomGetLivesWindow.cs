@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts;
 using DG.Tweening;
 using Facebook.Unity;
-using LogTable.ActionLogTable;
+using static LogTable.ActionLogTable;
 using ZalmeNex;
 using Garmerel.Server;
 using TMPro;
@@ -71,13 +70,13 @@ public class GameroomGetLivesWindow : WindowController
 
     private void BuyLives()
     {
-        if (UserData.Instance.money.TestCovers(Currency.hard, _totalPrice))
+        if (UserData.Instance.money.TestCovers(MoneyType.Hard, _totalPrice))
         {
             // Copied before restoring: if RestoreFully raises onLivesChange, UpdateLivesTimer
             // recomputes _totalPrice from the now-full count.
             var cost = _totalPrice;
             UserData.Instance.lives.RestoreFully();
-            UserData.Instance.money.SubtractMoney(Currency.hard, cost);
+            UserData.Instance.money.SubtractMoney(MoneyType.Hard, cost);
 
             Debug.Log("Buy lives success");
             Close();

@@ -1,4 +1,3 @@
-using Assets.Scripts;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;

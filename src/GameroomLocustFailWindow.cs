@@ -1,4 +1,4 @@
-using LogTable.ActionLogTable;
+using static LogTable.ActionLogTable;
 using UnityEngine;
 
 public class GameroomLocustFailWindow : MobileLocustFailWindow

@@ -1,15 +1,11 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.Garmerel;
 using Garmerel.Server;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Provider;
 
 using UnityEngine.Purchasing.Security;
-using UnityEngine.Garmerel.FBSharingModule;
-using Provider.UI;
 
 public class IAPManager : IStoreListener {
 	public Action<int, string, PurchaseResult> OnPurchaseProcessed;
@@ -150,7 +146,7 @@ public class IAPManager : IStoreListener {
 			}
 		} catch (IAPSecurityException e) {
 			Debug.LogError("IAPManager: Invalid receipt. " + e);
-			OnPurchaseProcessed?.Invoke(_bankId, args.purchasedProduct.definition.storeSpecificId, PurchaseResult.fail);
+			OnPurchaseProcessed?.Invoke(_bankId, args.purchasedProduct.definition.storeSpecificId, PurchaseResult.failure);
 			return PurchaseProcessingResult.Complete;
 		} catch (Exception e) {
 			Debug.LogError(e);
@@ -185,7 +181,7 @@ public class IAPManager : IStoreListener {
 
 
 		if (OnPurchaseProcessed != null) {
-			var result = failureReason == PurchaseFailureReason.UserCancelled ? PurchaseResult.cancel : PurchaseResult.fail;
+			var result = failureReason == PurchaseFailureReason.UserCancelled ? PurchaseResult.cancel : PurchaseResult.failure;
 			OnPurchaseProcessed(_bankId, product.definition.storeSpecificId, result);
 		}
 	}	

@@ -15,7 +15,7 @@ public interface IEffectsListener {
     /// lengths being equal.
     /// </summary>
     void OnSwatter(List<CellData> cells, List<int> delays);
-    void OnLineHit(bool isVertical, CellData epicenter, int duration, int lineHitType);
+    void OnLineHit(bool isVertical, CellData epicenter, int duration, int lineHitType = EffectsManager.LINE_HIT_TYPE_COMMON);
     void OnLargeCrossHit(CellData epicenter);
     void OnColorBombHit(List<CellData> cells, List<int> delays, CellData epicenter, ColorLibItem color);
     void OnPie(CellData epicenter, int horDirection, int verDirection, int maxDistance);

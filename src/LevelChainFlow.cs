@@ -22,7 +22,7 @@ public class LevelChainFlow
     /// <summary>
     /// The round result is not used here, and every completion leaves the same way a cancel does.
     /// </summary>
-    public void OnRoundComplete(bool success, bool isWin, bool hasUnlockedAdditionalLevels = false, string tutorial = null)
+    public void OnRoundComplete(bool success, bool isWin = false, bool hasUnlockedAdditionalLevels = false, string tutorial = null)
     {
         OnCancel();
     }

@@ -273,7 +273,7 @@ public class LevelStartWindow : WindowController
                 else
                 {
                     InputUtility.UnlockInput(WindowsManager.Instance.GetCurrentCanvas());
-                    LevelScreen.Instance.StartLevel();
+                    LevelScreen.Instance.StartLevel(true);
                 }
             }
         }

@@ -191,6 +191,7 @@ public class LibraryData
 		NewsLibrary.Instance.Clear();
 		CanvasLibrary.Instance.Clear();
 		PetSkinLibrary.Instance.Clear();
+		RarityLibrary.Instance.Clear();
 		SkinChestLibrary.Instance.Clear();
 		PigLibrary.Instance.Clear();
 	}

@@ -5,7 +5,7 @@ using Ionic.Zip;
 
 using Garmerel.Native.Crossplatform;
 using Garmerel.Server;
-using Garmerel.Server.Request;
+using static Garmerel.Server.Request;
 
 using UnityEngine;
 

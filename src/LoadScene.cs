@@ -7,11 +7,9 @@ using UnityEngine.UI;
 using UnityEngine.Purchasing;
 using Garmerel;
 using Garmerel.Log;
-using Garmerel.Activities.Notifications;
 using Garmerel.Native.Crossplatform;
-using Garmerel.Server.Model.Game;
 using Garmerel.Server;
-using Garmerel.Server.Request;
+using static Garmerel.Server.Request;
 using TMPro;
 using UnityEngine.Advertisements;
 
@@ -357,7 +355,7 @@ public class LoadScene : MonoBehaviour
         // purchase for its store id.
         _persistentPurchaseEvent = (bankId, storeId, result) =>
         {
-            if (result == PurchaseResult.Success)
+            if (result == PurchaseResult.success)
             {
                 Debug.Log("Trying to return lost purchase");
                 IAPManager.Instance.ForgottenPurchase =
@@ -459,7 +457,7 @@ public class LoadScene : MonoBehaviour
         };
 
         var loader = new ParallelBundleLoader(assetsToLoad, ChooseScene, errorCallback, progressHandler);
-        loader.StartLoading(downloadBundlesLimit: -1);
+        loader.StartLoading(maxParallelCount: -1);
     }
 
     private void OnBadInternet(object assets)

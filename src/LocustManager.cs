@@ -1,4 +1,3 @@
-using ExObjects;
 using UnityEngine;
 
 public class LocustManager : BaseGenerator {

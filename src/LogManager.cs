@@ -1,6 +1,6 @@
 using ZalmeNex;
 using Garmerel.Server;
-using Garmerel.Server.Request;
+using static Garmerel.Server.Request;
 using System;
 using System.IO;
 using UnityEngine;

@@ -87,7 +87,7 @@ public class LogTable
         LogManager.Instance.TrySend();
     }
 
-    public void AddBoostSpend(int levelId, int levelOrder, int boostId, int spentPaws, int spentCrystals, int turns, int[] conditionID, int[] conditionProgress)
+    public void AddBoostSpend(int levelId, int levelOrder, int boostId, int spentPaws, int spentCrystals, int turns = 0, int[] conditionID = null, int[] conditionProgress = null)
     {
         boostSpend.Add(new ActionLogTable()
         {
@@ -364,7 +364,7 @@ public class LogTable
     /// <summary>
     /// bankId is stored in object_id, and both enums are logged by member name.
     /// </summary>
-    public void AddPopup(ActionLogTable.PopupWindow window, int bankId, ActionLogTable.ActionLogTableStatus status, string place)
+    public void AddPopup(ActionLogTable.PopupWindow window, int bankId, ActionLogTable.ActionLogTableStatus status, string place = "")
     {
         popup.Add(new ActionLogTable()
         {
@@ -385,7 +385,7 @@ public class LogTable
         LogManager.Instance.TrySend();
     }
 
-    public void AddPayment(int bankId, int currencyCount, int place, int eventLevelId = 0)
+    public void AddPayment(int bankId, int currencyCount, int place = 0, int eventLevelId = 0)
     {
         payments.Add(new PaymentLogTable()
         {
@@ -721,7 +721,10 @@ public class LogTable
         public enum BoostBuyPlace
         {
             in_level_boost_buy,
-            pre_level_boost_buy
+            pre_level_boost_buy,
+            lives_out_modal,
+            INGAME,
+            EXIT_WINDOW
         }
 
         public enum PopupWindow

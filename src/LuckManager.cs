@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using DG.Tweening;
-using Lean.Touch;
 using ZalmeNex;
 using UnityEngine;
 

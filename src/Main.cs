@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Garmerel.Android.UI;
 
 using Garmerel.Native.Crossplatform;
 
@@ -28,7 +27,7 @@ public class Main : MonoBehaviour
     /// <summary>
     /// Passing true blocks back-key handling entirely until false is passed again.
     /// </summary>
-    public static void SetCloseOnBackKeyState(bool state)
+    public static void SetCloseOnBackKeyState(bool state = false)
     {
         dontCloseOnBackKey = state;
     }

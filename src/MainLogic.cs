@@ -282,8 +282,9 @@ public sealed class MainLogic
     public void Save (bool needsTurnIncrement = false)
     {
         // Inserts at _nextSaveSlot, which may be before the end after a Rewind.
-        _saveData.Insert(_nextSaveSlot, _level.SaveToObject());
-        _saveData.ToArray()[_nextSaveSlot].needsTurnIncrement = needsTurnIncrement ;
+        var snapshot = _level.SaveToObject();
+        snapshot.needsTurnIncrement = needsTurnIncrement;
+        _saveData.Insert(_nextSaveSlot, snapshot);
         if (onRewindAvailabilityChanged != null) onRewindAvailabilityChanged(RewindPossible);
     }
 

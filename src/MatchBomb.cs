@@ -62,7 +62,7 @@ public class MatchBomb : TutorialStep
 		LevelRoundFlow.LevelFailed += OnLevelFailed;
 		// Without a bomb at (3,7) nothing is shown. The step only waits for level end to save
 		// progress.
-		if (!(LevelScreen.Instance.Level.field.GetCell(3, 7, dontCheckInputState: false).fixedBrick.State is BombBrickState))
+		if (!(LevelScreen.Instance.Level.field.GetCell(3, 7, checkLimits: false).fixedBrick.State is BombBrickState))
 		{
 			LevelRoundFlow.LevelComplete -= OnLevelComplete;
 			LevelRoundFlow.LevelComplete += OnLevelComplete;

@@ -32,7 +32,7 @@ public class MatchJamJar2 : TutorialStep
 		// bomb and the brick at (5,4) has color id objid 2.
 		bool isRightBomb = LevelScreen.Instance.Level.field.GetCell(4, 4).fixedBrick.State is ColorBombBrickState;
 
-		bool isRightColor = LevelScreen.Instance.Level.field.GetCell(5, 4).fixedBrick.color.id == (objid)2;
+		bool isRightColor = LevelScreen.Instance.Level.field.GetCell(5, 4).fixedBrick.color.id == 2;
 
 		// Otherwise no hint is shown and Complete is never called. The random boost is reset, and
 		// the step waits for the level to finish to save UseIdleBoost.

@@ -5,10 +5,8 @@ using UnityEngine.UI;
 #if UNITY_ADS
 using UnityEngine.Advertisements;
 #endif
-using Stores;
 using UnityEngine.SceneManagement;
-using LogTable.ActionLogTable;
-using PFAds;
+using static LogTable.ActionLogTable;
 using TMPro;
 
 public class MobileGetLivesWindow : WindowController

@@ -1,6 +1,4 @@
 using System;
-using CGS;
-using CGS.Advertisements;
 using UnityEngine;
 
 public class MobilePlatformWindowsManager : MonoBehaviour, IPlatformWindowsManager
@@ -77,7 +75,7 @@ public class MobilePlatformWindowsManager : MonoBehaviour, IPlatformWindowsManag
 
     public void ShowLevelMenu(Action<bool> callback)
     {
-        var window = WindowsManager.Instance.Show(_LevelMenu) as GameroomLevelMenuWindow;
+        var window = WindowsManager.Instance.Show(_LevelMenu) as MobileLevelMenuWindow;
         if(window != null)
             window.Open(callback);
     }

@@ -3,7 +3,6 @@ using SuperScrollView;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using UI;
 using UnityEngine;
 using static SettingsLibrary;
 

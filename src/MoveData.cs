@@ -25,7 +25,7 @@ public class MoveData {
 	/// </summary>
 	private static bool[] _helperFlags = new bool[5 * 5];
 
-	public MoveData(List<CellData> cells, int type, string tag = null) {
+	public MoveData(List<CellData> cells, int type = TYPE_MATCH, string tag = null) {
 		this.type = type;
 		this.tag = tag;
 		this.cells = cells;

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using ZalmeNex;
 using Garmerel.Server;
-using Ionic.Zip.Unity;
-using Garmerel.Collections;
 
 public class OnPauseSender : MonoBehaviour {
 

@@ -48,7 +48,9 @@ public class PetSkinLibrary : BaseLibrary
 {
     public enum Rarity
     {
+        None = 0,
         Simple = 1,
+        Common = Simple,
         Rare = 2,
         Great = 3,
         Legendary = 4,

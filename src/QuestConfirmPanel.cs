@@ -18,6 +18,7 @@ public class QuestConfirmPanel : WindowController{
 
     private QuestLibItem _libItem;
     private Action _animCallback;
+    private Action _onClose;
 
     public override void Load(object[] options) {
         // The back key may close the panel while it is open. Close turns this off again.
@@ -26,6 +27,7 @@ public class QuestConfirmPanel : WindowController{
         base.Load(options);
 
         _libItem = (QuestLibItem) options[0];
+        _onClose = options.Length > 1 ? (Action) options[1] : null;
         _currencyImage.Load(_libItem.Price);
         _currencyText.text = _libItem.Price.Count.ToString();
 
@@ -96,5 +98,6 @@ public class QuestConfirmPanel : WindowController{
 
     protected override void OnClose() {
         base.OnClose();
+        _onClose?.Invoke();
     }
 }

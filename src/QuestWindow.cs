@@ -194,7 +194,7 @@ public class QuestWindow : WindowController
         UserData.Instance.quest.Complete(quest, true);
         LogManager.Instance.Table.AddQuest(quest.id, 0, quest.Price.GetPaws(), quest.Price.GetCrystals(), quest.Drop.currency.paw, quest.Drop.currency.crystal);
         UserData.Instance.achievements.AddProgressByQuest(quest.id, true);
-        Server.RequestSync.Default();
+        Garmerel.Server.RequestSync.Default();
         UserData.Instance.NeedToShowQuest(false, true);
     }
     private IEnumerator ApplyQuestEnumerator()

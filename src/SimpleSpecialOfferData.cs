@@ -288,7 +288,7 @@ public class SimpleSpecialOfferData : ISpecialOfferListener
             {
                 return true;
             }
-            if (UserData.Instance.lastSpecialOfferType == LastSpecialOfferType.FirstSpecOffer)
+            if (UserData.Instance.lastSpecialOfferType == LastSpecialOfferType.FirstPay)
             {
                 return true;
             }

@@ -1,5 +1,4 @@
 using ZalmeNex;
-using Assets.SimpleAndroidNotifications;
 using Facebook.Unity;
 using Newtonsoft.Json;
 using System;
@@ -14,12 +13,6 @@ using UnityEngine.Purchasing.Extension;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Stores.DataModels;
-using Stores.Num;
-using MyTypes;
-using Stores;
-using MTween;
-using Security;
 using DG.Tweening;
 
 public class SkinChestControllerBase : MonoBehaviour

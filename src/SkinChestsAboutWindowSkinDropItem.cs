@@ -23,7 +23,7 @@ public class SkinChestsAboutWindowSkinDropItem : MonoBehaviour
 		gameObject.SetActive(false);
 	}
 
-	public void SetSkinsDropInfo(bool isSold)
+	public void SetSkinsDropInfo(bool isSold = false)
 	{
 		Setted = true;
 		gameObject.SetActive(true);

@@ -1,9 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using FenvoVan;
-using FenvoVan.Config.DevelopConfig;
-using FenvoVan.Config.IgnoreInUnity;
-using FingersLuaInterop;
 using UnityEngine;
 
 /// <summary>

@@ -29,7 +29,7 @@ public class SprawlerBrickState : IBrickState
 		// Reaching MAX_LEVEL counts the sprawler condition once, either here on load or in
 		// LevelUp.
 		if (_level == MAX_LEVEL)
-			_brick.field.level.conditionManager.CountByType(ConditionType.SPRAWLER);
+			_brick.field.level.conditionManager.CountByType(ConditionDataType.SPRAWLER);
 	}
 
 	public void Clear()
@@ -95,7 +95,7 @@ public class SprawlerBrickState : IBrickState
 		_level++;
 
 		if (_level == MAX_LEVEL)
-			_brick.field.level.conditionManager.CountByType(ConditionType.SPRAWLER);
+			_brick.field.level.conditionManager.CountByType(ConditionDataType.SPRAWLER);
 
 		if (_brick.listener != null)
 			_brick.listener.OnStateSpecificDataChanged();

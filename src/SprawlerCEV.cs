@@ -1,5 +1,3 @@
-using FenvoVan;
-using FingersLuaInterop;
 using UnityEngine;
 
 public class SprawlerCEV : BaseCellElementView

@@ -112,7 +112,7 @@ public class SwapManager {
 		return cell.fixedBrick != null && cell.AllowsSwap && cell.fixedBrick.AllowsSwap;
 	}
 
-	public void TryToSwap(CellData fromCell, int toRow, int toCol, bool isInstant) {
+	public void TryToSwap(CellData fromCell, int toRow, int toCol, bool isInstant = false) {
 		if (this._isSwapInProgress) {
 			return;
 		}

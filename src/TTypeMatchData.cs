@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Match3.V2.Game;
 using UnityEngine;
 
 public class TTypeMatchData : BaseMatchData

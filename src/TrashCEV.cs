@@ -1,5 +1,4 @@
 using System.Collections;
-using FingersLuaInterop;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using FenvoVan;
-using FingersLuaInterop;
 using UnityEngine;
 
 /// <summary>

@@ -180,7 +180,7 @@ public class TutorialUtility
 		float middleY = (firstWorldPos.y + secondWorldPos.y) * 0.5f;
 		// Centred between the two cells, with z taken from the first cell.
 		arrows.transform.position = new Vector3(middleX, middleY, firstWorldPos.z);
-		if (orientation == ObjectOrientation.vertical)
+		if (orientation == ObjectOrientation.Vertical)
 		{
 			// The prefab points horizontally, so vertical swaps rotate it a quarter turn.
 			arrows.transform.rotation = Quaternion.Euler(new Vector3(0, 0, 90));

@@ -79,7 +79,7 @@ public class UserTutorialData
     /// <summary>
     /// Unknown enum values return an empty string.
     /// </summary>
-    public string GetStoryStep(EStory story)
+    public string GetStoryStep(EStory story = EStory.MainStory)
     {
         switch (story)
         {

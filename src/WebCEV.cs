@@ -1,5 +1,4 @@
 using System.Collections;
-using FingersLuaInterop;
 using UnityEngine;
 
 public sealed class WebCEV : BaseCellElementView

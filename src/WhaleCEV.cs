@@ -1,7 +1,5 @@
 using System;
 using DG.Tweening;
-using FenvoVan;
-using FingersLuaInterop;
 using UnityEngine;
 
 public class WhaleCEV : BaseCellElementView

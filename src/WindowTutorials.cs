@@ -1,6 +1,5 @@
 using DG.Tweening;
 using UnityEngine;
-using UtilityLibrary;
 
 /// <summary>
 /// Scene is Unknow, so this step checks for itself that the level scene is loaded and that the

@@ -166,6 +166,7 @@ public class WindowsManager : MonoBehaviour
     ForceNoInternetWindow _currentForceNoInternetWindow;
 
     PetTextBubblePanel lastPetTextBubble = null;
+    TutorialBubble _lastTutorialBubble;
 
     /// <summary>
     /// Two stacks, with the last element on top. Popups are stacked apart from every other type, so
@@ -882,7 +883,7 @@ public class WindowsManager : MonoBehaviour
     /// </summary>
     public TutorialBubble ShowTutorialBubble(string text)
     {
-        GameObject go = GameObject.Find(_tutorialBubble.name);
+        GameObject go = _lastTutorialBubble != null ? _lastTutorialBubble.gameObject : null;
         if (go != null)
         {
             Debug.LogWarning("Temporary hack: tutorial bubble ALREADY exist, delete it!");
@@ -897,6 +898,7 @@ public class WindowsManager : MonoBehaviour
         if (bubble == null)
             return null;
 
+        _lastTutorialBubble = bubble;
         bubble.Open(text);
 
         return bubble;
@@ -991,7 +993,7 @@ public class WindowsManager : MonoBehaviour
 
     public void ShowGameUpdateWindow(LocaleLibrary locale, Action callback)
     {
-        GameUpdateWindow window = Show(_gameUpdate) as GameUpdateWindow;
+        Config.GameUpdateWindow window = Show(_gameUpdate) as Config.GameUpdateWindow;
         if (window != null)
         {
             window.Open(locale, callback);
@@ -1131,12 +1133,12 @@ public class WindowsManager : MonoBehaviour
         }
     }
 
-    public void ShowFacebookRewardWindow(Action callback = null, bool showUIAfterComplete = true)
+    public void ShowFacebookRewardWindow(Action onClosedCallback = null, bool showRewardWindow = true)
     {
         FacebookRewardWindow window = Show(_facebookReward) as FacebookRewardWindow;
         if (window != null)
         {
-            window.Open(callback, showUIAfterComplete);
+            window.Open(onClosedCallback, showRewardWindow);
         }
     }
 
@@ -1299,7 +1301,7 @@ public class WindowsManager : MonoBehaviour
         return eventWindow;
     }
 
-    public KeysWindow ShowKeysWindow(Action closeCallback)
+    public KeysWindow ShowKeysWindow(Action closeCallback = null)
     {
         KeysWindow keysWindow = Show(_keysWindow) as KeysWindow;
         if (keysWindow != null)

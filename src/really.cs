@@ -1,15 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Core.Bricks;
-using Core.Bricks.BrickElement;
-using Core.Bricks.BrickState;
-using Core.Bricks.Crystal;
-using Core.Bricks.Crystal.Fss;
-using Core.Bricks.Fss;
-using Core.Element;
-using Core.Element.Match;
-using Core.Element.ModifierInterface;
-using TabTale;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -189,7 +179,7 @@ public class TrashCED : BaseCellElementData, ICellFallModifier {
         }
     }
 
-    public bool HasDrop(int elementId, bool isBrick) {
+    public bool HasDrop(int elementId, bool isBrick = false) {
         for (int i = 0; i < _drop.Count; i++) {
             var drop = _drop[i];
             if (drop.id == elementId && drop.isBrick == isBrick) {
@@ -373,7 +363,7 @@ public class WebCED : BaseCellElementData, ICellFallModifier {
         }
     }
 
-    public override bool TakeHit(int hitType, ColorLibItem hitColor) {
+    public override bool TakeHit(int hitType, ColorLibItem hitColor = null) {
         // Hits of type 2 are absorbed without effect but still report as handled.
         if (hitType == 2) {
             return true;
@@ -787,7 +777,7 @@ public class BaseConditionData {
     /// An id of 0 skips Load; score conditions are set up later through LoadScoreCondition with
     /// type 0. A saved current count replaces the default of 0.
     /// </summary>
-    public BaseConditionData(Condition item, ConditionItemSaveData? savedData, LevelLibItem levelLib = null) {
+    public BaseConditionData(Condition item, ConditionItemSaveData? savedData = null, LevelLibItem levelLib = null) {
         if (item.id != 0) {
             Load(item);
         }
@@ -988,6 +978,11 @@ public sealed class ConditionDataFactory {
     private static BaseConditionData CreateCondition(LevelLibItem levelLib, Condition item,
         ConditionItemSaveData? savedData = null) {
         switch (item.id) {
+            case 0:
+                // The score goal's target is the level's first star threshold.
+                var score = new ScoreConditionData(item, savedData, levelLib);
+                score.LoadScoreCondition(levelLib.MinGradingPoints, savedData);
+                return score;
             case 2:
                 return new GuideHorizontalConditionData(item, savedData, levelLib);
             case 1:
@@ -1024,6 +1019,8 @@ public sealed class ConditionDataFactory {
                 return new FlowerPotConditionData(item, savedData, levelLib);
             case 19:
                 return new CrystalConditionData(item);
+            case 10000:
+                return new BelkaConditionData(item, savedData, levelLib);
         }
 
         // Ids without a case yield null, which CreateConditions adds to the list as is.

@@ -83,7 +83,7 @@ namespace ChangeDecor
 				transform.localPosition += new Vector3((float)num3, 0f, 0f);
 				ChangeDecorWindowItem component = transform.GetComponent<ChangeDecorWindowItem>();
 				// On first show every style is shown as active, whatever its saved status.
-				UserDecorData.StyleStatus status = (isFirstShow ? UserDecorData.StyleStatus.active : ((UserDecorData.StyleStatus)UserData.Instance.decor.GetStatus(_decorID, j)));
+				UserDecorData.StyleStatus status = (isFirstShow ? UserDecorData.StyleStatus.Placed : ((UserDecorData.StyleStatus)UserData.Instance.decor.GetStatus(_decorID, j)));
 				component.Load(j, status, OnSelected, (Texture2D)_assets[j - 1], _price, currencySprite);
 				num3 += 275;
 				_items.Add(transform);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Garmerel.Props.Advertising;
 using Garmerel.Native.Crossplatform;
 
 

@@ -1,10 +1,5 @@
+using System.Linq;
 using UnityEngine;
-using Garmerel.Props.Skins;
-using Garmerel.Props.Quests;
-using Garmerel.Props.Tutorial;
-using Garmerel.Props.Boosters;
-using Garmerel.Props.Currencies;
-using Garmerel.Props.Achievements;
 using Garmerel.Native.Crossplatform;
 
 namespace Garmerel.Server

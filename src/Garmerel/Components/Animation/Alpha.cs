@@ -53,7 +53,7 @@ namespace Garmerel.Components.Animation
 					canvasGroup.alpha = alpha;
 				}
 				if (spriteRenderer != null) {
-					spriteRenderer.color = new Color (spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, alpha);
+					spriteRenderer.color = new UnityEngine.Color (spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, alpha);
 				}
 				timer += Time.deltaTime;
 
@@ -74,7 +74,7 @@ namespace Garmerel.Components.Animation
 					canvasGroup.alpha = alpha;
 				}
 				if (spriteRenderer != null) {
-					spriteRenderer.color = new Color (spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, alpha);
+					spriteRenderer.color = new UnityEngine.Color (spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, alpha);
 				}
 				timer += Time.deltaTime;
 
@@ -100,7 +100,7 @@ namespace Garmerel.Components.Animation
 						canvasGroup.alpha = alpha;
 					}
 					if (spriteRenderer != null) {
-						spriteRenderer.color = new Color (spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, alpha);
+						spriteRenderer.color = new UnityEngine.Color (spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, alpha);
 					}
 				} else {
 					alpha = fadeOutCurve.Evaluate (timer);
@@ -108,7 +108,7 @@ namespace Garmerel.Components.Animation
 						canvasGroup.alpha = alpha;
 					}
 					if (spriteRenderer != null) {
-						spriteRenderer.color = new Color (spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, alpha);
+						spriteRenderer.color = new UnityEngine.Color (spriteRenderer.color.r, spriteRenderer.color.g, spriteRenderer.color.b, alpha);
 					}
 					timer += Time.deltaTime;
 					// When the pulse reaches 0 the timer restarts, so the curve replays from its

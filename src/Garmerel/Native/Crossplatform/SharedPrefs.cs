@@ -137,7 +137,7 @@ namespace Garmerel.Native.Crossplatform
             Debug.Log($"---------- GenerateUniqueId. Try sync");
             RequestRegister.Default((status, response) =>
             {
-                if (status == Request.ResponseStatus.Success && !string.IsNullOrEmpty(response.platformId))
+                if (status == Request.ResponseStatus.OK && !string.IsNullOrEmpty(response.platformId))
                 {
                     // isNewRegister is set only when there was no ID at all, not when replacing
                     // the default ID.

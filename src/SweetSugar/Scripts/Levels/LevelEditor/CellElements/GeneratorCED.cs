@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ColorUtils;
 namespace SweetSugar.Scripts.Levels.LevelEditor.CellElements
 {
 	public class GeneratorCED : BaseCellElementData

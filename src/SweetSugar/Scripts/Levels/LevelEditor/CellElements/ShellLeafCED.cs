@@ -1,5 +1,4 @@
 using System;
-using ColorUtils;
 namespace SweetSugar.Scripts.Levels.LevelEditor.CellElements
 {
 	public class ShellLeafCED : BaseCellElementData

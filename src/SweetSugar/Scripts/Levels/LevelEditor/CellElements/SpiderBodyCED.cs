@@ -1,4 +1,3 @@
-using ColorUtils;
 namespace SweetSugar.Scripts.Levels.LevelEditor.CellElements
 {
 	/// <summary>

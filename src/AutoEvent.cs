@@ -1,0 +1,6 @@
+/// <summary>
+/// The auto-generated event. Its scene is named after this class.
+/// </summary>
+public class AutoEvent
+{
+}

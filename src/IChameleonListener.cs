@@ -1,0 +1,7 @@
+/// <summary>
+/// Told when a chameleon recolours (ChameleonCED.chameleonListener).
+/// </summary>
+public interface IChameleonListener
+{
+    void OnColorize();
+}

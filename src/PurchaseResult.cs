@@ -1,0 +1,9 @@
+/// <summary>
+/// How an in-app purchase ended (IAPManager.OnPurchaseProcessed).
+/// </summary>
+public enum PurchaseResult
+{
+    success,
+    failure,
+    cancel
+}

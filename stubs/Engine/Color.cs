@@ -1,0 +1,184 @@
+// Stand-in for Unity's UnityEngine.Color, Color32 and Gradient (engine not rebuilt).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Color : IEquatable<Color>
+    {
+        public float r;
+        public float g;
+        public float b;
+        public float a;
+
+        public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+        public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
+
+        public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
+        public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
+        public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
+        public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
+        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
+        public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
+        public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
+        public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
+        public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
+        public static Color grey { get { return gray; } }
+        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
+
+        public float this[int index]
+        {
+            get { return index == 0 ? r : index == 1 ? g : index == 2 ? b : a; }
+            set { if (index == 0) r = value; else if (index == 1) g = value; else if (index == 2) b = value; else a = value; }
+        }
+
+        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
+
+        public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return LerpUnclamped(x, y, t); }
+        public static Color LerpUnclamped(Color x, Color y, float t) { return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
+
+        public static void RGBToHSV(Color rgb, out float h, out float s, out float v)
+        {
+            var max = Math.Max(rgb.r, Math.Max(rgb.g, rgb.b));
+            var min = Math.Min(rgb.r, Math.Min(rgb.g, rgb.b));
+            var d = max - min;
+            v = max;
+            s = max > 0f ? d / max : 0f;
+            if (d <= 0f) { h = 0f; return; }
+            if (max == rgb.r) h = (rgb.g - rgb.b) / d;
+            else if (max == rgb.g) h = 2f + (rgb.b - rgb.r) / d;
+            else h = 4f + (rgb.r - rgb.g) / d;
+            h /= 6f;
+            if (h < 0f) h += 1f;
+        }
+
+        public static Color HSVToRGB(float h, float s, float v)
+        {
+            if (s <= 0f) return new Color(v, v, v, 1f);
+            var hh = (h - (float)Math.Floor(h)) * 6f;
+            var i = (int)Math.Floor(hh);
+            var f = hh - i;
+            float p = v * (1f - s), q = v * (1f - s * f), t = v * (1f - s * (1f - f));
+            switch (i)
+            {
+                case 0: return new Color(v, t, p, 1f);
+                case 1: return new Color(q, v, p, 1f);
+                case 2: return new Color(p, v, t, 1f);
+                case 3: return new Color(p, q, v, 1f);
+                case 4: return new Color(t, p, v, 1f);
+                default: return new Color(v, p, q, 1f);
+            }
+        }
+
+        public static Color operator +(Color x, Color y) { return new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a); }
+        public static Color operator -(Color x, Color y) { return new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a); }
+        public static Color operator *(Color x, Color y) { return new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a); }
+        public static Color operator *(Color x, float f) { return new Color(x.r * f, x.g * f, x.b * f, x.a * f); }
+        public static Color operator *(float f, Color x) { return x * f; }
+        public static Color operator /(Color x, float f) { return new Color(x.r / f, x.g / f, x.b / f, x.a / f); }
+        public static bool operator ==(Color x, Color y) { float dr = x.r - y.r, dg = x.g - y.g, db = x.b - y.b, da = x.a - y.a; return dr * dr + dg * dg + db * db + da * da < 9.99999944E-11f; }
+        public static bool operator !=(Color x, Color y) { return !(x == y); }
+        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+
+        public bool Equals(Color other) { return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a); }
+        public override bool Equals(object other) { return other is Color c && Equals(c); }
+        public override int GetHashCode() { return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1); }
+        public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
+    }
+
+    [Serializable]
+    public struct Color32 : IEquatable<Color32>
+    {
+        public byte r;
+        public byte g;
+        public byte b;
+        public byte a;
+
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
+
+        public static implicit operator Color32(Color c)
+        {
+            return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
+        }
+
+        private static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
+
+        public static Color32 Lerp(Color32 x, Color32 y, float t) { return Color.Lerp(x, y, t); }
+
+        public bool Equals(Color32 other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
+        public override bool Equals(object other) { return other is Color32 c && Equals(c); }
+        public override int GetHashCode() { return r | (g << 8) | (b << 16) | (a << 24); }
+        public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
+    }
+
+    [Serializable]
+    public struct GradientColorKey
+    {
+        public Color color;
+        public float time;
+
+        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
+    }
+
+    [Serializable]
+    public struct GradientAlphaKey
+    {
+        public float alpha;
+        public float time;
+
+        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
+    }
+
+    [Serializable]
+    public class Gradient
+    {
+        public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+        public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+
+        public void SetKeys(GradientColorKey[] colors, GradientAlphaKey[] alphas) { colorKeys = colors; alphaKeys = alphas; }
+
+        public Color Evaluate(float time)
+        {
+            var c = EvalColor(time);
+            c.a = EvalAlpha(time);
+            return c;
+        }
+
+        private Color EvalColor(float t)
+        {
+            if (colorKeys == null || colorKeys.Length == 0) return Color.white;
+            var keys = new List<GradientColorKey>(colorKeys);
+            keys.Sort((x, y) => x.time.CompareTo(y.time));
+            if (t <= keys[0].time) return keys[0].color;
+            for (var i = 1; i < keys.Count; i++)
+            {
+                if (t <= keys[i].time)
+                {
+                    var k = (t - keys[i - 1].time) / Math.Max(1E-06f, keys[i].time - keys[i - 1].time);
+                    return Color.Lerp(keys[i - 1].color, keys[i].color, k);
+                }
+            }
+            return keys[keys.Count - 1].color;
+        }
+
+        private float EvalAlpha(float t)
+        {
+            if (alphaKeys == null || alphaKeys.Length == 0) return 1f;
+            var keys = new List<GradientAlphaKey>(alphaKeys);
+            keys.Sort((x, y) => x.time.CompareTo(y.time));
+            if (t <= keys[0].time) return keys[0].alpha;
+            for (var i = 1; i < keys.Count; i++)
+            {
+                if (t <= keys[i].time)
+                {
+                    var k = (t - keys[i - 1].time) / Math.Max(1E-06f, keys[i].time - keys[i - 1].time);
+                    return Mathf.Lerp(keys[i - 1].alpha, keys[i].alpha, k);
+                }
+            }
+            return keys[keys.Count - 1].alpha;
+        }
+    }
+}

@@ -1,0 +1,252 @@
+// Stand-in for Unity's UnityEngine.Component, Behaviour, MonoBehaviour and ScriptableObject (engine not rebuilt).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        [NonSerialized]
+        internal GameObject m_gameObject;
+
+        public Component()
+        {
+            m_gameObject = GameObject.s_constructing;
+        }
+
+        public GameObject gameObject
+        {
+            get { return m_gameObject; }
+        }
+
+        public Transform transform
+        {
+            get { return m_gameObject == null ? null : m_gameObject.m_transform; }
+        }
+
+        public override string name
+        {
+            get { return m_gameObject == null ? base.name : m_gameObject.name; }
+            set
+            {
+                if (m_gameObject == null)
+                    base.name = value;
+                else
+                    m_gameObject.name = value;
+            }
+        }
+
+        public string tag
+        {
+            get { return m_gameObject.tag; }
+            set { m_gameObject.tag = value; }
+        }
+
+        public bool CompareTag(string tag)
+        {
+            return m_gameObject.CompareTag(tag);
+        }
+
+        public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
+        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
+        public Component GetComponent(string type) { return m_gameObject.GetComponent(type); }
+        public bool TryGetComponent<T>(out T component) { return m_gameObject.TryGetComponent(out component); }
+        public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
+        public void GetComponents<T>(List<T> results) { m_gameObject.GetComponents(results); }
+        public Component[] GetComponents(Type type) { return m_gameObject.GetComponents(type); }
+        public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(false); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
+        public Component GetComponentInChildren(Type t) { return m_gameObject.GetComponentInChildren(t, false); }
+        public Component GetComponentInChildren(Type t, bool includeInactive) { return m_gameObject.GetComponentInChildren(t, includeInactive); }
+        public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(false); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
+        public void GetComponentsInChildren<T>(List<T> results) { m_gameObject.GetComponentsInChildren(false, results); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { m_gameObject.GetComponentsInChildren(includeInactive, results); }
+        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) { return m_gameObject.GetComponentsInChildren(t, includeInactive); }
+        public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(false); }
+        public T GetComponentInParent<T>(bool includeInactive) { return m_gameObject.GetComponentInParent<T>(includeInactive); }
+        public Component GetComponentInParent(Type t) { return m_gameObject.GetComponentInParent(t, false); }
+        public T[] GetComponentsInParent<T>() { return m_gameObject.GetComponentsInParent<T>(false); }
+        public T[] GetComponentsInParent<T>(bool includeInactive) { return m_gameObject.GetComponentsInParent<T>(includeInactive); }
+
+        public void SendMessage(string methodName) { m_gameObject.SendMessage(methodName); }
+        public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
+        public void SendMessage(string methodName, SendMessageOptions options) { m_gameObject.SendMessage(methodName, options); }
+        public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
+        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.BroadcastMessage(methodName, parameter, options); }
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.SendMessageUpwards(methodName, value, options); }
+    }
+
+    public class Behaviour : Component
+    {
+        [NonSerialized]
+        internal bool m_enabled = true;
+
+        public bool enabled
+        {
+            get { return m_enabled; }
+            set
+            {
+                if (m_enabled == value)
+                    return;
+                m_enabled = value;
+                EngineHost.EnabledChanged(this);
+            }
+        }
+
+        public bool isActiveAndEnabled
+        {
+            get { return m_enabled && m_gameObject != null && m_gameObject.m_live; }
+        }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        [NonSerialized]
+        internal bool m_awoken;
+        [NonSerialized]
+        internal bool m_onEnableCalled;
+        [NonSerialized]
+        internal bool m_started;
+        [NonSerialized]
+        internal bool m_startQueued;
+
+        public bool useGUILayout { get; set; }
+
+        public static void print(object message)
+        {
+            Debug.Log(message);
+        }
+
+        // ---- coroutines ----
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null)
+                throw new NullReferenceException("routine is null");
+            return Coroutines.Start(this, routine, null);
+        }
+
+        public Coroutine StartCoroutine(string methodName)
+        {
+            return StartCoroutine(methodName, null);
+        }
+
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var routine = Messages.InvokeForEnumerator(this, methodName, value);
+            if (routine == null)
+            {
+                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                return null;
+            }
+            return Coroutines.Start(this, routine, methodName);
+        }
+
+        [Obsolete]
+        public Coroutine StartCoroutine_Auto(IEnumerator routine)
+        {
+            return StartCoroutine(routine);
+        }
+
+        public void StopCoroutine(IEnumerator routine)
+        {
+            Coroutines.Stop(this, routine);
+        }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            Coroutines.Stop(this, routine);
+        }
+
+        public void StopCoroutine(string methodName)
+        {
+            Coroutines.StopByName(this, methodName);
+        }
+
+        public void StopAllCoroutines()
+        {
+            Coroutines.StopAll(this);
+        }
+
+        // ---- invoke ----
+
+        public void Invoke(string methodName, float time)
+        {
+            Invokes.Add(this, methodName, time, -1f);
+        }
+
+        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        {
+            if (repeatRate <= 1E-05f && repeatRate != 0f)
+                throw new UnityException("Invoke repeat rate has to be larger than 0.00001F)");
+            Invokes.Add(this, methodName, time, repeatRate);
+        }
+
+        public void CancelInvoke()
+        {
+            Invokes.Cancel(this, null);
+        }
+
+        public void CancelInvoke(string methodName)
+        {
+            Invokes.Cancel(this, methodName);
+        }
+
+        public bool IsInvoking()
+        {
+            return Invokes.IsInvoking(this, null);
+        }
+
+        public bool IsInvoking(string methodName)
+        {
+            return Invokes.IsInvoking(this, methodName);
+        }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            return (T)CreateInstance(typeof(T));
+        }
+
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Messages.Send(so, "Awake");
+            Messages.Send(so, "OnEnable");
+            return so;
+        }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException()
+        {
+        }
+
+        public UnityException(string message) : base(message)
+        {
+        }
+
+        public UnityException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message)
+        {
+        }
+    }
+
+    public class MissingComponentException : Exception
+    {
+        public MissingComponentException(string message) : base(message)
+        {
+        }
+    }
+}

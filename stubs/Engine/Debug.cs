@@ -1,0 +1,144 @@
+// Stand-in for Unity's UnityEngine.Debug and the log types: messages go to the console and to EngineHost.Logs (engine not rebuilt).
+using System;
+
+namespace UnityEngine
+{
+    public enum LogType
+    {
+        Error,
+        Assert,
+        Warning,
+        Log,
+        Exception
+    }
+
+    public interface ILogHandler
+    {
+        void LogFormat(LogType logType, Object context, string format, params object[] args);
+        void LogException(Exception exception, Object context);
+    }
+
+    public interface ILogger : ILogHandler
+    {
+        bool logEnabled { get; set; }
+        void Log(object message);
+        void Log(LogType logType, object message);
+    }
+
+    public class Logger : ILogger
+    {
+        public Logger(ILogHandler logHandler)
+        {
+            this.logHandler = logHandler;
+            logEnabled = true;
+        }
+
+        public ILogHandler logHandler { get; set; }
+        public bool logEnabled { get; set; }
+
+        public void Log(object message) { Log(LogType.Log, message); }
+
+        public void Log(LogType logType, object message)
+        {
+            if (logEnabled)
+                logHandler.LogFormat(logType, null, "{0}", message == null ? "Null" : message.ToString());
+        }
+
+        public void LogFormat(LogType logType, Object context, string format, params object[] args)
+        {
+            if (logEnabled)
+                logHandler.LogFormat(logType, context, format, args);
+        }
+
+        public void LogException(Exception exception, Object context)
+        {
+            if (logEnabled)
+                logHandler.LogException(exception, context);
+        }
+    }
+
+    internal sealed class ConsoleLogHandler : ILogHandler
+    {
+        public void LogFormat(LogType logType, Object context, string format, params object[] args)
+        {
+            EngineHost.WriteLog(logType, args == null || args.Length == 0 ? format : string.Format(format, args), null);
+        }
+
+        public void LogException(Exception exception, Object context)
+        {
+            EngineHost.WriteLog(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
+        }
+    }
+
+    public static class Debug
+    {
+        private static readonly ILogger _logger = new Logger(new ConsoleLogHandler());
+
+        public static ILogger unityLogger
+        {
+            get { return _logger; }
+        }
+
+        /// <summary>A development build: the host setting EngineHost.DebugBuild.</summary>
+        public static bool isDebugBuild
+        {
+            get { return EngineHost.DebugBuild; }
+        }
+
+        public static bool developerConsoleVisible { get; set; }
+
+        private static string Text(object message)
+        {
+            return message == null ? "Null" : message.ToString();
+        }
+
+        public static void Log(object message) { _logger.Log(LogType.Log, Text(message)); }
+        public static void Log(object message, Object context) { _logger.Log(LogType.Log, Text(message)); }
+        public static void LogWarning(object message) { _logger.Log(LogType.Warning, Text(message)); }
+        public static void LogWarning(object message, Object context) { _logger.Log(LogType.Warning, Text(message)); }
+        public static void LogError(object message) { _logger.Log(LogType.Error, Text(message)); }
+        public static void LogError(object message, Object context) { _logger.Log(LogType.Error, Text(message)); }
+        public static void LogFormat(string format, params object[] args) { _logger.LogFormat(LogType.Log, null, format, args); }
+        public static void LogFormat(Object context, string format, params object[] args) { _logger.LogFormat(LogType.Log, context, format, args); }
+        public static void LogWarningFormat(string format, params object[] args) { _logger.LogFormat(LogType.Warning, null, format, args); }
+        public static void LogWarningFormat(Object context, string format, params object[] args) { _logger.LogFormat(LogType.Warning, context, format, args); }
+        public static void LogErrorFormat(string format, params object[] args) { _logger.LogFormat(LogType.Error, null, format, args); }
+        public static void LogErrorFormat(Object context, string format, params object[] args) { _logger.LogFormat(LogType.Error, context, format, args); }
+        public static void LogException(Exception exception) { _logger.LogException(exception, null); }
+        public static void LogException(Exception exception, Object context) { _logger.LogException(exception, context); }
+        public static void LogAssertion(object message) { _logger.Log(LogType.Assert, Text(message)); }
+
+        public static void Assert(bool condition)
+        {
+            if (!condition)
+                _logger.Log(LogType.Assert, "Assertion failed");
+        }
+
+        public static void Assert(bool condition, object message)
+        {
+            if (!condition)
+                _logger.Log(LogType.Assert, Text(message));
+        }
+
+        public static void Assert(bool condition, string message)
+        {
+            if (!condition)
+                _logger.Log(LogType.Assert, message);
+        }
+
+        public static void AssertFormat(bool condition, string format, params object[] args)
+        {
+            if (!condition)
+                _logger.LogFormat(LogType.Assert, null, format, args);
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+        public static void Break() { }
+        public static void ClearDeveloperConsole() { }
+    }
+}

@@ -1,0 +1,1170 @@
+// Stand-in for Unity's rendering types (Texture2D, Sprite, Material, Shader, renderers, Camera, Canvas, CanvasGroup, Light, ...):
+// plain holders of the values the code sets and reads; nothing is drawn (engine not rebuilt).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum TextureFormat
+    {
+        Alpha8 = 1,
+        ARGB4444 = 2,
+        RGB24 = 3,
+        RGBA32 = 4,
+        ARGB32 = 5,
+        RGB565 = 7,
+        DXT1 = 10,
+        DXT5 = 12,
+        BGRA32 = 14,
+        PVRTC_RGB2 = 30,
+        PVRTC_RGBA2 = 31,
+        PVRTC_RGB4 = 32,
+        PVRTC_RGBA4 = 33,
+        ETC_RGB4 = 34,
+        ETC2_RGB = 45,
+        ETC2_RGBA1 = 46,
+        ETC2_RGBA8 = 47,
+        ASTC_RGB_4x4 = 48,
+        ASTC_RGBA_4x4 = 54,
+        ASTC_RGBA_12x12 = 59,
+        ASTC_4x4 = 48,
+        ASTC_12x12 = 53
+    }
+
+    public enum RenderTextureFormat
+    {
+        ARGB32 = 0,
+        Depth = 1,
+        ARGBHalf = 2,
+        RGB565 = 4,
+        ARGB4444 = 5,
+        Default = 7,
+        RGHalf = 13,
+        RHalf = 15
+    }
+
+    public enum RenderTextureReadWrite
+    {
+        Default,
+        Linear,
+        sRGB
+    }
+
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat,
+        Clamp,
+        Mirror,
+        MirrorOnce
+    }
+
+    public enum SpriteMeshType
+    {
+        FullRect,
+        Tight
+    }
+
+    public enum SpriteDrawMode
+    {
+        Simple,
+        Sliced,
+        Tiled
+    }
+
+    public enum CameraClearFlags
+    {
+        Skybox = 1,
+        Color = 2,
+        SolidColor = 2,
+        Depth = 3,
+        Nothing = 4
+    }
+
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
+    public enum LightType
+    {
+        Spot,
+        Directional,
+        Point,
+        Area
+    }
+
+    public enum TextAnchor
+    {
+        UpperLeft,
+        UpperCenter,
+        UpperRight,
+        MiddleLeft,
+        MiddleCenter,
+        MiddleRight,
+        LowerLeft,
+        LowerCenter,
+        LowerRight
+    }
+
+    public enum FontStyle
+    {
+        Normal,
+        Bold,
+        Italic,
+        BoldAndItalic
+    }
+
+    public class Texture : Object
+    {
+        protected int m_width;
+        protected int m_height;
+
+        public virtual int width { get { return m_width; } set { m_width = value; } }
+        public virtual int height { get { return m_height; } set { m_height = value; } }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+        public int anisoLevel { get; set; } = 1;
+        public float mipMapBias { get; set; }
+        public Vector2 texelSize { get { return new Vector2(m_width == 0 ? 0f : 1f / m_width, m_height == 0 ? 0f : 1f / m_height); } }
+        public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
+    }
+
+    /// <summary>Pixels kept in memory; EncodeToPNG writes a real (uncompressed) PNG of them.</summary>
+    public class Texture2D : Texture
+    {
+        private Color32[] _pixels;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+        {
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            m_width = Math.Max(0, width);
+            m_height = Math.Max(0, height);
+            format = textureFormat;
+            _pixels = new Color32[m_width * m_height];
+        }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain)
+        {
+        }
+
+        public TextureFormat format { get; private set; }
+        public int mipmapCount { get { return 1; } }
+        public bool isReadable { get { return true; } }
+
+        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.Fill(Color.white); return t; } }
+        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.Fill(Color.black); return t; } }
+
+        private void Fill(Color c)
+        {
+            for (var i = 0; i < _pixels.Length; i++)
+                _pixels[i] = c;
+        }
+
+        public Color GetPixel(int x, int y)
+        {
+            if (m_width == 0 || m_height == 0)
+                return Color.clear;
+            x = Mathf.Clamp(x, 0, m_width - 1);
+            y = Mathf.Clamp(y, 0, m_height - 1);
+            return _pixels[y * m_width + x];
+        }
+
+        public Color GetPixelBilinear(float u, float v)
+        {
+            return GetPixel((int)(u * m_width), (int)(v * m_height));
+        }
+
+        public void SetPixel(int x, int y, Color color)
+        {
+            if (x >= 0 && y >= 0 && x < m_width && y < m_height)
+                _pixels[y * m_width + x] = color;
+        }
+
+        public Color[] GetPixels()
+        {
+            var r = new Color[_pixels.Length];
+            for (var i = 0; i < r.Length; i++)
+                r[i] = _pixels[i];
+            return r;
+        }
+
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var r = new Color[blockWidth * blockHeight];
+            for (var j = 0; j < blockHeight; j++)
+            {
+                for (var i = 0; i < blockWidth; i++)
+                    r[j * blockWidth + i] = GetPixel(x + i, y + j);
+            }
+            return r;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            for (var i = 0; i < colors.Length && i < _pixels.Length; i++)
+                _pixels[i] = colors[i];
+        }
+
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            for (var j = 0; j < blockHeight; j++)
+            {
+                for (var i = 0; i < blockWidth; i++)
+                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+            }
+        }
+
+        public Color32[] GetPixels32()
+        {
+            return (Color32[])_pixels.Clone();
+        }
+
+        public void SetPixels32(Color32[] colors)
+        {
+            Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
+        }
+
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            ReadPixels(source, destX, destY, false);
+        }
+
+        /// <summary>Nothing is rendered: the read area becomes the camera's clear colour (black).</summary>
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        {
+            for (var y = 0; y < (int)source.height; y++)
+            {
+                for (var x = 0; x < (int)source.width; x++)
+                    SetPixel(destX + x, destY + y, Color.black);
+            }
+        }
+
+        public void Apply()
+        {
+        }
+
+        public void Apply(bool updateMipmaps)
+        {
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+        {
+        }
+
+        public bool Resize(int width, int height)
+        {
+            m_width = width;
+            m_height = height;
+            _pixels = new Color32[width * height];
+            return true;
+        }
+
+        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
+        {
+            this.format = format;
+            return Resize(width, height);
+        }
+
+        public void Compress(bool highQuality)
+        {
+        }
+
+        public bool LoadImage(byte[] data)
+        {
+            return LoadImage(data, false);
+        }
+
+        /// <summary>Reads the size from a PNG or JPEG header; the pixels stay blank.</summary>
+        public bool LoadImage(byte[] data, bool markNonReadable)
+        {
+            if (data == null || data.Length < 24)
+                return false;
+            if (data[0] == 0x89 && data[1] == 0x50 && data[2] == 0x4E && data[3] == 0x47)
+            {
+                var w = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+                var h = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+                Resize(w, h);
+                return true;
+            }
+            if (data[0] == 0xFF && data[1] == 0xD8)
+            {
+                Resize(8, 8);
+                return true;
+            }
+            return false;
+        }
+
+        public byte[] EncodeToPNG()
+        {
+            return Png.Encode(m_width, m_height, _pixels);
+        }
+
+        public byte[] EncodeToJPG()
+        {
+            return EncodeToPNG();
+        }
+
+        public byte[] EncodeToJPG(int quality)
+        {
+            return EncodeToPNG();
+        }
+    }
+
+    internal static class Png
+    {
+        private static readonly uint[] CrcTable = MakeCrcTable();
+
+        private static uint[] MakeCrcTable()
+        {
+            var table = new uint[256];
+            for (uint n = 0; n < 256; n++)
+            {
+                var c = n;
+                for (var k = 0; k < 8; k++)
+                    c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
+                table[n] = c;
+            }
+            return table;
+        }
+
+        internal static byte[] Encode(int width, int height, Color32[] pixels)
+        {
+            var raw = new System.IO.MemoryStream();
+            for (var y = height - 1; y >= 0; y--)
+            {
+                raw.WriteByte(0);
+                for (var x = 0; x < width; x++)
+                {
+                    var p = pixels[y * width + x];
+                    raw.WriteByte(p.r);
+                    raw.WriteByte(p.g);
+                    raw.WriteByte(p.b);
+                    raw.WriteByte(p.a);
+                }
+            }
+            var compressed = new System.IO.MemoryStream();
+            using (var z = new System.IO.Compression.ZLibStream(compressed, System.IO.Compression.CompressionLevel.Fastest, true))
+                raw.WriteTo(z);
+            var output = new System.IO.MemoryStream();
+            output.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
+            var header = new byte[13];
+            WriteInt(header, 0, width);
+            WriteInt(header, 4, height);
+            header[8] = 8;
+            header[9] = 6;
+            Chunk(output, "IHDR", header);
+            Chunk(output, "IDAT", compressed.ToArray());
+            Chunk(output, "IEND", new byte[0]);
+            return output.ToArray();
+        }
+
+        private static void WriteInt(byte[] b, int offset, int v)
+        {
+            b[offset] = (byte)(v >> 24);
+            b[offset + 1] = (byte)(v >> 16);
+            b[offset + 2] = (byte)(v >> 8);
+            b[offset + 3] = (byte)v;
+        }
+
+        private static void Chunk(System.IO.Stream s, string type, byte[] data)
+        {
+            var len = new byte[4];
+            WriteInt(len, 0, data.Length);
+            s.Write(len, 0, 4);
+            var typeBytes = System.Text.Encoding.ASCII.GetBytes(type);
+            s.Write(typeBytes, 0, 4);
+            s.Write(data, 0, data.Length);
+            var crc = 0xFFFFFFFFu;
+            foreach (var b in typeBytes)
+                crc = CrcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
+            foreach (var b in data)
+                crc = CrcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
+            crc ^= 0xFFFFFFFFu;
+            var c = new byte[4];
+            WriteInt(c, 0, (int)crc);
+            s.Write(c, 0, 4);
+        }
+    }
+
+    public class RenderTexture : Texture
+    {
+        public RenderTexture(int width, int height, int depth)
+        {
+            m_width = width;
+            m_height = height;
+            this.depth = depth;
+        }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth)
+        {
+            this.format = format;
+        }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format)
+        {
+        }
+
+        public static RenderTexture active { get; set; }
+        public int depth { get; set; }
+        public RenderTextureFormat format { get; set; }
+        public int antiAliasing { get; set; } = 1;
+        public bool useMipMap { get; set; }
+        public bool IsCreated() { return true; }
+        public bool Create() { return true; }
+        public void Release() { }
+        public void DiscardContents() { }
+
+        public static RenderTexture GetTemporary(int width, int height)
+        {
+            return new RenderTexture(width, height, 0);
+        }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
+        {
+            return new RenderTexture(width, height, depthBuffer);
+        }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
+        {
+            return new RenderTexture(width, height, depthBuffer, format);
+        }
+
+        public static void ReleaseTemporary(RenderTexture temp)
+        {
+        }
+    }
+
+    public sealed class Sprite : Object
+    {
+        private Texture2D _texture;
+        private Rect _rect;
+        private Vector2 _pivot;
+        private float _pixelsPerUnit = 100f;
+        private Vector4 _border;
+
+        public Sprite()
+        {
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return Create(texture, rect, pivot, 100f, 0u, SpriteMeshType.Tight, Vector4.zero);
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return Create(texture, rect, pivot, pixelsPerUnit, 0u, SpriteMeshType.Tight, Vector4.zero);
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude)
+        {
+            return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
+        {
+            return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
+        }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+        {
+            return new Sprite { _texture = texture, _rect = rect, _pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), _pixelsPerUnit = pixelsPerUnit, _border = border };
+        }
+
+        public Texture2D texture { get { return _texture; } }
+        public Rect rect { get { return _rect; } }
+        public Rect textureRect { get { return _rect; } }
+        public Vector2 textureRectOffset { get { return Vector2.zero; } }
+        public Vector2 pivot { get { return _pivot; } }
+        public float pixelsPerUnit { get { return _pixelsPerUnit; } }
+        public Vector4 border { get { return _border; } }
+        public bool packed { get { return false; } }
+        public Vector2[] uv { get { return new Vector2[0]; } }
+        public Vector2[] vertices { get { return new Vector2[0]; } }
+        public ushort[] triangles { get { return new ushort[0]; } }
+
+        public Bounds bounds
+        {
+            get
+            {
+                var size = new Vector3(_rect.width / _pixelsPerUnit, _rect.height / _pixelsPerUnit, 0f);
+                var center = new Vector3(size.x * 0.5f - _pivot.x / _pixelsPerUnit, size.y * 0.5f - _pivot.y / _pixelsPerUnit, 0f);
+                return new Bounds(center, size);
+            }
+        }
+    }
+
+    public sealed class Shader : Object
+    {
+        private static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
+        private static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
+
+        /// <summary>Any named shader exists (no shader assets are needed to hold material values).</summary>
+        public static Shader Find(string name)
+        {
+            Shader s;
+            if (!_shaders.TryGetValue(name, out s))
+            {
+                s = new Shader();
+                s.SetNameInternal(name);
+                _shaders[name] = s;
+            }
+            return s;
+        }
+
+        public static int PropertyToID(string name)
+        {
+            lock (_ids)
+            {
+                int id;
+                if (!_ids.TryGetValue(name, out id))
+                {
+                    id = _ids.Count + 1;
+                    _ids[name] = id;
+                }
+                return id;
+            }
+        }
+
+        internal static string NameOf(int id)
+        {
+            lock (_ids)
+            {
+                foreach (var p in _ids)
+                {
+                    if (p.Value == id)
+                        return p.Key;
+                }
+            }
+            return "#" + id;
+        }
+
+        public bool isSupported { get { return true; } }
+        public int maximumLOD { get; set; }
+        public int renderQueue { get { return 2000; } }
+
+        public static void SetGlobalFloat(string name, float value) { }
+        public static void SetGlobalColor(string name, Color value) { }
+        public static void SetGlobalVector(string name, Vector4 value) { }
+        public static void SetGlobalTexture(string name, Texture value) { }
+        public static void EnableKeyword(string keyword) { }
+        public static void DisableKeyword(string keyword) { }
+    }
+
+    /// <summary>Property values kept by name (shared by Material and MaterialPropertyBlock).</summary>
+    internal sealed class PropertyStore
+    {
+        public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
+        public void Set(string name, object value) { Values[name] = value; }
+
+        public T Get<T>(string name, T fallback)
+        {
+            object v;
+            return Values.TryGetValue(name, out v) && v is T t ? t : fallback;
+        }
+
+        public bool Has(string name) { return Values.ContainsKey(name); }
+
+        public PropertyStore Copy()
+        {
+            var p = new PropertyStore();
+            foreach (var kv in Values)
+                p.Values[kv.Key] = kv.Value;
+            return p;
+        }
+    }
+
+    public class Material : Object
+    {
+        [NonSerialized]
+        private PropertyStore _props = new PropertyStore();
+        private readonly HashSet<string> _keywords = new HashSet<string>();
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+        }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            _props = source._props.Copy();
+            renderQueue = source.renderQueue;
+            SetNameInternal(source.name);
+        }
+
+        internal Material()
+        {
+        }
+
+        public Shader shader { get; set; }
+        public int renderQueue { get; set; } = 2000;
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public Vector2 mainTextureOffset { get; set; }
+        public Vector2 mainTextureScale { get; set; } = Vector2.one;
+        public string[] shaderKeywords { get { return new List<string>(_keywords).ToArray(); } set { _keywords.Clear(); if (value != null) _keywords.UnionWith(value); } }
+        public int passCount { get { return 1; } }
+
+        public void SetFloat(string name, float value) { _props.Set(name, value); }
+        public void SetFloat(int nameID, float value) { _props.Set(Shader.NameOf(nameID), value); }
+        public float GetFloat(string name) { return _props.Get(name, 0f); }
+        public float GetFloat(int nameID) { return GetFloat(Shader.NameOf(nameID)); }
+        public void SetInt(string name, int value) { _props.Set(name, (float)value); }
+        public void SetInt(int nameID, int value) { SetInt(Shader.NameOf(nameID), value); }
+        public int GetInt(string name) { return (int)_props.Get(name, 0f); }
+        public void SetColor(string name, Color value) { _props.Set(name, value); }
+        public void SetColor(int nameID, Color value) { _props.Set(Shader.NameOf(nameID), value); }
+        public Color GetColor(string name) { return _props.Get(name, Color.white); }
+        public Color GetColor(int nameID) { return GetColor(Shader.NameOf(nameID)); }
+        public void SetVector(string name, Vector4 value) { _props.Set(name, value); }
+        public void SetVector(int nameID, Vector4 value) { _props.Set(Shader.NameOf(nameID), value); }
+        public Vector4 GetVector(string name) { return _props.Get(name, Vector4.zero); }
+        public Vector4 GetVector(int nameID) { return GetVector(Shader.NameOf(nameID)); }
+        public void SetTexture(string name, Texture value) { _props.Set(name, value); }
+        public void SetTexture(int nameID, Texture value) { _props.Set(Shader.NameOf(nameID), value); }
+        public Texture GetTexture(string name) { return _props.Get<Texture>(name, null); }
+        public Texture GetTexture(int nameID) { return GetTexture(Shader.NameOf(nameID)); }
+        public void SetTextureOffset(string name, Vector2 value) { _props.Set(name + "_ST_offset", value); }
+        public void SetTextureScale(string name, Vector2 value) { _props.Set(name + "_ST_scale", value); }
+        public bool HasProperty(string name) { return true; }
+        public bool HasProperty(int nameID) { return true; }
+        public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
+        public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
+        public bool IsKeywordEnabled(string keyword) { return _keywords.Contains(keyword); }
+        public void CopyPropertiesFromMaterial(Material mat) { _props = mat._props.Copy(); }
+        public void SetPass(int pass) { }
+
+        internal Material CloneForRenderer()
+        {
+            var m = new Material(this);
+            m.SetNameInternal(name + " (Instance)");
+            return m;
+        }
+    }
+
+    public sealed class MaterialPropertyBlock
+    {
+        private PropertyStore _props = new PropertyStore();
+
+        public bool isEmpty { get { return _props.Values.Count == 0; } }
+
+        public void Clear() { _props.Values.Clear(); }
+        public void SetFloat(string name, float value) { _props.Set(name, value); }
+        public void SetFloat(int nameID, float value) { _props.Set(Shader.NameOf(nameID), value); }
+        public float GetFloat(string name) { return _props.Get(name, 0f); }
+        public float GetFloat(int nameID) { return GetFloat(Shader.NameOf(nameID)); }
+        public void SetInt(string name, int value) { _props.Set(name, (float)value); }
+        public void SetColor(string name, Color value) { _props.Set(name, value); }
+        public void SetColor(int nameID, Color value) { _props.Set(Shader.NameOf(nameID), value); }
+        public Color GetColor(string name) { return _props.Get(name, Color.clear); }
+        public void SetVector(string name, Vector4 value) { _props.Set(name, value); }
+        public void SetVector(int nameID, Vector4 value) { _props.Set(Shader.NameOf(nameID), value); }
+        public Vector4 GetVector(string name) { return _props.Get(name, Vector4.zero); }
+        public void SetTexture(string name, Texture value) { _props.Set(name, value); }
+        public void SetTexture(int nameID, Texture value) { _props.Set(Shader.NameOf(nameID), value); }
+
+        internal void CopyFrom(MaterialPropertyBlock other) { _props = other._props.Copy(); }
+    }
+
+    public class Renderer : Component
+    {
+        private bool _enabled = true;
+        private Material[] _sharedMaterials = new Material[0];
+        [NonSerialized]
+        private bool _instanced;
+        private readonly MaterialPropertyBlock _block = new MaterialPropertyBlock();
+
+        public bool enabled { get { return _enabled; } set { _enabled = value; } }
+        public bool isVisible { get { return _enabled && gameObject.activeInHierarchy; } }
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingLayerID { get; set; }
+        public int sortingOrder { get; set; }
+        public bool receiveShadows { get; set; }
+        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+
+        public Material sharedMaterial
+        {
+            get { return _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null; }
+            set { _sharedMaterials = new[] { value }; _instanced = false; }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return (Material[])_sharedMaterials.Clone(); }
+            set { _sharedMaterials = value ?? new Material[0]; _instanced = false; }
+        }
+
+        /// <summary>As in Unity: the first read gives this renderer its own copy of the shared material.</summary>
+        public Material material
+        {
+            get
+            {
+                if (_sharedMaterials.Length == 0)
+                    _sharedMaterials = new[] { new Material((Shader)null) };
+                if (!_instanced)
+                {
+                    for (var i = 0; i < _sharedMaterials.Length; i++)
+                    {
+                        if (_sharedMaterials[i] != null)
+                            _sharedMaterials[i] = _sharedMaterials[i].CloneForRenderer();
+                    }
+                    _instanced = true;
+                }
+                return _sharedMaterials[0];
+            }
+            set
+            {
+                _sharedMaterials = new[] { value };
+                _instanced = true;
+            }
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                var m = material;
+                return (Material[])_sharedMaterials.Clone();
+            }
+            set
+            {
+                _sharedMaterials = value ?? new Material[0];
+                _instanced = true;
+            }
+        }
+
+        public void GetPropertyBlock(MaterialPropertyBlock properties) { properties.CopyFrom(_block); }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { if (properties == null) _block.Clear(); else _block.CopyFrom(properties); }
+        public bool HasPropertyBlock() { return !_block.isEmpty; }
+    }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+        public SpriteDrawMode drawMode { get; set; }
+        public Vector2 size { get; set; } = Vector2.one;
+        public SpriteMaskInteraction maskInteraction { get; set; }
+    }
+
+    public enum SpriteMaskInteraction
+    {
+        None,
+        VisibleInsideMask,
+        VisibleOutsideMask
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int[] triangles { get; set; } = new int[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public Bounds bounds { get; set; }
+        public void RecalculateBounds() { }
+        public void RecalculateNormals() { }
+        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        public Mesh mesh { get; set; }
+        public Mesh sharedMesh { get; set; }
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh { get; set; }
+        public Transform rootBone { get; set; }
+        public Transform[] bones { get; set; } = new Transform[0];
+        public float GetBlendShapeWeight(int index) { return 0f; }
+        public void SetBlendShapeWeight(int index, float value) { }
+    }
+
+    public sealed class LineRenderer : Renderer
+    {
+        private Vector3[] _positions = new Vector3[0];
+
+        public int positionCount { get { return _positions.Length; } set { Array.Resize(ref _positions, value); } }
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public bool useWorldSpace { get; set; } = true;
+        public void SetPosition(int index, Vector3 position) { _positions[index] = position; }
+        public Vector3 GetPosition(int index) { return _positions[index]; }
+        public void SetPositions(Vector3[] positions) { _positions = (Vector3[])positions.Clone(); }
+    }
+
+    public sealed class TrailRenderer : Renderer
+    {
+        public float time { get; set; } = 5f;
+        public bool emitting { get; set; } = true;
+        public void Clear() { }
+    }
+
+    public sealed class Camera : Behaviour
+    {
+        private static readonly List<Camera> _all = new List<Camera>();
+
+        public Camera()
+        {
+            _all.Add(this);
+        }
+
+        /// <summary>The first enabled, active camera tagged "MainCamera".</summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (var c in _all.ToArray())
+                {
+                    if (c.m_destroyed)
+                    {
+                        _all.Remove(c);
+                        continue;
+                    }
+                    if (c.enabled && c.m_gameObject != null && c.m_gameObject.m_live && c.m_gameObject.CompareTag("MainCamera"))
+                        return c;
+                }
+                return null;
+            }
+        }
+
+        public static Camera current { get { return main; } }
+
+        public static Camera[] allCameras
+        {
+            get
+            {
+                var list = new List<Camera>();
+                foreach (var c in _all)
+                {
+                    if (!c.m_destroyed && c.enabled && c.m_gameObject != null && c.m_gameObject.m_live)
+                        list.Add(c);
+                }
+                return list.ToArray();
+            }
+        }
+
+        public bool orthographic { get; set; } = true;
+        public float orthographicSize { get; set; } = 5f;
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public float depth { get; set; }
+        public int cullingMask { get; set; } = -1;
+        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public RenderTexture targetTexture { get; set; }
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+        public bool allowHDR { get; set; }
+        public bool allowMSAA { get; set; }
+        public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
+        public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
+        public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight); } set { } }
+        public float aspect { get { return pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; } set { } }
+
+        private float HalfHeight
+        {
+            get { return orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * 10f; }
+        }
+
+        /// <summary>Orthographic mapping: viewport (0..1) to the camera's view rectangle in its local x/y.</summary>
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            var h = HalfHeight;
+            var w = h * aspect;
+            var local = new Vector3((position.x - 0.5f) * 2f * w, (position.y - 0.5f) * 2f * h, position.z);
+            return transform.TransformPoint(local);
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            var h = HalfHeight;
+            var w = h * aspect;
+            var local = transform.InverseTransformPoint(position);
+            return new Vector3(w == 0f ? 0.5f : local.x / (2f * w) + 0.5f, h == 0f ? 0.5f : local.y / (2f * h) + 0.5f, local.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            return ViewportToWorldPoint(ScreenToViewportPoint(position));
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            return ViewportToScreenPoint(WorldToViewportPoint(position));
+        }
+
+        public Vector3 ScreenToViewportPoint(Vector3 position)
+        {
+            return new Vector3(pixelWidth == 0 ? 0f : position.x / pixelWidth, pixelHeight == 0 ? 0f : position.y / pixelHeight, position.z);
+        }
+
+        public Vector3 ViewportToScreenPoint(Vector3 position)
+        {
+            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
+        }
+
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            var p = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+            return new Ray(p, transform.forward);
+        }
+
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            var p = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+            return new Ray(p, transform.forward);
+        }
+
+        public void Render() { }
+        public void ResetAspect() { }
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public float scaleFactor { get; set; } = 1f;
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public bool overrideSorting { get; set; }
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public bool pixelPerfect { get; set; }
+        public bool isRootCanvas { get { return rootCanvas == this; } }
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                var root = this;
+                for (var t = transform.parent; t != null; t = t.parent)
+                {
+                    var c = t.GetComponent<Canvas>();
+                    if (c != null)
+                        root = c;
+                }
+                return root;
+            }
+        }
+
+        public static void ForceUpdateCanvases() { }
+    }
+
+    public interface ICanvasRaycastFilter
+    {
+        bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
+    }
+
+    public sealed class CanvasGroup : Behaviour, ICanvasRaycastFilter
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+
+        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
+        {
+            return blocksRaycasts;
+        }
+    }
+
+    public sealed class CanvasRenderer : Component
+    {
+        private Color _color = Color.white;
+        private float _alpha = 1f;
+
+        public bool cull { get; set; }
+        public int absoluteDepth { get { return 0; } }
+        public void SetColor(Color color) { _color = color; }
+        public Color GetColor() { return _color; }
+        public void SetAlpha(float alpha) { _alpha = alpha; }
+        public float GetAlpha() { return _alpha; }
+        public void Clear() { }
+        public void SetMaterial(Material material, int index) { }
+        public void SetTexture(Texture texture) { }
+    }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>World rectangle of the RectTransform (no camera projection: overlay canvas, pixels = world units).</summary>
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
+        {
+            return RectangleContainsScreenPoint(rect, screenPoint, null);
+        }
+
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            if (rect == null)
+                return false;
+            Vector2 local;
+            if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local))
+                return false;
+            return rect.rect.Contains(local);
+        }
+
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            var world = cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, 0f));
+            localPoint = rect.InverseTransformPoint(world);
+            return true;
+        }
+
+        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
+        {
+            worldPoint = cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, 0f));
+            return true;
+        }
+
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+        {
+            return cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
+        }
+
+        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
+        {
+            var rt = child as RectTransform;
+            if (rt == null)
+                return new Bounds(Vector3.zero, Vector3.zero);
+            var r = rt.rect;
+            var min = root.InverseTransformPoint(child.TransformPoint(new Vector3(r.xMin, r.yMin, 0f)));
+            var max = root.InverseTransformPoint(child.TransformPoint(new Vector3(r.xMax, r.yMax, 0f)));
+            var b = new Bounds(min, Vector3.zero);
+            b.Encapsulate(max);
+            return b;
+        }
+
+        public static Bounds CalculateRelativeRectTransformBounds(Transform trans)
+        {
+            return CalculateRelativeRectTransformBounds(trans, trans);
+        }
+
+        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas)
+        {
+            return point;
+        }
+
+        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas)
+        {
+            return rectTransform.rect;
+        }
+    }
+
+    public sealed class Light : Behaviour
+    {
+        public LightType type { get; set; } = LightType.Point;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public float spotAngle { get; set; } = 30f;
+    }
+
+    public static class Graphics
+    {
+        /// <summary>Copies the size only: nothing is drawn.</summary>
+        public static void Blit(Texture source, RenderTexture dest) { }
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
+        public static void Blit(Texture source, Material mat) { }
+        public static void Blit(Texture source, Material mat, int pass) { }
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; }
+        public static int antiAliasing { get; set; }
+        public static int masterTextureLimit { get; set; }
+        public static int GetQualityLevel() { return 0; }
+        public static void SetQualityLevel(int index) { }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
+        public static string[] names { get { return new[] { "Default" }; } }
+    }
+
+    public sealed class Font : Object
+    {
+        public Font()
+        {
+        }
+
+        public Font(string name)
+        {
+            SetNameInternal(name);
+        }
+
+        public Material material { get; set; }
+        public string[] fontNames { get; set; } = new string[0];
+        public bool dynamic { get { return true; } }
+        public int fontSize { get { return 16; } }
+
+        public static Font CreateDynamicFontFromOSFont(string fontname, int size)
+        {
+            return new Font(fontname) { fontNames = new[] { fontname } };
+        }
+
+        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size)
+        {
+            return new Font(fontnames.Length > 0 ? fontnames[0] : "Font") { fontNames = fontnames };
+        }
+
+        public static string[] GetOSInstalledFontNames()
+        {
+            return new[] { "Arial" };
+        }
+
+        public bool HasCharacter(char c) { return true; }
+        public void RequestCharactersInTexture(string characters) { }
+        public void RequestCharactersInTexture(string characters, int size) { }
+        public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
+    }
+
+    public class TextAsset : Object
+    {
+        private readonly byte[] _bytes;
+
+        public TextAsset() : this(string.Empty)
+        {
+        }
+
+        public TextAsset(string text)
+        {
+            _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty);
+        }
+
+        internal TextAsset(byte[] bytes)
+        {
+            _bytes = bytes ?? new byte[0];
+        }
+
+        public string text { get { return System.Text.Encoding.UTF8.GetString(_bytes); } }
+        public byte[] bytes { get { return (byte[])_bytes.Clone(); } }
+
+        public override string ToString()
+        {
+            return text;
+        }
+    }
+}

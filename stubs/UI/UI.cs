@@ -1,0 +1,947 @@
+// Stand-in for Unity UI (UnityEngine.UI): graphics, selectables, scroll, layout and canvas helpers (package not shipped).
+// Headless: nothing is drawn or laid out; values are kept, events invoke their listeners.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public interface ILayoutElement
+    {
+        float minWidth { get; }
+        float preferredWidth { get; }
+        float flexibleWidth { get; }
+        float minHeight { get; }
+        float preferredHeight { get; }
+        float flexibleHeight { get; }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public abstract class Graphic : UIBehaviour
+    {
+        private static Material s_defaultMaterial;
+
+        [SerializeField] protected Material m_Material;
+        [SerializeField] private Color m_Color = Color.white;
+        [SerializeField] private bool m_RaycastTarget = true;
+
+        public virtual Color color
+        {
+            get { return m_Color; }
+            set { m_Color = value; }
+        }
+
+        public virtual bool raycastTarget
+        {
+            get { return m_RaycastTarget; }
+            set { m_RaycastTarget = value; }
+        }
+
+        public virtual Material defaultMaterial
+        {
+            get { return s_defaultMaterial ?? (s_defaultMaterial = new Material(Shader.Find("UI/Default"))); }
+        }
+
+        /// <summary>The material set on the graphic, or the default UI material.</summary>
+        public virtual Material material
+        {
+            get { return m_Material != null ? m_Material : defaultMaterial; }
+            set { m_Material = value; }
+        }
+
+        public virtual Material materialForRendering
+        {
+            get { return material; }
+        }
+
+        public RectTransform rectTransform
+        {
+            get { return transform as RectTransform ?? GetComponent<RectTransform>(); }
+        }
+
+        public virtual void SetNativeSize()
+        {
+        }
+
+        public virtual void SetAllDirty()
+        {
+        }
+
+        public virtual void SetVerticesDirty()
+        {
+        }
+
+        public virtual void SetMaterialDirty()
+        {
+        }
+    }
+
+    public abstract class MaskableGraphic : Graphic
+    {
+        [SerializeField] private bool m_Maskable = true;
+
+        public bool maskable
+        {
+            get { return m_Maskable; }
+            set { m_Maskable = value; }
+        }
+    }
+
+    public class Image : MaskableGraphic, ILayoutElement
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+
+        [SerializeField] private Sprite m_Sprite;
+        [NonSerialized] private Sprite m_OverrideSprite;
+        [SerializeField] private Type m_Type = Type.Simple;
+        [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
+        [SerializeField] private float m_FillAmount = 1f;
+        [SerializeField] private bool m_PreserveAspect;
+
+        public Sprite sprite
+        {
+            get { return m_Sprite; }
+            set { m_Sprite = value; }
+        }
+
+        /// <summary>Shown instead of sprite while set.</summary>
+        public Sprite overrideSprite
+        {
+            get { return m_OverrideSprite != null ? m_OverrideSprite : sprite; }
+            set { m_OverrideSprite = value; }
+        }
+
+        public Type type
+        {
+            get { return m_Type; }
+            set { m_Type = value; }
+        }
+
+        public FillMethod fillMethod
+        {
+            get { return m_FillMethod; }
+            set { m_FillMethod = value; }
+        }
+
+        /// <summary>Kept within 0..1, as in Unity.</summary>
+        public float fillAmount
+        {
+            get { return m_FillAmount; }
+            set { m_FillAmount = Mathf.Clamp01(value); }
+        }
+
+        public bool preserveAspect
+        {
+            get { return m_PreserveAspect; }
+            set { m_PreserveAspect = value; }
+        }
+
+        public float minWidth { get { return 0f; } }
+        public float preferredWidth { get { return overrideSprite == null ? 0f : overrideSprite.rect.width; } }
+        public float flexibleWidth { get { return -1f; } }
+        public float minHeight { get { return 0f; } }
+        public float preferredHeight { get { return overrideSprite == null ? 0f : overrideSprite.rect.height; } }
+        public float flexibleHeight { get { return -1f; } }
+
+        /// <summary>Sizes the rect to the sprite's pixel size.</summary>
+        public override void SetNativeSize()
+        {
+            Sprite s = overrideSprite;
+            RectTransform rt = rectTransform;
+            if (s == null || rt == null)
+            {
+                return;
+            }
+            rt.anchorMax = rt.anchorMin;
+            rt.sizeDelta = new Vector2(s.rect.width, s.rect.height);
+        }
+    }
+
+    public class Text : MaskableGraphic, ILayoutElement
+    {
+        [SerializeField] private string m_Text = string.Empty;
+        [SerializeField] private Font m_Font;
+        [SerializeField] private int m_FontSize = 14;
+        [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
+
+        public virtual string text
+        {
+            get { return m_Text; }
+            set { m_Text = value ?? string.Empty; }
+        }
+
+        public Font font
+        {
+            get { return m_Font; }
+            set { m_Font = value; }
+        }
+
+        public int fontSize
+        {
+            get { return m_FontSize; }
+            set { m_FontSize = value; }
+        }
+
+        public TextAnchor alignment
+        {
+            get { return m_Alignment; }
+            set { m_Alignment = value; }
+        }
+
+        public bool supportRichText { get; set; } = true;
+        public bool resizeTextForBestFit { get; set; }
+
+        public float minWidth { get { return 0f; } }
+        public float preferredWidth { get { return m_Text.Length * m_FontSize * 0.5f; } }
+        public float flexibleWidth { get { return -1f; } }
+        public float minHeight { get { return 0f; } }
+        public float preferredHeight { get { return m_FontSize * 1.2f * m_Text.Split('\n').Length; } }
+        public float flexibleHeight { get { return -1f; } }
+    }
+
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    {
+        [SerializeField] private bool m_Interactable = true;
+        [SerializeField] private Graphic m_TargetGraphic;
+
+        public bool interactable
+        {
+            get { return m_Interactable; }
+            set { m_Interactable = value; }
+        }
+
+        public Graphic targetGraphic
+        {
+            get { return m_TargetGraphic; }
+            set { m_TargetGraphic = value; }
+        }
+
+        public Image image
+        {
+            get { return m_TargetGraphic as Image; }
+            set { m_TargetGraphic = value; }
+        }
+
+        public Animator animator
+        {
+            get { return GetComponent<Animator>(); }
+        }
+
+        /// <summary>Interactable and active, as Unity tests before it reacts.</summary>
+        public virtual bool IsInteractable()
+        {
+            return m_Interactable && isActiveAndEnabled;
+        }
+
+        public virtual void Select()
+        {
+            if (EventSystem.current != null)
+            {
+                EventSystem.current.SetSelectedGameObject(gameObject);
+            }
+        }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnPointerExit(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnSelect(BaseEventData eventData)
+        {
+        }
+
+        public virtual void OnDeselect(BaseEventData eventData)
+        {
+        }
+    }
+
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick
+        {
+            get { return m_OnClick ?? (m_OnClick = new ButtonClickedEvent()); }
+            set { m_OnClick = value; }
+        }
+
+        /// <summary>A click reaches the listeners only while the button is active and interactable.</summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData != null && eventData.button != PointerEventData.InputButton.Left)
+            {
+                return;
+            }
+            Press();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            Press();
+        }
+
+        private void Press()
+        {
+            if (!IsActive() || !IsInteractable())
+            {
+                return;
+            }
+            onClick.Invoke();
+        }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler
+    {
+        public enum ToggleTransition { None, Fade }
+
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool>
+        {
+        }
+
+        [SerializeField] private ToggleGroup m_Group;
+        [SerializeField] private bool m_IsOn;
+        public ToggleTransition toggleTransition = ToggleTransition.Fade;
+        public Graphic graphic;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+
+        public ToggleGroup group
+        {
+            get { return m_Group; }
+            set { SetToggleGroup(value, true); }
+        }
+
+        private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
+        {
+            if (m_Group != null)
+            {
+                m_Group.UnregisterToggle(this);
+            }
+            if (setMemberValue)
+            {
+                m_Group = newGroup;
+            }
+            if (newGroup != null)
+            {
+                newGroup.RegisterToggle(this);
+                if (m_IsOn)
+                {
+                    newGroup.NotifyToggleOn(this);
+                }
+            }
+        }
+
+        /// <summary>The group list is not serialized: a toggle joins its group when enabled (also in a clone).</summary>
+        protected virtual void OnEnable()
+        {
+            SetToggleGroup(m_Group, false);
+        }
+
+        protected virtual void OnDisable()
+        {
+            SetToggleGroup(null, false);
+        }
+
+        public bool isOn
+        {
+            get { return m_IsOn; }
+            set { Set(value, true); }
+        }
+
+        public void SetIsOnWithoutNotify(bool value)
+        {
+            Set(value, false);
+        }
+
+        private void Set(bool value, bool sendCallback)
+        {
+            if (m_IsOn == value)
+            {
+                return;
+            }
+            if (!value && m_Group != null && !m_Group.allowSwitchOff && m_Group.IsOnlyOn(this))
+            {
+                return;
+            }
+            m_IsOn = value;
+            if (m_IsOn && m_Group != null)
+            {
+                m_Group.NotifyToggleOn(this, sendCallback);
+            }
+            if (sendCallback)
+            {
+                onValueChanged.Invoke(m_IsOn);
+            }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && IsInteractable())
+            {
+                isOn = !isOn;
+            }
+        }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        [SerializeField] private bool m_AllowSwitchOff;
+        [NonSerialized] private readonly List<Toggle> _toggles = new List<Toggle>();
+
+        public bool allowSwitchOff
+        {
+            get { return m_AllowSwitchOff; }
+            set { m_AllowSwitchOff = value; }
+        }
+
+        public void RegisterToggle(Toggle toggle)
+        {
+            if (!_toggles.Contains(toggle))
+            {
+                _toggles.Add(toggle);
+            }
+        }
+
+        public void UnregisterToggle(Toggle toggle)
+        {
+            _toggles.Remove(toggle);
+        }
+
+        /// <summary>Turns the other toggles of the group off.</summary>
+        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        {
+            foreach (Toggle t in _toggles.ToArray())
+            {
+                if (t != toggle && t.isOn)
+                {
+                    if (sendCallback)
+                    {
+                        t.isOn = false;
+                    }
+                    else
+                    {
+                        t.SetIsOnWithoutNotify(false);
+                    }
+                }
+            }
+        }
+
+        internal bool IsOnlyOn(Toggle toggle)
+        {
+            foreach (Toggle t in _toggles)
+            {
+                if (t != toggle && t.isOn)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        public bool AnyTogglesOn()
+        {
+            return _toggles.Exists(t => t.isOn);
+        }
+
+        public IEnumerable<Toggle> ActiveToggles()
+        {
+            return _toggles.FindAll(t => t.isOn);
+        }
+
+        public void SetAllTogglesOff(bool sendCallback = true)
+        {
+            bool old = m_AllowSwitchOff;
+            m_AllowSwitchOff = true;
+            foreach (Toggle t in _toggles.ToArray())
+            {
+                if (sendCallback)
+                {
+                    t.isOn = false;
+                }
+                else
+                {
+                    t.SetIsOnWithoutNotify(false);
+                }
+            }
+            m_AllowSwitchOff = old;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        [SerializeField] private float m_MinValue;
+        [SerializeField] private float m_MaxValue = 1f;
+        [SerializeField] private bool m_WholeNumbers;
+        [SerializeField] private float m_Value;
+        [SerializeField] private RectTransform m_FillRect;
+        [SerializeField] private RectTransform m_HandleRect;
+        [SerializeField] private Direction m_Direction = Direction.LeftToRight;
+        [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+
+        public float minValue
+        {
+            get { return m_MinValue; }
+            set { m_MinValue = value; Set(m_Value, true); }
+        }
+
+        public float maxValue
+        {
+            get { return m_MaxValue; }
+            set { m_MaxValue = value; Set(m_Value, true); }
+        }
+
+        public bool wholeNumbers
+        {
+            get { return m_WholeNumbers; }
+            set { m_WholeNumbers = value; Set(m_Value, true); }
+        }
+
+        public Direction direction
+        {
+            get { return m_Direction; }
+            set { m_Direction = value; }
+        }
+
+        /// <summary>Clamped to minValue..maxValue (rounded with wholeNumbers); a change invokes onValueChanged.</summary>
+        public virtual float value
+        {
+            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            set { Set(value, true); }
+        }
+
+        public float normalizedValue
+        {
+            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
+            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
+        }
+
+        public RectTransform fillRect
+        {
+            get { return m_FillRect; }
+            set { m_FillRect = value; }
+        }
+
+        public RectTransform handleRect
+        {
+            get { return m_HandleRect; }
+            set { m_HandleRect = value; }
+        }
+
+        public SliderEvent onValueChanged
+        {
+            get { return m_OnValueChanged ?? (m_OnValueChanged = new SliderEvent()); }
+            set { m_OnValueChanged = value; }
+        }
+
+        public virtual void SetValueWithoutNotify(float input)
+        {
+            Set(input, false);
+        }
+
+        private void Set(float input, bool sendCallback)
+        {
+            float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
+            if (m_WholeNumbers)
+            {
+                v = Mathf.Round(v);
+            }
+            if (m_Value == v)
+            {
+                return;
+            }
+            m_Value = v;
+            if (sendCallback)
+            {
+                onValueChanged.Invoke(v);
+            }
+        }
+    }
+
+    public class InputField : Selectable
+    {
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
+        [SerializeField] private string m_Text = string.Empty;
+        [SerializeField] private int m_CharacterLimit;
+        [SerializeField] private ContentType m_ContentType = ContentType.Standard;
+        [SerializeField] private Text m_TextComponent;
+        [SerializeField] private Graphic m_Placeholder;
+        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+
+        /// <summary>Cut to characterLimit; a change invokes onValueChanged.</summary>
+        public string text
+        {
+            get { return m_Text; }
+            set { Set(value, true); }
+        }
+
+        public int characterLimit
+        {
+            get { return m_CharacterLimit; }
+            set { m_CharacterLimit = Math.Max(0, value); }
+        }
+
+        public ContentType contentType
+        {
+            get { return m_ContentType; }
+            set { m_ContentType = value; }
+        }
+
+        public Text textComponent
+        {
+            get { return m_TextComponent; }
+            set { m_TextComponent = value; }
+        }
+
+        public Graphic placeholder
+        {
+            get { return m_Placeholder; }
+            set { m_Placeholder = value; }
+        }
+
+        public bool isFocused { get; private set; }
+
+        public OnChangeEvent onValueChanged
+        {
+            get { return m_OnValueChanged ?? (m_OnValueChanged = new OnChangeEvent()); }
+            set { m_OnValueChanged = value; }
+        }
+
+        public SubmitEvent onEndEdit
+        {
+            get { return m_OnEndEdit ?? (m_OnEndEdit = new SubmitEvent()); }
+            set { m_OnEndEdit = value; }
+        }
+
+        public void SetTextWithoutNotify(string input)
+        {
+            Set(input, false);
+        }
+
+        private void Set(string input, bool sendCallback)
+        {
+            input = input ?? string.Empty;
+            if (m_CharacterLimit > 0 && input.Length > m_CharacterLimit)
+            {
+                input = input.Substring(0, m_CharacterLimit);
+            }
+            if (m_Text == input)
+            {
+                return;
+            }
+            m_Text = input;
+            if (m_TextComponent != null)
+            {
+                m_TextComponent.text = input;
+            }
+            if (sendCallback)
+            {
+                onValueChanged.Invoke(input);
+            }
+        }
+
+        public void ActivateInputField()
+        {
+            isFocused = true;
+        }
+
+        /// <summary>Ends editing: onEndEdit gets the text.</summary>
+        public void DeactivateInputField()
+        {
+            if (!isFocused)
+            {
+                return;
+            }
+            isFocused = false;
+            onEndEdit.Invoke(m_Text);
+        }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public enum MovementType { Unrestricted, Elastic, Clamped }
+
+        [Serializable]
+        public class ScrollRectEvent : UnityEvent<Vector2>
+        {
+        }
+
+        [SerializeField] private RectTransform m_Content;
+        [SerializeField] private bool m_Horizontal = true;
+        [SerializeField] private bool m_Vertical = true;
+        [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
+        [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+        private Vector2 _normalizedPosition;
+
+        public RectTransform content
+        {
+            get { return m_Content; }
+            set { m_Content = value; }
+        }
+
+        public bool horizontal
+        {
+            get { return m_Horizontal; }
+            set { m_Horizontal = value; }
+        }
+
+        public bool vertical
+        {
+            get { return m_Vertical; }
+            set { m_Vertical = value; }
+        }
+
+        public MovementType movementType
+        {
+            get { return m_MovementType; }
+            set { m_MovementType = value; }
+        }
+
+        public Vector2 velocity { get; set; }
+
+        public ScrollRectEvent onValueChanged
+        {
+            get { return m_OnValueChanged ?? (m_OnValueChanged = new ScrollRectEvent()); }
+            set { m_OnValueChanged = value; }
+        }
+
+        /// <summary>Kept as set (no layout headless); a change invokes onValueChanged.</summary>
+        public Vector2 normalizedPosition
+        {
+            get { return _normalizedPosition; }
+            set
+            {
+                if (_normalizedPosition == value)
+                {
+                    return;
+                }
+                _normalizedPosition = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        public float horizontalNormalizedPosition
+        {
+            get { return _normalizedPosition.x; }
+            set { normalizedPosition = new Vector2(value, _normalizedPosition.y); }
+        }
+
+        public float verticalNormalizedPosition
+        {
+            get { return _normalizedPosition.y; }
+            set { normalizedPosition = new Vector2(_normalizedPosition.x, value); }
+        }
+
+        public void StopMovement()
+        {
+            velocity = Vector2.zero;
+        }
+    }
+
+    public abstract class LayoutGroup : UIBehaviour, ILayoutElement
+    {
+        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
+
+        public TextAnchor childAlignment
+        {
+            get { return m_ChildAlignment; }
+            set { m_ChildAlignment = value; }
+        }
+
+        public virtual float minWidth { get { return 0f; } }
+        public virtual float preferredWidth { get { return 0f; } }
+        public virtual float flexibleWidth { get { return -1f; } }
+        public virtual float minHeight { get { return 0f; } }
+        public virtual float preferredHeight { get { return 0f; } }
+        public virtual float flexibleHeight { get { return -1f; } }
+
+        public virtual void CalculateLayoutInputHorizontal()
+        {
+        }
+
+        public virtual void CalculateLayoutInputVertical()
+        {
+        }
+
+        public virtual void SetLayoutHorizontal()
+        {
+        }
+
+        public virtual void SetLayoutVertical()
+        {
+        }
+    }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        [SerializeField] protected float m_Spacing;
+        [SerializeField] protected bool m_ChildForceExpandWidth = true;
+        [SerializeField] protected bool m_ChildForceExpandHeight = true;
+        [SerializeField] protected bool m_ChildControlWidth = true;
+        [SerializeField] protected bool m_ChildControlHeight = true;
+
+        public float spacing
+        {
+            get { return m_Spacing; }
+            set { m_Spacing = value; }
+        }
+
+        public bool childForceExpandWidth
+        {
+            get { return m_ChildForceExpandWidth; }
+            set { m_ChildForceExpandWidth = value; }
+        }
+
+        public bool childForceExpandHeight
+        {
+            get { return m_ChildForceExpandHeight; }
+            set { m_ChildForceExpandHeight = value; }
+        }
+
+        public bool childControlWidth
+        {
+            get { return m_ChildControlWidth; }
+            set { m_ChildControlWidth = value; }
+        }
+
+        public bool childControlHeight
+        {
+            get { return m_ChildControlHeight; }
+            set { m_ChildControlHeight = value; }
+        }
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+    {
+    }
+
+    public class LayoutElement : UIBehaviour, ILayoutElement
+    {
+        [SerializeField] private bool m_IgnoreLayout;
+        [SerializeField] private float m_MinWidth = -1f;
+        [SerializeField] private float m_MinHeight = -1f;
+        [SerializeField] private float m_PreferredWidth = -1f;
+        [SerializeField] private float m_PreferredHeight = -1f;
+        [SerializeField] private float m_FlexibleWidth = -1f;
+        [SerializeField] private float m_FlexibleHeight = -1f;
+
+        public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
+        public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
+        public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
+        public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
+        public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
+        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
+        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
+    }
+
+    /// <summary>Layout is not computed headless; the calls are accepted.</summary>
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+        }
+
+        public static void MarkLayoutForRebuild(RectTransform rect)
+        {
+        }
+    }
+
+    public class AspectRatioFitter : UIBehaviour
+    {
+        public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
+
+        [SerializeField] private AspectMode m_AspectMode = AspectMode.None;
+        [SerializeField] private float m_AspectRatio = 1f;
+
+        public AspectMode aspectMode
+        {
+            get { return m_AspectMode; }
+            set { m_AspectMode = value; }
+        }
+
+        public float aspectRatio
+        {
+            get { return m_AspectRatio; }
+            set { m_AspectRatio = value; }
+        }
+    }
+
+    public class CanvasScaler : UIBehaviour
+    {
+        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+
+        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
+
+        [SerializeField] private ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
+        [SerializeField] private float m_ScaleFactor = 1f;
+        [SerializeField] private Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
+        [SerializeField] private ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
+        [SerializeField] private float m_MatchWidthOrHeight;
+
+        public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; } }
+        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); } }
+        public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
+        public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; } }
+        public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }
+    }
+
+    public abstract class BaseMeshEffect : UIBehaviour
+    {
+    }
+
+    public class Shadow : BaseMeshEffect
+    {
+        [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
+        [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
+        [SerializeField] private bool m_UseGraphicAlpha = true;
+
+        public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
+        public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
+        public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; } }
+    }
+
+    public class Outline : Shadow
+    {
+    }
+}

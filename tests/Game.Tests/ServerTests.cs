@@ -1,0 +1,298 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Garmerel.Native.Crossplatform;
+using Garmerel.Server;
+using GameServerStandIn;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The game's server jobs through the game's own code, under the engine stand-in, against the
+/// game-server stand-in on a loopback port.
+/// </summary>
+[Collection("Engine")]
+public class ServerTests : IDisposable
+{
+    private const string ClientVersion = "1.0.1"; // DeviceInfo.BundleVersion "1.0" + "." + VersionCode 1
+
+    private readonly string _dir;
+    private readonly string _catalogPath;
+    private GameServer _server;
+
+    public ServerTests()
+    {
+        _dir = Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(_dir);
+        _catalogPath = Path.Combine(_dir, "catalogue.json");
+        WriteCatalogue(ClientVersion);
+        _server = GameServer.Start(_catalogPath);
+        _server.MapHosts();
+        EngineHost.EchoLog = false;
+        StartDevice("device-a");
+    }
+
+    public void Dispose()
+    {
+        _server.Dispose();
+        EngineHost.Reset();
+        try
+        {
+            Directory.Delete(_dir, true);
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    [Fact]
+    public void RegisterGivesANewPlayerIdAndKeepsIt()
+    {
+        var id = GenerateUniqueId();
+        Assert.False(string.IsNullOrEmpty(id));
+        Assert.True(SharedPrefs.isNewRegister);
+        Assert.Equal(1, _server.CountRequests("register"));
+
+        // The next run reads the kept id and does not register again.
+        StartDevice("device-a");
+        Assert.Equal(id, GenerateUniqueId());
+        Assert.Equal(1, _server.CountRequests("register"));
+    }
+
+    [Fact]
+    public void SyncKeepsTheSaveAndASecondDeviceGetsItBack()
+    {
+        UserData.Instance = new UserData();
+        UserData.Instance.UserName = "Whiskers";
+        UserData.Instance.money.SetValue((int)MoneyType.Crystal, 77);
+        Assert.Equal(Request.ResponseStatus.OK, Await<SyncResponse>(cb => RequestSync.Default(cb)).Item1);
+        var id = SharedPrefs.UniqueId;
+        Assert.Contains("Whiskers", _server.GetKeptGame(id));
+
+        // Another device with the player's id but no local save: the loader's safe-mode sync.
+        StartDevice("device-b");
+        PlayerPrefs.SetString(SharedPrefs.UNIQUE_ID_SAVE_KEY, id);
+        UserData.Instance = new UserData();
+        var reply = Await<SyncResponse>(cb => RequestSync.SafeMode(cb));
+        Assert.Equal(Request.ResponseStatus.OK, reply.Item1);
+        UserData.Instance.LoadFromSync(reply.Item2);
+
+        Assert.Equal("Whiskers", UserData.Instance.UserName);
+        Assert.Equal(77, UserData.Instance.money.GetCount((int)MoneyType.Crystal));
+        Assert.NotEqual(0, UserData.Instance.id);
+        // Saved under the key the next start's LoadUser reads.
+        Assert.True(PlayerPrefs.HasKey(SettingsManager.GetPlatform() + "_" + SettingsManager.GetId()));
+    }
+
+    [Fact]
+    public void SafeModeForANewPlayerAnswersNothing()
+    {
+        GenerateUniqueId();
+        Assert.Equal(Request.ResponseStatus.Error, Await<SyncResponse>(cb => RequestSync.SafeMode(cb)).Item1);
+    }
+
+    [Fact]
+    public void UpdateLibraryWritesTheServersCatalogue()
+    {
+        WriteCatalogue("7.7.7");
+        var done = false;
+        var failed = false;
+        LibraryManager.Instance.UpdateLibrary(() => done = true, true, () => failed = true);
+        Assert.True(EngineHost.RunUntil(() => done || failed, 600));
+        Assert.True(done);
+        var library = File.ReadAllText(Path.Combine(Application.persistentDataPath, "Library", "Library.txt"));
+        Assert.Contains("7.7.7", library);
+    }
+
+    [Fact]
+    public void AppVersionCheckReadsTheServersVersion()
+    {
+        WriteCatalogue("9.0.0");
+        Assert.False(CheckVersion());
+        WriteCatalogue(ClientVersion);
+        Assert.True(CheckVersion());
+    }
+
+    [Fact]
+    public void LogUploadSendsTheTableAndKeepsNothingBack()
+    {
+        UserData.Instance = new UserData();
+        LogManager.Instance.Init();
+        LogManager.Instance.Table.AddSession(4242);
+        LogManager.Instance.TrySend();
+        Assert.True(EngineHost.RunUntil(() => _server.CountRequests("stat.log") == 1, 600));
+        EngineHost.RunFrames(5);
+
+        Assert.Contains("\"session_id\":4242", _server.Received.Find(r => r.Method == "stat.log").Fields["message"]);
+        // A failed upload would have written the batch to LogTable.bin for the next try.
+        var file = Path.Combine(Application.persistentDataPath, "LogTable.bin");
+        Assert.True(!File.Exists(file) || !File.ReadAllText(file).Contains("4242"));
+    }
+
+    [Fact]
+    public void CheckInternetOnlineAndOffline()
+    {
+        Assert.True(CheckInternet());
+        Assert.True(_server.CountRequests("ping") >= 1);
+
+        GameServer.UnmapHosts();
+        ForgetInternetCheck();
+        Assert.False(CheckInternet());
+    }
+
+    [Fact]
+    public void BundlesDownloadWithProgressFromTheCanvasStaticUrl()
+    {
+        var canvas = Await<CanvasResponse>(cb => RequestCanvas.Default(cb));
+        Assert.Equal(Request.ResponseStatus.OK, canvas.Item1);
+        Main.staticUrl = canvas.Item2._game.game.staticUrl;
+        Assert.StartsWith("http://127.0.0.1:", Main.staticUrl);
+
+        var progress = new List<float>();
+        var done = false;
+        var loader = new ParallelBundleLoader(Bundles("cat", "dog", "box"), () => done = true, () => Assert.Fail("download error"),
+            (index, p) => progress.Add(index + p));
+        loader.StartLoading(-1);
+        Assert.True(EngineHost.RunUntil(() => done, 600));
+
+        Assert.Equal(3, _server.CountRequests("asset"));
+        Assert.Contains(progress, p => p > 0f);
+        Assert.True(DLCManager.IsCached("bundles/cat"));
+    }
+
+    [Fact]
+    public void BundleDownloadRetriesWhenTheServerIsBack()
+    {
+        Main.staticUrl = "dw.static.example/pets/"; // the shipped CDN host, mapped to the stand-in
+        _server.Dispose();
+
+        var done = false;
+        var errors = 0;
+        new ParallelBundleLoader(Bundles("owl"), () => done = true, () => errors++).StartLoading(-1);
+        Assert.True(EngineHost.RunUntil(() => errors == 1, 600));
+        Assert.False(done);
+
+        // The server is back (the loader's retry builds a new loader, as LoadScene.PreloadAssets does).
+        _server = GameServer.Start(_catalogPath);
+        _server.MapHosts();
+        new ParallelBundleLoader(Bundles("owl"), () => done = true, () => errors++).StartLoading(-1);
+        Assert.True(EngineHost.RunUntil(() => done, 600));
+        Assert.Equal(1, errors);
+        Assert.Equal(1, _server.CountRequests("asset"));
+    }
+
+    // ---- helpers ----
+
+    /// <summary>
+    /// A catalogue as small as these jobs need: the control block with the app version.
+    /// </summary>
+    private void WriteCatalogue(string appVersion)
+    {
+        File.WriteAllText(_catalogPath, "{\"control\":{\"client\":{\"app_version\":\"" + appVersion + "\"}}}");
+    }
+
+    /// <summary>
+    /// A new start of the app on a device (its own persistent folder): the engine starts empty and
+    /// the game's static state of a previous start is forgotten, as in a new process.
+    /// </summary>
+    private void StartDevice(string device)
+    {
+        EngineHost.Reset();
+        EngineHost.PersistentDataPath = Path.Combine(_dir, device);
+        Caching.ClearCache();
+
+        SetStatic(typeof(SharedPrefs), "_uniqueId", string.Empty);
+        ((List<Action>)GetStatic(typeof(SharedPrefs), "Callbacks")).Clear();
+        SharedPrefs.isInvoked = false;
+        SharedPrefs.isNewRegister = false;
+        SharedPrefs.isFirstGeneration = false;
+        ForgetInternetCheck();
+        foreach (var name in new[] { "_platform", "_id", "_language", "_appVer" })
+            SetStatic(typeof(SettingsManager), name, string.Empty);
+        foreach (var name in new[] { "_isAuthorized", "_soundEnabled", "_musicEnabled", "_libVer", "_notificationTimestamp" })
+            SetStatic(typeof(SettingsManager), name, -1);
+        UserData.Instance = null;
+        Main.staticUrl = "dw.static.example/pets/";
+
+        DeviceInfo.Init();
+    }
+
+    private static void ForgetInternetCheck()
+    {
+        SetStatic(typeof(DeviceInfo), "_prevTimestamp", 0);
+        SetStatic(typeof(DeviceInfo), "_lastResult", false);
+        SetStatic(typeof(DeviceInfo), "_isWait", false);
+    }
+
+    private static string GenerateUniqueId()
+    {
+        var done = false;
+        SharedPrefs.GenerateUniqueId(string.Empty, () => done = true);
+        Assert.True(EngineHost.RunUntil(() => done, 600));
+        return SharedPrefs.UniqueId;
+    }
+
+    private static bool CheckInternet()
+    {
+        bool? result = null;
+        DeviceInfo.CheckInternet(() => result = true, () => result = false);
+        Assert.True(EngineHost.RunUntil(() => result.HasValue, 600));
+        return result.Value;
+    }
+
+    private static bool CheckVersion()
+    {
+        bool? actual = null;
+        AppVersionChecker.CheckVersion((isActual, library) => actual = isActual);
+        Assert.True(EngineHost.RunUntil(() => actual.HasValue, 600));
+        return actual.Value;
+    }
+
+    private static Tuple<Request.ResponseStatus, T> Await<T>(Action<Action<Request.ResponseStatus, T>> send)
+    {
+        Tuple<Request.ResponseStatus, T> reply = null;
+        send((status, response) => reply = Tuple.Create(status, response));
+        Assert.True(EngineHost.RunUntil(() => reply != null, 600));
+        return reply;
+    }
+
+    private static List<IBundleLoadable> Bundles(params string[] names)
+    {
+        var list = new List<IBundleLoadable>();
+        for (var i = 0; i < names.Length; i++)
+            list.Add(new Bundle(i + 1, "bundles/" + names[i]));
+        return list;
+    }
+
+    private sealed class Bundle : IBundleLoadable
+    {
+        private readonly int _id;
+        private readonly string _link;
+
+        public Bundle(int id, string link)
+        {
+            _id = id;
+            _link = link;
+        }
+
+        public string GetAssetName() { return _link; }
+        public int GetID() { return _id; }
+        public string GetLink() { return _link; }
+        public bool IsLocal() { return false; }
+    }
+
+    private static void SetStatic(Type type, string name, object value)
+    {
+        var field = type.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        Assert.NotNull(field);
+        field.SetValue(null, value);
+    }
+
+    private static object GetStatic(Type type, string name)
+    {
+        var field = type.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        Assert.NotNull(field);
+        return field.GetValue(null);
+    }
+}
