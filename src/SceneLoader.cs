@@ -389,7 +389,7 @@ public class SceneLoader
 		{
 			SceneManager.UnloadSceneAsync("Loader");
 			
-			GameObject.FindObjectOfType<LevelScreen>().ShowUI();
+			GameObject.FindObjectOfType<LevelScreen>().ShowUI(true);
 
 			Application.backgroundLoadingPriority = ThreadPriority.BelowNormal;
 			isLoadingNow = false;

@@ -265,7 +265,7 @@ public class SkinChestControllerBase : MonoBehaviour
             
             float maxChanks = skinChestWeightedDrop.Sum(o => o[0].Weight);
 
-            float chanks = UnityEngine.Random.Range(1, maxChanks);
+            float chanks = UnityEngine.Random.Range(1, maxChanks + 1);
 
             List<IDropWeightable> chestWeightGroup = null;
 
@@ -293,7 +293,7 @@ public class SkinChestControllerBase : MonoBehaviour
             
             float maxChanksInner = chestWeightGroup.Sum(o => o.InnerWeight);
 
-            float chanksInner = UnityEngine.Random.Range(0, maxChanksInner);
+            float chanksInner = UnityEngine.Random.Range(1, maxChanksInner + 1);
 
             IDropWeightable skinDrop = null;
 

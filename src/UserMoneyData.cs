@@ -86,7 +86,7 @@ public class UserMoneyData
 	/// Throws KeyNotFoundException for an unknown currency, whereas the Price overload returns
 	/// false.
 	/// </summary>
-	public bool TestCovers(int currencyId, int price) => _counts[currencyId] >= price;
+	public bool TestCovers(int currencyId, int price) => GetCount(currencyId) >= price;
 
 	public void SubtractMoney(Price price)
 	{

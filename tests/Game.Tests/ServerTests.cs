@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using Garmerel.Native.Crossplatform;
 using Garmerel.Server;
 using GameServerStandIn;
@@ -29,7 +30,7 @@ public class ServerTests : IDisposable
         WriteCatalogue(ClientVersion);
         _server = GameServer.Start(_catalogPath);
         _server.MapHosts();
-        EngineHost.EchoLog = false;
+        EngineHost.EchoLog = Environment.GetEnvironmentVariable("SERVER_TESTS_LOG") == "1";
         StartDevice("device-a");
     }
 
@@ -63,6 +64,7 @@ public class ServerTests : IDisposable
     [Fact]
     public void SyncKeepsTheSaveAndASecondDeviceGetsItBack()
     {
+        LoadCatalogue();
         UserData.Instance = new UserData();
         UserData.Instance.UserName = "Whiskers";
         UserData.Instance.money.SetValue((int)MoneyType.Crystal, 77);
@@ -73,6 +75,7 @@ public class ServerTests : IDisposable
         // Another device with the player's id but no local save: the loader's safe-mode sync.
         StartDevice("device-b");
         PlayerPrefs.SetString(SharedPrefs.UNIQUE_ID_SAVE_KEY, id);
+        LoadCatalogue();
         UserData.Instance = new UserData();
         var reply = Await<SyncResponse>(cb => RequestSync.SafeMode(cb));
         Assert.Equal(Request.ResponseStatus.OK, reply.Item1);
@@ -117,6 +120,7 @@ public class ServerTests : IDisposable
     [Fact]
     public void LogUploadSendsTheTableAndKeepsNothingBack()
     {
+        LoadCatalogue();
         UserData.Instance = new UserData();
         LogManager.Instance.Init();
         LogManager.Instance.Table.AddSession(4242);
@@ -185,11 +189,23 @@ public class ServerTests : IDisposable
     // ---- helpers ----
 
     /// <summary>
-    /// A catalogue as small as these jobs need: the control block with the app version.
+    /// The server's catalogue: the shipped one (the small test one while it is missing) with the
+    /// given app version.
     /// </summary>
     private void WriteCatalogue(string appVersion)
     {
-        File.WriteAllText(_catalogPath, "{\"control\":{\"client\":{\"app_version\":\"" + appVersion + "\"}}}");
+        var shipped = Path.Combine(EngineHost.StreamingAssetsPath, "Library_en.json");
+        var catalogue = JsonNode.Parse(File.Exists(shipped) ? File.ReadAllText(shipped) : TestCatalog.Small);
+        catalogue["control"]["client"]["app_version"] = appVersion;
+        File.WriteAllText(_catalogPath, catalogue.ToJsonString());
+    }
+
+    /// <summary>
+    /// The catalogue loaded as the loader leaves it before LoadUser.
+    /// </summary>
+    private void LoadCatalogue()
+    {
+        TestCatalog.LoadCatalogue(File.ReadAllText(_catalogPath));
     }
 
     /// <summary>

@@ -11,12 +11,9 @@ namespace UnityEngine.Purchasing
     {
         private readonly List<ProductDefinition> _products = new List<ProductDefinition>();
 
-        private ConfigurationBuilder(IPurchasingModule module)
+        private ConfigurationBuilder()
         {
-            Module = module;
         }
-
-        internal IPurchasingModule Module { get; private set; }
 
         internal IEnumerable<ProductDefinition> products
         {
@@ -25,7 +22,7 @@ namespace UnityEngine.Purchasing
 
         public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest)
         {
-            return new ConfigurationBuilder(first);
+            return new ConfigurationBuilder();
         }
 
         /// <summary>

@@ -25,8 +25,6 @@ namespace UnityEngine.Purchasing
         /// Null until a paid purchase of this product produced one.
         /// </summary>
         public string receipt { get; internal set; }
-
-        public string transactionID { get; internal set; }
     }
 
     /// <summary>
@@ -37,17 +35,11 @@ namespace UnityEngine.Purchasing
         public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
         {
             localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
             isoCurrencyCode = currencyCode;
             this.localizedPrice = localizedPrice;
         }
 
         public string localizedPriceString { get; private set; }
-
-        public string localizedTitle { get; private set; }
-
-        public string localizedDescription { get; private set; }
 
         public string isoCurrencyCode { get; private set; }
 
@@ -64,11 +56,6 @@ namespace UnityEngine.Purchasing
         internal ProductCollection(List<Product> products)
         {
             _products = products;
-        }
-
-        public Product[] all
-        {
-            get { return _products.ToArray(); }
         }
 
         public Product WithID(string id)

@@ -9,25 +9,18 @@ namespace UnityEngine.Purchasing
     }
 
     /// <summary>
-    /// A product's id in the game and in the store; without a store id both are the same.
+    /// A product's id in the game and in the store (the same id: no store-specific id is given).
     /// </summary>
     public class ProductDefinition
     {
-        public ProductDefinition(string id, ProductType type) : this(id, id, type)
-        {
-        }
-
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        public ProductDefinition(string id, ProductType type)
         {
             this.id = id;
-            this.storeSpecificId = storeSpecificId;
-            this.type = type;
+            storeSpecificId = id;
         }
 
         public string id { get; private set; }
 
         public string storeSpecificId { get; private set; }
-
-        public ProductType type { get; private set; }
     }
 }

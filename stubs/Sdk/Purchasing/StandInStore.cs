@@ -76,8 +76,7 @@ namespace UnityEngine.Purchasing
                 + "\",\"packageName\":\"" + Escape(packageName)
                 + "\",\"purchaseToken\":\"" + Escape(purchaseToken) + "\"}}";
             _issuedReceipts[receipt] = new Security.GooglePlayReceipt(product.definition.storeSpecificId,
-                transactionId, packageName, purchaseToken, DateTime.UtcNow, Security.GooglePurchaseState.Purchased);
-            product.transactionID = transactionId;
+                packageName, purchaseToken);
             return receipt;
         }
 

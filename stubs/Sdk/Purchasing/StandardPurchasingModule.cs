@@ -15,20 +15,17 @@ namespace UnityEngine.Purchasing
     }
 
     /// <summary>
-    /// The module for the store the game targets. The stand-in only remembers which store was asked for.
+    /// The module for the store the game targets. The stand-in store is the same for every store asked for.
     /// </summary>
     public class StandardPurchasingModule : IPurchasingModule
     {
-        private StandardPurchasingModule(AppStore store)
+        private StandardPurchasingModule()
         {
-            appStore = store;
         }
-
-        public AppStore appStore { get; private set; }
 
         public static StandardPurchasingModule Instance(AppStore androidStore)
         {
-            return new StandardPurchasingModule(androidStore);
+            return new StandardPurchasingModule();
         }
     }
 }

@@ -19,6 +19,7 @@ namespace Sdk
 
         private static readonly List<Entry> _queue = new List<Entry>();
         private static bool _registered;
+        private static int _lastFrame;
 
         /// <summary>
         /// Runs the action in a frame after the current one.
@@ -32,6 +33,7 @@ namespace Sdk
                 _registered = true;
                 FrameHooks.Register(RunDue);
             }
+            DropIfEngineReset();
             _queue.Add(new Entry { Frame = Time.frameCount, Action = action });
         }
 
@@ -40,6 +42,7 @@ namespace Sdk
         /// </summary>
         private static void RunDue()
         {
+            DropIfEngineReset();
             if (_queue.Count == 0)
                 return;
             int frame = Time.frameCount;
@@ -64,6 +67,18 @@ namespace Sdk
                     Debug.LogException(e);
                 }
             }
+        }
+
+        /// <summary>
+        /// The engine starts again from frame 0 when it is reset (between tests); callbacks of the world that
+        /// was torn down are dropped then.
+        /// </summary>
+        private static void DropIfEngineReset()
+        {
+            int frame = Time.frameCount;
+            if (frame < _lastFrame)
+                _queue.Clear();
+            _lastFrame = frame;
         }
     }
 }

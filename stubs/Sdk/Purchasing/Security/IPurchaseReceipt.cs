@@ -1,6 +1,4 @@
 // Stand-in for Unity IAP's UnityEngine.Purchasing.Security.IPurchaseReceipt (billing is not rebuilt).
-using System;
-
 namespace UnityEngine.Purchasing.Security
 {
     /// <summary>
@@ -8,10 +6,6 @@ namespace UnityEngine.Purchasing.Security
     /// </summary>
     public interface IPurchaseReceipt
     {
-        string transactionID { get; }
-
         string productID { get; }
-
-        DateTime purchaseDate { get; }
     }
 }
