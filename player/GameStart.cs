@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using GameServerStandIn;
 using Garmerel.Log;
+using Garmerel.Native.Crossplatform;
 using Garmerel.Utils;
 using TMPro;
 using UnityEngine;
@@ -68,6 +69,7 @@ public static class GameStart
                 Debug.Log("The game asks for scene '" + result.MissingScene + "', which this source does not hold; stopping after frame " + Time.frameCount + ".");
             else if (!result.Quit)
                 Debug.Log("Frame limit (" + maxFrames + ") reached; stopping.");
+            LogSummary(result);
             // Closing as the player does: OnApplicationQuit, then PlayerPrefs are written.
             if (!EngineHost.QuitRequested)
                 Application.Quit();
@@ -80,6 +82,22 @@ public static class GameStart
                 result.Server.Dispose();
         }
         return result;
+    }
+
+    /// <summary>What the boot produced, in a few lines of the log.</summary>
+    private static void LogSummary(Result result)
+    {
+        Debug.Log("Catalogue: " + LevelLibrary.Instance.itemsDict.Count + " levels, " + QuestLibrary.Instance.itemsDict.Count + " quests (language " + SettingsManager.GetLanguage() + ")");
+        var user = UserData.Instance;
+        if (user != null)
+        {
+            var saveKey = SettingsManager.GetPlatform() + "_" + SettingsManager.GetId();
+            Debug.Log("Player: id " + SharedPrefs.UniqueId + (SharedPrefs.isNewRegister ? " (registered now)" : string.Empty) + ", level " + user.levelProgress.GetCurrentLevelOrder()
+                + ", save '" + saveKey + "' " + (PlayerPrefs.HasKey(saveKey) ? "kept" : "missing") + ", paid " + user.Paid);
+        }
+        Debug.Log("Server: register " + result.Server.CountRequests("register") + ", syncGame " + result.Server.CountRequests("syncGame")
+            + ", game kept: " + (result.Server.GetKeptGame(SharedPrefs.UniqueId) != null ? "yes" : "no"));
+        Debug.Log("Purchasing initialised: " + IAPManager.Instance.IsInitialized());
     }
 
     /// <summary>Build scene 0, "Load": the objects the scene holds in the editor (their unset references get placeholders).</summary>

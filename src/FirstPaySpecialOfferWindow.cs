@@ -199,15 +199,14 @@ public class FirstPaySpecialOfferWindow : WindowController
                 break;
             case PurchaseResult.failure:
                 Debug.Log("PurchaseResult.failure");
-                // Failure and cancel put back the listeners OnBuy removed. These are logged under
-                // the Bank popup, not FirstPayOffer.
+                // Failure and cancel put back the listeners OnBuy removed.
                 ReturnButtonListeners();
-                LogManager.Instance.Table.AddPopup(LogTable.ActionLogTable.PopupWindow.Bank, _offerItem.id, LogTable.ActionLogTable.ActionLogTableStatus.fail, "map");
+                LogManager.Instance.Table.AddPopup(LogTable.ActionLogTable.PopupWindow.FirstPayOffer, _offerItem.id, LogTable.ActionLogTable.ActionLogTableStatus.fail, "map");
                 break;
             case PurchaseResult.cancel:
                 Debug.Log("PurchaseResult.cancel");
                 ReturnButtonListeners();
-                LogManager.Instance.Table.AddPopup(LogTable.ActionLogTable.PopupWindow.Bank, _offerItem.id, LogTable.ActionLogTable.ActionLogTableStatus.close, "map");
+                LogManager.Instance.Table.AddPopup(LogTable.ActionLogTable.PopupWindow.FirstPayOffer, _offerItem.id, LogTable.ActionLogTable.ActionLogTableStatus.close, "map");
                 break;
         }
     }

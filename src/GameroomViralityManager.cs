@@ -19,7 +19,7 @@ public class GameroomViralityManager : IViralityManager
         get
         {
 			var loginDrop = SettingsLibrary.Instance.client.fbLoginRewardDrop.ToList();
-			return loginDrop != null ? loginDrop.Find(o => o.data.currency != null).data.currency.Sum(o => o.count) : 0;
+			return loginDrop != null ? loginDrop.Find(o => o.data.currency != null)?.data.currency.Sum(o => o.count) ?? 0 : 0;
         }
     }
 

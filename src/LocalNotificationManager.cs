@@ -154,9 +154,11 @@ public class LocalNotificationManager
         // filler is added until lastInterval reaches 6 days.
         expectedSpamLine += lastInterval / oneDay;
         int createdSpamCount = 0;
+        int misses = 0;
 
-        while ((lastInterval / oneDay) < expectedSpamLine) // until we don't reach the target count to have for spam notification
+        while ((lastInterval / oneDay) < expectedSpamLine && misses < 100) // until we don't reach the target count to have for spam notification
         {
+            int before = lastInterval;
             // create one more time some notification
             switch (UnityEngine.Random.Range(0, 3))
             {
@@ -167,6 +169,8 @@ public class LocalNotificationManager
                 case 1: CreateSpamNotification(ref lastInterval, ref JokeCurrentID, (int)NotificationType.JOKES, instant); ++createdSpamCount; break;
                 case 2: CreateSpamNotification(ref lastInterval, ref DecoyCurrentID, (int)NotificationType.DECOY, instant); ++createdSpamCount; break;
             }
+            // Without filler items (3, 4, 5 with texts) nothing advances: stop instead of hanging.
+            misses = lastInterval == before ? misses + 1 : 0;
         }
     }
     private static int CalculateLastUsefulNotification()
@@ -181,7 +185,7 @@ public class LocalNotificationManager
     private static void CreateHistorySpamNotification(ref int interval, bool instant = false)
     {
         var item = NotificationLibrary.Instance.GetItem((int)NotificationType.HISTORY);
-        if (item == null || item.text == null) return;
+        if (item == null || item.text == null || item.text.Length < 3) return;
 
         int notificationToCreate = 3;
         // Range excludes its upper bound, so only whole groups of three are picked. Ten texts give
@@ -207,7 +211,7 @@ public class LocalNotificationManager
     private static void CreateSpamNotification(ref int interval, ref int notificationCurrentID, int notifID, bool instant = false)
     {
         var item = NotificationLibrary.Instance.GetItem(notifID);
-        if (item == null || item.text == null) return;
+        if (item == null || item.text == null || item.text.Length == 0) return;
 
         // Writing the new interval back through ref keeps filler notifications strictly increasing
         // in time.

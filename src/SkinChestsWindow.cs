@@ -328,7 +328,7 @@ public class SkinChestsWindow : WindowController
             case PurchaseResult.failure:
                 Debug.Log("PurchaseResult.failure");
                 ReturnButtonListeners();
-                LogManager.Instance.Table.AddPopup(LogTable.ActionLogTable.PopupWindow.MoneyBox, offerItem.id, LogTable.ActionLogTable.ActionLogTableStatus.fail);
+                LogManager.Instance.Table.AddPopup(LogTable.ActionLogTable.PopupWindow.SkinChest, offerItem.id, LogTable.ActionLogTable.ActionLogTableStatus.fail);
                 // Failure and cancel restore the chest buttons and reset the window through
                 // OnDropEnd.
                 OnDropEnd();
@@ -336,7 +336,7 @@ public class SkinChestsWindow : WindowController
             case PurchaseResult.cancel:
                 Debug.Log("PurchaseResult.cancel");
                 ReturnButtonListeners();
-                LogManager.Instance.Table.AddPopup(LogTable.ActionLogTable.PopupWindow.MoneyBox, offerItem.id, LogTable.ActionLogTable.ActionLogTableStatus.close);
+                LogManager.Instance.Table.AddPopup(LogTable.ActionLogTable.PopupWindow.SkinChest, offerItem.id, LogTable.ActionLogTable.ActionLogTableStatus.close);
                 OnDropEnd();
                 break;
         }

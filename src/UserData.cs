@@ -197,7 +197,7 @@ public class UserData
         _max = data.billing.max;
         // Float division. With count 0 this gives NaN (paid 0) or infinity, and a NaN average
         // fails every avgPaid range check.
-        _avg = _paid / data.billing.count;
+        _avg = data.billing.count > 0 ? _paid / data.billing.count : 0;
         _paidCount = data.billing.count;
         _lastPaid = data.billing.lastPaid;
         _country = data.geoIp.country;
@@ -246,7 +246,7 @@ public class UserData
 
         _paid = data.billing.paid;
         _max = data.billing.max;
-        _avg = _paid / data.billing.count;
+        _avg = data.billing.count > 0 ? _paid / data.billing.count : 0;
         _paidCount = data.billing.count;
         _lastPaid = data.billing.lastPaid;
 

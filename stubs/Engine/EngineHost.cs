@@ -395,18 +395,19 @@ namespace UnityEngine
         private static Scene Activate(SceneOp op)
         {
             var oldActive = ActiveScene;
-            if (op.Mode == LoadSceneMode.Single)
-            {
-                foreach (var d in LoadedScenes.ToArray())
-                    Unload(d, false);
-            }
             var data = NewSceneData(op.Entry.Name, op.BuildIndex);
-            LoadedScenes.Add(data);
             var scene = new Scene(data.handle);
             var previous = _buildingScene;
+            // Objects made while the old scenes go (in their OnDestroy) and while this one is built belong to this one.
             _buildingScene = data;
             try
             {
+                if (op.Mode == LoadSceneMode.Single)
+                {
+                    foreach (var d in LoadedScenes.ToArray())
+                        Unload(d, false);
+                }
+                LoadedScenes.Add(data);
                 op.Entry.Build?.Invoke(scene);
             }
             catch (Exception e)
@@ -439,11 +440,12 @@ namespace UnityEngine
                 DestroyGameObject(root);
             data.roots.Clear();
             data.loaded = false;
-            if (_activeScene == data)
+            if (_activeScene == data && promote)
             {
+                // Another loaded scene becomes the active one (a Single load sets its own afterwards instead).
                 var old = new Scene(data.handle);
                 _activeScene = LoadedScenes.Count > 0 ? LoadedScenes[0] : null;
-                if (promote && _activeScene != null)
+                if (_activeScene != null)
                     SceneManager.RaiseActiveChanged(old, ActiveScene);
             }
             SceneManager.RaiseUnloaded(new Scene(data.handle));

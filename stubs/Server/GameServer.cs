@@ -182,9 +182,11 @@ namespace GameServerStandIn
             {
                 var method = request.Path.Substring(ApiPrefix.Length).Trim('/');
                 var fields = request.Form();
+                // The URL carries the platform and the player's id and auth fields.
                 foreach (var q in request.Query)
                 {
-                    if (!fields.ContainsKey(q.Key))
+                    string value;
+                    if (!fields.TryGetValue(q.Key, out value) || string.IsNullOrEmpty(value))
                         fields[q.Key] = q.Value;
                 }
                 lock (_lock)

@@ -100,6 +100,7 @@ public class Match3Tests : IDisposable
     {
         Match3Level.Boot();
         EngineHost.CreateSceneObject("LevelCanvas", typeof(Canvas));
+        EngineHost.CreateSceneObject("FieldBGView", typeof(FieldBGView));
         EngineHost.CreateSceneObject("FieldView", typeof(FieldView));
         EngineHost.CreateSceneObject("FieldViewHitArea", typeof(FieldViewHitArea));
         LevelScreen.levelId = 1;

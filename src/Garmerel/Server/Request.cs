@@ -18,13 +18,13 @@ namespace Garmerel.Server
         {}
 
         /// <summary>
-        /// Adds the player's id and auth fields. Callers add their own fields (game, safeMode,
-        /// justRegister, message) themselves, so none of those is added here.
+        /// Adds the fields every request's form carries. Callers add their own fields (game,
+        /// safeMode, justRegister, message) themselves, so none of those is added here. The
+        /// player's id and auth fields are not part of the form: a query may be built before the
+        /// id exists (RequestSync.Default), so Server adds them when it sends.
         /// </summary>
         protected static void AddRequiredFields(ref Query q)
         {
-            q.Add("platformId", SharedPrefs.UniqueId);
-            q.Add("authvars", SharedPrefs.Authvars);
             q.Add("platform", DeviceInfo.Platform);
         }
     }

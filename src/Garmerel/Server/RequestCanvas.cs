@@ -8,7 +8,7 @@ namespace Garmerel.Server
         public static void Default(System.Action<Request.ResponseStatus, CanvasResponse> callback)
         {
             var query = new Query();
-            query.Add("platformId", Native.Crossplatform.SharedPrefs.UniqueId);
+            query.Add("platform", Native.Crossplatform.DeviceInfo.Platform);
             query.platform = Native.Crossplatform.DeviceInfo.Platform;
             query.method = "canvas";
             Server.Instance.TrySendRequest(query, callback);

@@ -1,12 +1,14 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using Garmerel.Native.Crossplatform;
 
 namespace Garmerel.Server
 {
     /// <summary>
     /// Sends a query to the game server and answers its callback on a later frame with the reply's
     /// response. The base URL is the setting "GAME_SERVER_URL" (environment), else this machine.
+    /// The player's id and auth fields go in the URL as they are when the request is sent.
     /// A request that gets no answer at all is sent again, up to MaxTries in all; an answer with an
     /// error is final.
     /// </summary>
@@ -39,7 +41,9 @@ namespace Garmerel.Server
         private static string GetRequestUrl(Query query)
         {
             var url = Url.EndsWith("/") ? Url : Url + "/";
-            return url + query.method + "?platform=" + query.platform;
+            return url + query.method + "?platform=" + query.platform
+                   + "&platformId=" + Uri.EscapeDataString(SharedPrefs.UniqueId)
+                   + "&authvars=" + Uri.EscapeDataString(SharedPrefs.Authvars);
         }
 
         private IEnumerator Send<T>(RequestState<T> state)
