@@ -34,10 +34,12 @@ public static class GameStart
 
     /// <summary>
     /// Runs the start. dataDirectory: the device's storage (persistentDataPath, PlayerPrefs, the cache) and the server's
-    /// players; null: "persistent" beside the program. keepServer: leave the server running (the caller disposes it).
+    /// players; null: "persistent" beside the program. language: the device's language ("en", "ru", "de", "fr", "it",
+    /// "es"; a first start takes it). keepServer: leave the server running (the caller disposes it).
     /// </summary>
-    public static Result Run(string dataDirectory = null, int maxFrames = 20000, bool keepServer = false)
+    public static Result Run(string dataDirectory = null, int maxFrames = 20000, string language = "en", bool keepServer = false)
     {
+        EngineHost.SystemLanguage = DeviceLanguage(language);
         var baseDirectory = AppContext.BaseDirectory;
         dataDirectory = Path.GetFullPath(dataDirectory ?? Path.Combine(baseDirectory, "persistent"));
         EngineHost.PersistentDataPath = dataDirectory;
@@ -45,8 +47,12 @@ public static class GameStart
         EngineHost.StreamingAssetsPath = Path.Combine(baseDirectory, "StreamingAssets");
 
         var result = new Result();
-        // The server answers lib and appVersion with the catalogue the game ships, and keeps its players beside the device's data.
-        result.Server = GameServer.Start(Path.Combine(EngineHost.StreamingAssetsPath, "Library_en.zip"), Path.Combine(dataDirectory, "server"));
+        // The server answers lib and appVersion with the catalogue the game ships (in the device's language), and keeps its
+        // players beside the device's data.
+        var catalogue = Path.Combine(EngineHost.StreamingAssetsPath, "Library_" + language + ".zip");
+        if (!File.Exists(catalogue))
+            catalogue = Path.Combine(EngineHost.StreamingAssetsPath, "Library_en.zip");
+        result.Server = GameServer.Start(catalogue, Path.Combine(dataDirectory, "server"));
         result.Server.MapHosts();
         Debug.Log("Game server stand-in at " + result.Server.BaseUrl);
 
@@ -84,10 +90,24 @@ public static class GameStart
         return result;
     }
 
+    private static SystemLanguage DeviceLanguage(string code)
+    {
+        switch (code)
+        {
+            case "ru": return SystemLanguage.Russian;
+            case "de": return SystemLanguage.German;
+            case "fr": return SystemLanguage.French;
+            case "it": return SystemLanguage.Italian;
+            case "es": return SystemLanguage.Spanish;
+            default: return SystemLanguage.English;
+        }
+    }
+
     /// <summary>What the boot produced, in a few lines of the log.</summary>
     private static void LogSummary(Result result)
     {
-        Debug.Log("Catalogue: " + LevelLibrary.Instance.itemsDict.Count + " levels, " + QuestLibrary.Instance.itemsDict.Count + " quests (language " + SettingsManager.GetLanguage() + ")");
+        Debug.Log("Catalogue: " + LevelLibrary.Instance.itemsDict.Count + " levels, " + QuestLibrary.Instance.itemsDict.Count + " quests, language " + SettingsManager.GetLanguage()
+            + " (\"" + Localization.Instance.locale.scenes.loader.text + "\")");
         var user = UserData.Instance;
         if (user != null)
         {

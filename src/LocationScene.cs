@@ -273,6 +273,15 @@ public class LocationScene : MonoBehaviour
                 result.Add(decorId);
             }
         }
+        // A small pet's bowl is no quest's decor: it stands while the player has that pet.
+        foreach (KeyValuePair<int, int> bowl in CHILD_BOWL_BY_CHILD_PET)
+        {
+            DecorLibItem item = DecorLibrary.Instance.GetItem(bowl.Value);
+            if (UserData.Instance.pets.IsEnabled(bowl.Key) && item != null && item.location != null && item.CheckForLocation(LocationId) && !result.Contains(bowl.Value))
+            {
+                result.Add(bowl.Value);
+            }
+        }
         return result;
     }
 

@@ -213,6 +213,11 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
         SlideY(sq, 0.3f, Rect(_playButton), BOTTOM_SHOWN_Y, SHOW_TIME, true);
         SlideY(sq, 0.3f, Rect(_questButton), BOTTOM_SHOWN_Y, SHOW_TIME, true);
         SlideY(sq, 0.3f, Rect(_petsButton), BOTTOM_SHOWN_Y, SHOW_TIME, true);
+        // HideUI slides the change location suggestion out with the play button; it comes back while it stands.
+        if (_changeLocationButton != null && _changeLocationButton.gameObject.activeSelf)
+        {
+            SlideY(sq, 0.3f, Rect(_changeLocationButton), BOTTOM_SHOWN_Y, SHOW_TIME, true);
+        }
 
         SlideX(sq, 0.4f, Rect(_dailyBonusButton), LEFT_SHOWN_X, SHOW_TIME, true);
         SlideX(sq, 0.4f, Rect(_newsButton), LEFT_SHOWN_X, SHOW_TIME, true);

@@ -98,6 +98,7 @@ public abstract class PetController : MonoBehaviour
 
     private Action _moveCallback;
     private Action _rotateCallback;
+    private Tween _rotateTween;
     private Action _actionCallback;
     private int _moveId;
     private int _rotateId;
@@ -469,10 +470,12 @@ public abstract class PetController : MonoBehaviour
             previous();
         }
 
-        if (time > 0f)
+        // The cut-short turn's tween stops too, or it would turn the pet back to its old target.
+        if (_rotateTween != null)
         {
-            transform.DORotate(euler, time);
+            _rotateTween.Kill();
         }
+        _rotateTween = time > 0f ? transform.DORotate(euler, time) : null;
         MainBehavior.Instance.StartCoroutine(RotateEnumerator(rotateId, euler, time));
     }
 
@@ -775,6 +778,8 @@ public abstract class PetController : MonoBehaviour
         onToyActionStart = null;
         _objectActionToken++;
         onToyActionDone = null;
+        // The toy's done never comes now, so its interaction ends here (else the idle loop stays off).
+        InteractionWithDecorsEnd();
         if (_wishes != null)
         {
             _wishes.EndWish();

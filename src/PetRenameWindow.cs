@@ -6,7 +6,8 @@ using UnityEngine.UI;
 /// <summary>
 /// Renames one pet, like RenameWindow does for the player. The field is prefilled with the pet's
 /// name; Apply stores a non-empty name and closes. options: [0] int pet id, [1] Action run once the
-/// window has closed. OnEnd is raised after that callback, whichever way the window closed.
+/// window has closed. OnEnd is raised after that callback, whichever way the window closed. The
+/// close is logged to the petRename table (apply or close, with the seconds the window was open).
 /// </summary>
 public class PetRenameWindow : WindowController
 {
@@ -22,6 +23,8 @@ public class PetRenameWindow : WindowController
 
     private int _petId;
     private Action _onClose;
+    private int _openTime;
+    private bool _applied;
 
     public override void Load(params object[] options)
     {
@@ -29,6 +32,7 @@ public class PetRenameWindow : WindowController
 
         _petId = (int)options[0];
         _onClose = (Action)options[1];
+        _openTime = ZalmeNex.PFExtension.GetTimestamp();
 
         _title.text = Localization.Instance.locale.windows.petRename.title;
         _applyButton.GetComponentInChildren<Text>().text = Localization.Instance.locale.windows.petRename.applyBtn;
@@ -42,7 +46,10 @@ public class PetRenameWindow : WindowController
     {
         string newName = _name.text == null ? string.Empty : _name.text.Trim();
         if (newName.Length > 0)
+        {
             UserData.Instance.pets.SetName(_petId, newName);
+            _applied = true;
+        }
 
         Close();
     }
@@ -50,6 +57,9 @@ public class PetRenameWindow : WindowController
     protected override void OnClose()
     {
         base.OnClose();
+
+        LogManager.Instance.Table.AddRenameWindow(_applied ? LogTable.ActionLogTable.ActionLogTableStatus.apply : LogTable.ActionLogTable.ActionLogTableStatus.close,
+            ZalmeNex.PFExtension.GetTimestamp() - _openTime);
 
         if (_onClose != null)
             _onClose();

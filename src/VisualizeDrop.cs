@@ -280,25 +280,30 @@ public class VisualizeDrop
     public void SaveDrop(bool isNeedSave = true)
     {
         // Runs once per tile, but each branch checks the whole DropData. FindIndex gives -1 when
-        // the tile's ID is not an entry of that list.
+        // the tile's ID is not an entry of that list (which would apply the whole list), and a
+        // tile's ID can match an entry of another list, so each entry is applied once.
+        var applied = new HashSet<(DropData, int, int)>();
         for (int i = 0; i < _reward.Count; i++)
         {
             if (_reward[i].Rew.data.currency != null && _reward[i].Rew.data.currency.Any())
             {
-                UserData.Instance.AddCurrency(_reward[i].Rew, false,
-                    _reward[i].Rew.data.currency.ToList().FindIndex(O => O.currency == _reward[i].ID));
+                int index = _reward[i].Rew.data.currency.ToList().FindIndex(O => O.currency == _reward[i].ID);
+                if (index >= 0 && applied.Add((_reward[i].Rew, 0, index)))
+                    UserData.Instance.AddCurrency(_reward[i].Rew, false, index);
             }
 
             if (_reward[i].Rew.data.boost != null && _reward[i].Rew.data.boost.Any())
             {
-                UserData.Instance.AddBoosts(_reward[i].Rew, true,
-                    _reward[i].Rew.data.boost.ToList().FindIndex(O => O.boostID == _reward[i].ID));
+                int index = _reward[i].Rew.data.boost.ToList().FindIndex(O => O.boostID == _reward[i].ID);
+                if (index >= 0 && applied.Add((_reward[i].Rew, 1, index)))
+                    UserData.Instance.AddBoosts(_reward[i].Rew, true, index);
             }
 
             if (_reward[i].Rew.data.feed != null && _reward[i].Rew.data.feed.Any())
             {
-                UserData.Instance.AddFeed(_reward[i].Rew,
-                    _reward[i].Rew.data.feed.ToList().FindIndex(O => O.feedID == _reward[i].ID));
+                int index = _reward[i].Rew.data.feed.ToList().FindIndex(O => O.feedID == _reward[i].ID);
+                if (index >= 0 && applied.Add((_reward[i].Rew, 2, index)))
+                    UserData.Instance.AddFeed(_reward[i].Rew, index);
             }
 
             if (_reward[i].Rew.data.key != 0)

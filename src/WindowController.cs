@@ -44,6 +44,8 @@ public abstract class WindowController : MonoBehaviour
     public void Open(params object[] options)
     {
         _isOnStack = IsOnTopOfItsStack();
+        // WindowsManager leaves clones inactive, and Loads read their children (GetComponentInChildren).
+        gameObject.SetActive(true);
         Load(options);
         Show();
     }

@@ -33,6 +33,8 @@ namespace UnityEngine
         internal bool m_live;
         /// <summary>Being destroyed: its OnDisable/OnDestroy are under way.</summary>
         internal bool m_destroying;
+        /// <summary>Stands for missing art (a placeholder, or an instance of one): asked components are added blank on demand.</summary>
+        internal bool m_placeholder;
         /// <summary>The scene holding the object; null for assets (prefabs, placeholders, loaded resources).</summary>
         internal SceneData m_scene;
         private string _tag = "Untagged";
@@ -178,11 +180,11 @@ namespace UnityEngine
             {
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                 {
-                    if (t != null && GetComponent(t) == null)
+                    if (t != null && FindComponent(t) == null)
                         AddComponent(t);
                 }
             }
-            if (Attribute.IsDefined(componentType, typeof(DisallowMultipleComponent), true) && GetComponent(componentType) != null)
+            if (Attribute.IsDefined(componentType, typeof(DisallowMultipleComponent), true) && FindComponent(componentType) != null)
                 return null;
             var c = CreateComponentInstance(componentType);
             m_components.Add(c);
@@ -197,12 +199,31 @@ namespace UnityEngine
 
         public Component GetComponent(Type type)
         {
+            return FindComponent(type) ?? ComponentOnDemand(type);
+        }
+
+        internal Component FindComponent(Type type)
+        {
             foreach (var c in m_components)
             {
                 if (type.IsInstanceOfType(c) && !c.m_destroyed)
                     return c;
             }
             return null;
+        }
+
+        /// <summary>Missing art: a placeholder object answers a blank component of the asked type (EngineHost.PlaceholderComponentsOnDemand).</summary>
+        private Component ComponentOnDemand(Type type)
+        {
+            if (!m_placeholder || m_destroyed || m_destroying || !EngineHost.PlaceholderComponentsOnDemand || !typeof(Component).IsAssignableFrom(type))
+                return null;
+            var concrete = type.IsAbstract ? Cloner.ConcreteTypeFor(type) : type;
+            if (concrete == null || typeof(Transform).IsAssignableFrom(concrete))
+                return null;
+            var c = AddComponent(concrete);
+            if (c != null && !Cloner.IsEngineSide(concrete))
+                Cloner.FillPlaceholders(c, EngineHost.PlaceholderDepth);
+            return c;
         }
 
         public Component GetComponent(string type)
@@ -268,14 +289,14 @@ namespace UnityEngine
         {
             if (!includeInactive && !activeInHierarchy)
                 return null;
-            return FindInChildren(this, type, includeInactive);
+            return FindInChildren(this, type, includeInactive) ?? ComponentOnDemand(type);
         }
 
         private static Component FindInChildren(GameObject go, Type type, bool includeInactive)
         {
             if (!includeInactive && !go.m_activeSelf)
                 return null;
-            var c = go.GetComponent(type);
+            var c = go.FindComponent(type);
             if (c != null)
                 return c;
             foreach (var child in go.m_transform.m_children.ToArray())
@@ -357,7 +378,7 @@ namespace UnityEngine
             {
                 if (!includeInactive && !t.m_gameObject.activeInHierarchy)
                     continue;
-                var c = t.m_gameObject.GetComponent(type);
+                var c = t.m_gameObject.FindComponent(type);
                 if (c != null)
                     return c;
             }

@@ -943,6 +943,7 @@ namespace UnityEngine
         public void ResetAspect() { }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
@@ -964,7 +965,7 @@ namespace UnityEngine
                 var root = this;
                 for (var t = transform.parent; t != null; t = t.parent)
                 {
-                    var c = t.GetComponent<Canvas>();
+                    var c = t.m_gameObject.FindComponent(typeof(Canvas)) as Canvas;
                     if (c != null)
                         root = c;
                 }

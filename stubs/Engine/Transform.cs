@@ -462,11 +462,21 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The rectangle in local space: the parent's size between the anchors plus sizeDelta.</summary>
+        /// <summary>The rectangle in local space: the parent's size between the anchors plus sizeDelta (a root canvas: the screen).</summary>
         public Rect rect
         {
             get
             {
+                if (m_parent == null && m_gameObject != null)
+                {
+                    var canvas = m_gameObject.FindComponent(typeof(Canvas)) as Canvas;
+                    if (canvas != null)
+                    {
+                        var factor = canvas.scaleFactor > 0f ? canvas.scaleFactor : 1f;
+                        var screen = new Vector2(Screen.width / factor, Screen.height / factor);
+                        return new Rect(-m_pivot.x * screen.x, -m_pivot.y * screen.y, screen.x, screen.y);
+                    }
+                }
                 var size = m_sizeDelta;
                 var parentRect = m_parent as RectTransform;
                 if (parentRect != null)

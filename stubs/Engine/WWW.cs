@@ -110,7 +110,8 @@ namespace UnityEngine
 
     public partial class EngineHost
     {
-        private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        // No proxy: requests go straight to the mapped local address.
+        private static readonly HttpClient Http = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(30) };
 
         /// <summary>
         /// The URL a request really goes to: the host replaced through HostMap; null when the host is neither mapped nor local

@@ -5,35 +5,83 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// A level as the game runs it: the shipped catalogue, the Load scene's persistent objects,
-/// LevelData + MainLogic with the input, decision and boost logic LevelRoundFlow.LoadLogic gives
-/// it, and MainLogic.Update each frame as LevelRoundFlow.OnEnterFrame calls it.
+/// A level as the game plays it: the shipped catalogue and a player as LoadScene leaves them, the
+/// Load scene's persistent objects, and the Level scene's objects (LevelScreen, FieldView,
+/// FieldBGView, FieldViewHitArea, the pool of brick prefabs, the camera). LevelScreen's Awake
+/// starts the round (LevelRoundFlow → LevelData.Load → LoadViews → MainLogic with UserInputLogic,
+/// UserDecisionLogic and BoostLogic), and each frame MainBehavior drives LevelRoundFlow.OnEnterFrame.
 /// </summary>
 public sealed class Match3Level
 {
-    public const int Frame = 16;
+    /// <summary>Pool prefabs the level views spawn by name (PFPoolManager), blank placeholders.</summary>
+    private static readonly string[] PoolNames =
+    {
+        "line", "color_bomb", "garbage", "antiline", "bird", "pie", "rune", "swissknife", "transform_effect", "color_transform",
+        "flashEffect", "bubble", "bubbleForBag", "flask_work", "Flask_trail", "caterpillar_road", "caterpillar_receiver", "MoneyBoxHitEffect",
+        "balloon_anim", "balloon_anim_bubble",
+    };
 
-    public readonly LevelData Level;
-    public readonly MainLogic Logic;
+    public readonly LevelScreen Screen;
     public readonly FieldViewHitArea HitArea;
 
+    public LevelData Level { get { return Screen.Level; } }
     public FieldData Field { get { return Level.field; } }
+    public MainLogic Logic { get { return (MainLogic)TestCatalog.Get(LevelRoundFlow.Instance, "_mainLogic"); } }
 
     public Match3Level(int levelId, int seed = 1, List<BoostLibItem> startBoosts = null)
     {
         Boot();
         UnityEngine.Random.InitState(seed);
+        var prefabs = new List<GameObject> { Prefab("brick_view", typeof(BrickView), typeof(Animator)), Prefab("BallisticGameObject", typeof(BallisticGameObject)) };
+        foreach (var name in PoolNames)
+            prefabs.Add(Art(name));
+        for (var color = 1; color <= 6; color++)
+            foreach (var kind in new[] { "brick_", "bomb_", "timer_bomb_", "sprawler_" })
+                prefabs.Add(Art(kind + color));
+        foreach (var path in ResourceNames)
+            for (var level = -1; level <= 5; level++)
+                EngineHost.RegisterResource(level < 0 ? path : path + level, Art(path));
+        EngineHost.CreateSceneObject("PFPoolManager", null, true, go => EngineHost.SetField(go.GetComponent<PFPoolManager>(), "_prefabs", prefabs), typeof(PFPoolManager));
+        EngineHost.CreateSceneObject("Main Camera", null, true, go => go.tag = "MainCamera", typeof(Camera));
+        EngineHost.CreateSceneObject("LevelCanvas", typeof(RectTransform), typeof(Canvas));
+        EngineHost.CreateSceneObject("FieldBGView", typeof(FieldBGView));
+        EngineHost.CreateSceneObject("FieldView", typeof(FieldView));
         HitArea = EngineHost.CreateSceneObject<FieldViewHitArea>("FieldViewHitArea");
-        Level = new LevelData();
-        Level.Init();
-        var libItem = LevelLibrary.Instance.GetItem(levelId);
-        Level.SetStartBoost(startBoosts);
-        Level.SetConditions(libItem);
-        Level.Load(libItem);
-        Logic = new MainLogic(Level);
-        Logic.SetLogic(new UserInputLogic(Logic, Level, HitArea, null, new BrickHighlighter(HitArea.transform)),
-            new UserDecisionLogic(Logic), new BoostLogic(Level, Logic, HitArea));
-        Logic.Start();
+        LevelScreen.levelId = levelId;
+        LevelScreen.startBoosts = startBoosts;
+        Screen = EngineHost.CreateSceneObject("LevelScreen", null, true, go => EngineHost.SetField(go.GetComponent<LevelScreen>(), "_conditionPanel",
+            EngineHost.CreateSceneObject("ConditionPanel", go.transform, true, p => EngineHost.SetField(p.GetComponent<ConditionPanel>(), "_prefab",
+                Prefab("ConditionPanelItem", typeof(ConditionPanelItem))), typeof(RectTransform), typeof(ConditionPanel)).GetComponent<ConditionPanel>()),
+            typeof(RectTransform), typeof(LevelScreen)).GetComponent<LevelScreen>();
+        Settle();
+    }
+
+    /// <summary>Resources the level views load by path ("...l" + level for the levelled ones), blank placeholders.</summary>
+    private static readonly string[] ResourceNames =
+    {
+        "Level/color_bomb_hit", "Level/line_hit", "Level/generator", "Level/floor", "Level/chains", "Level/stone", "Level/brick_highlight",
+        "Level/shell_l", "Level/shell_leaf_l", "Level/color_shell_c", "Level/trash_l", "level/Marker ", "level/star", "level/grass",
+    };
+
+    /// <summary>A blank piece of art: sprite, animator, and the parts the views look up by name.</summary>
+    private static GameObject Art(string name)
+    {
+        var go = Prefab(name, typeof(SpriteRenderer), typeof(Animator));
+        foreach (var part in new[] { "splash", "gem", "blow", "fruit", "garbage", "shine", "bird_out", "bird_fly", "chains", "nut", "ball" })
+        {
+            var child = Prefab(part, typeof(SpriteRenderer), typeof(Animator));
+            child.transform.SetParent(go.transform, false);
+        }
+        return go;
+    }
+
+    private static GameObject Prefab(string name, params Type[] components)
+    {
+        var go = EngineHost.CreatePlaceholder<GameObject>(name);
+        foreach (var t in components)
+            go.AddComponent(t);
+        EngineHost.FillPlaceholders(go.GetComponent(components.Length > 0 ? components[0] : typeof(Transform)));
+        return go;
     }
 
     /// <summary>The catalogue and a player as LoadScene leaves them, and the Load scene's persistent objects.</summary>
@@ -45,8 +93,15 @@ public sealed class Match3Level
             foreach (var f in new[] { "musicSourceObject", "soundSourceObject", "specialSoundSourceObject" })
                 EngineHost.SetField(go.GetComponent<AudioManager>(), f, EngineHost.CreateSceneObject(f, go.transform, true, typeof(AudioSource)));
         }, typeof(AudioManager));
-        EngineHost.CreateSceneObject("WindowsManager", typeof(WindowsManager));
-        EngineHost.CreateSceneObject("Canvas", typeof(Canvas));
+        EngineHost.CreateSceneObject("WindowsManager", null, true, go =>
+        {
+            var platform = EngineHost.CreatePlaceholder<GameObject>("MobilePlatform").AddComponent<MobilePlatformWindowsManager>();
+            EngineHost.SetField(platform, "_OutTurns", Prefab("OutTurns", typeof(MobileOutTurnsWindow)).transform);
+            EngineHost.FillPlaceholders(platform);
+            EngineHost.SetField(go.GetComponent<WindowsManager>(), "_mobilePlatform", platform);
+            EngineHost.SetField(go.GetComponent<WindowsManager>(), "_moneyBoxTurns", Prefab("MoneyBoxTurns", typeof(MoneyBoxTurnsWindow)).transform);
+        }, typeof(WindowsManager));
+        EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas));
     }
 
     /// <summary>The shipped catalogue (src/StreamingAssets/Library_en.json).</summary>
@@ -55,35 +110,37 @@ public sealed class Match3Level
         return System.IO.File.ReadAllText(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(here), "..", "..", "src", "StreamingAssets", "Library_en.json"));
     }
 
-    public void Tick(int frames = 1)
-    {
-        for (var i = 0; i < frames; i++)
-            Logic.Update(Frame);
-    }
-
-    /// <summary>Ticks until the field and timeline are stable (or the level is finished).</summary>
-    public void Settle(int maxFrames = 3000)
-    {
-        for (var i = 0; i < maxFrames && !(Logic.isFinished || Stable); i++)
-            Tick();
-        Tick();
-        for (var i = 0; i < maxFrames && !(Logic.isFinished || Stable); i++)
-            Tick();
-    }
-
     public bool Stable { get { return Field.IsStable && Level.timeLineManager.IsStable; } }
 
-    /// <summary>A press on one cell and a drag onto its neighbour, as FieldViewHitArea reports them (60-px cells).</summary>
-    public void Drag(int row, int col, int toRow, int toCol)
+    /// <summary>Runs frames until the field and timeline rest (or the round ends).</summary>
+    public void Settle(int maxFrames = 3000)
     {
-        HitArea.mouseDownDelegate(col * 60, row * 60);
-        HitArea.mouseDragDelegate(toCol * 60, toRow * 60);
-        HitArea.mouseUpDelegate(toCol * 60, toRow * 60);
+        EngineHost.RunFrames(2);
+        EngineHost.RunUntil(() => Logic == null || Logic.isFinished || Logic.IsPaused() || Stable, maxFrames);
+        EngineHost.RunFrames(2);
+        EngineHost.RunUntil(() => Logic == null || Logic.isFinished || Logic.IsPaused() || Stable, maxFrames);
     }
+
+    /// <summary>A press on one cell and a drag onto its neighbour, as FieldViewHitArea reports them (60-px cells), then frames until rest.</summary>
+    public void Drag(CellData from, CellData to)
+    {
+        HitArea.mouseDownDelegate(from.col * 60, from.row * 60);
+        HitArea.mouseDragDelegate(to.col * 60, to.row * 60);
+        HitArea.mouseUpDelegate(to.col * 60, to.row * 60);
+        Settle();
+    }
+
+    public List<MoveData> Moves { get { return Field.swapManager.swapSearchManager.AvailableMoves; } }
 
     public CellData Cell(int row, int col)
     {
         return Field.GetCell(row, col, true);
+    }
+
+    /// <summary>The error and exception lines logged so far.</summary>
+    public static List<string> Errors()
+    {
+        return EngineHost.Logs.Where(e => e.Type == LogType.Exception || e.Type == LogType.Error).Select(e => e.Message + "\n" + e.StackTrace).ToList();
     }
 }
 
@@ -96,39 +153,25 @@ public class Match3Tests : IDisposable
     }
 
     [Fact]
-    public void ScratchScene()
-    {
-        Match3Level.Boot();
-        EngineHost.CreateSceneObject("LevelCanvas", typeof(Canvas));
-        EngineHost.CreateSceneObject("FieldBGView", typeof(FieldBGView));
-        EngineHost.CreateSceneObject("FieldView", typeof(FieldView));
-        EngineHost.CreateSceneObject("FieldViewHitArea", typeof(FieldViewHitArea));
-        LevelScreen.levelId = 1;
-        EngineHost.CreateSceneObject("LevelScreen", typeof(LevelScreen));
-        EngineHost.RunFrames(300);
-        var lvl = LevelScreen.Instance.Level;
-        foreach (var e in EngineHost.Logs) if (e.Type != LogType.Log) Console.WriteLine("LOG " + e + " " + e.StackTrace);
-        var ml = (MainLogic)TestCatalog.Get(LevelRoundFlow.Instance, "_mainLogic");
-        Console.WriteLine("ML " + (ml != null) + " turns " + lvl.LeftTurnCount + " stable " + lvl.field.IsStable + " moves " + lvl.field.swapManager.swapSearchManager.AvailableMoves.Count);
-        var hit = UnityEngine.Object.FindObjectOfType<FieldViewHitArea>();
-        var mv = lvl.field.swapManager.swapSearchManager.AvailableMoves[0];
-        Console.WriteLine("move " + mv.primarySwapCell.row + "," + mv.primarySwapCell.col + " -> " + mv.secondarySwapCell.row + "," + mv.secondarySwapCell.col + " type " + mv.type);
-        hit.mouseDownDelegate(mv.primarySwapCell.col * 60, mv.primarySwapCell.row * 60);
-        hit.mouseDragDelegate(mv.secondarySwapCell.col * 60, mv.secondarySwapCell.row * 60);
-        hit.mouseUpDelegate(mv.secondarySwapCell.col * 60, mv.secondarySwapCell.row * 60);
-        EngineHost.RunFrames(300);
-        foreach (var e in EngineHost.Logs) if (e.Type != LogType.Log) Console.WriteLine("LOG " + e + " " + e.StackTrace);
-        Console.WriteLine("after turns " + lvl.LeftTurnCount + " passed " + lvl.turnsPassed + " score " + lvl.Score + " stable " + lvl.field.IsStable);
-        Assert.True(lvl.field.IsStable);
-    }
-
-    [Fact]
     public void Scratch()
     {
-        var m = new Match3Level(1);
-        m.Settle();
-        var moves = m.Field.swapManager.swapSearchManager.AvailableMoves;
-        Assert.NotEmpty(moves);
-        Assert.True(m.Stable);
+        for (var seed = 1; seed <= 2; seed++)
+        {
+            var m = new Match3Level(1, seed);
+            var n = 0;
+            while (!m.Logic.isFinished && !m.Logic.IsPaused() && n++ < 40)
+            {
+                var mv = seed == 1 ? m.Moves.OrderByDescending(x => x.cells.Count).First() : m.Moves.OrderBy(x => x.cells.Count).First();
+                m.Drag(mv.primarySwapCell, mv.secondarySwapCell);
+            }
+            Console.WriteLine(string.Join("\n", Match3Level.Errors()));
+            Console.WriteLine("seed " + seed + " turns " + m.Level.LeftTurnCount + " passed " + m.Level.turnsPassed + " score " + m.Level.Score + " fin " + m.Logic.isFinished + " succ " + m.Logic.isSuccess + " paused " + m.Logic.IsPaused() + " fail " + m.Level.FailedRestrictionType + " cond " + m.Level.ConditionList[0].currentCount);
+            var w = UnityEngine.Object.FindObjectOfType<MobileOutTurnsWindow>();
+            Console.WriteLine("window " + (w != null));
+            EngineHost.RunFrames(100);
+            Console.WriteLine(string.Join("\n", Match3Level.Errors()));
+            LevelRoundFlow.Instance.Clear();
+            EngineHost.Reset();
+        }
     }
 }

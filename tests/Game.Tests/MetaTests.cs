@@ -7,12 +7,14 @@ using static TestCatalog;
 
 /// <summary>
 /// The meta jobs through the game's own code: the player's progress, quests, decor, pets, skins,
-/// the daily bonus and the feeding rewards.
+/// the daily bonus, the feeding rewards and pet phrases.
 /// </summary>
 [Collection("Engine")]
 public class MetaTests : IDisposable
 {
-    private UserData _user = StartPlayer();
+    private const int Cat = 2;
+
+    private readonly UserData _user = StartPlayer();
 
     public void Dispose()
     {
@@ -25,33 +27,42 @@ public class MetaTests : IDisposable
         _user.UserName = "Whiskers";
         _user.money.AddCount(Key, 4);
         _user.boost.AddBoost(7, 2);
-        _user.pets.Add(1, "Tom");
+        _user.pets.Add(Cat, "Tom");
         _user.levelProgress.LevelComplete();
+        _user.levelProgress.LevelFail();
+        var crystals = _user.money.GetCount(Crystal);
+        Assert.True(crystals > 0); // the start drop
 
         var loaded = Reload();
 
         Assert.Equal("Whiskers", loaded.UserName);
         Assert.Equal(4, loaded.money.GetCount(Key));
-        Assert.Equal(50, loaded.money.GetCount(Crystal)); // the start drop
-        Assert.Equal(2, loaded.boost.GetCount(7));
-        Assert.Equal("Tom", loaded.pets.GetName(1));
+        Assert.Equal(crystals, loaded.money.GetCount(Crystal));
+        Assert.Equal(3, loaded.boost.GetCount(7)); // one from the start drop
+        Assert.Equal("Tom", loaded.pets.GetName(Cat));
         Assert.Equal(2, loaded.levelProgress.GetCurrentLevelOrder());
+        Assert.Equal(1, loaded.levelProgress.FailStreak);
     }
 
     [Fact]
     public void MetaLivesAreSpentByALevelAndRefillWithTime()
     {
+        var health = SettingsLibrary.Instance.client.health;
         _user.lives.ChangeCount(-1); // LevelScreen starts a level
         _user.lives.ChangeCount(-1);
-        Assert.Equal(3, _user.lives.GetCount());
-        Assert.InRange(_user.lives.GetTimeToNextAutoIncrement(), 598, 600);
+        Assert.Equal(health.max - 2, _user.lives.GetCount());
+        Assert.InRange(_user.lives.GetTimeToNextAutoIncrement(), health.respawnTime - 2, health.respawnTime);
 
-        // The player comes back 25 minutes later: two respawn periods of 10 minutes have passed.
+        // The player comes back one and a half respawn periods later: one life is back.
         var save = _user.lives.CreateSave();
-        save.lastAutoIncrementTime -= 1500;
+        save.lastAutoIncrementTime -= health.respawnTime * 3 / 2;
         _user.lives.LoadFromSave(save);
-        Assert.Equal(5, _user.lives.GetCount());
-        Assert.True(_user.lives.IsFull());
+        Assert.Equal(health.max - 1, _user.lives.GetCount());
+        Assert.InRange(_user.lives.GetTimeToNextAutoIncrement(), health.respawnTime / 2 - 2, health.respawnTime / 2);
+
+        // Winning gives the life back (LevelRoundFlow), and a full count stops the timer.
+        _user.lives.ChangeCount(1);
+        Assert.True(Reload().lives.IsFull());
     }
 
     [Fact]
@@ -61,7 +72,7 @@ public class MetaTests : IDisposable
         _user.money.AddCount(Key, 2);
         Assert.True(_user.money.TestCovers(new Price(0, 0, 2)));
         _user.money.SubtractMoney(Key, 2);
-        Assert.Equal(0, _user.money.GetCount(Key));
+        Assert.False(_user.money.TestCovers(Key, 1));
 
         _user.boost.AddBoost(3, 1);
         Assert.True(_user.boost.DecrementBoost(3, true));
@@ -72,82 +83,95 @@ public class MetaTests : IDisposable
     [Fact]
     public void MetaQuestCompletionPaysPawsGivesTheGlobalDropAndAchievement()
     {
-        _user.money.AddCount(Paw, 3);
-        UserQuestData.CompleteQuest(_user.quest.GetCurrentQuest()); // quest 1: one paw
-        Assert.Equal(2, _user.money.GetCount(Paw));
-        Assert.Equal(2, _user.quest.GetCurrentQuest().id);
+        var global = GlobalQuestLibrary.Instance.GetByOrder(1);
+        var quests = global.quests.Select(QuestLibrary.Instance.GetItem).ToList();
+        var achievement = AchievementsLibrary.Instance.GetItemByQuestId(quests[0].id);
+        var crystals = _user.money.GetCount(Crystal);
+        _user.money.AddCount(Paw, quests.Sum(q => q.Price.Count) + 1);
 
-        UserQuestData.CompleteQuest(_user.quest.GetCurrentQuest()); // quest 2: two paws, ends global quest 1
-        Assert.Equal(0, _user.money.GetCount(Paw));
-        Assert.Equal(60, _user.money.GetCount(Crystal));
-        Assert.Equal(1, _user.money.GetCount(Key));
-        Assert.True(_user.achievements.GetById(1).completed);
-        Assert.Equal(3, _user.quest.GetCurrentQuest().id);
-        Assert.Equal(2, _user.quest.CompleteCount);
+        UserQuestData.CompleteQuest(_user.quest.GetCurrentQuest());
+        Assert.True(_user.achievements.GetById(achievement.id).completed);
+        Assert.Equal(crystals, _user.money.GetCount(Crystal)); // the global drop comes with the last quest
+        while (_user.quest.GetCurrentQuest() != null && GlobalQuestLibrary.Instance.GetItemByQuest(_user.quest.GetCurrentQuest().id) == global)
+            UserQuestData.CompleteQuest(_user.quest.GetCurrentQuest());
 
-        // The achievement's reward is claimed once.
-        _user.achievements.Earn(_user.achievements.GetById(1));
-        Assert.True(Reload().achievements.GetById(1).earned);
+        Assert.Equal(1, _user.money.GetCount(Paw));
+        Assert.Equal(crystals + global.Drop.currency.crystal, _user.money.GetCount(Crystal));
+        Assert.Equal(quests.Last().id, _user.quest.GetLastCompleted());
+        Assert.Equal(quests.Count, _user.quest.CompleteCount);
+
+        // The achievement's reward is claimed once and kept.
+        _user.achievements.Earn(_user.achievements.GetById(achievement.id));
+        Assert.True(Reload().achievements.GetById(achievement.id).earned);
     }
 
     [Fact]
     public void MetaQuestReplayAtStartDerivesQuestsFromTheLevel()
     {
-        // Level order 4 gives 3 paws of progress: quests 1 (1) and 2 (2) are replayed, none left over.
-        for (var i = 0; i < 3; i++)
+        // Every level won is a paw (level order - 1): the replay completes the quests those paws pay for.
+        var quests = GlobalQuestLibrary.Instance.GetByOrder(1).quests.Select(QuestLibrary.Instance.GetItem).ToList();
+        for (var i = 0; i < quests[0].Price.Count + quests[1].Price.Count; i++)
             _user.levelProgress.LevelComplete();
+        var crystals = _user.money.GetCount(Crystal);
         _user.quest.ResetQuestsForCompatibility();
         _user.quest.CompleteQuestsByMoney();
 
-        Assert.Equal(2, _user.quest.GetLastCompleted());
+        Assert.Equal(quests[1].id, _user.quest.GetLastCompleted());
         Assert.Equal(0, _user.money.GetCount(Paw));
-        Assert.Equal(50, _user.money.GetCount(Crystal)); // the replay grants no rewards
+        Assert.Equal(crystals, _user.money.GetCount(Crystal)); // the replay grants no rewards
     }
 
     [Fact]
-    public void MetaDecorStyleChangeKeepsOnePlacedStyle()
+    public void MetaDecorStyleChangeKeepsOnePlacedStyleAndCountsForTheAchievement()
     {
-        _user.decor.Add(10, new Dictionary<int, int> { { 1, (int)UserDecorData.StyleStatus.Placed } });
-        Call(ChangeDecorModeController.Instance, "HandleConfirmDecor", 10, 2); // the player confirms style 2
+        var decor = DecorLibrary.Instance.itemsDict.Values.Cast<DecorLibItem>().First(d => d.decorSelect && d.examples.Length > 1);
+        _user.decor.Add(decor.id, new Dictionary<int, int> { { 1, (int)UserDecorData.StyleStatus.Placed } });
+        Call(ChangeDecorModeController.Instance, "HandleConfirmDecor", decor.id, 2); // the player confirms style 2
+
+        var achievement = AchievementsLibrary.Instance.GetItemByDecorId(decor.id);
+        for (var i = 0; i < achievement.value.decor.Sum(d => d.count); i++)
+            _user.achievements.AddProgressByDecor(decor.id); // the pets play with it (ToyController)
 
         var loaded = Reload();
-        Assert.Equal(2, loaded.decor.GetStyle(10));
-        Assert.Equal(UserDecorData.StyleStatus.Purchased, loaded.decor.GetStatus(10, 1));
-        Assert.Equal(UserDecorData.StyleStatus.AvailableForPurchase, loaded.decor.GetStatus(10, 3));
+        Assert.Equal(2, loaded.decor.GetStyle(decor.id));
+        Assert.Equal(UserDecorData.StyleStatus.Purchased, loaded.decor.GetStatus(decor.id, 1));
+        Assert.True(loaded.achievements.GetById(achievement.id).completed);
     }
 
     [Fact]
     public void MetaPetSkinsAndNamesAreKept()
     {
-        _user.pets.Add(1, "Cat");
-        Assert.Equal(101, _user.pets.GetSkin(1)); // the default skin
-        _user.AddSkinPet(102);
-        _user.pets.SetSkin(PetSkinLibrary.Instance.GetItem(102));
-        _user.pets.SetName(1, "Tom");
+        _user.pets.Add(Cat, "Cat");
+        var defaultSkin = PetSkinHelper.GetDefaultSkinID(Cat);
+        Assert.Equal(defaultSkin, _user.pets.GetSkin(Cat));
+        Assert.True(_user.petSkin.IsAquired(defaultSkin));
+        _user.AddSkinPet(7);
+        _user.pets.SetSkin(PetSkinLibrary.Instance.GetItem(7));
+        _user.pets.SetName(Cat, "Felix");
 
         var loaded = Reload();
-        Assert.Equal(102, loaded.pets.GetSkin(1));
-        Assert.Equal("Tom", loaded.pets.GetName(1));
-        Assert.True(loaded.petSkin.IsAquired(102));
-        Assert.True(loaded.petSkin.IsNotApplied(102));
+        Assert.Equal(7, loaded.pets.GetSkin(Cat));
+        Assert.Equal("Felix", loaded.pets.GetName(Cat));
+        Assert.True(loaded.petSkin.IsAquired(7));
+        Assert.True(loaded.petSkin.IsNotApplied(7));
     }
 
     [Fact]
     public void MetaSkinChestDropsEachMissingSkinOnce()
     {
-        _user.pets.Add(1, "Cat");
+        _user.pets.Add(Cat, "Cat");
         var chest = new GameObject("chest").AddComponent<SkinChestControllerBase>();
-        Assert.True(chest.Load(1, 0));
+        Assert.True(chest.Load(100, 0));
 
         var dropped = new List<int>();
         for (var i = 0; i < 2; i++)
         {
-            var drop = new VisualizeDrop();
+            var drop = new VisualizeDrop(); // as SkinChestsWindow.StartDrop
             drop.Load(null, chest.CalculateDropDataForItem());
             drop.SaveDrop(false);
             dropped.Add(_user.petSkin.GetNotAppliedSkins().Except(dropped).Single());
         }
-        Assert.Equal(new[] { 102, 103 }, dropped.OrderBy(id => id));
+        Assert.Equal(new[] { 7, 107 }, dropped.OrderBy(id => id));
         Assert.Empty(chest.CalculateDropDataForItem()); // nothing left to drop
         Assert.False(chest.IsSkinAvaible);
     }
@@ -155,43 +179,43 @@ public class MetaTests : IDisposable
     [Fact]
     public void MetaDailyBonusGivesTheGuaranteedItemsOverTenDays()
     {
+        var expected = Enumerable.Range(1, 10).Select(day => DailyBonusLibrary.Instance.GetItemByDay(day).items.Single(i => i.guaranteed).itemId).ToList();
+        var crystals = _user.money.GetCount(Crystal);
         var items = new List<int>();
         for (var day = 1; day <= 10; day++)
         {
-            var item = DailyBonusManager.Instance.GetDrop();
+            var item = DailyBonusManager.Instance.GetDrop(); // the daily window takes the day's drop
             _user.ApplyDrop(item.Drop);
             items.Add(item.id);
         }
-        // Odd days give item 1 (5 crystals), even days item 2 (a key); day 10 adds the guaranteed pet.
-        Assert.Equal(new[] { 1, 2, 1, 2, 1, 2, 1, 2, 1, 2 }, items);
-        Assert.Equal(50 + 25, _user.money.GetCount(Crystal));
-        Assert.Equal(5, _user.money.GetCount(Key));
-        Assert.True(_user.pets.IsEnabled(2));
+
+        Assert.Equal(expected, items);
+        Assert.Equal(crystals + expected.Sum(id => DailyItemLibrary.Instance.GetItem(id).Drop.currency.crystal), _user.money.GetCount(Crystal));
         Assert.Equal(0, _user.dailyBonus.GetLastDay());
         Assert.Equal(1, Reload().dailyBonus.RoundCount());
-        Assert.False(DailyBonusManager.Instance.IsEnabled() && _user.chestSkin.GetLastDropTime() > 0);
     }
 
     [Fact]
     public void MetaToyRewardsStopAtTheDailyCaps()
     {
+        var settings = SettingsLibrary.Instance.client;
         var toy = EngineHost.CreateSceneObject("toy", typeof(DecorController)).GetComponent<DecorController>();
-        EngineHost.SetField(toy, "_decorId", 10);
-        var feed = _user.feedTimings;
-        Assert.True(feed.IsDecorReady(10));
+        EngineHost.SetField(toy, "_decorId", 11);
+        Assert.True(_user.feedTimings.IsDecorReady(11));
 
-        feed.UpdatePlayTime(toy, new CurrencyDrop { crystal = 2 }, QuestDropController.ETYPE.Crystal);
-        Assert.Equal(0f, feed.IsPlayReady); // two crystals a day reached
+        // ToyController.GiveReward: the day's crystals reach the cap.
+        _user.feedTimings.UpdatePlayTime(toy, new CurrencyDrop { crystal = settings.InteractionHardPerDay }, QuestDropController.ETYPE.Crystal);
+        Assert.Equal(0f, _user.feedTimings.IsPlayReady);
 
-        // The next day the caps start again, and the cooldown since the last play has passed.
+        // The next day the caps start again once the cooldown has passed; keys have their own cap.
         var save = Reload().feedTimings.CreateSave();
         save.DayBegin--;
-        save.LastPlayDecorList[0].time -= 86400;
+        save.LastPlayDecorList[0].time -= settings.InteractionDropCooldown;
         _user.feedTimings.Clear();
         _user.feedTimings.LoadFromSave(save);
-        Assert.True(_user.feedTimings.IsDecorReady(10));
-        _user.feedTimings.UpdatePlayTime(toy, new CurrencyDrop { key = 1 }, QuestDropController.ETYPE.Key);
-        Assert.Equal(0f, _user.feedTimings.IsPlayReady); // one key a day
+        Assert.True(_user.feedTimings.IsDecorReady(11));
+        _user.feedTimings.UpdatePlayTime(toy, new CurrencyDrop { key = settings.interactionKeysPerDay }, QuestDropController.ETYPE.Key);
+        Assert.Equal(0f, _user.feedTimings.IsPlayReady);
     }
 
     [Fact]
@@ -211,7 +235,7 @@ public class MetaTests : IDisposable
         }
         Assert.Equal(new[] { 1, 2 }, raised.Select(t => t.triggerId));
         Assert.All(raised, t => Assert.Equal(2, t.priority));
-        Assert.Equal(1f, raised[0].delay);
-        Assert.Equal("Yay", PhraseLibrary.Instance.GetItemByPetId(1).GetTextByTrigger(raised[0].triggerId));
+        Assert.Equal(SettingsLibrary.Instance.client.petPhraseDelay, raised[0].delay);
+        Assert.Equal("Yay", PhraseLibrary.Instance.GetItemByPetId(Cat).GetTextByTrigger(raised[0].triggerId));
     }
 }

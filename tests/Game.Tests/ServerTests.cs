@@ -37,6 +37,7 @@ public class ServerTests : IDisposable
     public void Dispose()
     {
         _server.Dispose();
+        GameServer.UnmapHosts();
         EngineHost.Reset();
         try
         {
@@ -93,6 +94,21 @@ public class ServerTests : IDisposable
     {
         GenerateUniqueId();
         Assert.Equal(Request.ResponseStatus.Error, Await<SyncResponse>(cb => RequestSync.SafeMode(cb)).Item1);
+    }
+
+    [Fact]
+    public void BillingCallbackIsAcceptedButNeverValidated()
+    {
+        LoadCatalogue();
+        UserData.Instance = new UserData();
+        GenerateUniqueId();
+        UserData.Instance.SetNonSyncBilling(new BankLibItem { price = 5f });
+        RequestBilling.Callback("token", "com.example.game", "crystals_1", 1);
+        Assert.True(EngineHost.RunUntil(() => _server.CountRequests("billing.callback") == 1, 600));
+        EngineHost.RunFrames(5);
+
+        // The reply's billing figures replace the local ones: nothing was paid on the server.
+        Assert.Equal(0f, UserData.Instance.Paid);
     }
 
     [Fact]
@@ -189,13 +205,13 @@ public class ServerTests : IDisposable
     // ---- helpers ----
 
     /// <summary>
-    /// The server's catalogue: the shipped one (the small test one while it is missing) with the
+    /// The server's catalogue: the shipped one (as the tests' catalogue while it is not beside them) with the
     /// given app version.
     /// </summary>
     private void WriteCatalogue(string appVersion)
     {
         var shipped = Path.Combine(EngineHost.StreamingAssetsPath, "Library_en.json");
-        var catalogue = JsonNode.Parse(File.Exists(shipped) ? File.ReadAllText(shipped) : TestCatalog.Small);
+        var catalogue = JsonNode.Parse(File.Exists(shipped) ? File.ReadAllText(shipped) : TestCatalog.Catalogue());
         catalogue["control"]["client"]["app_version"] = appVersion;
         File.WriteAllText(_catalogPath, catalogue.ToJsonString());
     }

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
+using Garmerel.Native.Crossplatform;
 using UnityEngine;
 
 /// <summary>
@@ -21,7 +23,11 @@ public static class TestCatalog
         PlayerPrefs.DeleteAll();
         foreach (var name in new[] { "_platform", "_id", "_language", "_appVer" })
             SetStatic(typeof(SettingsManager), name, string.Empty);
-        Garmerel.Native.Crossplatform.DeviceInfo.Init();
+        SetStatic(typeof(SharedPrefs), "_uniqueId", string.Empty);
+        ((System.Collections.Generic.List<Action>)typeof(SharedPrefs).GetField("Callbacks", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        SharedPrefs.isInvoked = false;
+        ForgetInternetCheck();
+        DeviceInfo.Init();
         EngineHost.CreateSceneObject("AudioManager", null, true, go =>
         {
             foreach (var field in new[] { "musicSourceObject", "soundSourceObject", "specialSoundSourceObject" })
@@ -33,6 +39,14 @@ public static class TestCatalog
         UserData.Instance.Init();
         LogManager.Instance.Init();
         return UserData.Instance;
+    }
+
+    /// <summary>The next internet check asks again (DeviceInfo keeps the last answer for a while).</summary>
+    public static void ForgetInternetCheck()
+    {
+        SetStatic(typeof(DeviceInfo), "_prevTimestamp", 0);
+        SetStatic(typeof(DeviceInfo), "_lastResult", false);
+        SetStatic(typeof(DeviceInfo), "_isWait", false);
     }
 
     public static void LoadCatalogue(string json)
@@ -88,12 +102,7 @@ public static class TestCatalog
     /// </summary>
     public static string Catalogue()
     {
-        var dir = AppContext.BaseDirectory;
-        while (dir != null && !File.Exists(Path.Combine(dir, "src", "StreamingAssets", "Library_en.json")))
-            dir = Path.GetDirectoryName(dir);
-        if (dir == null)
-            throw new FileNotFoundException("src/StreamingAssets/Library_en.json (the shipped catalogue) is missing");
-        var root = JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "src", "StreamingAssets", "Library_en.json"))).AsObject();
+        var root = JsonNode.Parse(File.ReadAllText(ShippedPath())).AsObject();
         foreach (var pair in JsonNode.Parse(Extra).AsObject())
         {
             var list = root[pair.Key] as JsonArray;
@@ -110,12 +119,30 @@ public static class TestCatalog
                 list.Add(JsonNode.Parse(item.ToJsonString()));
             }
         }
+        // EventLibItem.end is an int: the shipped 4102444800 (2100) does not fit, so it becomes the int maximum (2038).
+        foreach (var item in root["events"].AsArray())
+        {
+            if ((long)item["end"] > int.MaxValue)
+                item["end"] = int.MaxValue;
+        }
         return root.ToJsonString();
+    }
+
+    private static string ShippedPath([CallerFilePath] string thisFile = "")
+    {
+        return Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "src", "StreamingAssets", "Library_en.json");
+    }
+
+    /// <summary>The catalogue of these tests (ServerTests' fallback while the shipped one is missing in its folder).</summary>
+    public static string Small
+    {
+        get { return Catalogue(); }
     }
 
     /// <summary>
     /// What the shipped catalogue lacks for these jobs: a pet phrase and its triggers, the lives
-    /// notification for several missing lives, and a skin chest (a second skin of the cat, a chest
+    /// notification for several missing lives, the first-win event's drop (MobileLevelWinWindow reads
+    /// eventAdditionalDrop[0]), and a skin chest (a second skin of the cat, a chest
     /// with positive inner weights, its market item).
     /// </summary>
     public const string Extra = @"{
@@ -124,6 +151,8 @@ public static class TestCatalog
         ""notificationMobile"": [{""id"": 1, ""interval"": 0, ""text"": [{""uniqId"": 1, ""shortMessage"": ""s"", ""title"": ""t"", ""message"": ""A life is back""}]}],
         ""petSkin"": [{""id"": 107, ""pet"": 2, ""rarity"": 2, ""isLocal"": true}],
         ""chest"": [{""id"": 100, ""type"": 2, ""drop"": [{""id"": 1, ""data"": {""skin"": [{""id"": 7, ""weight"": 1, ""innerWeight"": 1}, {""id"": 107, ""weight"": 1, ""innerWeight"": 1}]}}]}],
+        ""events"": [{""id"": 4, ""type"": ""firstwin"", ""start"": 0, ""end"": 2000000000, ""targeting"": 1, ""iteration"": 1, ""levels"": [], ""platforms"": [{""platform"": ""and"", ""active"": true}],
+            ""eventAdditionalDrop"": [{""id"": 1, ""data"": {""currency"": [{""currency"": 3, ""count"": 1}]}}]}],
         ""market"": [{""id"": 100, ""price"": [{""_id"": 3, ""data"": {""value"": 2}}], ""drop"": [{""id"": 1, ""data"": {""skinChest"": [{""id"": 100}]}}]}]
     }";
 }
