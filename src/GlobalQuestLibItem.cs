@@ -383,9 +383,15 @@ public class GlobalQuestLibrary : BaseLibrary
     };
 
     /// <summary>
-    /// Filled on the first read of Items and reused afterwards; nothing in this class resets it.
+    /// Filled on the first read of Items and reused until the library is cleared.
     /// </summary>
     private List<GlobalQuestLibItem> _list;
+
+    public override void Clear()
+    {
+        base.Clear();
+        _list = null;
+    }
 
     public GlobalQuestLibItem GetItem(int id)
     {

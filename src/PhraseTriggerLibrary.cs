@@ -113,10 +113,16 @@ public class PhraseTriggerLibrary : BaseLibrary
     }
 
     /// <summary>
-    /// Once filled, this cache keeps the items taken at that time. It is refilled only while it is
-    /// empty.
+    /// Once filled, this cache keeps the items taken at that time. It is refilled while it is empty
+    /// and after the library is cleared.
     /// </summary>
     List<PhraseTriggerLibItem> _triggers;
+
+    public override void Clear()
+    {
+        base.Clear();
+        _triggers = null;
+    }
 
     /// <summary>
     /// Проверить список триггеров на null и подгрузить данные

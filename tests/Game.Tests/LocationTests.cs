@@ -38,7 +38,8 @@ public class LocationTests : IDisposable
         _ui = EngineHost.CreateSceneObject<LocationUI>("LocationUI");
         var camera = EngineHost.CreateSceneObject("Main Camera", typeof(Camera));
         camera.tag = "MainCamera";
-        camera.transform.position = new Vector3(0, 10, -20);
+        camera.transform.position = new Vector3(0, 1, -20);
+        camera.GetComponent<Camera>().orthographicSize = 20; // the garden's width in view: x -11 .. 11
         _decor = new GameObject("Decor").transform;
         _pets = new GameObject("Pets").transform;
         _location = EngineHost.CreateSceneObject("LocationScene", null, true, go =>
@@ -445,7 +446,7 @@ public class LocationTests : IDisposable
     }
 
     [Fact]
-    public void LocationHudReportsEveryShowAndHideAndTheMoneyPanelsItOpened()
+    public void LocationHudReportsEveryShowAndHideAndBringsBackWhatItHid()
     {
         EngineHost.Tick();
         int shown = 0, hidden = 0;
@@ -489,6 +490,29 @@ public class LocationTests : IDisposable
         EngineHost.RunSeconds(60f);
 
         Assert.NotEqual(stand, cat.transform.position); // it walks about again
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void LocationPetTellsWhenItComesIntoAndLeavesTheView()
+    {
+        var rabbit = Rabbit();
+        var seen = new List<string>();
+        Action<PetController> onVisible = pet => seen.Add("in"), onInvisible = pet => seen.Add("out");
+        PetController.OnPetBecameVisible += onVisible;
+        PetController.OnPetBecameInvisible += onInvisible;
+
+        EngineHost.RunSeconds(1f); // before the camera (PhrasesManager lets it speak)
+        rabbit.MoveTo(new Vector3(-200, 0, 0)); // runs far off to the side
+        EngineHost.RunUntil(() => rabbit.transform.position.x == -200, 6000);
+        EngineHost.RunSeconds(1f);
+        rabbit.transform.position = Vector3.zero;
+        EngineHost.RunSeconds(1f);
+        rabbit.gameObject.SetActive(false); // a quest takes it away
+        PetController.OnPetBecameVisible -= onVisible;
+        PetController.OnPetBecameInvisible -= onInvisible;
+
+        Assert.Equal(new[] { "in", "out", "in", "out" }, seen);
         AssertNoExceptions();
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -49,10 +50,12 @@ public sealed class Match3Level
         HitArea = EngineHost.CreateSceneObject<FieldViewHitArea>("FieldViewHitArea");
         LevelScreen.levelId = levelId;
         LevelScreen.startBoosts = startBoosts;
-        Screen = EngineHost.CreateSceneObject("LevelScreen", null, true, go => EngineHost.SetField(go.GetComponent<LevelScreen>(), "_conditionPanel",
-            EngineHost.CreateSceneObject("ConditionPanel", go.transform, true, p => EngineHost.SetField(p.GetComponent<ConditionPanel>(), "_prefab",
-                Prefab("ConditionPanelItem", typeof(ConditionPanelItem))), typeof(RectTransform), typeof(ConditionPanel)).GetComponent<ConditionPanel>()),
-            typeof(RectTransform), typeof(LevelScreen)).GetComponent<LevelScreen>();
+        Screen = EngineHost.CreateSceneObject("LevelScreen", null, true, go =>
+        {
+            var screen = go.GetComponent<LevelScreen>();
+            EngineHost.SetField(screen, "_conditionPanel", Panel<ConditionPanel>(go, Prefab("ConditionPanelItem", typeof(ConditionPanelItem))));
+            EngineHost.SetField(screen, "_boostPanel", Panel<BoostPanel>(go, Prefab("BoostPanelItem", typeof(BoostPanelItem), typeof(Button))));
+        }, typeof(RectTransform), typeof(LevelScreen)).GetComponent<LevelScreen>();
         Settle();
     }
 
@@ -73,6 +76,12 @@ public sealed class Match3Level
             child.transform.SetParent(go.transform, false);
         }
         return go;
+    }
+
+    /// <summary>A level panel whose _prefab is the given item prefab.</summary>
+    private static T Panel<T>(GameObject screen, GameObject item) where T : Component
+    {
+        return EngineHost.CreateSceneObject(typeof(T).Name, screen.transform, true, p => EngineHost.SetField(p.GetComponent<T>(), "_prefab", item), typeof(RectTransform), typeof(T)).GetComponent<T>();
     }
 
     private static GameObject Prefab(string name, params Type[] components)
@@ -155,17 +164,18 @@ public class Match3Tests : IDisposable
     [Fact]
     public void Scratch()
     {
-        for (var seed = 1; seed <= 2; seed++)
+        foreach (var lv in new[] { 2, 3, 7 })
         {
-            var m = new Match3Level(1, seed);
+            var m = new Match3Level(lv, 1);
+            Console.WriteLine("ERRS " + string.Join("\n", Match3Level.Errors()));
             var n = 0;
             while (!m.Logic.isFinished && !m.Logic.IsPaused() && n++ < 40)
             {
-                var mv = seed == 1 ? m.Moves.OrderByDescending(x => x.cells.Count).First() : m.Moves.OrderBy(x => x.cells.Count).First();
+                var mv = m.Moves.OrderBy(x => x.cells.Count).First();
                 m.Drag(mv.primarySwapCell, mv.secondarySwapCell);
             }
             Console.WriteLine(string.Join("\n", Match3Level.Errors()));
-            Console.WriteLine("seed " + seed + " turns " + m.Level.LeftTurnCount + " passed " + m.Level.turnsPassed + " score " + m.Level.Score + " fin " + m.Logic.isFinished + " succ " + m.Logic.isSuccess + " paused " + m.Logic.IsPaused() + " fail " + m.Level.FailedRestrictionType + " cond " + m.Level.ConditionList[0].currentCount);
+            Console.WriteLine("level " + lv + " turns " + m.Level.LeftTurnCount + " passed " + m.Level.turnsPassed + " score " + m.Level.Score + " fin " + m.Logic.isFinished + " succ " + m.Logic.isSuccess + " paused " + m.Logic.IsPaused() + " fail " + m.Level.FailedRestrictionType + " cond " + m.Level.ConditionList[0].currentCount);
             var w = UnityEngine.Object.FindObjectOfType<MobileOutTurnsWindow>();
             Console.WriteLine("window " + (w != null));
             EngineHost.RunFrames(100);

@@ -122,6 +122,28 @@ public class MetaLiveOpsTests : IDisposable
     }
 
     [Fact]
+    public void MetaFirstPayOfferTakesTurnWithTheSimpleOfferAndGivesItsPet()
+    {
+        var firstPay = _user.firstPaySpecialOffer;
+        Assert.True(firstPay.IsActive);
+        var item = firstPay.OfferItem;
+        Assert.Equal(BankLibItem.SpecialOfferType.bird, item.type);
+        Assert.False(_user.specialOffer.IsActive); // the offers alternate
+        var crystals = _user.money.GetCount(Crystal);
+
+        var drop = new VisualizeDrop(); // FirstPaySpecialOfferWindow, after the store's success
+        drop.Load(null, item.drop);
+        drop.SaveDrop(false);
+        firstPay.Purchase();
+        Assert.Equal(crystals + item.drop.Sum(d => d.GetCurrencyCount(Crystal)), _user.money.GetCount(Crystal));
+        var pet = item.drop.First(d => d.GetPet() != 0).GetPet();
+        Assert.True(Reload().pets.IsEnabled(pet));
+        Assert.Equal(FirstPayOfferPet.Kitty, UserData.Instance.firstPaySpecialOffer.CurrentPet);
+        Assert.True(UserData.Instance.firstPaySpecialOffer.KittyPurchased);
+        Assert.False(UserData.Instance.firstPaySpecialOffer.IsActive); // no other pet on offer
+    }
+
+    [Fact]
     public void MetaFailOfferShowsAfterAStreakOfFails()
     {
         InitStore();

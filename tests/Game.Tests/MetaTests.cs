@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 using static TestCatalog;
@@ -237,5 +238,23 @@ public class MetaTests : IDisposable
         Assert.All(raised, t => Assert.Equal(2, t.priority));
         Assert.Equal(SettingsLibrary.Instance.client.petPhraseDelay, raised[0].delay);
         Assert.Equal("Yay", PhraseLibrary.Instance.GetItemByPetId(Cat).GetTextByTrigger(raised[0].triggerId));
+    }
+
+    [Fact]
+    public void MetaCatalogueReloadReplacesEveryLibrary()
+    {
+        // LibraryManager replaces the library (UpdateLibrary, a language switch): Clear, then Init.
+        var root = JsonNode.Parse(Catalogue());
+        Assert.Equal((string)root["globalQuest"][0]["title"], GlobalQuestLibrary.Instance.Items[0].title);
+        Assert.Equal(1, PhraseTriggerLibrary.Instance.FindItemForLevelCompleteEvent().id);
+        root["globalQuest"][0]["title"] = "The new garden";
+        root["rarity"][1]["title"] = "Very rare";
+        root["phraseTrigger"][0]["levelComplete"] = false;
+        root["phraseTrigger"].AsArray().Add(JsonNode.Parse("{\"id\": 3, \"levelComplete\": true}"));
+        LoadCatalogue(root.ToJsonString());
+
+        Assert.Equal("The new garden", GlobalQuestLibrary.Instance.Items[0].title);
+        Assert.Equal("Very rare", RarityLibrary.Instance.GetBaseItem(2).title);
+        Assert.Equal(3, PhraseTriggerLibrary.Instance.FindItemForLevelCompleteEvent().id);
     }
 }

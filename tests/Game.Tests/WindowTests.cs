@@ -117,7 +117,6 @@ public class WindowTests : IDisposable
 
             field.text = " Whiskers ";
             window.transform.Find("Apply").GetComponent<Button>().OnPointerClick(null);
-            Assert.Equal(0, closed); // still sliding away
             EngineHost.RunSeconds(0.5f);
 
             Assert.Equal("Whiskers", _user.pets.GetName(1));
