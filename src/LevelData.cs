@@ -296,6 +296,7 @@ public sealed class LevelData
         IsAlreadyAskHelp = false;
         fxBrickCount = 0;
         leftTurnBeforeEffects = 0;
+        _leftTurnBeforeEffectsSet = false;
         rulesManager.Clear();
         luckManager.Clear();
         failedRestrictions.Clear();
@@ -1126,17 +1127,17 @@ public sealed class LevelData
     
     public SimpleBrickState GetFreeCellToTransform()
     {
-        // Shuffles the live cell list in place, taken from the level on screen rather than from
-        // this instance. Skips bricks with mechanics or with colours named in the conditions, and
-        // returns null when none qualify.
-        var puzzleCells = LevelScreen.Instance.Level.field.cells;
+        // Picks from a shuffled copy of this level's cells, so field.cells keeps its order. Skips
+        // bricks with mechanics or with colours named in the conditions, and returns null when
+        // none qualify.
+        var puzzleCells = field.cells.ToList();
         puzzleCells.Shuffle();
         foreach (var cellData in puzzleCells)
         {
             if (cellData.fixedBrick != null &&
                 cellData.fixedBrick.State is SimpleBrickState &&
                 !cellData.HasAnyMechanic &&
-                !LevelScreen.Instance.Level.conditionManager.IsColorInConditions((cellData.fixedBrick.State as SimpleBrickState).Color))
+                !conditionManager.IsColorInConditions((cellData.fixedBrick.State as SimpleBrickState).Color))
             {
                 return (cellData.fixedBrick.State as SimpleBrickState);
             }

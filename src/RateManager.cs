@@ -39,7 +39,7 @@ public static class RateManager
             return false;
         }
 
-        if (UserData.Instance.levelProgress.GetCurrentLevel().order < settings.level)
+        if (UserData.Instance.levelProgress.GetCurrentLevelOrder() < settings.level)
         {
             return false;
         }

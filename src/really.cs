@@ -948,7 +948,7 @@ public class ColorConditionData : BaseConditionData {
         // brick's condition panel.
         if (brick.isColored && brick.color == Color) {
             currentCount++;
-            brick.listener.TryUpdateConditionPanel(brick.color.id);
+            if (brick.listener != null) brick.listener.TryUpdateConditionPanel(brick.color.id);
         }
     }
 

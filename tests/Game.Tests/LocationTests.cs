@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -52,12 +50,12 @@ public class LocationTests : IDisposable
 
     public void Dispose()
     {
-        EngineHost.Reset();
+        Finish();
     }
 
     private static string Catalogue(params string[] extraDecor)
     {
-        var json = JsonNode.Parse(File.ReadAllText(Shipped()));
+        var json = JsonNode.Parse(TestCatalog.Catalogue());
         foreach (var decor in extraDecor)
             json["decor"].AsArray().Add(JsonNode.Parse(decor.Replace('\'', '"')));
         // The cat's first trick (butterfly) reads the loops of animation 2, which the shipped one lacks.
@@ -65,12 +63,6 @@ public class LocationTests : IDisposable
         trick["id"] = 2;
         json["animation"].AsArray().Add(trick);
         return json.ToJsonString();
-    }
-
-    /// <summary>The shipped catalogue, found from this source file (the build's output may lie anywhere).</summary>
-    private static string Shipped([CallerFilePath] string source = null)
-    {
-        return Path.Combine(Path.GetDirectoryName(source), "..", "..", "src", "StreamingAssets", "Library_en.json");
     }
 
     // ---- the scene's objects ----

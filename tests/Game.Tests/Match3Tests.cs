@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using SweetSugar.Scripts.Levels.LevelEditor.CellElements;
 using Xunit;
 
 /// <summary>
@@ -27,7 +28,7 @@ public sealed class Match3Level
 
     public LevelData Level { get { return Screen.Level; } }
     public FieldData Field { get { return Level.field; } }
-    public MainLogic Logic { get { return (MainLogic)TestCatalog.Get(LevelRoundFlow.Instance, "_mainLogic"); } }
+    public MainLogic Logic { get { return (MainLogic)EngineHost.GetField(LevelRoundFlow.Instance, "_mainLogic"); } }
 
     public Match3Level(int levelId, int seed = 1, List<BoostLibItem> startBoosts = null)
     {
@@ -54,7 +55,9 @@ public sealed class Match3Level
         {
             var screen = go.GetComponent<LevelScreen>();
             EngineHost.SetField(screen, "_conditionPanel", Panel<ConditionPanel>(go, Prefab("ConditionPanelItem", typeof(ConditionPanelItem))));
-            EngineHost.SetField(screen, "_boostPanel", Panel<BoostPanel>(go, Prefab("BoostPanelItem", typeof(BoostPanelItem), typeof(Button))));
+            var boostItem = Prefab("BoostPanelItem", typeof(BoostPanelItem), typeof(Button));
+            Prefab("Text", typeof(Text)).transform.SetParent(((GameObject)EngineHost.GetField(boostItem.GetComponent<BoostPanelItem>(), "_counter")).transform, false);
+            EngineHost.SetField(screen, "_boostPanel", Panel<BoostPanel>(go, boostItem));
         }, typeof(RectTransform), typeof(LevelScreen)).GetComponent<LevelScreen>();
         Settle();
     }
@@ -97,17 +100,15 @@ public sealed class Match3Level
     public static void Boot()
     {
         TestCatalog.StartPlayer(Catalogue());
-        EngineHost.CreateSceneObject("AudioManager", null, true, go =>
-        {
-            foreach (var f in new[] { "musicSourceObject", "soundSourceObject", "specialSoundSourceObject" })
-                EngineHost.SetField(go.GetComponent<AudioManager>(), f, EngineHost.CreateSceneObject(f, go.transform, true, typeof(AudioSource)));
-        }, typeof(AudioManager));
         EngineHost.CreateSceneObject("WindowsManager", null, true, go =>
         {
             var platform = EngineHost.CreatePlaceholder<GameObject>("MobilePlatform").AddComponent<MobilePlatformWindowsManager>();
             EngineHost.SetField(platform, "_OutTurns", Prefab("OutTurns", typeof(MobileOutTurnsWindow)).transform);
             EngineHost.FillPlaceholders(platform);
             EngineHost.SetField(go.GetComponent<WindowsManager>(), "_mobilePlatform", platform);
+            var condition = Prefab("LevelFailConditionOutTurns", typeof(Image));
+            Prefab("Text", typeof(Text)).transform.SetParent(condition.transform, false);
+            EngineHost.RegisterResource("UI/LevelFailConditionOutTurns", condition);
             EngineHost.SetField(go.GetComponent<WindowsManager>(), "_moneyBoxTurns", Prefab("MoneyBoxTurns", typeof(MoneyBoxTurnsWindow)).transform);
         }, typeof(WindowsManager));
         EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas));
@@ -153,35 +154,133 @@ public sealed class Match3Level
     }
 }
 
+/// <summary>
+/// Catalogue levels played as the player plays them: drags on the field's hit area, boosts from
+/// the boost panel, start boosts from the level start, the out-of-turns window.
+/// </summary>
 [Collection("Engine")]
 public class Match3Tests : IDisposable
 {
     public void Dispose()
     {
-        EngineHost.Reset();
+        if (LevelScreen.Instance != null && EngineHost.GetField(LevelRoundFlow.Instance, "_mainLogic") != null)
+            LevelRoundFlow.Instance.Clear();
+        TestCatalog.Finish();
+    }
+
+    /// <summary>Drags the best move (most cells) or the least one, until the round ends or stops for a window.</summary>
+    private static void PlayOut(Match3Level m, bool best, int maxMoves = 60)
+    {
+        for (var n = 0; n < maxMoves && !m.Logic.isFinished && !m.Logic.IsPaused(); n++)
+        {
+            var move = best ? m.Moves.OrderByDescending(x => x.cells.Count).First() : m.Moves.OrderBy(x => x.cells.Count).First();
+            m.Drag(move.primarySwapCell, move.secondarySwapCell);
+        }
     }
 
     [Fact]
-    public void Scratch()
+    public void DraggedMatchesBlowRefillCountTurnsAndWinTheLevel()
     {
-        foreach (var lv in new[] { 2, 3, 7 })
-        {
-            var m = new Match3Level(lv, 1);
-            Console.WriteLine("ERRS " + string.Join("\n", Match3Level.Errors()));
-            var n = 0;
-            while (!m.Logic.isFinished && !m.Logic.IsPaused() && n++ < 40)
-            {
-                var mv = m.Moves.OrderBy(x => x.cells.Count).First();
-                m.Drag(mv.primarySwapCell, mv.secondarySwapCell);
-            }
-            Console.WriteLine(string.Join("\n", Match3Level.Errors()));
-            Console.WriteLine("level " + lv + " turns " + m.Level.LeftTurnCount + " passed " + m.Level.turnsPassed + " score " + m.Level.Score + " fin " + m.Logic.isFinished + " succ " + m.Logic.isSuccess + " paused " + m.Logic.IsPaused() + " fail " + m.Level.FailedRestrictionType + " cond " + m.Level.ConditionList[0].currentCount);
-            var w = UnityEngine.Object.FindObjectOfType<MobileOutTurnsWindow>();
-            Console.WriteLine("window " + (w != null));
-            EngineHost.RunFrames(100);
-            Console.WriteLine(string.Join("\n", Match3Level.Errors()));
-            LevelRoundFlow.Instance.Clear();
-            EngineHost.Reset();
-        }
+        var m = new Match3Level(1);
+        var move = m.Moves.First(x => x.cells.Count == 4);
+        m.Drag(move.primarySwapCell, move.secondarySwapCell);
+
+        Assert.Equal(19, m.Level.LeftTurnCount);
+        Assert.True(m.Level.TotalBrickBlow >= 3 && m.Level.Score > 0);
+        Assert.All(m.Field.cells.Where(c => c.isEnabled && !c.isEmpty), c => Assert.NotNull(c.fixedBrick));
+
+        PlayOut(m, true);
+        Assert.True(m.Logic.isFinished && m.Logic.isSuccess);
+        Assert.All(m.Level.ConditionList, c => Assert.True(c.IsDone));
+        Assert.DoesNotContain(Match3Level.Errors(), e => !e.Contains("WindowsManager.Show"));
+    }
+
+    [Fact]
+    public void OutOfTurnsOpensItsWindowAndClosingItLosesTheLevel()
+    {
+        var m = new Match3Level(2);
+        PlayOut(m, false);
+
+        Assert.Equal(0, m.Level.LeftTurnCount);
+        Assert.Equal(RestrictionType.TURN, m.Level.FailedRestrictionType);
+        Assert.True(m.Logic.IsPaused() && !m.Logic.isFinished);
+        var window = UnityEngine.Object.FindObjectOfType<MobileOutTurnsWindow>();
+        ((Button)EngineHost.GetField(window, "_closeButton")).onClick.Invoke();
+        EngineHost.RunFrames(120);
+        Assert.True(m.Logic.isFinished && !m.Logic.isSuccess);
+    }
+
+    /// <summary>Clicks a level boost as the boost panel does.</summary>
+    private static void UseBoost(Match3Level m, int id)
+    {
+        m.Screen.ProcessBoostItemClick(BoostLibrary.Instance.GetItem(id));
+        m.Settle();
+    }
+
+    [Fact]
+    public void SwappedColourBombBlowsEveryBrickOfTheOtherColour()
+    {
+        var m = new Match3Level(2);
+        var bomb = m.Cell(3, 5);
+        var other = m.Cell(3, 4);
+        var color = other.fixedBrick.color;
+        var ofColor = m.Field.cells.Count(c => c.fixedBrick != null && c.fixedBrick.color == color && c.fixedBrick.State is SimpleBrickState);
+        Assert.IsType<ColorBombBrickState>(bomb.fixedBrick.State);
+
+        m.Drag(bomb, other);
+        Assert.Equal(24, m.Level.LeftTurnCount);
+        Assert.True(m.Level.brickBlows[color.id] >= ofColor);
+        Assert.DoesNotContain(m.Field.cells, c => c.fixedBrick != null && c.fixedBrick.State is ColorBombBrickState);
+    }
+
+    [Fact]
+    public void GloveBoostSwapsWithoutAMatchOrATurnAndSpendsTheBoost()
+    {
+        var m = new Match3Level(2);
+        var a = m.Cell(0, 0);
+        var b = m.Cell(0, 1);
+        var (brickA, brickB) = (a.fixedBrick, b.fixedBrick);
+        UseBoost(m, 7);
+        m.Drag(a, b);
+
+        Assert.Equal(25, m.Level.LeftTurnCount);
+        Assert.Equal(0, UserData.Instance.boost.GetCount(7));
+        Assert.True(a.fixedBrick == brickB || m.Level.TotalBrickBlow > 0);
+    }
+
+    [Fact]
+    public void StartBoostsAddTurnsAndPlaceTheirBricks()
+    {
+        var m = new Match3Level(1, 1, new List<BoostLibItem> { BoostLibrary.Instance.GetItem(1), BoostLibrary.Instance.GetItem(8) });
+        Assert.Equal(25, m.Level.LeftTurnCount);
+        Assert.Contains(m.Field.cells, c => c.fixedBrick != null && c.fixedBrick.State is ColorBombBrickState);
+    }
+
+    [Fact]
+    public void RewindBoostRestoresTheBoardAndGivesTheTurnBack()
+    {
+        var m = new Match3Level(1);
+        var before = m.Field.cells.Select(c => c.fixedBrick == null ? 0 : c.fixedBrick.color.id).ToList();
+        var move = m.Moves.First();
+        m.Drag(move.primarySwapCell, move.secondarySwapCell);
+        Assert.Equal(19, m.Level.LeftTurnCount);
+
+        UserData.Instance.boost.AddBoost(25, 1);
+        UseBoost(m, 25);
+        Assert.Equal(20, m.Level.LeftTurnCount);
+        Assert.Equal(before, m.Field.cells.Select(c => c.fixedBrick == null ? 0 : c.fixedBrick.color.id).ToList());
+    }
+
+    [Fact]
+    public void ColourGoalCountsItsColourAndMatchesPeelShells()
+    {
+        var m = new Match3Level(7);
+        var shells = m.Field.cells.Where(c => c.elements.Any(e => e is ShellCED)).ToList();
+        var levels = shells.Sum(c => c.elements.OfType<ShellCED>().Sum(e => e.level));
+        PlayOut(m, true, 12);
+
+        var goal = m.Level.ConditionList.OfType<ColorConditionData>().Single();
+        Assert.Equal(m.Level.brickBlows[goal.Color.id], goal.currentCount);
+        Assert.True(shells.Sum(c => c.elements.OfType<ShellCED>().Sum(e => e.level)) < levels);
     }
 }

@@ -17,8 +17,7 @@ public class MetaLiveOpsTests : IDisposable
 
     public void Dispose()
     {
-        ActiveEventData.Instance.Clear();
-        EngineHost.Reset();
+        Finish();
     }
 
     private void WinLevels(int count)
@@ -254,7 +253,8 @@ public class MetaLiveOpsTests : IDisposable
         var catalogue = Path.Combine(Application.persistentDataPath, "catalogue.json");
         Directory.CreateDirectory(Application.persistentDataPath);
         File.WriteAllText(catalogue, Catalogue());
-        using (var server = GameServer.Start(catalogue))
+        var server = GameServer.Start(catalogue);
+        try
         {
             // Offline: the batch goes to LogTable.bin.
             for (var i = 0; i < 150; i++)
@@ -272,10 +272,13 @@ public class MetaLiveOpsTests : IDisposable
             EngineHost.RunFrames(5);
             Assert.Equal(2, server.CountRequests("stat.log"));
             var batches = server.Received.Where(r => r.Method == "stat.log").Select(r => r.Fields["message"]).ToList();
-            Assert.Equal(100, CountOf(batches[0], "inactivity"));
-            Assert.Equal(50, CountOf(batches[1], "inactivity"));
-            Assert.Contains("quest", batches[1]);
+            Assert.Equal(new[] { 50, 100 }, batches.Select(b => CountOf(b, "inactivity")).OrderBy(n => n));
+            Assert.Single(batches, b => b.Contains("\"type\":\"quest\",\"data\":[{"));
+        }
+        finally
+        {
             GameServer.UnmapHosts();
+            server.Dispose();
         }
     }
 

@@ -19,7 +19,7 @@ public class MetaTests : IDisposable
 
     public void Dispose()
     {
-        EngineHost.Reset();
+        Finish();
     }
 
     [Fact]

@@ -14,7 +14,7 @@ public static class TestCatalog
 {
     public const int Paw = CurrencyHelper.Currency.paw, Crystal = CurrencyHelper.Currency.crystal, Key = CurrencyHelper.Currency.key;
 
-    /// <summary>Starts a clean game with the catalogue loaded and a new player; returns the player.</summary>
+    /// <summary>Starts a clean game with the catalogue (default: Catalogue()) loaded and a new player; returns the player.</summary>
     public static UserData StartPlayer(string catalogue = null)
     {
         EngineHost.EchoLog = false;
@@ -24,7 +24,7 @@ public static class TestCatalog
         foreach (var name in new[] { "_platform", "_id", "_language", "_appVer" })
             SetStatic(typeof(SettingsManager), name, string.Empty);
         SetStatic(typeof(SharedPrefs), "_uniqueId", string.Empty);
-        ((System.Collections.Generic.List<Action>)typeof(SharedPrefs).GetField("Callbacks", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        ((System.Collections.Generic.List<Action>)typeof(SharedPrefs).GetField("Callbacks", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear(); // a registration of an earlier test
         SharedPrefs.isInvoked = false;
         ForgetInternetCheck();
         DeviceInfo.Init();
@@ -39,6 +39,21 @@ public static class TestCatalog
         UserData.Instance.Init();
         LogManager.Instance.Init();
         return UserData.Instance;
+    }
+
+    /// <summary>Ends a test: the engine starts empty again and the player's folder is removed.</summary>
+    public static void Finish()
+    {
+        var dir = Application.persistentDataPath;
+        ActiveEventData.Instance.Clear();
+        EngineHost.Reset();
+        try
+        {
+            Directory.Delete(dir, true);
+        }
+        catch (Exception)
+        {
+        }
     }
 
     /// <summary>The next internet check asks again (DeviceInfo keeps the last answer for a while).</summary>

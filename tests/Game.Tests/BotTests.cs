@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The bots play catalogue levels headless through BotGameMainFlow (driven by MainBehavior's
+/// updateDelegate), and the balancing tool starts them from its inputs.
+/// </summary>
+[Collection("Engine")]
+public class BotTests : IDisposable
+{
+    public BotTests()
+    {
+        Match3Level.Boot();
+        UnityEngine.Random.InitState(7);
+    }
+
+    public void Dispose()
+    {
+        TestCatalog.Finish();
+    }
+
+    [Theory]
+    [InlineData(typeof(BotAILogic))]
+    [InlineData(typeof(BotAI2Logic))]
+    [InlineData(typeof(BotAI3Logic))]
+    public void BotPlaysALevelForItsIterations(Type bot)
+    {
+        List<BotResult> results = null;
+        LevelLibItem played = null;
+        BotGameMainFlow.Instance.Load(1, -1, 0, 3, (r, level) => { results = r; played = level; }, null, bot);
+        BotGameMainFlow.Instance.Start();
+        Assert.True(EngineHost.RunUntil(() => results != null, 2000));
+
+        Assert.Equal(1, played.id);
+        Assert.Equal(3, results.Count);
+        foreach (var r in results)
+        {
+            Assert.True(r.points > 0 && r.gemsDestroy.Count > 0);
+            Assert.True(r.isWin ? r.turnWon > 0 && r.turnWon <= 21 : r.turnFailed == 20 && r.failReason == RestrictionType.TURN);
+        }
+    }
+
+    [Fact]
+    public void BalancingToolRunsTheBotOnItsInputsAndShowsTheResults()
+    {
+        // BotAnalytics.PredictWR weighs 18 features (the shipped catalogue lists 4 weights).
+        SettingsLibrary.Instance.mlParams = SettingsLibrary.Instance.mlParamsSimple = Enumerable.Repeat(0.05f, 18).ToArray();
+        var scene = EngineHost.CreateSceneObject("BotScene", typeof(AdvencedBotScene)).GetComponent<AdvencedBotScene>();
+        ((InputField)EngineHost.GetField(scene, "_levelIdsInput")).text = "1,7";
+        ((InputField)EngineHost.GetField(scene, "_iterationsInput")).text = "2";
+        EngineHost.RunFrames(1);
+        ((Button)EngineHost.GetField(scene, "_startButton")).onClick.Invoke();
+        Assert.True(EngineHost.RunUntil(() => (bool)EngineHost.GetField(scene, "botDone"), 4000));
+
+        Assert.Equal("2/2", ((Text)EngineHost.GetField(scene, "_resultNavigatorText")).text);
+        Assert.Contains("id 7", ((Text)EngineHost.GetField(scene, "_resultText")).text);
+        ((Button)EngineHost.GetField(scene, "_prevResultButton")).onClick.Invoke();
+        Assert.Contains("id 1", ((Text)EngineHost.GetField(scene, "_resultText")).text);
+    }
+}
