@@ -50,7 +50,7 @@ public class LuckManager
         for (var i = 0; i < rules.Length; i++)
         {
             var settings = new LuckSettings();
-            foreach (var rule in rules)
+            var rule = rules[i];
             {
                 settings.id = rule.id;
                 settings.checkpoints.Add(rule.fields.checkpoints, rule.fields.winRate);

@@ -190,7 +190,7 @@ public class MatchManager {
 	/// Compares the match made only of settled bricks with the one that also counts incoming
 	/// bricks. On an equal order the settled match blows now. If the incoming one ranks higher, a
 	/// trigger is stored for each brick still falling into it, and the cell is rechecked when that
-	/// brick lands. Nothing happens when no settled match exists.
+	/// brick lands. Nothing happens when neither match exists.
 	/// </summary>
 	public void MatchAtLanding(CellData cell) {
 		BaseMatchData match1 = this.BestMatchWhichIncludesCell(cell, false, false, this._field.level.rulesManager.AllowSquareMatches);
@@ -200,7 +200,7 @@ public class MatchManager {
 			match1.Blow();
 			return;
 		}
-		if (match1 != null) {
+		if (match2 != null) {
 			for (int i = 0; i < match2.cells.Count; i++) {
 				if (match2.cells[i].fixedBrick == null) {
 					this._triggers.Add(new TriggerStruct() {

@@ -29,6 +29,7 @@ public class BotTests : IDisposable
     [InlineData(typeof(BotAI3Logic))]
     public void BotPlaysALevelForItsIterations(Type bot)
     {
+        LuckManager.SetCheckpoints("-default-"); // the game's default: luck from the level's rules
         List<BotResult> results = null;
         LevelLibItem played = null;
         BotGameMainFlow.Instance.Load(1, -1, 0, 3, (r, level) => { results = r; played = level; }, null, bot);

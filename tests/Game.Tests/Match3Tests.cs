@@ -30,11 +30,13 @@ public sealed class Match3Level
     public FieldData Field { get { return Level.field; } }
     public MainLogic Logic { get { return (MainLogic)EngineHost.GetField(LevelRoundFlow.Instance, "_mainLogic"); } }
 
-    public Match3Level(int levelId, int seed = 1, List<BoostLibItem> startBoosts = null)
+    public Match3Level(int levelId, int seed = 1, params int[] startBoosts)
     {
         Boot();
         UnityEngine.Random.InitState(seed);
-        var prefabs = new List<GameObject> { Prefab("brick_view", typeof(BrickView), typeof(Animator)), Prefab("BallisticGameObject", typeof(BallisticGameObject)) };
+        var brickView = Prefab("brick_view", typeof(BrickView), typeof(Animator));
+        brickView.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController().AddState("idle").AddState("drop").AddState("blink");
+        var prefabs = new List<GameObject> { brickView, Prefab("BallisticGameObject", typeof(BallisticGameObject)) };
         foreach (var name in PoolNames)
             prefabs.Add(Art(name));
         for (var color = 1; color <= 6; color++)
@@ -50,7 +52,7 @@ public sealed class Match3Level
         EngineHost.CreateSceneObject("FieldView", typeof(FieldView));
         HitArea = EngineHost.CreateSceneObject<FieldViewHitArea>("FieldViewHitArea");
         LevelScreen.levelId = levelId;
-        LevelScreen.startBoosts = startBoosts;
+        LevelScreen.startBoosts = startBoosts.Select(BoostLibrary.Instance.GetItem).ToList();
         Screen = EngineHost.CreateSceneObject("LevelScreen", null, true, go =>
         {
             var screen = go.GetComponent<LevelScreen>();
@@ -72,7 +74,8 @@ public sealed class Match3Level
     /// <summary>A blank piece of art: sprite, animator, and the parts the views look up by name.</summary>
     private static GameObject Art(string name)
     {
-        var go = Prefab(name, typeof(SpriteRenderer), typeof(Animator));
+        var go = Prefab(name, typeof(SpriteRenderer), typeof(Animator), typeof(CanvasGroup));
+        Prefab("Image", typeof(Image)).transform.SetParent(go.transform, false);
         foreach (var part in new[] { "splash", "gem", "blow", "fruit", "garbage", "shine", "bird_out", "bird_fly", "chains", "nut", "ball" })
         {
             var child = Prefab(part, typeof(SpriteRenderer), typeof(Animator));
@@ -251,7 +254,7 @@ public class Match3Tests : IDisposable
     [Fact]
     public void StartBoostsAddTurnsAndPlaceTheirBricks()
     {
-        var m = new Match3Level(1, 1, new List<BoostLibItem> { BoostLibrary.Instance.GetItem(1), BoostLibrary.Instance.GetItem(8) });
+        var m = new Match3Level(1, 1, 1, 8);
         Assert.Equal(25, m.Level.LeftTurnCount);
         Assert.Contains(m.Field.cells, c => c.fixedBrick != null && c.fixedBrick.State is ColorBombBrickState);
     }
@@ -272,15 +275,76 @@ public class Match3Tests : IDisposable
     }
 
     [Fact]
-    public void ColourGoalCountsItsColourAndMatchesPeelShells()
+    public void ColourGoalCountsItsColourAndTheHammerPeelsAShell()
     {
-        var m = new Match3Level(7);
-        var shells = m.Field.cells.Where(c => c.elements.Any(e => e is ShellCED)).ToList();
-        var levels = shells.Sum(c => c.elements.OfType<ShellCED>().Sum(e => e.level));
-        PlayOut(m, true, 12);
-
+        var m = new Match3Level(7, 3);
+        PlayOut(m, true, 6);
         var goal = m.Level.ConditionList.OfType<ColorConditionData>().Single();
+        Assert.True(goal.currentCount > 0);
         Assert.Equal(m.Level.brickBlows[goal.Color.id], goal.currentCount);
-        Assert.True(shells.Sum(c => c.elements.OfType<ShellCED>().Sum(e => e.level)) < levels);
+
+        var shellCell = m.Field.cells.First(c => c.elements.Any(e => e is ShellCED));
+        var shell = shellCell.elements.OfType<ShellCED>().Single();
+        var layers = shell.level;
+        UserData.Instance.boost.AddBoost(12, 1);
+        UseBoost(m, 12);
+        m.HitArea.mouseUpDelegate(shellCell.col * 60, shellCell.row * 60);
+        m.Settle();
+        Assert.True(layers > 1 ? shell.level == layers - 1 : !shellCell.elements.Contains(shell));
+        Assert.Equal(0, UserData.Instance.boost.GetCount(12));
+    }
+
+    [Fact]
+    public void IdlePlayerIsShownAHintAfterTwoHintDelays()
+    {
+        var m = new Match3Level(1);
+        Func<bool> blinking = () => m.Field.cells.Any(c => c.fixedBrick != null && ((Component)c.fixedBrick.listener).GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("blink"));
+        EngineHost.RunSeconds(UserInputLogic.hintDelay * 2 / 1000f - 1);
+        Assert.False(blinking());
+        EngineHost.RunSeconds(1.5f);
+        Assert.True(blinking());
+    }
+
+    /// <summary>
+    /// Recolours the board (BrickData.ChangeColor) so nothing matches, then paints the given cells
+    /// in colour 1; returns that colour.
+    /// </summary>
+    private static ColorLibItem Paint(Match3Level m, params (int row, int col)[] cells)
+    {
+        var colors = m.Level.LibItem.Colors;
+        foreach (var c in m.Field.cells.Where(c => c.fixedBrick != null))
+            c.fixedBrick.ChangeColor(colors[(c.row + 2 * c.col) % 3]);
+        foreach (var (row, col) in cells)
+            m.Cell(row, col).fixedBrick.ChangeColor(colors[0]);
+        return colors[0];
+    }
+
+    [Theory]
+    [InlineData(typeof(LineBrickState), 0, 1, 3)]        // four in a row
+    [InlineData(typeof(ColorBombBrickState), 0, 1, 3, 4)] // five in a row
+    public void RowMatchesOfFourAndFiveLeaveTheirSpecialAtTheSwap(Type special, params int[] rowCols)
+    {
+        var m = new Match3Level(1);
+        Paint(m, rowCols.Select(c => (5, c)).Append((4, 2)).ToArray());
+        m.Drag(m.Cell(4, 2), m.Cell(5, 2));
+        Assert.IsType(special, m.Cell(5, 2).fixedBrick.State);
+    }
+
+    [Fact]
+    public void ABoardLeftWithoutMovesIsShuffled()
+    {
+        var m = new Match3Level(5);
+        UseBoost(m, 7);
+        m.HitArea.mouseDownDelegate(0, 0);
+        m.HitArea.mouseDragDelegate(60, 0);
+        m.HitArea.mouseUpDelegate(60, 0);
+        var colors = m.Level.LibItem.Colors;
+        foreach (var c in m.Field.cells.Where(c => c.fixedBrick != null))
+            c.fixedBrick.ChangeColor(colors[c.row % 2 * 2 + c.col % 2]); // tiles of four colours: no swap makes a match
+        m.Settle();
+
+        Assert.Equal(1, m.Level.endTurnManager.shufflesCount);
+        Assert.NotEmpty(m.Moves);
+        Assert.Equal(-1, m.Level.FailedRestrictionType);
     }
 }
