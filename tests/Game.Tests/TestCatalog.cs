@@ -19,6 +19,7 @@ public static class TestCatalog
     {
         EngineHost.EchoLog = false;
         EngineHost.Reset();
+        EngineHost.ClearLogs();
         EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "meta-tests-" + Guid.NewGuid().ToString("N"));
         PlayerPrefs.DeleteAll();
         foreach (var name in new[] { "_platform", "_id", "_language", "_appVer" })
