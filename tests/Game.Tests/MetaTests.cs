@@ -200,6 +200,7 @@ public class MetaTests : IDisposable
     public void MetaToyRewardsStopAtTheDailyCaps()
     {
         var settings = SettingsLibrary.Instance.client;
+        EngineHost.CreateSceneObject("WindowsManager", typeof(WindowsManager)); // the location's, which decor subscribes to
         var toy = EngineHost.CreateSceneObject("toy", typeof(DecorController)).GetComponent<DecorController>();
         EngineHost.SetField(toy, "_decorId", 11);
         Assert.True(_user.feedTimings.IsDecorReady(11));

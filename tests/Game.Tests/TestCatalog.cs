@@ -48,6 +48,7 @@ public static class TestCatalog
         var dir = Application.persistentDataPath;
         ActiveEventData.Instance.Clear();
         EngineHost.Reset();
+        EngineHost.ClearLogs(); // the errors these jobs log on purpose stay out of the next test's log
         try
         {
             Directory.Delete(dir, true);
