@@ -114,8 +114,8 @@ public static class TestCatalog
     }
 
     /// <summary>
-    /// The shipped catalogue (src/StreamingAssets/Library_en.json, written by helper "start") with
-    /// the Extra items added or replaced by id.
+    /// The shipped catalogue (src/StreamingAssets/Library_en.json) with the Extra items added or
+    /// replaced by id.
     /// </summary>
     public static string Catalogue()
     {
@@ -136,12 +136,6 @@ public static class TestCatalog
                 list.Add(JsonNode.Parse(item.ToJsonString()));
             }
         }
-        // EventLibItem.end is an int: the shipped 4102444800 (2100) does not fit, so it becomes the int maximum (2038).
-        foreach (var item in root["events"].AsArray())
-        {
-            if ((long)item["end"] > int.MaxValue)
-                item["end"] = int.MaxValue;
-        }
         return root.ToJsonString();
     }
 
@@ -150,16 +144,9 @@ public static class TestCatalog
         return Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "src", "StreamingAssets", "Library_en.json");
     }
 
-    /// <summary>The catalogue of these tests (ServerTests' fallback while the shipped one is missing in its folder).</summary>
-    public static string Small
-    {
-        get { return Catalogue(); }
-    }
-
     /// <summary>
-    /// What the shipped catalogue lacks for these jobs: a pet phrase and its triggers, the lives
-    /// notification for several missing lives, the first-win event's drop (MobileLevelWinWindow reads
-    /// eventAdditionalDrop[0]), and a skin chest (a second skin of the cat, a chest
+    /// What these tests add to the shipped catalogue: a pet phrase and its triggers, the lives
+    /// notification for several missing lives, and a skin chest (a second skin of the cat, a chest
     /// with positive inner weights, its market item).
     /// </summary>
     public const string Extra = @"{
@@ -168,8 +155,6 @@ public static class TestCatalog
         ""notificationMobile"": [{""id"": 1, ""interval"": 0, ""text"": [{""uniqId"": 1, ""shortMessage"": ""s"", ""title"": ""t"", ""message"": ""A life is back""}]}],
         ""petSkin"": [{""id"": 107, ""pet"": 2, ""rarity"": 2, ""isLocal"": true}],
         ""chest"": [{""id"": 100, ""type"": 2, ""drop"": [{""id"": 1, ""data"": {""skin"": [{""id"": 7, ""weight"": 1, ""innerWeight"": 1}, {""id"": 107, ""weight"": 1, ""innerWeight"": 1}]}}]}],
-        ""events"": [{""id"": 4, ""type"": ""firstwin"", ""start"": 0, ""end"": 2000000000, ""targeting"": 1, ""iteration"": 1, ""levels"": [], ""platforms"": [{""platform"": ""and"", ""active"": true}],
-            ""eventAdditionalDrop"": [{""id"": 1, ""data"": {""currency"": [{""currency"": 3, ""count"": 1}]}}]}],
         ""market"": [{""id"": 100, ""price"": [{""_id"": 3, ""data"": {""value"": 2}}], ""drop"": [{""id"": 1, ""data"": {""skinChest"": [{""id"": 100}]}}]}]
     }";
 }

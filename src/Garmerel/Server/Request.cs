@@ -10,7 +10,6 @@ namespace Garmerel.Server
         public enum ResponseStatus
         {
             OK = 0,
-            Success = OK,
             Error = 1
         }
 

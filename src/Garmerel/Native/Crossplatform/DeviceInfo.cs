@@ -216,14 +216,14 @@ namespace Garmerel.Native.Crossplatform
 
         private static System.Collections.IEnumerator PingEnumerator(string url, Action success, Action fail)
         {
-            int t = ZalmeNex.PFExtension.GetTimestamp();
+            long t = ZalmeNex.PFExtension.GetTimestampInMilliseconds();
 
             WWW www = new WWW(url);
             // Polled once per frame. The request is disposed before failure is reported, so it
             // stops loading.
             while (!www.isDone)
             {
-                int time = ZalmeNex.PFExtension.GetTimestamp() - t;
+                long time = ZalmeNex.PFExtension.GetTimestampInMilliseconds() - t;
                 if (time > 2500)
                 {
                     www.Dispose();
