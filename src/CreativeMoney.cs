@@ -1,7 +1,7 @@
 /// <summary>
-/// Currency ids by their role: the soft money is the paws (MoneyType.Paw).
+/// Currency ids by their role: the soft money is the crystals (MoneyType.Crystal).
 /// </summary>
 public static class CreativeMoney
 {
-    public const int SOFT = 1;
+    public const int SOFT = MoneyType.Crystal;
 }

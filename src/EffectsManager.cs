@@ -548,7 +548,7 @@ public class EffectsManager
 	{
 		for (int i = epicenterCell.row - 1; i <= epicenterCell.row + 1; i++)
 		{
-			CellData cell = _field.GetCell(i, epicenterCell.col);
+			CellData cell = _field.GetCell(i, epicenterCell.col, true);
 			if (cell != null)
 			{
 				int maxTimeV = LineHitEffect(false, cell, cellsForSimpleHit);
@@ -592,7 +592,7 @@ public class EffectsManager
 	
 		for (int i = epicenterCell.col - 1; i <= epicenterCell.col + 1; i++)
 		{
-			CellData cell = _field.GetCell(epicenterCell.row, i);
+			CellData cell = _field.GetCell(epicenterCell.row, i, true);
 			if (cell != null)
 			{
 				int maxTimeV = LineHitEffect(true, cell, cellsForSimpleHit, diagonalCells);

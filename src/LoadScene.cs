@@ -474,13 +474,13 @@ public class LoadScene : MonoBehaviour
         _progressValue = 1.0f;
         LocalNotification.GetApplyNotification();
 
-        // Only a new registration logs a launch session, and it is added before SetTableFromFile.
+        LogManager.Instance.SetTableFromFile();
+        // Only a new registration logs a launch session.
         if (SharedPrefs.isNewRegister)
         {
             LogManager.Instance.Table.AddSession(StartupSource.LAUNCH);
         }
         
-        LogManager.Instance.SetTableFromFile();
         UserData.Instance.session.BeginNewSession();
         
         if (UserData.Instance.IsAdmin)

@@ -43,7 +43,7 @@ public sealed class Match3Level
             foreach (var kind in new[] { "brick_", "bomb_", "timer_bomb_", "sprawler_" })
                 prefabs.Add(Art(kind + color));
         foreach (var path in ResourceNames)
-            for (var level = -1; level <= 5; level++)
+            for (var level = -1; level <= 6; level++)
                 EngineHost.RegisterResource(level < 0 ? path : path + level, Art(path));
         EngineHost.CreateSceneObject("PFPoolManager", null, true, go => EngineHost.SetField(go.GetComponent<PFPoolManager>(), "_prefabs", prefabs), typeof(PFPoolManager));
         EngineHost.CreateSceneObject("Main Camera", null, true, go => go.tag = "MainCamera", typeof(Camera));

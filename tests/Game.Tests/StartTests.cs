@@ -51,6 +51,8 @@ public class StartTests : IDisposable
             Assert.Equal(1, UserData.Instance.levelProgress.GetCurrentLevelOrder());
             Assert.True(PlayerPrefs.HasKey(SettingsManager.GetPlatform() + "_" + SettingsManager.GetId()));
             Assert.Equal(1, first.Server.CountRequests("syncGame"));
+            // The new player's launch session was sent.
+            Assert.Equal(1, first.Server.CountRequests("stat.log"));
             // Purchasing is up, nothing paid; ChooseScene went for the garden (no intro, no news), through the Loader scene.
             Assert.True(IAPManager.Instance.IsInitialized());
             Assert.Equal(0f, UserData.Instance.Paid);
