@@ -107,6 +107,7 @@ public sealed class Match3Level
         {
             var platform = EngineHost.CreatePlaceholder<GameObject>("MobilePlatform").AddComponent<MobilePlatformWindowsManager>();
             EngineHost.SetField(platform, "_OutTurns", Prefab("OutTurns", typeof(MobileOutTurnsWindow)).transform);
+            EngineHost.SetField(platform, "_GetLives", Prefab("GetLives", typeof(MobileGetLivesWindow)).transform);
             EngineHost.FillPlaceholders(platform);
             EngineHost.SetField(go.GetComponent<WindowsManager>(), "_mobilePlatform", platform);
             var condition = Prefab("LevelFailConditionOutTurns", typeof(Image));
@@ -211,6 +212,24 @@ public class Match3Tests : IDisposable
         ((Button)EngineHost.GetField(window, "_closeButton")).onClick.Invoke();
         EngineHost.RunFrames(120);
         Assert.True(m.Logic.isFinished && !m.Logic.isSuccess);
+    }
+
+    [Fact]
+    public void LivesWindowBuysTheMissingLivesWithCrystals()
+    {
+        Match3Level.Boot();
+        var user = UserData.Instance;
+        user.lives.ChangeCount(-2);
+        var (crystals, paws) = (user.money.GetCount(TestCatalog.Crystal), user.money.GetCount(TestCatalog.Paw));
+        var price = 2 * SettingsLibrary.Instance.client.health.pointPrice[0].Count;
+        Assert.True(crystals >= price);
+
+        WindowsManager.Instance.GetLivesWindow();
+        ((Button)EngineHost.GetField(UnityEngine.Object.FindObjectOfType<MobileGetLivesWindow>(), "_buyBtn")).onClick.Invoke();
+
+        Assert.True(user.lives.IsFull());
+        Assert.Equal(crystals - price, user.money.GetCount(TestCatalog.Crystal));
+        Assert.Equal(paws, user.money.GetCount(TestCatalog.Paw));
     }
 
     /// <summary>Clicks a level boost as the boost panel does.</summary>
@@ -328,6 +347,21 @@ public class Match3Tests : IDisposable
         Paint(m, rowCols.Select(c => (5, c)).Append((4, 2)).ToArray());
         m.Drag(m.Cell(4, 2), m.Cell(5, 2));
         Assert.IsType(special, m.Cell(5, 2).fixedBrick.State);
+    }
+
+    [Fact]
+    public void LineAndBombSwappedInTheTopRowBlowAndTheLevelGoesOn()
+    {
+        var m = new Match3Level(1);
+        Paint(m); // then a line and a bomb side by side, as the admin's debug keys make them (UserInputLogic)
+        ((SimpleBrickState)m.Cell(0, 2).fixedBrick.State).TransformToHorLine();
+        ((SimpleBrickState)m.Cell(0, 3).fixedBrick.State).TransformToBomb();
+        m.Drag(m.Cell(0, 3), m.Cell(0, 2));
+
+        Assert.True(m.Stable);
+        Assert.Equal(19, m.Level.LeftTurnCount);
+        Assert.DoesNotContain(m.Field.cells, c => c.fixedBrick != null && (c.fixedBrick.State is LineBrickState || c.fixedBrick.State is BombBrickState));
+        Assert.Empty(Match3Level.Errors());
     }
 
     [Fact]
