@@ -47,12 +47,9 @@ public static class GameStart
         EngineHost.StreamingAssetsPath = Path.Combine(baseDirectory, "StreamingAssets");
 
         var result = new Result();
-        // The server answers lib and appVersion with the catalogue the game ships (in the device's language), and keeps its
-        // players beside the device's data.
-        var catalogue = Path.Combine(EngineHost.StreamingAssetsPath, "Library_" + language + ".zip");
-        if (!File.Exists(catalogue))
-            catalogue = Path.Combine(EngineHost.StreamingAssetsPath, "Library_en.zip");
-        result.Server = GameServer.Start(catalogue, Path.Combine(dataDirectory, "server"));
+        // The server answers lib and appVersion with the catalogues the game ships (in the language each request asks for),
+        // and keeps its players beside the device's data.
+        result.Server = GameServer.Start(EngineHost.StreamingAssetsPath, Path.Combine(dataDirectory, "server"));
         result.Server.MapHosts();
         Debug.Log("Game server stand-in at " + result.Server.BaseUrl);
 

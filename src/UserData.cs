@@ -195,8 +195,6 @@ public class UserData
         _type = data.type;
         _paid = data.billing.paid;
         _max = data.billing.max;
-        // Float division. With count 0 this gives NaN (paid 0) or infinity, and a NaN average
-        // fails every avgPaid range check.
         _avg = data.billing.count > 0 ? _paid / data.billing.count : 0;
         _paidCount = data.billing.count;
         _lastPaid = data.billing.lastPaid;

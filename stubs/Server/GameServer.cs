@@ -1,7 +1,7 @@
 // Stand-in for the game's server (not rebuilt): a plain HTTP server on a loopback port that answers what the client
 // sends, in the server's envelope {error, redirect, response, system}. register gives a new player id; syncGame keeps
 // the game state each player sends and answers with the last one kept; lib and appVersion answer with the catalogue
-// file it was started with; canvas answers a static URL on this machine; stat.log and billing.callback are accepted.
+// of the language the request asks for; canvas answers a static URL on this machine; stat.log and billing.callback are accepted.
 // It also answers the connectivity ping ("OK") and serves a blank asset bundle for any other path. It never bans and
 // never validates a purchase.
 using System;
@@ -19,7 +19,7 @@ namespace GameServerStandIn
     /// <summary>
     /// Typical use (player/ and the tests):
     /// <code>
-    /// using (var server = GameServer.Start(catalogPath))   // or Start(catalogPath, dataDirectory) to keep players on disk
+    /// using (var server = GameServer.Start(catalogDirectory))   // or Start(catalogDirectory, dataDirectory) to keep players on disk
     /// {
     ///     server.MapHosts();                                // the hosts the game names → this server; the API URL set
     ///     ...
@@ -53,7 +53,7 @@ namespace GameServerStandIn
 
         private readonly object _lock = new object();
         private readonly MiniHttpServer _http;
-        private readonly string _catalogPath;
+        private readonly string _catalogDirectory;
         private readonly string _dataDirectory;
         private readonly Dictionary<string, Player> _players = new Dictionary<string, Player>();
         private readonly List<ReceivedRequest> _received = new List<ReceivedRequest>();
@@ -78,26 +78,27 @@ namespace GameServerStandIn
             public Dictionary<string, string> Fields;
         }
 
-        private GameServer(string catalogPath, string dataDirectory, int port)
+        private GameServer(string catalogDirectory, string dataDirectory, int port)
         {
-            _catalogPath = Path.GetFullPath(catalogPath);
+            _catalogDirectory = Path.GetFullPath(catalogDirectory);
             _dataDirectory = dataDirectory == null ? null : Path.GetFullPath(dataDirectory);
             LoadPlayers();
             _http = new MiniHttpServer(port, Handle);
         }
 
         /// <summary>
-        /// Starts the server on 127.0.0.1. catalogPath: the catalogue (LibraryData JSON, as Library.txt; or a zip holding
-        /// it) that lib and appVersion answer. dataDirectory: where the players are kept between runs (null: in memory
+        /// Starts the server on 127.0.0.1. catalogDirectory: where lib and appVersion find the catalogue of the language a
+        /// request asks for, Library_&lt;lang&gt;.zip as the game ships it in StreamingAssets (or Library_&lt;lang&gt;.json,
+        /// LibraryData JSON as Library.txt). dataDirectory: where the players are kept between runs (null: in memory
         /// only). port 0 picks a free port.
         /// </summary>
-        public static GameServer Start(string catalogPath, string dataDirectory = null, int port = 0)
+        public static GameServer Start(string catalogDirectory, string dataDirectory = null, int port = 0)
         {
-            if (catalogPath == null)
-                throw new ArgumentNullException("catalogPath");
-            if (!File.Exists(catalogPath))
-                throw new FileNotFoundException("The catalogue file for the server stand-in is missing", catalogPath);
-            return new GameServer(catalogPath, dataDirectory, port);
+            if (catalogDirectory == null)
+                throw new ArgumentNullException("catalogDirectory");
+            if (!Directory.Exists(catalogDirectory))
+                throw new DirectoryNotFoundException("The catalogue folder for the server stand-in is missing: " + catalogDirectory);
+            return new GameServer(catalogDirectory, dataDirectory, port);
         }
 
         public int Port
@@ -227,7 +228,7 @@ namespace GameServerStandIn
 
                 case "lib":
                 case "appVersion":
-                    return Catalogue();
+                    return Catalogue(fields);
 
                 case "canvas":
                     return Reply(new JsonObject
@@ -240,7 +241,7 @@ namespace GameServerStandIn
 
                 case "billing.callback":
                 {
-                    // Accepted, never validated: the account's billing stays as it is.
+                    // Accepted, never validated: the account's billing stays that of a player who never paid.
                     var player = FindPlayer(fields);
                     return player == null ? Error("noPlayer", "unknown platformId") : Reply(Account(player));
                 }
@@ -279,12 +280,20 @@ namespace GameServerStandIn
             return Reply(account);
         }
 
-        private string Catalogue()
+        /// <summary>
+        /// The catalogue of the request's language (the game sends "En", "De"...; the files are named in lower case).
+        /// </summary>
+        private string Catalogue(Dictionary<string, string> fields)
         {
+            string lang;
+            fields.TryGetValue("lang", out lang);
+            var path = Path.Combine(_catalogDirectory, "Library_" + (lang ?? string.Empty).ToLowerInvariant() + ".zip");
+            if (!File.Exists(path))
+                path = Path.ChangeExtension(path, ".json");
             string text;
             try
             {
-                text = ReadCatalogue();
+                text = ReadCatalogue(path);
             }
             catch (Exception e)
             {
@@ -294,12 +303,12 @@ namespace GameServerStandIn
             return parsed == null ? Error("badLibrary", "the catalogue is not a JSON object") : Reply(parsed);
         }
 
-        private string ReadCatalogue()
+        private static string ReadCatalogue(string path)
         {
-            if (!_catalogPath.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
-                return File.ReadAllText(_catalogPath);
+            if (!path.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
+                return File.ReadAllText(path);
             // The shipped form: a zip whose (first) entry is the catalogue.
-            using (var zip = ZipFile.OpenRead(_catalogPath))
+            using (var zip = ZipFile.OpenRead(path))
             {
                 foreach (var entry in zip.Entries)
                 {
@@ -309,7 +318,7 @@ namespace GameServerStandIn
                         return reader.ReadToEnd();
                 }
             }
-            throw new InvalidDataException("empty catalogue zip " + _catalogPath);
+            throw new InvalidDataException("empty catalogue zip " + path);
         }
 
         // ---- players ----
@@ -352,7 +361,7 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The account part of a sync reply. billing.count is 1 so the client's average paid (paid / count) is a number.
+        /// The account part of a sync reply. billing: the figures of a player with no validated payment (none is validated).
         /// </summary>
         private static JsonObject Account(Player player)
         {
@@ -362,7 +371,7 @@ namespace GameServerStandIn
                 ["type"] = "user",
                 ["creation"] = player.creation,
                 ["lastSeen"] = player.lastSeen,
-                ["billing"] = new JsonObject { ["paid"] = 0, ["max"] = 0, ["count"] = 1, ["lastPaid"] = 0 },
+                ["billing"] = new JsonObject { ["paid"] = 0, ["max"] = 0, ["count"] = 0, ["lastPaid"] = 0 },
                 ["geoIp"] = new JsonObject { ["country"] = string.Empty, ["city"] = string.Empty },
                 ["platform"] = new JsonObject { ["age"] = 0 }
             };

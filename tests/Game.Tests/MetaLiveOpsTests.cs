@@ -250,10 +250,7 @@ public class MetaLiveOpsTests : IDisposable
     [Fact]
     public void MetaAnalyticsAreSentInBatchesAndKeptWhenOffline()
     {
-        var catalogue = Path.Combine(Application.persistentDataPath, "catalogue.json");
-        Directory.CreateDirectory(Application.persistentDataPath);
-        File.WriteAllText(catalogue, Catalogue());
-        var server = GameServer.Start(catalogue);
+        var server = GameServer.Start(EngineHost.StreamingAssetsPath);
         try
         {
             // Offline: the batch goes to LogTable.bin.

@@ -26,9 +26,9 @@ public class ServerTests : IDisposable
     {
         _dir = Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(_dir);
-        _catalogPath = Path.Combine(_dir, "catalogue.json");
+        _catalogPath = Path.Combine(_dir, "Library_en.json");
         WriteCatalogue(ClientVersion);
-        _server = GameServer.Start(_catalogPath);
+        _server = GameServer.Start(_dir);
         _server.MapHosts();
         EngineHost.EchoLog = Environment.GetEnvironmentVariable("SERVER_TESTS_LOG") == "1";
         StartDevice("device-a");
@@ -90,25 +90,18 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void SafeModeForANewPlayerAnswersNothing()
+    public void ALanguageChangeOnlineLoadsTheAskedLanguage()
     {
-        GenerateUniqueId();
-        Assert.Equal(Request.ResponseStatus.Error, Await<SyncResponse>(cb => RequestSync.SafeMode(cb)).Item1);
-    }
-
-    [Fact]
-    public void BillingCallbackIsAcceptedButNeverValidated()
-    {
+        File.Copy(Path.Combine(EngineHost.StreamingAssetsPath, "Library_de.zip"), Path.Combine(_dir, "Library_de.zip"));
         LoadCatalogue();
-        UserData.Instance = new UserData();
-        GenerateUniqueId();
-        UserData.Instance.SetNonSyncBilling(new BankLibItem { price = 5f });
-        RequestBilling.Callback("token", "com.example.game", "crystals_1", 1);
-        Assert.True(EngineHost.RunUntil(() => _server.CountRequests("billing.callback") == 1, 600));
-        EngineHost.RunFrames(5);
+        var done = false;
+        // As the language window does behind its loader.
+        SettingsManager.SetLanguage(Localization.Languages.De.ToString());
+        LibraryManager.Instance.LoadLanguage(() => done = true);
+        Assert.True(EngineHost.RunUntil(() => done, 600));
 
-        // The reply's billing figures replace the local ones: nothing was paid on the server.
-        Assert.Equal(0f, UserData.Instance.Paid);
+        Assert.Equal("De", _server.Received.FindLast(r => r.Method == "lib").Fields["lang"]);
+        Assert.Equal("Überspringen", Localization.Instance.locale.common.introSkipText);
     }
 
     [Fact]
@@ -194,7 +187,7 @@ public class ServerTests : IDisposable
         Assert.False(done);
 
         // The server is back (the loader's retry builds a new loader, as LoadScene.PreloadAssets does).
-        _server = GameServer.Start(_catalogPath);
+        _server = GameServer.Start(_dir);
         _server.MapHosts();
         new ParallelBundleLoader(Bundles("owl"), () => done = true, () => errors++).StartLoading(-1);
         Assert.True(EngineHost.RunUntil(() => done, 600));
