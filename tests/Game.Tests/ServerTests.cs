@@ -7,6 +7,8 @@ using Garmerel.Native.Crossplatform;
 using Garmerel.Server;
 using GameServerStandIn;
 using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -87,6 +89,41 @@ public class ServerTests : IDisposable
         Assert.NotEqual(0, UserData.Instance.id);
         // Saved under the key the next start's LoadUser reads.
         Assert.True(PlayerPrefs.HasKey(SettingsManager.GetPlatform() + "_" + SettingsManager.GetId()));
+    }
+
+    [Fact]
+    public void APaidBankPackGivesItsCrystalsOnceAndTheNextPurchaseIsUnpaid()
+    {
+        LoadCatalogue();
+        UserData.Instance = new UserData();
+        UserData.Instance.Init();
+        LogManager.Instance.Init();
+        IAPManager.Instance.InitializePurchasing();
+        Assert.True(EngineHost.RunUntil(() => IAPManager.Instance.IsInitialized(), 100));
+        LoadSceneWindows();
+        var crystals = UserData.Instance.money.GetCount((int)MoneyType.Crystal);
+
+        StandInStore.PayNextPurchase();
+        var pack = BuyFromBank();
+        Assert.True(pack.amount > 0);
+        Assert.Equal(crystals + pack.amount, UserData.Instance.money.GetCount((int)MoneyType.Crystal)); // as many as the card shows
+        Assert.True(EngineHost.RunUntil(() => _server.CountRequests("billing.callback") == 1, 600));
+        var callback = _server.Received.Find(r => r.Method == "billing.callback").Fields;
+        Assert.Equal(pack.StoreIdentifier, callback["productId"]);
+        Assert.Equal(pack.id.ToString(), callback["bankId"]);
+        EngineHost.RunSeconds(1f);
+        // The reply (a player with no validated payment) leaves the figures of the purchase.
+        Assert.Equal(pack.price, UserData.Instance.Paid);
+
+        // The drop is taken and the bank closes; the next pack bought is not paid.
+        var bank = (NewBankWindow)WindowsManager.Instance.GetLasOpened();
+        ((Button)EngineHost.GetField(bank, "_completeButton")).OnPointerClick(null);
+        Assert.True(EngineHost.RunUntil(() => bank == null, 600));
+        BuyFromBank();
+        EngineHost.RunSeconds(1f);
+        Assert.Equal(crystals + pack.amount, UserData.Instance.money.GetCount((int)MoneyType.Crystal));
+        Assert.Equal(1, _server.CountRequests("billing.callback"));
+        Assert.Equal(pack.price, UserData.Instance.Paid);
     }
 
     [Fact]
@@ -280,6 +317,54 @@ public class ServerTests : IDisposable
         send((status, response) => reply = Tuple.Create(status, response));
         Assert.True(EngineHost.RunUntil(() => reply != null, 600));
         return reply;
+    }
+
+    /// <summary>
+    /// Opens the bank as the map's shop button does and presses the buy button of its first pack card; the card's pack.
+    /// </summary>
+    private static BankLibItem BuyFromBank()
+    {
+        WindowsManager.Instance.ShowBankWindow(null, "map", true);
+        var card = ((NewBankWindowItem[])EngineHost.GetField(WindowsManager.Instance.GetLasOpened(), "_mainLayoutSingleItems"))[0];
+        EngineHost.RunFrames(2);
+        ((Button)EngineHost.GetField(card, "_buyButton")).OnPointerClick(null);
+        EngineHost.RunFrames(10);
+        return (BankLibItem)EngineHost.GetField(card, "_lib");
+    }
+
+    /// <summary>
+    /// AudioManager, WindowsManager and Canvas as the Load scene holds them, the bank prefab wired into its field: a blank
+    /// NewBankWindow with one single-pack card (its diamonds, one per pack order) and a close button with its label.
+    /// </summary>
+    private static void LoadSceneWindows()
+    {
+        var card = EngineHost.CreatePrefab("SingleItem", go =>
+        {
+            var diamonds = EngineHost.CreatePrefab("Diamonds", null).transform;
+            diamonds.SetParent(go.transform, false);
+            for (var i = 0; i < 6; i++)
+                EngineHost.CreatePrefab("Diamond", null).transform.SetParent(diamonds, false);
+            EngineHost.SetField(go.GetComponent<NewBankSingleItem>(), "diamondsTransform", diamonds);
+        }, typeof(NewBankSingleItem));
+        var bank = EngineHost.CreatePrefab("NewBankWindow", go =>
+        {
+            var close = EngineHost.CreatePrefab("CloseBtn", null, typeof(Button));
+            close.transform.SetParent(go.transform, false);
+            EngineHost.CreatePrefab("Text", null, typeof(Text)).transform.SetParent(close.transform, false);
+            card.transform.SetParent(go.transform, false);
+            EngineHost.SetField(go.GetComponent<NewBankWindow>(), "_closeBtn", close.GetComponent<Button>());
+            EngineHost.SetField(go.GetComponent<NewBankWindow>(), "_bankSingleItemsCount", 1);
+            EngineHost.SetField(go.GetComponent<NewBankWindow>(), "_mainLayoutSingleItems", new[] { card.GetComponent<NewBankWindowItem>() });
+        }, typeof(NewBankWindow));
+        EngineHost.CreateSceneObject("AudioManager", null, true, go =>
+        {
+            foreach (var field in new[] { "musicSourceObject", "soundSourceObject", "specialSoundSourceObject" })
+                EngineHost.SetField(go.GetComponent<AudioManager>(), field, new GameObject(field, typeof(AudioSource)));
+        }, typeof(AudioManager));
+        EngineHost.CreateSceneObject("WindowsManager", null, true,
+            go => EngineHost.SetField(go.GetComponent<WindowsManager>(), "_bank", bank.transform), typeof(WindowsManager));
+        EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
+        EngineHost.Tick();
     }
 
     private static List<IBundleLoadable> Bundles(params string[] names)
