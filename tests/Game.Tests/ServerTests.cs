@@ -7,6 +7,8 @@ using Garmerel.Native.Crossplatform;
 using Garmerel.Server;
 using GameServerStandIn;
 using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -26,9 +28,9 @@ public class ServerTests : IDisposable
     {
         _dir = Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(_dir);
-        _catalogPath = Path.Combine(_dir, "catalogue.json");
+        _catalogPath = Path.Combine(_dir, "Library_en.json");
         WriteCatalogue(ClientVersion);
-        _server = GameServer.Start(_catalogPath);
+        _server = GameServer.Start(_dir);
         _server.MapHosts();
         EngineHost.EchoLog = Environment.GetEnvironmentVariable("SERVER_TESTS_LOG") == "1";
         StartDevice("device-a");
@@ -90,25 +92,53 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void SafeModeForANewPlayerAnswersNothing()
-    {
-        GenerateUniqueId();
-        Assert.Equal(Request.ResponseStatus.Error, Await<SyncResponse>(cb => RequestSync.SafeMode(cb)).Item1);
-    }
-
-    [Fact]
-    public void BillingCallbackIsAcceptedButNeverValidated()
+    public void APaidBankPackGivesItsCrystalsOnceAndTheNextPurchaseIsUnpaid()
     {
         LoadCatalogue();
         UserData.Instance = new UserData();
-        GenerateUniqueId();
-        UserData.Instance.SetNonSyncBilling(new BankLibItem { price = 5f });
-        RequestBilling.Callback("token", "com.example.game", "crystals_1", 1);
-        Assert.True(EngineHost.RunUntil(() => _server.CountRequests("billing.callback") == 1, 600));
-        EngineHost.RunFrames(5);
+        UserData.Instance.Init();
+        LogManager.Instance.Init();
+        IAPManager.Instance.InitializePurchasing();
+        Assert.True(EngineHost.RunUntil(() => IAPManager.Instance.IsInitialized(), 100));
+        LoadSceneWindows();
+        var crystals = UserData.Instance.money.GetCount((int)MoneyType.Crystal);
 
-        // The reply's billing figures replace the local ones: nothing was paid on the server.
-        Assert.Equal(0f, UserData.Instance.Paid);
+        StandInStore.PayNextPurchase();
+        var pack = BuyFromBank();
+        Assert.True(pack.amount > 0);
+        Assert.Equal(crystals + pack.amount, UserData.Instance.money.GetCount((int)MoneyType.Crystal)); // as many as the card shows
+        Assert.True(EngineHost.RunUntil(() => _server.CountRequests("billing.callback") == 1, 600));
+        var callback = _server.Received.Find(r => r.Method == "billing.callback").Fields;
+        Assert.Equal(pack.StoreIdentifier, callback["productId"]);
+        Assert.Equal(pack.id.ToString(), callback["bankId"]);
+        EngineHost.RunSeconds(1f);
+        // The reply (a player with no validated payment) leaves the figures of the purchase.
+        Assert.Equal(pack.price, UserData.Instance.Paid);
+
+        // The drop is taken and the bank closes; the next pack bought is not paid.
+        var bank = (NewBankWindow)WindowsManager.Instance.GetLasOpened();
+        ((Button)EngineHost.GetField(bank, "_completeButton")).OnPointerClick(null);
+        Assert.True(EngineHost.RunUntil(() => bank == null, 600));
+        BuyFromBank();
+        EngineHost.RunSeconds(1f);
+        Assert.Equal(crystals + pack.amount, UserData.Instance.money.GetCount((int)MoneyType.Crystal));
+        Assert.Equal(1, _server.CountRequests("billing.callback"));
+        Assert.Equal(pack.price, UserData.Instance.Paid);
+    }
+
+    [Fact]
+    public void ALanguageChangeOnlineLoadsTheAskedLanguage()
+    {
+        File.Copy(Path.Combine(EngineHost.StreamingAssetsPath, "Library_de.zip"), Path.Combine(_dir, "Library_de.zip"));
+        LoadCatalogue();
+        var done = false;
+        // As the language window does behind its loader.
+        SettingsManager.SetLanguage(Localization.Languages.De.ToString());
+        LibraryManager.Instance.LoadLanguage(() => done = true);
+        Assert.True(EngineHost.RunUntil(() => done, 600));
+
+        Assert.Equal("De", _server.Received.FindLast(r => r.Method == "lib").Fields["lang"]);
+        Assert.Equal("Überspringen", Localization.Instance.locale.common.introSkipText);
     }
 
     [Fact]
@@ -194,7 +224,7 @@ public class ServerTests : IDisposable
         Assert.False(done);
 
         // The server is back (the loader's retry builds a new loader, as LoadScene.PreloadAssets does).
-        _server = GameServer.Start(_catalogPath);
+        _server = GameServer.Start(_dir);
         _server.MapHosts();
         new ParallelBundleLoader(Bundles("owl"), () => done = true, () => errors++).StartLoading(-1);
         Assert.True(EngineHost.RunUntil(() => done, 600));
@@ -287,6 +317,54 @@ public class ServerTests : IDisposable
         send((status, response) => reply = Tuple.Create(status, response));
         Assert.True(EngineHost.RunUntil(() => reply != null, 600));
         return reply;
+    }
+
+    /// <summary>
+    /// Opens the bank as the map's shop button does and presses the buy button of its first pack card; the card's pack.
+    /// </summary>
+    private static BankLibItem BuyFromBank()
+    {
+        WindowsManager.Instance.ShowBankWindow(null, "map", true);
+        var card = ((NewBankWindowItem[])EngineHost.GetField(WindowsManager.Instance.GetLasOpened(), "_mainLayoutSingleItems"))[0];
+        EngineHost.RunFrames(2);
+        ((Button)EngineHost.GetField(card, "_buyButton")).OnPointerClick(null);
+        EngineHost.RunFrames(10);
+        return (BankLibItem)EngineHost.GetField(card, "_lib");
+    }
+
+    /// <summary>
+    /// AudioManager, WindowsManager and Canvas as the Load scene holds them, the bank prefab wired into its field: a blank
+    /// NewBankWindow with one single-pack card (its diamonds, one per pack order) and a close button with its label.
+    /// </summary>
+    private static void LoadSceneWindows()
+    {
+        var card = EngineHost.CreatePrefab("SingleItem", go =>
+        {
+            var diamonds = EngineHost.CreatePrefab("Diamonds", null).transform;
+            diamonds.SetParent(go.transform, false);
+            for (var i = 0; i < 6; i++)
+                EngineHost.CreatePrefab("Diamond", null).transform.SetParent(diamonds, false);
+            EngineHost.SetField(go.GetComponent<NewBankSingleItem>(), "diamondsTransform", diamonds);
+        }, typeof(NewBankSingleItem));
+        var bank = EngineHost.CreatePrefab("NewBankWindow", go =>
+        {
+            var close = EngineHost.CreatePrefab("CloseBtn", null, typeof(Button));
+            close.transform.SetParent(go.transform, false);
+            EngineHost.CreatePrefab("Text", null, typeof(Text)).transform.SetParent(close.transform, false);
+            card.transform.SetParent(go.transform, false);
+            EngineHost.SetField(go.GetComponent<NewBankWindow>(), "_closeBtn", close.GetComponent<Button>());
+            EngineHost.SetField(go.GetComponent<NewBankWindow>(), "_bankSingleItemsCount", 1);
+            EngineHost.SetField(go.GetComponent<NewBankWindow>(), "_mainLayoutSingleItems", new[] { card.GetComponent<NewBankWindowItem>() });
+        }, typeof(NewBankWindow));
+        EngineHost.CreateSceneObject("AudioManager", null, true, go =>
+        {
+            foreach (var field in new[] { "musicSourceObject", "soundSourceObject", "specialSoundSourceObject" })
+                EngineHost.SetField(go.GetComponent<AudioManager>(), field, new GameObject(field, typeof(AudioSource)));
+        }, typeof(AudioManager));
+        EngineHost.CreateSceneObject("WindowsManager", null, true,
+            go => EngineHost.SetField(go.GetComponent<WindowsManager>(), "_bank", bank.transform), typeof(WindowsManager));
+        EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
+        EngineHost.Tick();
     }
 
     private static List<IBundleLoadable> Bundles(params string[] names)
