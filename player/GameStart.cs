@@ -133,7 +133,19 @@ public static class GameStart
             audio.soundSourceObject = AudioSourceChild(go, "Sound");
             audio.specialSoundSourceObject = AudioSourceChild(go, "SpecialSound");
         }, typeof(AudioManager));
-        EngineHost.CreateSceneObject("WindowsManager", typeof(WindowsManager), typeof(DontDestroyOnLoad));
+        EngineHost.CreateSceneObject("WindowsManager", null, true, go =>
+        {
+            // The windows the boot itself opens: the update window (the server's version is newer) and the download retry.
+            var gameUpdate = EngineHost.CreatePrefab("GameUpdateWindow", prefab =>
+            {
+                var button = EngineHost.CreatePlaceholder<Button>("UpdateBtn");
+                button.transform.SetParent(prefab.transform, false);
+                EngineHost.CreatePlaceholder<Text>("Text").transform.SetParent(button.transform, false);
+                EngineHost.SetField(prefab.GetComponent<Config.GameUpdateWindow>(), "_updateBtn", button);
+            }, typeof(Config.GameUpdateWindow));
+            EngineHost.SetField(go.GetComponent<WindowsManager>(), "_gameUpdate", gameUpdate.transform);
+            EngineHost.SetField(go.GetComponent<WindowsManager>(), "_assetDownload", EngineHost.CreatePrefab("AssetDownloadWindow", null, typeof(AssetDownloadWindow)).transform);
+        }, typeof(WindowsManager), typeof(DontDestroyOnLoad));
         var canvas = EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
         EngineHost.CreateSceneObject("HUDDelegate", canvas.transform, false, typeof(HUDDelegate));
         EngineHost.CreateSceneObject("LoadScene", canvas.transform, true, go =>

@@ -78,8 +78,9 @@ public class MobileSettingsWindow : WindowController
         _languageBtn.GetComponentInChildren<Text>().text = locale.language;
         _supportBtn.GetComponentInChildren<Text>().text = locale.support;
         _rateBtn.GetComponentInChildren<Text>().text = locale.rateUs;
-        _socialLoginBtn.GetComponentInChildren<Text>().text = locale.login;
-        _socialLogoutBtn.GetComponentInChildren<Text>().text = locale.logout;
+        // Load leaves only one of the two social buttons active; the other's label is set as well.
+        _socialLoginBtn.GetComponentInChildren<Text>(true).text = locale.login;
+        _socialLogoutBtn.GetComponentInChildren<Text>(true).text = locale.logout;
         _id.text = "id: " + UserData.Instance.id;
     }
 

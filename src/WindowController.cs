@@ -72,6 +72,11 @@ public abstract class WindowController : MonoBehaviour
     /// </summary>
     public virtual void Load(params object[] options)
     {
+        ParkBody();
+    }
+
+    private void ParkBody()
+    {
         if (_body != null)
         {
             RectTransform body = _body.GetComponent<RectTransform>();
@@ -104,14 +109,15 @@ public abstract class WindowController : MonoBehaviour
     }
 
     /// <summary>
-    /// Called on the window below when another one opens over it: the window is deactivated until
-    /// ShowLastOpened calls Show again.
+    /// Called on the window below when another one opens over it: the body is parked above the
+    /// screen until ShowLastOpened calls Show again. The window stays active, because subclasses
+    /// read their children in Show before base.Show.
     /// </summary>
     public virtual void Hide()
     {
         if (_body != null)
             _body.DOKill();
-        gameObject.SetActive(false);
+        ParkBody();
     }
 
     /// <summary>

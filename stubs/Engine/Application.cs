@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Application, Screen, SystemInfo, Input and their enums (engine not rebuilt).
+// Stand-in for Unity's UnityEngine.Application, Screen, SystemInfo, Input and their enums, and the host's key press (engine not rebuilt).
 using System;
 using System.Collections.Generic;
 
@@ -344,9 +344,12 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>No keys and no touches: every query answers "not pressed".</summary>
+    /// <summary>No touches, and no keys but the one EngineHost.PressKey presses for a frame: every other query answers "not pressed".</summary>
     public static class Input
     {
+        internal static KeyCode s_pressedKey;
+        internal static int s_pressedFrame = -1;
+
         public static bool multiTouchEnabled { get; set; } = true;
         public static bool simulateMouseWithTouches { get; set; } = true;
         public static Vector3 mousePosition { get { return Vector3.zero; } }
@@ -364,7 +367,7 @@ namespace UnityEngine
         public static Touch GetTouch(int index) { throw new UnityException("Index out of bounds."); }
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKey(string name) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return key == s_pressedKey && Time.frameCount == s_pressedFrame; }
         public static bool GetKeyDown(string name) { return false; }
         public static bool GetKeyUp(KeyCode key) { return false; }
         public static bool GetKeyUp(string name) { return false; }
@@ -376,5 +379,15 @@ namespace UnityEngine
         public static bool GetButtonUp(string buttonName) { return false; }
         public static float GetAxis(string axisName) { return 0f; }
         public static float GetAxisRaw(string axisName) { return 0f; }
+    }
+
+    public static partial class EngineHost
+    {
+        /// <summary>Presses a key (the device's back key is KeyCode.Escape) for the next frame: Input.GetKeyDown answers true in it.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            Input.s_pressedKey = key;
+            Input.s_pressedFrame = Time.frameCount + 1;
+        }
     }
 }

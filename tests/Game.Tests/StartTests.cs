@@ -80,8 +80,26 @@ public class StartTests : IDisposable
         }
     }
 
+    [Fact]
+    public void TheStartShowsTheUpdateWindowWhenTheServerHasANewerVersion()
+    {
+        EngineHost.AndroidBundleVersion = "0.9"; // the server answers the shipped catalogue's 1.0
+        try
+        {
+            Start(300).Server.Dispose();
+
+            Assert.IsType<Config.GameUpdateWindow>(WindowsManager.Instance.GetLasOpened());
+            Assert.Equal(0, EngineHost.CountLogs(LogType.Exception));
+            Assert.DoesNotContain(EngineHost.Logs.ToArray(), entry => entry.Message == "---LOAD--- CallCanvas"); // the boot waits for the update
+        }
+        finally
+        {
+            EngineHost.AndroidBundleVersion = "1.0";
+        }
+    }
+
     /// <summary>Starts the player on the test's device folder, with the game's static state as in a new process.</summary>
-    private GameStart.Result Start()
+    private GameStart.Result Start(int maxFrames = 5000)
     {
         EngineHost.EchoLog = Environment.GetEnvironmentVariable("START_TESTS_LOG") == "1";
         EngineHost.Reset();
@@ -103,7 +121,7 @@ public class StartTests : IDisposable
         typeof(SceneLoader).GetProperty("isLoadingNow").SetValue(null, false);
         ForgetDestroyedListeners(typeof(UnityEngine.SceneManagement.SceneManager));
         Main.staticUrl = "dw.static.example/pets/";
-        return GameStart.Run(_dir, 5000, "en", keepServer: true);
+        return GameStart.Run(_dir, maxFrames, "en", keepServer: true);
     }
 
     /// <summary>The ---LOAD--- steps came in order, with the given sync step, and no exception before the scene request.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Garmerel.Log;
 using Garmerel.Log.Node;
 using Garmerel.Log.Widget;
@@ -43,7 +44,8 @@ public class WindowTests : IDisposable
         second.OnCloseDone += w => secondDone++;
         EngineHost.RunFrames(2);
 
-        Assert.False(first.gameObject.activeSelf);
+        Assert.True(first.gameObject.activeSelf); // hidden: its body parked, still readable for its next Show
+        Assert.Equal(1200f, ((RectTransform)first.transform.Find("Body")).anchoredPosition.y, 3);
         Assert.True(second.gameObject.activeSelf);
         Assert.Equal(2, manager.GetOpenWindowsCount());
         Assert.Single(Curtains(manager));
@@ -130,6 +132,60 @@ public class WindowTests : IDisposable
         {
             PetRenameWindow.OnEnd -= onEnd;
         }
+    }
+
+    [Fact]
+    public void SettingsWindowReopensAndItsLanguageWindowLoadsTheLanguageLeavingNoWindow()
+    {
+        var manager = LoadSceneWindows();
+        EngineHost.RegisterScene("Loader", scene => BuildLoaderScene());
+        try
+        {
+            int closed = 0;
+            manager.ShowSettingsWindow(() => closed++);
+            var settings = manager.GetLasOpened();
+            ButtonOf(settings, "_languageBtn").OnPointerClick(null);
+            ButtonOf(manager.GetLasOpened(), "_closeBtn").OnPointerClick(null);
+            EngineHost.RunSeconds(0.5f);
+
+            Assert.Same(settings, manager.GetLasOpened()); // shown again, with its texts
+            Assert.Equal(Localization.Instance.locale.windows.settings.logout, ButtonOf(settings, "_socialLogoutBtn").GetComponentInChildren<Text>(true).text);
+            ButtonOf(settings, "_languageBtn").OnPointerClick(null);
+            var language = manager.GetLasOpened();
+            ButtonOf(language, "_german").OnPointerClick(null);
+            EngineHost.RunSeconds(3f);
+
+            Assert.Equal("De", SettingsManager.GetLanguage());
+            Assert.Equal("Wird geladen...", Localization.Instance.locale.scenes.loader.text);
+            Assert.Equal(0, manager.GetOpenWindowsCount());
+            Assert.True(settings == null && language == null);
+            Assert.Equal(1, closed);
+            Assert.Equal(0, EngineHost.CountLogs(LogType.Exception));
+        }
+        finally
+        {
+            // The build outlives EngineHost.Reset, and the boot's tests need the Loader scene missing.
+            var scenes = (System.Collections.IList)typeof(EngineHost).GetField("_buildScenes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            scenes.RemoveAt(scenes.Count - 1);
+        }
+    }
+
+    [Fact]
+    public void BackKeyClosesTheTopWindow()
+    {
+        var manager = LoadSceneWindows();
+        EngineHost.CreateSceneObject("Main", typeof(Main));
+        Main.SetCloseOnBackKeyState(); // as in a new process
+        manager.ShowAlertWindow("under", "", null);
+        manager.ShowAlertWindow("top", "", null);
+        var top = manager.GetLasOpened();
+        EngineHost.RunFrames(2);
+
+        EngineHost.PressKey(KeyCode.Escape);
+        EngineHost.RunSeconds(0.5f);
+
+        Assert.True(top == null);
+        Assert.Equal(1, manager.GetOpenWindowsCount()); // one press, one window
     }
 
     [Fact]
@@ -231,6 +287,10 @@ public class WindowTests : IDisposable
             EngineHost.SetField(bubble, "_text", Asset<Text>("Text", bubble.transform));
             EngineHost.SetField(manager, "_tutorialBubble", bubble.transform);
             EngineHost.SetField(manager, "_petRename", PetRenamePrefab());
+            var platform = Asset<MobilePlatformWindowsManager>("MobilePlatform", null);
+            EngineHost.SetField(platform, "_Settings", LabelledPrefab<MobileSettingsWindow>(false, "_soundBtn", "_musicBtn", "_languageBtn", "_supportBtn", "_rateBtn", "_socialLoginBtn", "_socialLogoutBtn"));
+            EngineHost.SetField(manager, "_mobilePlatform", platform);
+            EngineHost.SetField(manager, "_language", LabelledPrefab<LanguageWindow>(true, "_russian", "_english", "_german", "_french", "_italian", "_spanish", "_closeBtn"));
         }, typeof(WindowsManager), typeof(DontDestroyOnLoad));
         EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));
         EngineHost.Tick();
@@ -260,6 +320,44 @@ public class WindowTests : IDisposable
         EngineHost.SetField(window, "_applyButton", apply);
         EngineHost.SetField(window, "_title", Asset<TextMeshProUGUI>("Title", window.transform));
         return window.transform;
+    }
+
+    /// <summary>
+    /// A blank window prefab whose buttons carry a Text label (in rows with a CanvasGroup when inRows,
+    /// as the language window animates them); placeholders fill the rest.
+    /// </summary>
+    private static Transform LabelledPrefab<T>(bool inRows, params string[] buttons) where T : WindowController
+    {
+        var window = Asset<T>(typeof(T).Name, null);
+        foreach (var name in buttons)
+        {
+            var button = Asset<Button>(name, inRows ? Asset<CanvasGroup>("Row", window.transform).transform : window.transform);
+            Asset<Text>("Label", button.transform);
+            EngineHost.SetField(window, name, button);
+        }
+        EngineHost.FillPlaceholders(window);
+        return window.transform;
+    }
+
+    private static Button ButtonOf(WindowController window, string button)
+    {
+        return (Button)EngineHost.GetField(window, button);
+    }
+
+    /// <summary>The Loader scene: its animator goes to "idle" on start and to "end" once loaded, as LoaderScene waits for.</summary>
+    private static void BuildLoaderScene()
+    {
+        EngineHost.CreateSceneObject("Loader", null, true, go =>
+        {
+            var animator = go.AddComponent<Animator>();
+            animator.runtimeAnimatorController = new RuntimeAnimatorController().AddState("hidden")
+                .AddTransition("hidden", "idle", "start", AnimatorConditionMode.If).AddTransition("idle", "end", "isLoaded", AnimatorConditionMode.If);
+            var events = go.AddComponent<AnimatorStateEvent>();
+            events.animator = animator;
+            EngineHost.SetField(go.GetComponent<LoaderScene>(), "_animator", animator);
+            EngineHost.SetField(go.GetComponent<LoaderScene>(), "_stateEvent", events);
+            EngineHost.LeaveNull(go.GetComponent<LoaderScene>(), "_loading");
+        }, typeof(LoaderScene));
     }
 
     private static GameObject[] Curtains(WindowsManager manager)
