@@ -96,6 +96,7 @@ public class ChangeDecorModeController {
         _window = WindowsManager.Instance.ShowChangeDecorWindow(decorID, isFirstTimeShow, delegate {
             ui.ShowUI();
             if (ChangeDecorModeController.Instance._collectionWasTracking) {
+                ChangeDecorModeController.Instance._collectionWasTracking = false;
                 AfterQuestChangeDecorCollection.StartDecorAddTracking();
             }
             if (callback != null) {

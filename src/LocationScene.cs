@@ -227,10 +227,25 @@ public class LocationScene : MonoBehaviour
 
     /// <summary>
     /// Places the decor the progress enables that is not shown yet (after a quest of the other
-    /// location, say) and hides what it no longer enables; onDone runs when all are placed.
+    /// location, say) and hides what it no longer enables; onDone runs when all are placed. Decor
+    /// with styles that a quest has just placed (AfterQuestChangeDecorCollection) is first given
+    /// its style by the player, which makes it the player's.
     /// </summary>
     public void CheckForNewDecors(Action onDone)
     {
+        if (AfterQuestChangeDecorCollection.DecorsToChange.Count > 0)
+        {
+            int[] decorIds = AfterQuestChangeDecorCollection.DecorsToChange.ConvertAll(decor => decor.id).ToArray();
+            AfterQuestChangeDecorCollection.CleanUp();
+            foreach (int decorId in decorIds)
+            {
+                // Owned from now on, with no style yet: the style window records the one chosen.
+                UserData.Instance.decor.Add(decorId, new Dictionary<int, int>());
+            }
+            ChangeDecorModeController.Instance.StartAfterQuest(FindObjectOfType<LocationUI>(), decorIds, () => CheckForNewDecors(onDone));
+            return;
+        }
+
         List<int> activeDecors = GetActiveDecors();
         HideInactiveDecors(activeDecors);
 

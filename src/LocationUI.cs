@@ -94,6 +94,7 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
     [SerializeField] private Transform _newsWindow;
     [SerializeField] private Transform _renameWindow;
     [SerializeField] private GameObject _bigPawPrefab;
+    [SerializeField] private QuestHint _questHint;
 
     #endregion
 
@@ -146,6 +147,7 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
         AddListener(_birdSpecialOfferButton, OnBirdSpecialOfferClick);
         AddListener(_halloweenButton, OnHalloweenButtonClick);
         AddListener(_moneyBoxOfferButton, OnMoneyBoxOfferClick);
+        DecorController.OnLongTapEvent += OnDecorLongTap;
 
         UserData.Instance.lives.onLivesChange += OnLivesChange;
         OnLivesChange();
@@ -171,6 +173,7 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
 
     private void OnDestroy()
     {
+        DecorController.OnLongTapEvent -= OnDecorLongTap;
         if (UserData.Instance != null)
         {
             UserData.Instance.lives.onLivesChange -= OnLivesChange;
@@ -179,13 +182,21 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
 
     /// <summary>
     /// The loader has closed over the location: the HUD slides in, a paw won in the level waits
-    /// for the quest hint, and the reminders are brought up to date.
+    /// for the quest hint, the reminders are brought up to date, and after a won level the quest
+    /// hint shows the current quest (it opens the quest window to pay it when the paws cover it).
     /// </summary>
     public void OnLoaderClose()
     {
         CreateBigPaw();
         ShowUI();
         UpdateReminders();
+        QuestLibItem quest = UserData.Instance.quest.GetCurrentQuest();
+        if (UserData.Instance.needShowQuestComplete && quest != null && _questHint != null)
+        {
+            // Shown once per won level: a quest the paws do not cover yet no longer holds the decor.
+            _questHint.SetCallback(next => UserData.Instance.NeedToShowQuest(false));
+            _questHint.Open(quest, false);
+        }
     }
 
     #region Show / Hide
@@ -624,7 +635,19 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
         {
             return;
         }
-        WindowsManager.Instance.ShowQuestsWindow(quest, false, ShowUIIfAlive);
+        // With the paws for it, the quest is paid in the window (the reminder on this button says so).
+        WindowsManager.Instance.ShowQuestsWindow(quest, UserData.Instance.money.TestCovers(quest.Price), ShowUIIfAlive);
+    }
+
+    /// <summary>
+    /// A long press on a decor with styles opens its style window; in that mode it picks the decor.
+    /// </summary>
+    private void OnDecorLongTap(DecorLibItem decor, Transform decorTransform)
+    {
+        if (decor.decorSelect)
+        {
+            ChangeDecorModeController.Instance.OnInteract(this, decor.id, decorTransform);
+        }
     }
 
     private void OnPetsClick()

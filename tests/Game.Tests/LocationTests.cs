@@ -33,7 +33,11 @@ public class LocationTests : IDisposable
         EngineHost.ClearLogs();
         EngineHost.CreateSceneObject("WindowsManager", typeof(WindowsManager));
         EngineHost.CreateSceneObject("MessagePanel", typeof(RectTransform), typeof(MessagePanelManager));
-        _ui = EngineHost.CreateSceneObject<LocationUI>("LocationUI");
+        _ui = EngineHost.CreateSceneObject("LocationUI", null, true, go =>
+        {
+            var hint = EngineHost.CreateSceneObject("QuestHint", go.transform, false, typeof(QuestHint)); // the bubble waits hidden in the HUD
+            EngineHost.SetField(go.GetComponent<LocationUI>(), "_questHint", hint.GetComponent<QuestHint>());
+        }, typeof(LocationUI)).GetComponent<LocationUI>();
         var camera = EngineHost.CreateSceneObject("Main Camera", typeof(Camera));
         camera.tag = "MainCamera";
         camera.transform.position = new Vector3(0, 1, -20);
@@ -50,6 +54,10 @@ public class LocationTests : IDisposable
 
     public void Dispose()
     {
+        EngineHost.PlaceholderComponentsOnDemand = false;
+        SetStatic(typeof(LocationScene), "OnDecorStartedToAppear", null); // quest effects run here with no quest window to end their tracking
+        AfterQuestChangeDecorCollection.StopDecorAddTracking();
+        AfterQuestChangeDecorCollection.CleanUp();
         Finish();
     }
 
@@ -146,6 +154,19 @@ public class LocationTests : IDisposable
         Raise(typeof(LocationInputManager), "OnLocationTap", decor.transform.Find("decor").gameObject);
     }
 
+    /// <summary>The quest and decor style windows of WindowsManager, their parts answering for the art they hold.</summary>
+    private void Windows()
+    {
+        EngineHost.PlaceholderComponentsOnDemand = true;
+        EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas));
+        var quest = Match3Level.Prefab("QuestWindow", typeof(QuestWindow)).GetComponent<QuestWindow>();
+        Match3Level.Prefab("Text", typeof(UnityEngine.UI.Text)).transform.SetParent(((Component)EngineHost.GetField(quest, "_getDropButton")).transform);
+        var scrollBar = EngineHost.GetField(quest, "_scrollBarController");
+        EngineHost.SetField(scrollBar, "_elementPrefab", Match3Level.Prefab("Quest", typeof(QuestScrollBarElementMain)).GetComponent<QuestScrollBarElementMain>());
+        EngineHost.SetField(WindowsManager.Instance, "_quest", quest.transform);
+        EngineHost.SetField(WindowsManager.Instance, "_changeDecor", Match3Level.Prefab("ChangeDecorWindow", typeof(ChangeDecorWindow)).transform);
+    }
+
     private static void AssertNoExceptions()
     {
         var errors = EngineHost.Logs.Where(l => l.Type == LogType.Exception || l.Type == LogType.Error).ToList();
@@ -181,6 +202,85 @@ public class LocationTests : IDisposable
         Assert.False(_pets.Find("pet_3").gameObject.activeSelf); // the dog is not the player's
         Assert.True(_ui.IsUiVisible);
         Assert.Equal(-73f, ((RectTransform)EngineHost.GetField(_ui, "_hardMoneyPanel")).anchoredPosition.y, 1);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void LocationWonLevelLeadsToPayingTheQuestAndShowingItsEffect()
+    {
+        var quest = _user.quest.GetCurrentQuest(); // the bench
+        Holder<DecorController>(quest.place.decor[0], new Vector3(4, 0, 0), false);
+        Windows();
+        var hint = _ui.GetComponentInChildren<QuestHint>(true);
+        EngineHost.Tick();
+
+        // A won level short of the price: the hint shows the quest once and lets the garden be.
+        _user.NeedToShowQuest(true); // as the level win window leaves it
+        _ui.OnLoaderClose();
+        EngineHost.RunSeconds(11f);
+        Assert.False(hint.gameObject.activeSelf || _user.needShowQuestComplete);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<QuestWindow>());
+
+        _user.money.AddCount(Paw, quest.Price.Count); // the paws the won levels brought
+        _user.NeedToShowQuest(true);
+        _ui.OnLoaderClose();
+        EngineHost.RunSeconds(1f);
+        Assert.True(hint.gameObject.activeSelf); // the hint shows the quest's paws, then opens its window to pay
+        EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<QuestWindow>() != null, 1200);
+        EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<QuestWindow>() == null, 1200);
+        EngineHost.RunSeconds(1f);
+
+        Assert.Equal(0, _user.money.GetCount(Paw));
+        Assert.Equal(quest.id, Reload().quest.GetLastCompleted());
+        Assert.True(Model(quest.place.decor[0]).activeSelf); // the effect placed the bench
+        Assert.False(_user.needShowQuestComplete || hint.gameObject.activeSelf || _location.camInCutscene);
+        Assert.True(_ui.IsUiVisible);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void LocationLongPressOnAQuestsDecorChangesItsStyle()
+    {
+        Func<QuestLibItem, int> styled = q => q.place.decor.FirstOrDefault(id => DecorLibrary.Instance.GetItem(id).decorSelect);
+        while (styled(_user.quest.GetCurrentQuest()) == 0)
+            _user.quest.Complete(_user.quest.GetCurrentQuest());
+        var quest = _user.quest.GetCurrentQuest();
+        var bed = styled(quest); // the flower bed
+        Holder<DecorController>(bed, new Vector3(4, 0, 0), false);
+        Cat(); // the quest has it play
+        Windows();
+        foreach (var style in new[] { 1, 2 })
+            EngineHost.RegisterResource("Decor/" + bed + "/preview_" + bed + "_" + style, new Texture2D(8, 8));
+        _user.money.AddCount(Paw, quest.Price.Count);
+        var crystals = _user.money.GetCount(Crystal);
+        EngineHost.Tick();
+        Func<ChangeDecorWindow> window = () => UnityEngine.Object.FindObjectOfType<ChangeDecorWindow>();
+        Action<int> choose = style =>
+        {
+            EngineHost.RunSeconds(1f);
+            var cell = UnityEngine.Object.FindObjectsOfType<ChangeDecorWindowItem>().Single(c => (int)EngineHost.GetField(c, "_subID") == style);
+            ((UnityEngine.UI.Button)EngineHost.GetField(cell, "_btn")).onClick.Invoke();
+            EngineHost.RunSeconds(1f);
+            ((UnityEngine.UI.Button)EngineHost.GetField(EngineHost.GetField(window(), "_confirmPart"), "_confirmBtn")).onClick.Invoke();
+            EngineHost.RunUntil(() => window() == null, 600);
+        };
+
+        // The quest button pays the quest the paws cover; after its effect the player picks the new decor's style.
+        ((UnityEngine.UI.Button)EngineHost.GetField(_ui, "_questButton")).onClick.Invoke();
+        EngineHost.RunUntil(() => window() != null, 1200);
+        choose(1);
+        EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<QuestWindow>() == null, 600);
+        Assert.Equal(UserDecorData.StyleStatus.Placed, _user.decor.GetStatus(bed, 1));
+
+        // A long press on it opens the style window; another style is bought and kept.
+        Raise(typeof(LocationInputManager), "OnFingerHeldSet", new Lean.LeanFinger { Age = 1.5f }, Model(bed));
+        Assert.NotNull(window());
+        choose(2);
+
+        Assert.Equal(2, Reload().decor.GetStyle(bed));
+        Assert.Equal(crystals - DecorLibrary.Instance.GetItem(bed).Price.GetCrystals(), _user.money.GetCount(Crystal));
+        Assert.Equal(LocationUI.LocationState.Normal, _ui.CurrentLocationState);
+        Assert.False(AfterQuestChangeDecorCollection.IsTracking()); // else the next quest's decor would be asked for twice
         AssertNoExceptions();
     }
 

@@ -90,7 +90,7 @@ public sealed class Match3Level
         return EngineHost.CreateSceneObject(typeof(T).Name, screen.transform, true, p => EngineHost.SetField(p.GetComponent<T>(), "_prefab", item), typeof(RectTransform), typeof(T)).GetComponent<T>();
     }
 
-    private static GameObject Prefab(string name, params Type[] components)
+    internal static GameObject Prefab(string name, params Type[] components)
     {
         var go = EngineHost.CreatePlaceholder<GameObject>(name);
         foreach (var t in components)
