@@ -18,7 +18,7 @@ public class LocationTests : IDisposable
 {
     // The shipped catalogue has no bowl and no bath: the rabbit's bowl (38, after
     // DecorLibrary.PARENTPETS_BOWLS) and a bath are added for these tests.
-    private const int RabbitBowl = 38, Bath = 90, CatBasket = 11;
+    private const int RabbitBowl = 38, Bath = 90, CatBasket = 14, ButterflyBush = 11;
 
     private readonly UserData _user = StartPlayer(Catalogue(
         "{'id':38,'title':'Rabbit bowl','asset':'decor/38','pet':[4],'actionDescription':'Feed','order':38,'drop':[{'id':1,'data':{'currency':[{'currency':3,'count':1}]}}],'preSet':false,'location':[1],'canInteract':true,'decorSelect':false,'examples':[],'price':[],'linkedDecor':0,'isLocal':true}",
@@ -58,10 +58,6 @@ public class LocationTests : IDisposable
         var json = JsonNode.Parse(TestCatalog.Catalogue());
         foreach (var decor in extraDecor)
             json["decor"].AsArray().Add(JsonNode.Parse(decor.Replace('\'', '"')));
-        // The cat's first trick (butterfly) reads the loops of animation 2, which the shipped one lacks.
-        var trick = json["animation"][0].DeepClone();
-        trick["id"] = 2;
-        json["animation"].AsArray().Add(trick);
         return json.ToJsonString();
     }
 
@@ -213,6 +209,18 @@ public class LocationTests : IDisposable
         Assert.True(Model(12).activeSelf);
         Assert.Null(_decor.Find("decor_2/decor")); // removed with its model
         Assert.False(_location.camInCutscene);
+
+        // Quest 4 plants the butterflies' bush (QuestEffects' own case): the cat runs there and plays with them.
+        Holder<BushController>(ButterflyBush, new Vector3(-8, 0, 0), false);
+        var butterfly = cat.transform.Find("Butterflyes/bf_2_anim").gameObject;
+        butterfly.SetActive(false); // flown off after quest 3's trick
+        QuestEffectController.Start(QuestLibrary.Instance.GetItem(4), () => done.Add(4));
+        EngineHost.RunUntil(() => done.Count == 3, 600);
+        Assert.True(EngineHost.RunUntil(() => cat.transform.position.x == -8, 600));
+        EngineHost.RunSeconds(1f);
+        Assert.Equal(new[] { 2, 3, 4 }, done);
+        Assert.True(Model(ButterflyBush).activeSelf);
+        Assert.True(butterfly.activeSelf); // the trick, with the loops of animation 2
         AssertNoExceptions();
     }
 
@@ -380,7 +388,7 @@ public class LocationTests : IDisposable
         _location.CheckForNewDecors(() => checks++);
         _location.CheckForNewDecors(() => checks++);
         Assert.Equal(2, checks);
-        Assert.Equal(new[] { 1, 10, 11, 12, 108 }, new[] { 1, 2, 10, 11, 12, 108 }.Where(id => _decor.Find("decor_" + id + "/decor") != null && Model(id).activeSelf));
+        Assert.Equal(new[] { 1, 10, CatBasket, 12, 108 }, new[] { 1, 2, 10, CatBasket, 12, 108 }.Where(id => _decor.Find("decor_" + id + "/decor") != null && Model(id).activeSelf));
 
         // The house shows its own decor only, whatever the garden holds.
         foreach (Transform holder in _decor)
