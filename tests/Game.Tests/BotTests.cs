@@ -24,24 +24,26 @@ public class BotTests : IDisposable
     }
 
     [Theory]
-    [InlineData(typeof(BotAILogic))]
-    [InlineData(typeof(BotAI2Logic))]
-    [InlineData(typeof(BotAI3Logic))]
-    public void BotPlaysALevelForItsIterations(Type bot)
+    [InlineData(typeof(BotAILogic), 1)]
+    [InlineData(typeof(BotAI2Logic), 1)]
+    [InlineData(typeof(BotAI3Logic), 1)]
+    [InlineData(typeof(BotAILogic), 4)] // against the clock, with timer bombs
+    public void BotPlaysALevelForItsIterations(Type bot, int levelId)
     {
         LuckManager.SetCheckpoints("-default-"); // the game's default: luck from the level's rules
         List<BotResult> results = null;
         LevelLibItem played = null;
-        BotGameMainFlow.Instance.Load(1, -1, 0, 3, (r, level) => { results = r; played = level; }, null, bot);
+        BotGameMainFlow.Instance.Load(levelId, -1, 0, 3, (r, level) => { results = r; played = level; }, null, bot);
         BotGameMainFlow.Instance.Start();
         Assert.True(EngineHost.RunUntil(() => results != null, 2000));
 
-        Assert.Equal(1, played.id);
+        Assert.Equal(levelId, played.id);
         Assert.Equal(3, results.Count);
+        Assert.Contains(results, r => r.isWin);
         foreach (var r in results)
         {
             Assert.True(r.points > 0 && r.gemsDestroy.Count > 0);
-            Assert.True(r.isWin ? r.turnWon > 0 && r.turnWon <= 21 : r.turnFailed == 20 && r.failReason == RestrictionType.TURN);
+            Assert.True(r.isWin ? r.turnWon > 0 && r.turnWon <= played.RestrictionCount + 1 : r.turnFailed == played.RestrictionCount && r.failReason == RestrictionType.TURN);
         }
     }
 

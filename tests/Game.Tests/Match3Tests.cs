@@ -90,13 +90,22 @@ public sealed class Match3Level
         return EngineHost.CreateSceneObject(typeof(T).Name, screen.transform, true, p => EngineHost.SetField(p.GetComponent<T>(), "_prefab", item), typeof(RectTransform), typeof(T)).GetComponent<T>();
     }
 
-    private static GameObject Prefab(string name, params Type[] components)
+    public static GameObject Prefab(string name, params Type[] components)
     {
         var go = EngineHost.CreatePlaceholder<GameObject>(name);
         foreach (var t in components)
             go.AddComponent(t);
         EngineHost.FillPlaceholders(go.GetComponent(components.Length > 0 ? components[0] : typeof(Transform)));
         return go;
+    }
+
+    /// <summary>A goal's line in a window: its count, picture, divider and done/not-done marks.</summary>
+    public static GameObject Condition(string name, params Type[] components)
+    {
+        var condition = Prefab(name, components);
+        foreach (var part in new[] { "Text", "Image", "Line", "Fail", "Complete" })
+            Prefab(part, part == "Text" ? typeof(Text) : typeof(Image)).transform.SetParent(condition.transform, false);
+        return condition;
     }
 
     /// <summary>The catalogue and a player as LoadScene leaves them, and the Load scene's persistent objects.</summary>
@@ -107,11 +116,12 @@ public sealed class Match3Level
         {
             var platform = EngineHost.CreatePlaceholder<GameObject>("MobilePlatform").AddComponent<MobilePlatformWindowsManager>();
             EngineHost.SetField(platform, "_OutTurns", Prefab("OutTurns", typeof(MobileOutTurnsWindow)).transform);
+            EngineHost.SetField(platform, "_BombExplosion", Prefab("BombExplosion", typeof(MobileBombExplosionWindow)).transform);
             EngineHost.FillPlaceholders(platform);
             EngineHost.SetField(go.GetComponent<WindowsManager>(), "_mobilePlatform", platform);
-            var condition = Prefab("LevelFailConditionOutTurns", typeof(Image));
-            Prefab("Text", typeof(Text)).transform.SetParent(condition.transform, false);
-            EngineHost.RegisterResource("UI/LevelFailConditionOutTurns", condition);
+            EngineHost.RegisterResource("UI/LevelFailConditionOutTurns", Condition("LevelFailConditionOutTurns"));
+            EngineHost.RegisterResource("UI/LevelFailCondition", Condition("LevelFailCondition"));
+            EngineHost.RegisterResource("UI/OutTurnsWindowBoost", Prefab("OutTurnsWindowBoost", typeof(Image)));
             EngineHost.SetField(go.GetComponent<WindowsManager>(), "_moneyBoxTurns", Prefab("MoneyBoxTurns", typeof(MoneyBoxTurnsWindow)).transform);
         }, typeof(WindowsManager));
         EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas));
@@ -328,6 +338,70 @@ public class Match3Tests : IDisposable
         Paint(m, rowCols.Select(c => (5, c)).Append((4, 2)).ToArray());
         m.Drag(m.Cell(4, 2), m.Cell(5, 2));
         Assert.IsType(special, m.Cell(5, 2).fixedBrick.State);
+    }
+
+    /// <summary>A blank LevelStartWindow prefab: its boost and goal prefabs and the children its Load finds by name.</summary>
+    private static Transform LevelStartPrefab()
+    {
+        var window = Match3Level.Prefab("LevelStartWindow", typeof(LevelStartWindow)).GetComponent<LevelStartWindow>();
+        var boost = Match3Level.Prefab("LevelStartBoost", typeof(LevelStartBoostItem), typeof(CanvasGroup));
+        Match3Level.Prefab("Text", typeof(Text)).transform.SetParent(((GameObject)EngineHost.GetField(boost.GetComponent<LevelStartBoostItem>(), "_counter")).transform, false);
+        EngineHost.SetField(window, "_levelStartBoostPrefab", boost.GetComponent<LevelStartBoostItem>());
+        EngineHost.SetField(window, "_levelStartConditionPrefab", Match3Level.Condition("LevelStartCondition", typeof(CanvasGroup)));
+        Match3Level.Prefab("LayoutGroup", typeof(RectTransform)).transform.SetParent((Transform)EngineHost.GetField(window, "_boostsPlace"), false);
+        Match3Level.Prefab("Background", typeof(Image)).transform.SetParent((Transform)EngineHost.GetField(window, "_conditionsPlace"), false);
+        return window.transform;
+    }
+
+    [Fact]
+    public void LevelStartWindowOpensForEveryLevelAndStartsWithTheChosenBoost()
+    {
+        Match3Level.Boot();
+        EngineHost.SetField(WindowsManager.Instance, "_levelStart", LevelStartPrefab());
+        foreach (var level in LevelLibrary.Instance.itemsDict.Values.Cast<LevelLibItem>())
+        {
+            var window = WindowsManager.Instance.ShowLevelStartWindow(level.id);
+            Assert.Equal(level.StartBoostList.Count, ((List<GameObject>)EngineHost.GetField(window, "_boosts")).Count);
+            window.CloseImmediately();
+        }
+        Assert.Empty(Match3Level.Errors());
+
+        UserData.Instance.boost.AddBoost(BoostLibrary.ID_COLOR_BOMB, 1);
+        var start = WindowsManager.Instance.ShowLevelStartWindow(2);
+        var bomb = ((List<GameObject>)EngineHost.GetField(start, "_boosts")).Single().GetComponent<LevelStartBoostItem>();
+        ((Button)EngineHost.GetField(bomb, "_button")).onClick.Invoke();
+        ((Button)EngineHost.GetField(start, "_startBtn")).onClick.Invoke();
+        EngineHost.RunFrames(2);
+
+        Assert.Equal(2, LevelScreen.levelId);
+        Assert.Equal(new[] { BoostLibrary.ID_COLOR_BOMB }, LevelScreen.startBoosts.Select(b => b.id));
+        Assert.Equal(0, UserData.Instance.boost.GetCount(BoostLibrary.ID_COLOR_BOMB));
+    }
+
+    [Fact]
+    public void OutOfTurnsAndTimerBombWindowsSellTheirOffers()
+    {
+        var m = new Match3Level(2);
+        var crystals = UserData.Instance.money.GetCount(TestCatalog.Crystal);
+        UserData.Instance.money.AddCount(TestCatalog.Crystal, 60 + 90 + 60);
+        Func<int> bombs = () => m.Field.cells.Count(c => c.fixedBrick != null && c.fixedBrick.State is ColorBombBrickState);
+        var before = bombs();
+        var results = new List<(bool, int)>();
+        Action<bool, int> callback = (ok, turns) => results.Add((ok, turns));
+
+        // Three times out of turns: five turns, then five turns and a colour bomb; then a timer bomb goes off.
+        WindowsManager.Instance.ShowOutTurnsWindow(m.Level, callback);
+        ((Button)EngineHost.GetField(WindowsManager.Instance.GetLasOpened(), "_buyButton")).onClick.Invoke();
+        WindowsManager.Instance.ShowOutTurnsWindow(m.Level, callback);
+        ((Button)EngineHost.GetField(WindowsManager.Instance.GetLasOpened(), "_buyButton")).onClick.Invoke();
+        WindowsManager.Instance.ShowBombExplosionWindow(m.Level, callback);
+        ((Button)EngineHost.GetField(WindowsManager.Instance.GetLasOpened(), "_buyButton")).onClick.Invoke();
+        EngineHost.RunFrames(2);
+
+        Assert.Equal(new[] { (true, 5), (true, 5), (true, 0) }, results);
+        Assert.Equal(crystals, UserData.Instance.money.GetCount(TestCatalog.Crystal));
+        Assert.Equal(before + 1, bombs());
+        Assert.Empty(Match3Level.Errors());
     }
 
     [Fact]
