@@ -158,21 +158,23 @@ public class MetaTests : IDisposable
     }
 
     [Fact]
-    public void MetaSkinChestDropsEachMissingSkinOnce()
+    public void MetaSkinChestIsBoughtForKeysAndDropsEachMissingSkinOnce()
     {
         _user.pets.Add(Cat, "Cat");
         var chest = new GameObject("chest").AddComponent<SkinChestControllerBase>();
-        Assert.True(chest.Load(100, 0));
+        Assert.True(chest.Load(13, 0)); // the shop's rare chest
+        chest.CalculateDropDataForItem();
+        Assert.True(chest.IsSkinAvaible); // on sale, not "Sold out"
 
-        var dropped = new List<int>();
-        for (var i = 0; i < 2; i++)
-        {
-            var drop = new VisualizeDrop(); // as SkinChestsWindow.StartDrop
-            drop.Load(null, chest.CalculateDropDataForItem());
-            drop.SaveDrop(false);
-            dropped.Add(_user.petSkin.GetNotAppliedSkins().Except(dropped).Single());
-        }
-        Assert.Equal(new[] { 7, 107 }, dropped.OrderBy(id => id));
+        _user.money.AddCount(Key, 2);
+        Assert.True(_user.money.TestCovers(chest.MarketLibItem.Price)); // as SkinChestsWindow.OnBuy
+        _user.money.SubtractMoney(chest.MarketLibItem.Price);
+        var drop = new VisualizeDrop(); // as SkinChestsWindow.StartDrop
+        drop.Load(null, chest.CalculateDropDataForItem());
+        drop.SaveDrop(false);
+
+        Assert.Equal(0, _user.money.GetCount(Key));
+        Assert.Equal(new[] { 7 }, _user.petSkin.GetNotAppliedSkins()); // the cat's rare skin
         Assert.Empty(chest.CalculateDropDataForItem()); // nothing left to drop
         Assert.False(chest.IsSkinAvaible);
     }

@@ -145,16 +145,12 @@ public static class TestCatalog
     }
 
     /// <summary>
-    /// What these tests add to the shipped catalogue: a pet phrase and its triggers, the lives
-    /// notification for several missing lives, and a skin chest (a second skin of the cat, a chest
-    /// with positive inner weights, its market item).
+    /// What these tests add to the shipped catalogue: a pet phrase and its triggers and the lives
+    /// notification for several missing lives.
     /// </summary>
     public const string Extra = @"{
         ""phraseTrigger"": [{""id"": 1, ""levelComplete"": true}, {""id"": 2, ""completedQuestId"": [1]}],
         ""phrases"": [{""id"": 1, ""pet"": 2, ""petPhrases"": [{""phraseTrigger"": 1, ""texts"": [""Yay""]}]}],
-        ""notificationMobile"": [{""id"": 1, ""interval"": 0, ""text"": [{""uniqId"": 1, ""shortMessage"": ""s"", ""title"": ""t"", ""message"": ""A life is back""}]}],
-        ""petSkin"": [{""id"": 107, ""pet"": 2, ""rarity"": 2, ""isLocal"": true}],
-        ""chest"": [{""id"": 100, ""type"": 2, ""drop"": [{""id"": 1, ""data"": {""skin"": [{""id"": 7, ""weight"": 1, ""innerWeight"": 1}, {""id"": 107, ""weight"": 1, ""innerWeight"": 1}]}}]}],
-        ""market"": [{""id"": 100, ""price"": [{""_id"": 3, ""data"": {""value"": 2}}], ""drop"": [{""id"": 1, ""data"": {""skinChest"": [{""id"": 100}]}}]}]
+        ""notificationMobile"": [{""id"": 1, ""interval"": 0, ""text"": [{""uniqId"": 1, ""shortMessage"": ""s"", ""title"": ""t"", ""message"": ""A life is back""}]}]
     }";
 }
