@@ -7,7 +7,7 @@ using Xunit;
 using static TestCatalog;
 
 /// <summary>
-/// The live-operation meta jobs through the game's own code: events, news, special offers, the
+/// The live-operation meta jobs through the game's own code: events, news, special offers, the bank, the
 /// rate window, local notifications, the analytics log and the tutorial story.
 /// </summary>
 [Collection("Engine")]

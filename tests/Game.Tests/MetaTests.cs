@@ -161,22 +161,46 @@ public class MetaTests : IDisposable
     public void MetaSkinChestIsBoughtForKeysAndDropsEachMissingSkinOnce()
     {
         _user.pets.Add(Cat, "Cat");
-        var chest = new GameObject("chest").AddComponent<SkinChestControllerBase>();
-        Assert.True(chest.Load(13, 0)); // the shop's rare chest
-        chest.CalculateDropDataForItem();
-        Assert.True(chest.IsSkinAvaible); // on sale, not "Sold out"
+        var chest = ShowSkinChests(13); // the shop's rare chest
+        var buy = chest.GetComponent<SkinChestControllerBase>().BuyButton;
+        Assert.True(chest.GetComponent<SkinChestControllerBase>().IsSkinAvaible); // on sale, not "Sold out"
 
         _user.money.AddCount(Key, 2);
-        Assert.True(_user.money.TestCovers(chest.MarketLibItem.Price)); // as SkinChestsWindow.OnBuy
-        _user.money.SubtractMoney(chest.MarketLibItem.Price);
-        var drop = new VisualizeDrop(); // as SkinChestsWindow.StartDrop
-        drop.Load(null, chest.CalculateDropDataForItem());
-        drop.SaveDrop(false);
+        buy.onClick.Invoke();
+        EngineHost.RunSeconds(3f);
 
         Assert.Equal(0, _user.money.GetCount(Key));
         Assert.Equal(new[] { 7 }, _user.petSkin.GetNotAppliedSkins()); // the cat's rare skin
         Assert.Empty(chest.CalculateDropDataForItem()); // nothing left to drop
-        Assert.False(chest.IsSkinAvaible);
+        Assert.False(chest.GetComponent<SkinChestControllerBase>().IsSkinAvaible);
+        Assert.Empty(EngineHost.Logs.Where(l => l.Type == LogType.Exception || l.Type == LogType.Error).Select(l => l.Message + l.StackTrace));
+    }
+
+    /// <summary>The skin chests window (WindowsManager.ShowSkinChestsPanel) with one chest of the given market item, shown.</summary>
+    private static SkinChestController ShowSkinChests(int marketId)
+    {
+        Func<string, Transform, Type, Component> asset = (name, parent, type) =>
+        {
+            var go = EngineHost.CreatePlaceholder<GameObject>(name);
+            if (parent != null)
+                go.transform.SetParent(parent, false);
+            return go.AddComponent(type);
+        };
+        var window = (SkinChestsWindow)asset("SkinChestsWindow", null, typeof(SkinChestsWindow));
+        var chest = (SkinChestController)asset("Chest", window.transform, typeof(SkinChestController));
+        EngineHost.SetField(chest, "_marketId", marketId);
+        EngineHost.SetField(chest, "_chestType", SkinChestLibrary.ChestType.Rare);
+        EngineHost.SetField(chest, "_skinChestBase", chest.gameObject.AddComponent<SkinChestControllerBase>());
+        EngineHost.FillPlaceholders(chest.GetComponent<SkinChestControllerBase>());
+        EngineHost.FillPlaceholders(chest);
+        EngineHost.SetField(window, "_skinChests", new List<SkinChestController> { chest });
+        EngineHost.FillPlaceholders(window);
+        EngineHost.CreateSceneObject("WindowsManager", null, true, go => EngineHost.SetField(go.GetComponent<WindowsManager>(), "_skinChests", window.transform), typeof(WindowsManager));
+        EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas));
+        EngineHost.CreateSceneObject<LocationUI>("LocationUI");
+        var shown = WindowsManager.Instance.ShowSkinChestsPanel();
+        EngineHost.RunSeconds(1f);
+        return ((List<SkinChestController>)EngineHost.GetField(shown, "_skinChests")).Single();
     }
 
     [Fact]
