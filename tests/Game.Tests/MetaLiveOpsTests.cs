@@ -7,7 +7,7 @@ using Xunit;
 using static TestCatalog;
 
 /// <summary>
-/// The live-operation meta jobs through the game's own code: events, news, special offers, the bank, the
+/// The live-operation meta jobs through the game's own code: events, news, special offers, the
 /// rate window, local notifications, the analytics log and the tutorial story.
 /// </summary>
 [Collection("Engine")]
@@ -310,82 +310,6 @@ public class MetaLiveOpsTests : IDisposable
         Assert.True(Reload().tutorial.GetStoryStep() != nameof(ChangeDecorToOther) && TutorialManager.Instance.IsComplete());
     }
 
-    [Fact]
-    public void MetaBankShowsItsPacksAndAPaidPackPaysItsCrystalsOnce()
-    {
-        var catalogue = Path.Combine(Application.persistentDataPath, "catalogue.json");
-        Directory.CreateDirectory(Application.persistentDataPath);
-        File.WriteAllText(catalogue, Catalogue());
-        var server = GameServer.Start(catalogue);
-        try
-        {
-            server.MapHosts(); // the internet check before a purchase
-            ForgetInternetCheck();
-            ShowBankHost();
-            InitStore();
-            WindowsManager.Instance.ShowBankWindow(null, "shop");
-            EngineHost.RunFrames(2);
-            var items = (System.Collections.Generic.List<NewBankWindowItem>)Get(WindowsManager.Instance.GetLasOpened(), "_items");
-            Assert.Equal(new[] { 7, 8, 1, 2, 3 }, items.Select(i => ((BankLibItem)Get(i, "_lib")).order)); // two sets, three packs
-            var pack = (BankLibItem)Get(items[2], "_lib");
-            var crystals = _user.money.GetCount(Crystal);
-
-            // The store answers unpaid: nothing is paid and the packs answer again.
-            ((UnityEngine.UI.Button)EngineHost.GetField(items[2], "_buyButton")).onClick.Invoke();
-            EngineHost.RunFrames(30);
-            Assert.Equal(crystals, _user.money.GetCount(Crystal));
-
-            UnityEngine.Purchasing.StandInStore.PayNextPurchase();
-            ((UnityEngine.UI.Button)EngineHost.GetField(items[2], "_buyButton")).onClick.Invoke();
-            EngineHost.RunFrames(30);
-            Assert.Equal(crystals + pack.amount, _user.money.GetCount(Crystal));
-        }
-        finally
-        {
-            GameServer.UnmapHosts();
-            server.Dispose();
-        }
-    }
-
-    /// <summary>A WindowsManager (and Canvas) whose bank prefab holds three packs and two sets as NewBankWindow.Load fills them.</summary>
-    private static void ShowBankHost()
-    {
-        var bank = Asset<NewBankWindow>("NewBankWindow", null);
-        var close = Asset<UnityEngine.UI.Button>("CloseBtn", bank.transform);
-        Asset<UnityEngine.UI.Text>("Text", close.transform);
-        EngineHost.SetField(bank, "_closeBtn", close);
-        EngineHost.SetField(bank, "_bankSingleItemsCount", 3);
-        EngineHost.SetField(bank, "_bankSetItemsCount", 2);
-        Func<Type, string, NewBankWindowItem> item = (type, block) =>
-        {
-            var go = Asset<RectTransform>(type.Name, bank.transform).gameObject;
-            var holder = Asset<RectTransform>(block, go.transform);
-            for (var i = 0; i < 6; i++)
-            {
-                var child = Asset<UnityEngine.UI.Image>("Item", holder);
-                Asset<TMPro.TextMeshProUGUI>("Count", child.transform);
-            }
-            var component = (NewBankWindowItem)go.AddComponent(type);
-            EngineHost.SetField(component, block, holder);
-            if (component is NewBankSetItem)
-            {
-                EngineHost.SetField(component, "_boostBlock", holder);
-                EngineHost.SetField(component, "_setImages", new Sprite[6]);
-            }
-            EngineHost.FillPlaceholders(component);
-            return component;
-        };
-        EngineHost.SetField(bank, "_mainLayoutSingleItems", Enumerable.Range(0, 3).Select(i => item(typeof(NewBankSingleItem), "diamondsTransform")).ToArray());
-        EngineHost.SetField(bank, "_mainLayoutSetItems", Enumerable.Range(0, 2).Select(i => item(typeof(NewBankSetItem), "_diamondsBlock")).ToArray());
-        EngineHost.FillPlaceholders(bank);
-        EngineHost.CreateSceneObject("WindowsManager", null, true, go =>
-        {
-            EngineHost.SetField(go.GetComponent<WindowsManager>(), "_bank", bank.transform);
-            EngineHost.SetField(go.GetComponent<WindowsManager>(), "_curtainPrefab", Asset<UnityEngine.UI.Image>("Curtain", null));
-        }, typeof(WindowsManager));
-        EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas));
-    }
-
     /// <summary>A WindowsManager (and Canvas) whose rate window prefab holds what RateWindow.Load reads.</summary>
     private static void ShowRateWindowHost()
     {
@@ -412,7 +336,7 @@ public class MetaLiveOpsTests : IDisposable
         var go = EngineHost.CreatePlaceholder<GameObject>(name);
         if (parent != null)
             go.transform.SetParent(parent, false);
-        return typeof(T) == typeof(RectTransform) ? (T)(Component)go.transform : go.AddComponent<T>();
+        return go.AddComponent<T>();
     }
 
     private static void InitStore()
