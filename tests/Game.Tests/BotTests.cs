@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -50,8 +49,6 @@ public class BotTests : IDisposable
     [Fact]
     public void BalancingToolRunsTheBotOnItsInputsAndShowsTheResults()
     {
-        // BotAnalytics.PredictWR weighs 18 features (the shipped catalogue lists 4 weights).
-        SettingsLibrary.Instance.mlParams = SettingsLibrary.Instance.mlParamsSimple = Enumerable.Repeat(0.05f, 18).ToArray();
         var scene = EngineHost.CreateSceneObject("BotScene", typeof(AdvencedBotScene)).GetComponent<AdvencedBotScene>();
         ((InputField)EngineHost.GetField(scene, "_levelIdsInput")).text = "1,7";
         ((InputField)EngineHost.GetField(scene, "_iterationsInput")).text = "2";

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 using static TestCatalog;
@@ -16,13 +15,9 @@ using static TestCatalog;
 [Collection("Engine")]
 public class LocationTests : IDisposable
 {
-    // The shipped catalogue has no bowl and no bath: the rabbit's bowl (38, after
-    // DecorLibrary.PARENTPETS_BOWLS) and a bath are added for these tests.
     private const int RabbitBowl = 38, Bath = 90, CatBasket = 14, ButterflyBush = 11;
 
-    private readonly UserData _user = StartPlayer(Catalogue(
-        "{'id':38,'title':'Rabbit bowl','asset':'decor/38','pet':[4],'actionDescription':'Feed','order':38,'drop':[{'id':1,'data':{'currency':[{'currency':3,'count':1}]}}],'preSet':false,'location':[1],'canInteract':true,'decorSelect':false,'examples':[],'price':[],'linkedDecor':0,'isLocal':true}",
-        "{'id':90,'title':'Bath','asset':'decor/90','pet':[4],'actionDescription':'Wash','order':90,'drop':[],'preSet':false,'location':[1],'canInteract':false,'decorSelect':false,'examples':[],'price':[],'linkedDecor':0,'isLocal':true}"));
+    private readonly UserData _user = StartPlayer();
 
     private readonly Transform _decor, _pets;
     private readonly LocationScene _location;
@@ -59,14 +54,6 @@ public class LocationTests : IDisposable
         AfterQuestChangeDecorCollection.StopDecorAddTracking();
         AfterQuestChangeDecorCollection.CleanUp();
         Finish();
-    }
-
-    private static string Catalogue(params string[] extraDecor)
-    {
-        var json = JsonNode.Parse(TestCatalog.Catalogue());
-        foreach (var decor in extraDecor)
-            json["decor"].AsArray().Add(JsonNode.Parse(decor.Replace('\'', '"')));
-        return json.ToJsonString();
     }
 
     // ---- the scene's objects ----

@@ -111,7 +111,7 @@ public sealed class Match3Level
     /// <summary>The catalogue and a player as LoadScene leaves them, and the Load scene's persistent objects.</summary>
     public static void Boot()
     {
-        TestCatalog.StartPlayer(Catalogue());
+        TestCatalog.StartPlayer();
         EngineHost.CreateSceneObject("WindowsManager", null, true, go =>
         {
             var platform = EngineHost.CreatePlaceholder<GameObject>("MobilePlatform").AddComponent<MobilePlatformWindowsManager>();
@@ -126,12 +126,6 @@ public sealed class Match3Level
             EngineHost.SetField(go.GetComponent<WindowsManager>(), "_moneyBoxTurns", Prefab("MoneyBoxTurns", typeof(MoneyBoxTurnsWindow)).transform);
         }, typeof(WindowsManager));
         EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas));
-    }
-
-    /// <summary>The shipped catalogue (src/StreamingAssets/Library_en.json).</summary>
-    public static string Catalogue([System.Runtime.CompilerServices.CallerFilePath] string here = "")
-    {
-        return System.IO.File.ReadAllText(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(here), "..", "..", "src", "StreamingAssets", "Library_en.json"));
     }
 
     public bool Stable { get { return Field.IsStable && Level.timeLineManager.IsStable; } }

@@ -265,7 +265,7 @@ public class MetaTests : IDisposable
         Assert.Equal(new[] { 1, 2 }, raised.Select(t => t.triggerId));
         Assert.All(raised, t => Assert.Equal(2, t.priority));
         Assert.Equal(SettingsLibrary.Instance.client.petPhraseDelay, raised[0].delay);
-        Assert.Equal("Yay", PhraseLibrary.Instance.GetItemByPetId(Cat).GetTextByTrigger(raised[0].triggerId));
+        Assert.Equal("Hooray, you won!", PhraseLibrary.Instance.GetItemByPetId(Cat).GetTextByTrigger(raised[0].triggerId));
     }
 
     [Fact]

@@ -235,13 +235,11 @@ public class ServerTests : IDisposable
     // ---- helpers ----
 
     /// <summary>
-    /// The server's catalogue: the shipped one (as the tests' catalogue while it is not beside them) with the
-    /// given app version.
+    /// The server's catalogue: the shipped one with the given app version.
     /// </summary>
     private void WriteCatalogue(string appVersion)
     {
-        var shipped = Path.Combine(EngineHost.StreamingAssetsPath, "Library_en.json");
-        var catalogue = JsonNode.Parse(File.Exists(shipped) ? File.ReadAllText(shipped) : TestCatalog.Catalogue());
+        var catalogue = JsonNode.Parse(TestCatalog.Catalogue());
         catalogue["control"]["client"]["app_version"] = appVersion;
         File.WriteAllText(_catalogPath, catalogue.ToJsonString());
     }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Text.Json.Nodes;
 using Garmerel.Native.Crossplatform;
 using UnityEngine;
 
@@ -113,44 +112,14 @@ public static class TestCatalog
         return ZalmeNex.PFExtension.GetTimestamp();
     }
 
-    /// <summary>
-    /// The shipped catalogue (src/StreamingAssets/Library_en.json) with the Extra items added or
-    /// replaced by id.
-    /// </summary>
+    /// <summary>The shipped catalogue (src/StreamingAssets/Library_en.json).</summary>
     public static string Catalogue()
     {
-        var root = JsonNode.Parse(File.ReadAllText(ShippedPath())).AsObject();
-        foreach (var pair in JsonNode.Parse(Extra).AsObject())
-        {
-            var list = root[pair.Key] as JsonArray;
-            if (list == null)
-                root[pair.Key] = list = new JsonArray();
-            foreach (var item in pair.Value.AsArray())
-            {
-                var id = (int)item["id"];
-                for (var i = list.Count - 1; i >= 0; i--)
-                {
-                    if ((int)list[i]["id"] == id)
-                        list.RemoveAt(i);
-                }
-                list.Add(JsonNode.Parse(item.ToJsonString()));
-            }
-        }
-        return root.ToJsonString();
+        return File.ReadAllText(ShippedPath());
     }
 
     private static string ShippedPath([CallerFilePath] string thisFile = "")
     {
         return Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "src", "StreamingAssets", "Library_en.json");
     }
-
-    /// <summary>
-    /// What these tests add to the shipped catalogue: a pet phrase and its triggers and the lives
-    /// notification for several missing lives.
-    /// </summary>
-    public const string Extra = @"{
-        ""phraseTrigger"": [{""id"": 1, ""levelComplete"": true}, {""id"": 2, ""completedQuestId"": [1]}],
-        ""phrases"": [{""id"": 1, ""pet"": 2, ""petPhrases"": [{""phraseTrigger"": 1, ""texts"": [""Yay""]}]}],
-        ""notificationMobile"": [{""id"": 1, ""interval"": 0, ""text"": [{""uniqId"": 1, ""shortMessage"": ""s"", ""title"": ""t"", ""message"": ""A life is back""}]}]
-    }";
 }
