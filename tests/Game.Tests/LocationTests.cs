@@ -15,7 +15,7 @@ using static TestCatalog;
 [Collection("Engine")]
 public class LocationTests : IDisposable
 {
-    private const int RabbitBowl = 38, Bath = 90, CatBasket = 14, ButterflyBush = 11;
+    private const int RabbitBowl = 38, Bath = DecorLibrary.BATH_GARDEN, CatBasket = 14, ButterflyBush = 11;
 
     private readonly UserData _user = StartPlayer();
 
@@ -427,7 +427,7 @@ public class LocationTests : IDisposable
         Assert.Equal(1, washed);
         Assert.Equal(new Vector3(3, 0, 0), rabbit.transform.position);
         Assert.Same(rabbit.defaultMaterial, renderer.material);
-        Assert.Null(_decor.Find("decor_90/decor")); // the bath goes away after use
+        Assert.Null(_decor.Find("decor_" + Bath + "/decor")); // the bath goes away after use
         Assert.Null(rabbit.currentToy);
         AssertNoExceptions();
     }
