@@ -126,35 +126,16 @@ namespace UnityEngine
         public static IntPtr GetMethodID(IntPtr javaClass, string methodName) { return IntPtr.Zero; }
         public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature) { return IntPtr.Zero; }
         public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature, bool isStatic) { return IntPtr.Zero; }
-        public static IntPtr GetFieldID(IntPtr javaClass, string fieldName) { return IntPtr.Zero; }
 
         public static jvalue[] CreateJNIArgArray(object[] args)
         {
             return new jvalue[args == null ? 0 : args.Length];
         }
-
-        public static void DeleteJNIArgArray(object[] args, jvalue[] jniArgs)
-        {
-        }
     }
 
     public static class AndroidJNI
     {
-        public static int AttachCurrentThread() { return 0; }
-        public static int DetachCurrentThread() { return 0; }
-        public static IntPtr FindClass(string name) { return IntPtr.Zero; }
         public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
-        public static void CallVoidMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { }
-        public static bool CallBooleanMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return false; }
-        public static int CallIntMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return 0; }
-        public static string CallStringMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return null; }
-        public static IntPtr CallStaticObjectMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
-        public static void CallStaticVoidMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) { }
-        public static IntPtr NewStringUTF(string bytes) { return IntPtr.Zero; }
-        public static void DeleteLocalRef(IntPtr obj) { }
-        public static void DeleteGlobalRef(IntPtr obj) { }
-        public static IntPtr ExceptionOccurred() { return IntPtr.Zero; }
-        public static void ExceptionClear() { }
     }
 
     public partial class EngineHost

@@ -13,29 +13,18 @@ namespace UnityEngine
         Loop = 2,
         PingPong = 4,
         Default = 0,
-        ClampForever = 8,
         Clamp = 1
     }
 
     public enum AnimatorControllerParameterType
     {
         Float = 1,
-        Int = 3,
-        Bool = 4,
         Trigger = 9
-    }
-
-    public enum AnimatorCullingMode
-    {
-        AlwaysAnimate,
-        CullUpdateTransforms,
-        CullCompletely
     }
 
     public enum AnimatorUpdateMode
     {
         Normal,
-        AnimatePhysics,
         UnscaledTime
     }
 
@@ -62,14 +51,11 @@ namespace UnityEngine
         internal string m_StateName;
 
         public int fullPathHash { get { return m_FullPath; } }
-        public int shortNameHash { get { return m_Name; } }
         [Obsolete]
         public int nameHash { get { return m_FullPath; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
         public float length { get { return m_Length; } }
         public float speed { get { return m_Speed; } }
-        public float speedMultiplier { get { return 1f; } }
-        public int tagHash { get { return m_Tag; } }
         public bool loop { get { return m_Loop; } }
 
         public bool IsName(string name)
@@ -77,34 +63,12 @@ namespace UnityEngine
             var h = Animator.StringToHash(name);
             return h == m_FullPath || h == m_Name;
         }
-
-        public bool IsTag(string tag)
-        {
-            return Animator.StringToHash(tag) == m_Tag;
-        }
-    }
-
-    public struct AnimatorTransitionInfo
-    {
-        public bool anyState { get { return false; } }
-        public int fullPathHash { get { return 0; } }
-        public float normalizedTime { get { return 0f; } }
-        public bool IsName(string name) { return false; }
-    }
-
-    public struct AnimatorClipInfo
-    {
-        public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
         public AnimatorControllerParameterType type { get; set; }
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
         public int nameHash { get { return Animator.StringToHash(name); } }
     }
 
@@ -115,25 +79,15 @@ namespace UnityEngine
     public sealed class AnimationClip : Motion
     {
         public float length { get; set; } = 1f;
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; }
-        public bool isLooping { get; set; }
         public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
-        public void AddEvent(AnimationEvent evt) { var l = new List<AnimationEvent>(events); l.Add(evt); events = l.ToArray(); }
-        public void SampleAnimation(GameObject go, float time) { }
     }
 
     public sealed class AnimationEvent
     {
         public string stringParameter { get; set; } = string.Empty;
-        public float floatParameter { get; set; }
         public int intParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
-        public string functionName { get; set; } = string.Empty;
         public float time { get; set; }
-        public AnimatorStateInfo animatorStateInfo { get; internal set; }
-        public AnimatorClipInfo animatorClipInfo { get; internal set; }
     }
 
     /// <summary>
@@ -167,17 +121,6 @@ namespace UnityEngine
 
         /// <summary>The state entered when the Animator starts (default: the first state added).</summary>
         public string defaultState { get; set; }
-
-        public AnimationClip[] animationClips
-        {
-            get
-            {
-                var clips = new List<AnimationClip>();
-                foreach (var s in m_states)
-                    clips.Add(new AnimationClip { name = s.Name, length = s.Length, isLooping = s.Loop });
-                return clips.ToArray();
-            }
-        }
 
         public RuntimeAnimatorController AddState(string name, float length = 1f, bool loop = true, params StateMachineBehaviour[] behaviours)
         {
@@ -277,8 +220,6 @@ namespace UnityEngine
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
-        public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
@@ -320,27 +261,13 @@ namespace UnityEngine
         }
 
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool logWarnings { get; set; } = true;
-        public bool fireEvents { get; set; } = true;
         public Avatar avatar { get; set; }
-        public int layerCount { get { return 1; } }
-        public bool hasBoundPlayables { get { return _controller != null; } }
-        public bool isInitialized { get { return _controller != null; } }
         public bool isHuman { get { return false; } }
-        public float playbackTime { get; set; }
 
         public AnimatorControllerParameter[] parameters
         {
             get { return _controller == null ? new AnimatorControllerParameter[0] : _controller.m_parameters.ToArray(); }
-        }
-
-        public int parameterCount
-        {
-            get { return parameters.Length; }
         }
 
         /// <summary>Unity's hash of a state or parameter name (CRC-32).</summary>
@@ -384,7 +311,6 @@ namespace UnityEngine
         public void SetTrigger(int id) { _triggers.Add(NameOf(id)); }
         public void ResetTrigger(string name) { _triggers.Remove(name); }
         public void ResetTrigger(int id) { _triggers.Remove(NameOf(id)); }
-        public bool IsParameterControlledByCurve(string name) { return false; }
 
         private string NameOf(int id)
         {
@@ -406,38 +332,6 @@ namespace UnityEngine
         {
             return MakeInfo(_state, _normalizedTime);
         }
-
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-        {
-            return default(AnimatorStateInfo);
-        }
-
-        public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex)
-        {
-            return default(AnimatorTransitionInfo);
-        }
-
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
-        {
-            if (_state == null)
-                return new AnimatorClipInfo[0];
-            return new[] { new AnimatorClipInfo { clip = new AnimationClip { name = _state.Name, length = _state.Length }, weight = 1f } };
-        }
-
-        public bool IsInTransition(int layerIndex)
-        {
-            return false;
-        }
-
-        public bool HasState(int layerIndex, int stateID)
-        {
-            return _controller != null && _controller.FindState(stateID) != null;
-        }
-
-        public string GetLayerName(int layerIndex) { return "Base Layer"; }
-        public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
-        public float GetLayerWeight(int layerIndex) { return 1f; }
-        public void SetLayerWeight(int layerIndex, float weight) { }
 
         private static AnimatorStateInfo MakeInfo(RuntimeAnimatorController.State s, float time)
         {
@@ -494,54 +388,15 @@ namespace UnityEngine
             EnterState(s, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
         }
 
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) { Play(stateName, layer, 0f); }
         public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName); }
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer); }
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Play(stateName, layer, normalizedTimeOffset); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration) { Play(stateName); }
-        public void StartPlayback() { _playing = false; }
         public void StopPlayback() { _playing = true; }
-        public void StartRecording(int frameCount) { }
-        public void StopRecording() { }
-        public void Rebind() { runtimeAnimatorController = _controller; }
-        public void WriteDefaultValues() { }
 
         /// <summary>Advances the state machine by deltaTime seconds, as the engine does each frame.</summary>
         public void Update(float deltaTime)
         {
             Step(deltaTime);
-        }
-
-        public T GetBehaviour<T>() where T : StateMachineBehaviour
-        {
-            if (_controller == null)
-                return null;
-            foreach (var s in _controller.m_states)
-            {
-                foreach (var b in s.Behaviours)
-                {
-                    if (b is T t)
-                        return t;
-                }
-            }
-            return null;
-        }
-
-        public T[] GetBehaviours<T>() where T : StateMachineBehaviour
-        {
-            var list = new List<T>();
-            if (_controller != null)
-            {
-                foreach (var s in _controller.m_states)
-                {
-                    foreach (var b in s.Behaviours)
-                    {
-                        if (b is T t)
-                            list.Add(t);
-                    }
-                }
-            }
-            return list.ToArray();
         }
 
         private void EnterState(RuntimeAnimatorController.State next, float time)
@@ -687,9 +542,7 @@ namespace UnityEngine
         private double _endTime;
 
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
-        public bool animatePhysics { get; set; }
 
         public bool isPlaying
         {
@@ -710,10 +563,7 @@ namespace UnityEngine
             }
         }
 
-        public int GetClipCount() { return _states.Count + (clip != null ? 1 : 0); }
         public AnimationClip GetClip(string name) { AnimationState s; return _states.TryGetValue(name, out s) ? s.clip : clip != null && clip.name == name ? clip : null; }
-        public void AddClip(AnimationClip clip, string newName) { this[newName].clip = clip; }
-        public void RemoveClip(string clipName) { _states.Remove(clipName); }
 
         private bool IsLoop(string name)
         {
@@ -738,13 +588,11 @@ namespace UnityEngine
         public bool Play(string animation, PlayMode mode) { return Play(animation); }
         public void CrossFade(string animation) { Play(animation); }
         public void CrossFade(string animation, float fadeLength) { Play(animation); }
-        public AnimationState PlayQueued(string animation) { Play(animation); return this[animation]; }
         public bool IsPlaying(string name) { return _playing == name && isPlaying; }
         public void Stop() { _playing = null; }
         public void Stop(string name) { if (_playing == name) _playing = null; }
         public void Rewind() { }
         public void Rewind(string name) { }
-        public void Sample() { }
 
         public System.Collections.IEnumerator GetEnumerator()
         {
@@ -754,7 +602,6 @@ namespace UnityEngine
 
     public enum PlayMode
     {
-        StopSameLayer = 0,
         StopAll = 4
     }
 
@@ -787,8 +634,6 @@ namespace UnityEngine
     public class AnimationCurve
     {
         public Keyframe[] keys;
-        public WrapMode preWrapMode;
-        public WrapMode postWrapMode;
 
         public AnimationCurve()
         {
@@ -808,11 +653,6 @@ namespace UnityEngine
         {
             var tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value)

@@ -11,10 +11,6 @@ namespace UnityEngine
         public int samples { get; set; } = 44100;
         public int channels { get; set; } = 1;
         public int frequency { get; set; } = 44100;
-        public bool loadInBackground { get { return false; } }
-        public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
-        public bool LoadAudioData() { return true; }
-        public bool UnloadAudioData() { return true; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -22,21 +18,6 @@ namespace UnityEngine
             c.name = name;
             return c;
         }
-    }
-
-    public enum AudioDataLoadState
-    {
-        Unloaded,
-        Loading,
-        Loaded,
-        Failed
-    }
-
-    public enum AudioRolloffMode
-    {
-        Logarithmic,
-        Linear,
-        Custom
     }
 
     /// <summary>Playing lasts the clip's length in game time (or until Stop, or forever when looping).</summary>
@@ -57,15 +38,7 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public float time { get; set; }
         public int priority { get; set; } = 128;
-        public float spatialBlend { get; set; }
-        public float panStereo { get; set; }
-        public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
-        public bool bypassEffects { get; set; }
-        public AudioRolloffMode rolloffMode { get; set; }
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         public bool isPlaying
         {
@@ -80,21 +53,12 @@ namespace UnityEngine
         }
 
         public void Play(ulong delay) { Play(); }
-        public void PlayDelayed(float delay) { Play(); _endTime += delay; }
-        public void PlayScheduled(double time) { Play(); }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() { _playing = false; _paused = false; }
         public void Pause() { _paused = true; }
-        public void UnPause() { _paused = false; }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public sealed class ParticleSystem : Component
@@ -132,7 +96,6 @@ namespace UnityEngine
             public bool enabled = true;
             public MinMaxCurve rateOverTime = new MinMaxCurve(10f);
             public MinMaxCurve rateOverDistance = new MinMaxCurve(0f);
-            public List<Burst> bursts = new List<Burst>();
         }
 
         public struct MainModule
@@ -143,11 +106,8 @@ namespace UnityEngine
             public bool loop { get { return m.loop; } set { m.loop = value; } }
             public bool playOnAwake { get { return m.playOnAwake; } set { m.playOnAwake = value; } }
             public MinMaxCurve startLifetime { get { return m.startLifetime; } set { m.startLifetime = value; } }
-            public float startLifetimeMultiplier { get { return m.startLifetime.constant; } set { m.startLifetime = new MinMaxCurve(value); } }
             public MinMaxCurve startSpeed { get { return m.startSpeed; } set { m.startSpeed = value; } }
-            public float startSpeedMultiplier { get { return m.startSpeed.constant; } set { m.startSpeed = new MinMaxCurve(value); } }
             public MinMaxCurve startSize { get { return m.startSize; } set { m.startSize = value; } }
-            public float startSizeMultiplier { get { return m.startSize.constant; } set { m.startSize = new MinMaxCurve(value); } }
             public MinMaxCurve startRotation { get { return m.startRotation; } set { m.startRotation = value; } }
             public MinMaxCurve startDelay { get { return m.startDelay; } set { m.startDelay = value; } }
             public MinMaxCurve gravityModifier { get { return m.gravityModifier; } set { m.gravityModifier = value; } }
@@ -165,12 +125,7 @@ namespace UnityEngine
 
             public bool enabled { get { return m.enabled; } set { m.enabled = value; } }
             public MinMaxCurve rateOverTime { get { return m.rateOverTime; } set { m.rateOverTime = value; } }
-            public float rateOverTimeMultiplier { get { return m.rateOverTime.constant; } set { m.rateOverTime = new MinMaxCurve(value); } }
             public MinMaxCurve rateOverDistance { get { return m.rateOverDistance; } set { m.rateOverDistance = value; } }
-            public int burstCount { get { return m.bursts.Count; } set { } }
-            public void SetBursts(Burst[] bursts) { m.bursts = new List<Burst>(bursts); }
-            public void SetBurst(int index, Burst burst) { m.bursts[index] = burst; }
-            public Burst GetBurst(int index) { return m.bursts[index]; }
         }
 
         public struct Burst
@@ -192,7 +147,6 @@ namespace UnityEngine
             private float _constantMin;
             private float _constantMax;
             private float _multiplier;
-            private AnimationCurve _curveMin;
             private AnimationCurve _curveMax;
 
             public MinMaxCurve(float constant)
@@ -201,7 +155,6 @@ namespace UnityEngine
                 _constantMin = constant;
                 _constantMax = constant;
                 _multiplier = 1f;
-                _curveMin = null;
                 _curveMax = null;
             }
 
@@ -219,12 +172,8 @@ namespace UnityEngine
 
             public ParticleSystemCurveMode mode { get { return _mode; } set { _mode = value; } }
             public float constant { get { return _constantMax; } set { _constantMax = value; } }
-            public float constantMin { get { return _constantMin; } set { _constantMin = value; } }
             public float constantMax { get { return _constantMax; } set { _constantMax = value; } }
-            public float curveMultiplier { get { return _multiplier; } set { _multiplier = value; } }
             public AnimationCurve curve { get { return _curveMax; } set { _curveMax = value; } }
-            public AnimationCurve curveMin { get { return _curveMin; } set { _curveMin = value; } }
-            public AnimationCurve curveMax { get { return _curveMax; } set { _curveMax = value; } }
 
             public float Evaluate(float time)
             {
@@ -253,24 +202,19 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxGradient
         {
-            private Color _colorMin;
             private Color _colorMax;
 
             public MinMaxGradient(Color color)
             {
-                _colorMin = color;
                 _colorMax = color;
             }
 
             public MinMaxGradient(Color min, Color max)
             {
-                _colorMin = min;
                 _colorMax = max;
             }
 
             public Color color { get { return _colorMax; } set { _colorMax = value; } }
-            public Color colorMin { get { return _colorMin; } set { _colorMin = value; } }
-            public Color colorMax { get { return _colorMax; } set { _colorMax = value; } }
 
             public static implicit operator MinMaxGradient(Color color)
             {
@@ -281,10 +225,8 @@ namespace UnityEngine
         public MainModule main { get { return new MainModule { m = _main }; } }
         public EmissionModule emission { get { return new EmissionModule { m = _emission }; } }
         public bool isPlaying { get { return _playing && !isStopped; } }
-        public bool isEmitting { get { return _emitting && isPlaying; } }
         public bool isStopped { get { return !_playing || (!_main.loop && Time.s_time >= _endTime); } }
         public bool isPaused { get; private set; }
-        public int particleCount { get { return 0; } }
         public float time { get; set; }
         public float duration { get { return _main.duration; } }
         public bool loop { get { return _main.loop; } set { _main.loop = value; } }
@@ -292,9 +234,6 @@ namespace UnityEngine
         public float startSpeed { get { return _main.startSpeed.constant; } set { _main.startSpeed = new MinMaxCurve(value); } }
         public float startSize { get { return _main.startSize.constant; } set { _main.startSize = new MinMaxCurve(value); } }
         public Color startColor { get { return _main.startColor.color; } set { _main.startColor = new MinMaxGradient(value); } }
-        public float emissionRate { get { return _emission.rateOverTime.constant; } set { _emission.rateOverTime = new MinMaxCurve(value); } }
-        public bool enableEmission { get { return _emission.enabled; } set { _emission.enabled = value; } }
-        public float playbackSpeed { get { return _main.simulationSpeed; } set { _main.simulationSpeed = value; } }
 
         public void Play() { Play(true); }
 
@@ -335,7 +274,6 @@ namespace UnityEngine
         public void Simulate(float t) { }
         public void Simulate(float t, bool withChildren) { }
         public void Simulate(float t, bool withChildren, bool restart) { }
-        public void Emit(int count) { }
 
         public bool IsAlive() { return IsAlive(true); }
 
@@ -368,7 +306,6 @@ namespace UnityEngine
     {
         Constant,
         Curve,
-        TwoCurves,
         TwoConstants
     }
 
@@ -387,13 +324,7 @@ namespace UnityEngine
 
     public enum ParticleSystemScalingMode
     {
-        Hierarchy,
-        Local,
-        Shape
-    }
-
-    public sealed class ParticleSystemRenderer : Renderer
-    {
+        Local
     }
 
     // ---- physics holders ----
@@ -403,7 +334,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
     }
 
     public sealed class BoxCollider : Collider
@@ -412,62 +342,11 @@ namespace UnityEngine
         public Vector3 size { get; set; } = Vector3.one;
     }
 
-    public sealed class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-    }
-
-    public sealed class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-    }
-
     public class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-
-        public bool OverlapPoint(Vector2 point)
-        {
-            return false;
-        }
-    }
-
-    public sealed class BoxCollider2D : Collider2D
-    {
-        public Vector2 size { get; set; } = Vector2.one;
-    }
-
-    public sealed class CircleCollider2D : Collider2D
-    {
-        public float radius { get; set; } = 0.5f;
-    }
-
-    public sealed class PolygonCollider2D : Collider2D
-    {
-        public Vector2[] points { get; set; } = new Vector2[0];
-    }
-
-    public sealed class Rigidbody : Component
-    {
-        public Vector3 velocity { get; set; }
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public void AddForce(Vector3 force) { }
-        public void MovePosition(Vector3 position) { transform.position = position; }
-    }
-
-    public sealed class Rigidbody2D : Component
-    {
-        public Vector2 velocity { get; set; }
-        public bool isKinematic { get; set; }
-        public float gravityScale { get; set; } = 1f;
-        public float mass { get; set; } = 1f;
-        public void AddForce(Vector2 force) { }
-        public void MovePosition(Vector2 position) { transform.position = position; }
     }
 
     public struct RaycastHit
@@ -477,7 +356,6 @@ namespace UnityEngine
         public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
     }
 
     public struct RaycastHit2D
@@ -526,33 +404,12 @@ namespace UnityEngine
                 default: return -1;
             }
         }
-
-        public static string LayerToName(int layer)
-        {
-            switch (layer)
-            {
-                case 0: return "Default";
-                case 1: return "TransparentFX";
-                case 2: return "Ignore Raycast";
-                case 4: return "Water";
-                case 5: return "UI";
-                default: return string.Empty;
-            }
-        }
-    }
-
-    public enum QueryTriggerInteraction
-    {
-        UseGlobal,
-        Ignore,
-        Collide
     }
 
     /// <summary>No physics scene: rays hit nothing.</summary>
     public static class Physics
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
@@ -578,50 +435,6 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, float maxDistance) { return false; }
         public static RaycastHit[] RaycastAll(Ray ray) { return new RaycastHit[0]; }
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) { return new RaycastHit[0]; }
-    }
-
-    public static class Physics2D
-    {
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return default(RaycastHit2D); }
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance) { return default(RaycastHit2D); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return new RaycastHit2D[0]; }
-        public static Collider2D OverlapPoint(Vector2 point) { return null; }
-        public static Collider2D[] OverlapPointAll(Vector2 point) { return new Collider2D[0]; }
-    }
-
-    public struct ContactPoint
-    {
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-    }
-
-    public class Collision
-    {
-        public Collider collider { get; internal set; }
-        public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public ContactPoint[] contacts { get { return new ContactPoint[0]; } }
-    }
-
-    public class Collision2D
-    {
-        public Collider2D collider { get; internal set; }
-        public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
-    }
-
-    public static class Gizmos
-    {
-        public static Color color { get; set; } = Color.white;
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawIcon(Vector3 center, string name) { }
-        public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
     }
 
     public class GUIContent
@@ -652,31 +465,5 @@ namespace UnityEngine
         public string text { get; set; }
         public string tooltip { get; set; }
         public Texture image { get; set; }
-    }
-
-    public static class Handheld
-    {
-        public static void Vibrate() { }
-        public static void PlayFullScreenMovie(string path) { }
-        public static void StartActivityIndicator() { }
-        public static void StopActivityIndicator() { }
-    }
-}
-
-namespace UnityEngine.Audio
-{
-    public class AudioMixer : Object
-    {
-        private readonly Dictionary<string, float> _values = new Dictionary<string, float>();
-
-        public bool SetFloat(string name, float value) { _values[name] = value; return true; }
-        public bool GetFloat(string name, out float value) { return _values.TryGetValue(name, out value); }
-        public bool ClearFloat(string name) { return _values.Remove(name); }
-        public AudioMixerGroup[] FindMatchingGroups(string subPath) { return new AudioMixerGroup[0]; }
-    }
-
-    public class AudioMixerGroup : Object
-    {
-        public AudioMixer audioMixer { get; set; }
     }
 }

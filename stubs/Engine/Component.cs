@@ -112,13 +112,6 @@ namespace UnityEngine
         [NonSerialized]
         internal bool m_startQueued;
 
-        public bool useGUILayout { get; set; }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
-
         // ---- coroutines ----
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -144,12 +137,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine, methodName);
         }
 
-        [Obsolete]
-        public Coroutine StartCoroutine_Auto(IEnumerator routine)
-        {
-            return StartCoroutine(routine);
-        }
-
         public void StopCoroutine(IEnumerator routine)
         {
             Coroutines.Stop(this, routine);
@@ -163,11 +150,6 @@ namespace UnityEngine
         public void StopCoroutine(string methodName)
         {
             Coroutines.StopByName(this, methodName);
-        }
-
-        public void StopAllCoroutines()
-        {
-            Coroutines.StopAll(this);
         }
 
         // ---- invoke ----

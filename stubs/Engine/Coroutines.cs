@@ -23,10 +23,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     /// <summary>A yield whose keepWaiting is polled once per frame (Unity's CustomYieldInstruction).</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {

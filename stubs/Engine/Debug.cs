@@ -74,18 +74,11 @@ namespace UnityEngine
     {
         private static readonly ILogger _logger = new Logger(new ConsoleLogHandler());
 
-        public static ILogger unityLogger
-        {
-            get { return _logger; }
-        }
-
         /// <summary>A development build: the host setting EngineHost.DebugBuild.</summary>
         public static bool isDebugBuild
         {
             get { return EngineHost.DebugBuild; }
         }
-
-        public static bool developerConsoleVisible { get; set; }
 
         private static string Text(object message)
         {
@@ -126,19 +119,11 @@ namespace UnityEngine
                 _logger.Log(LogType.Assert, message);
         }
 
-        public static void AssertFormat(bool condition, string format, params object[] args)
-        {
-            if (!condition)
-                _logger.LogFormat(LogType.Assert, null, format, args);
-        }
-
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 }

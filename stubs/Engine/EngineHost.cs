@@ -47,8 +47,6 @@ namespace UnityEngine
         public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;
         public static string Identifier { get; set; } = "com.example.game";
         public static string Version { get; set; } = "1.0";
-        public static string ProductName { get; set; } = "Game";
-        public static string CompanyName { get; set; } = "Company";
         public static string DeviceUniqueIdentifier { get; set; } = "headless-device";
         public static string DeviceModel { get; set; } = "Headless";
         /// <summary>SystemInfo.operatingSystem; null: Unity's form for Platform.</summary>
@@ -56,7 +54,6 @@ namespace UnityEngine
         public static bool DebugBuild { get; set; } = true;
         public static int ScreenWidth { get; set; } = 1080;
         public static int ScreenHeight { get; set; } = 1920;
-        public static NetworkReachability InternetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         /// <summary>Answers of the Android Java calls: bundle version (dotted numbers) and version code.</summary>
         public static string AndroidBundleVersion { get; set; } = "1.0";
@@ -110,20 +107,6 @@ namespace UnityEngine
         {
             lock (LogLock)
                 Logs.Clear();
-        }
-
-        public static int CountLogs(LogType type)
-        {
-            lock (LogLock)
-            {
-                var n = 0;
-                foreach (var e in Logs)
-                {
-                    if (e.Type == type)
-                        n++;
-                }
-                return n;
-            }
         }
 
         internal static void WriteLog(LogType type, string message, string stackTrace)
@@ -223,11 +206,6 @@ namespace UnityEngine
             get { return _activeScene == null ? default(Scene) : new Scene(_activeScene.handle); }
         }
 
-        internal static int BuildSceneCount
-        {
-            get { return _buildScenes.Count; }
-        }
-
         /// <summary>
         /// Adds a scene to the build: build runs each time the scene loads and creates its objects
         /// (CreateSceneObject and new GameObject go into it). Build index = registration order.
@@ -243,11 +221,6 @@ namespace UnityEngine
                 }
             }
             _buildScenes.Add(new BuildScene { Name = name, Build = build });
-        }
-
-        public static bool IsSceneInBuild(string name)
-        {
-            return FindBuildScene(name, -1) != null;
         }
 
         private static BuildScene FindBuildScene(string name, int buildIndex)
@@ -318,20 +291,6 @@ namespace UnityEngine
                 return false;
             Unload(data, true);
             return true;
-        }
-
-        internal static Scene CreateEmptyScene(string name)
-        {
-            foreach (var d in LoadedScenes)
-            {
-                if (d.name == name)
-                    throw new ArgumentException("A scene named '" + name + "' is already loaded.");
-            }
-            var data = NewSceneData(name, -1);
-            data.path = string.Empty;
-            data.loaded = true;
-            LoadedScenes.Add(data);
-            return new Scene(data.handle);
         }
 
         internal static bool SetActiveScene(Scene scene)
@@ -982,12 +941,6 @@ namespace UnityEngine
         public static void SendApplicationPause(bool paused)
         {
             SendToAll("OnApplicationPause", paused, true);
-        }
-
-        public static void SendApplicationFocus(bool focus)
-        {
-            Application.RaiseFocus(focus);
-            SendToAll("OnApplicationFocus", focus, true);
         }
 
         private static void SendToAll(string message, bool includeNotStarted = false)

@@ -10,49 +10,12 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    public enum PersistentListenerMode
-    {
-        EventDefined,
-        Void,
-        Object,
-        Int,
-        Float,
-        String,
-        Bool
-    }
-
-    public enum UnityEventCallState
-    {
-        Off,
-        EditorAndRuntime,
-        RuntimeOnly
-    }
-
     /// <summary>Runtime listeners only: no persistent calls are wired without scene assets.</summary>
     [Serializable]
     public abstract class UnityEventBase
     {
         [NonSerialized]
         internal List<Delegate> m_listeners = new List<Delegate>();
-
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
-
-        public string GetPersistentMethodName(int index)
-        {
-            return string.Empty;
-        }
-
-        public Object GetPersistentTarget(int index)
-        {
-            return null;
-        }
-
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-        }
 
         public void RemoveAllListeners()
         {

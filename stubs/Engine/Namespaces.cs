@@ -46,14 +46,6 @@ namespace UnityEngine.Assertions
 namespace UnityEngine.PlayerLoop
 {
     /// <summary>Names of Unity's player loop phases (only imported by src/).</summary>
-    public struct PreLateUpdate
-    {
-    }
-
-    public struct PostLateUpdate
-    {
-    }
-
     public struct Initialization
     {
     }

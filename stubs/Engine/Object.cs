@@ -5,20 +5,6 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
-
     public class Object
     {
         private static int _nextInstanceId;
@@ -35,8 +21,6 @@ namespace UnityEngine
             get { return _name ?? string.Empty; }
             set { _name = value; }
         }
-
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID()
         {
@@ -118,11 +102,6 @@ namespace UnityEngine
             if (ReferenceEquals(obj, null))
                 return;
             EngineHost.DestroyNow(obj);
-        }
-
-        public static void DestroyObject(Object obj)
-        {
-            Destroy(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)

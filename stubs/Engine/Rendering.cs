@@ -9,118 +9,59 @@ namespace UnityEngine
     {
         Alpha8 = 1,
         ARGB4444 = 2,
-        RGB24 = 3,
         RGBA32 = 4,
         ARGB32 = 5,
         RGB565 = 7,
-        DXT1 = 10,
         DXT5 = 12,
-        BGRA32 = 14,
-        PVRTC_RGB2 = 30,
-        PVRTC_RGBA2 = 31,
-        PVRTC_RGB4 = 32,
         PVRTC_RGBA4 = 33,
-        ETC_RGB4 = 34,
-        ETC2_RGB = 45,
-        ETC2_RGBA1 = 46,
         ETC2_RGBA8 = 47,
-        ASTC_RGB_4x4 = 48,
-        ASTC_RGBA_4x4 = 54,
-        ASTC_RGBA_12x12 = 59,
-        ASTC_4x4 = 48,
-        ASTC_12x12 = 53
+        ASTC_RGBA_12x12 = 59
     }
 
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
         Depth = 1,
-        ARGBHalf = 2,
         RGB565 = 4,
         ARGB4444 = 5,
-        Default = 7,
-        RGHalf = 13,
-        RHalf = 15
+        Default = 7
     }
 
     public enum RenderTextureReadWrite
     {
         Default,
-        Linear,
-        sRGB
-    }
-
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
+        Linear
     }
 
     public enum TextureWrapMode
     {
         Repeat,
         Clamp,
-        Mirror,
-        MirrorOnce
+        Mirror
     }
 
     public enum SpriteMeshType
     {
-        FullRect,
         Tight
-    }
-
-    public enum SpriteDrawMode
-    {
-        Simple,
-        Sliced,
-        Tiled
-    }
-
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
-    }
-
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
     }
 
     public enum LightType
     {
-        Spot,
-        Directional,
-        Point,
-        Area
+        Point
     }
 
     public enum TextAnchor
     {
         UpperLeft,
-        UpperCenter,
         UpperRight,
-        MiddleLeft,
         MiddleCenter,
-        MiddleRight,
         LowerLeft,
-        LowerCenter,
         LowerRight
     }
 
     public enum FontStyle
     {
-        Normal,
-        Bold,
-        Italic,
-        BoldAndItalic
+        Normal
     }
 
     public class Texture : Object
@@ -130,12 +71,7 @@ namespace UnityEngine
 
         public virtual int width { get { return m_width; } set { m_width = value; } }
         public virtual int height { get { return m_height; } set { m_height = value; } }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public Vector2 texelSize { get { return new Vector2(m_width == 0 ? 0f : 1f / m_width, m_height == 0 ? 0f : 1f / m_height); } }
-        public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
     }
 
     /// <summary>Pixels kept in memory; EncodeToPNG writes a real (uncompressed) PNG of them.</summary>
@@ -160,17 +96,6 @@ namespace UnityEngine
         }
 
         public TextureFormat format { get; private set; }
-        public int mipmapCount { get { return 1; } }
-        public bool isReadable { get { return true; } }
-
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.Fill(Color.white); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.Fill(Color.black); return t; } }
-
-        private void Fill(Color c)
-        {
-            for (var i = 0; i < _pixels.Length; i++)
-                _pixels[i] = c;
-        }
 
         public Color GetPixel(int x, int y)
         {
@@ -179,11 +104,6 @@ namespace UnityEngine
             x = Mathf.Clamp(x, 0, m_width - 1);
             y = Mathf.Clamp(y, 0, m_height - 1);
             return _pixels[y * m_width + x];
-        }
-
-        public Color GetPixelBilinear(float u, float v)
-        {
-            return GetPixel((int)(u * m_width), (int)(v * m_height));
         }
 
         public void SetPixel(int x, int y, Color color)
@@ -226,16 +146,6 @@ namespace UnityEngine
             }
         }
 
-        public Color32[] GetPixels32()
-        {
-            return (Color32[])_pixels.Clone();
-        }
-
-        public void SetPixels32(Color32[] colors)
-        {
-            Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length));
-        }
-
         public void ReadPixels(Rect source, int destX, int destY)
         {
             ReadPixels(source, destX, destY, false);
@@ -275,10 +185,6 @@ namespace UnityEngine
         {
             this.format = format;
             return Resize(width, height);
-        }
-
-        public void Compress(bool highQuality)
-        {
         }
 
         public bool LoadImage(byte[] data)
@@ -419,12 +325,8 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
-        public bool IsCreated() { return true; }
         public bool Create() { return true; }
         public void Release() { }
-        public void DiscardContents() { }
 
         public static RenderTexture GetTemporary(int width, int height)
         {
@@ -439,10 +341,6 @@ namespace UnityEngine
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
             return new RenderTexture(width, height, depthBuffer, format);
-        }
-
-        public static void ReleaseTemporary(RenderTexture temp)
-        {
         }
     }
 
@@ -485,15 +383,9 @@ namespace UnityEngine
 
         public Texture2D texture { get { return _texture; } }
         public Rect rect { get { return _rect; } }
-        public Rect textureRect { get { return _rect; } }
-        public Vector2 textureRectOffset { get { return Vector2.zero; } }
         public Vector2 pivot { get { return _pivot; } }
         public float pixelsPerUnit { get { return _pixelsPerUnit; } }
         public Vector4 border { get { return _border; } }
-        public bool packed { get { return false; } }
-        public Vector2[] uv { get { return new Vector2[0]; } }
-        public Vector2[] vertices { get { return new Vector2[0]; } }
-        public ushort[] triangles { get { return new ushort[0]; } }
 
         public Bounds bounds
         {
@@ -524,20 +416,6 @@ namespace UnityEngine
             return s;
         }
 
-        public static int PropertyToID(string name)
-        {
-            lock (_ids)
-            {
-                int id;
-                if (!_ids.TryGetValue(name, out id))
-                {
-                    id = _ids.Count + 1;
-                    _ids[name] = id;
-                }
-                return id;
-            }
-        }
-
         internal static string NameOf(int id)
         {
             lock (_ids)
@@ -552,13 +430,8 @@ namespace UnityEngine
         }
 
         public bool isSupported { get { return true; } }
-        public int maximumLOD { get; set; }
         public int renderQueue { get { return 2000; } }
 
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public static void SetGlobalVector(string name, Vector4 value) { }
-        public static void SetGlobalTexture(string name, Texture value) { }
         public static void EnableKeyword(string keyword) { }
         public static void DisableKeyword(string keyword) { }
     }
@@ -613,11 +486,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get; set; }
-        public Vector2 mainTextureScale { get; set; } = Vector2.one;
-        public string[] shaderKeywords { get { return new List<string>(_keywords).ToArray(); } set { _keywords.Clear(); if (value != null) _keywords.UnionWith(value); } }
-        public int passCount { get { return 1; } }
 
         public void SetFloat(string name, float value) { _props.Set(name, value); }
         public void SetFloat(int nameID, float value) { _props.Set(Shader.NameOf(nameID), value); }
@@ -638,15 +506,10 @@ namespace UnityEngine
         public void SetTexture(int nameID, Texture value) { _props.Set(Shader.NameOf(nameID), value); }
         public Texture GetTexture(string name) { return _props.Get<Texture>(name, null); }
         public Texture GetTexture(int nameID) { return GetTexture(Shader.NameOf(nameID)); }
-        public void SetTextureOffset(string name, Vector2 value) { _props.Set(name + "_ST_offset", value); }
-        public void SetTextureScale(string name, Vector2 value) { _props.Set(name + "_ST_scale", value); }
         public bool HasProperty(string name) { return true; }
         public bool HasProperty(int nameID) { return true; }
         public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return _keywords.Contains(keyword); }
-        public void CopyPropertiesFromMaterial(Material mat) { _props = mat._props.Copy(); }
-        public void SetPass(int pass) { }
 
         internal Material CloneForRenderer()
         {
@@ -689,23 +552,15 @@ namespace UnityEngine
         private readonly MaterialPropertyBlock _block = new MaterialPropertyBlock();
 
         public bool enabled { get { return _enabled; } set { _enabled = value; } }
-        public bool isVisible { get { return _enabled && gameObject.activeInHierarchy; } }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
         public int sortingOrder { get; set; }
-        public bool receiveShadows { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         public Material sharedMaterial
         {
             get { return _sharedMaterials.Length > 0 ? _sharedMaterials[0] : null; }
             set { _sharedMaterials = new[] { value }; _instanced = false; }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])_sharedMaterials.Clone(); }
-            set { _sharedMaterials = value ?? new Material[0]; _instanced = false; }
         }
 
         /// <summary>As in Unity: the first read gives this renderer its own copy of the shared material.</summary>
@@ -749,78 +604,21 @@ namespace UnityEngine
 
         public void GetPropertyBlock(MaterialPropertyBlock properties) { properties.CopyFrom(_block); }
         public void SetPropertyBlock(MaterialPropertyBlock properties) { if (properties == null) _block.Clear(); else _block.CopyFrom(properties); }
-        public bool HasPropertyBlock() { return !_block.isEmpty; }
     }
 
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
-        public SpriteMaskInteraction maskInteraction { get; set; }
-    }
-
-    public enum SpriteMaskInteraction
-    {
-        None,
-        VisibleInsideMask,
-        VisibleOutsideMask
     }
 
     public class MeshRenderer : Renderer
     {
     }
 
-    public class Mesh : Object
-    {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public int[] triangles { get; set; } = new int[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public Color[] colors { get; set; } = new Color[0];
-        public Bounds bounds { get; set; }
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
-    }
-
-    public sealed class MeshFilter : Component
-    {
-        public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get; set; }
-    }
-
     public class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public float GetBlendShapeWeight(int index) { return 0f; }
-        public void SetBlendShapeWeight(int index, float value) { }
-    }
-
-    public sealed class LineRenderer : Renderer
-    {
-        private Vector3[] _positions = new Vector3[0];
-
-        public int positionCount { get { return _positions.Length; } set { Array.Resize(ref _positions, value); } }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
-        public void SetPosition(int index, Vector3 position) { _positions[index] = position; }
-        public Vector3 GetPosition(int index) { return _positions[index]; }
-        public void SetPositions(Vector3[] positions) { _positions = (Vector3[])positions.Clone(); }
-    }
-
-    public sealed class TrailRenderer : Renderer
-    {
-        public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
-        public void Clear() { }
     }
 
     public sealed class Camera : Behaviour
@@ -853,36 +651,14 @@ namespace UnityEngine
 
         public static Camera current { get { return main; } }
 
-        public static Camera[] allCameras
-        {
-            get
-            {
-                var list = new List<Camera>();
-                foreach (var c in _all)
-                {
-                    if (!c.m_destroyed && c.enabled && c.m_gameObject != null && c.m_gameObject.m_live)
-                        list.Add(c);
-                }
-                return list.ToArray();
-            }
-        }
-
         public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
         public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
         public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
-        public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight); } set { } }
         public float aspect { get { return pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; } set { } }
 
         private float HalfHeight
@@ -933,47 +709,17 @@ namespace UnityEngine
             return new Ray(p, transform.forward);
         }
 
-        public Ray ViewportPointToRay(Vector3 position)
-        {
-            var p = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            return new Ray(p, transform.forward);
-        }
-
         public void Render() { }
-        public void ResetAspect() { }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
-        public bool isRootCanvas { get { return rootCanvas == this; } }
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                var root = this;
-                for (var t = transform.parent; t != null; t = t.parent)
-                {
-                    var c = t.m_gameObject.FindComponent(typeof(Canvas)) as Canvas;
-                    if (c != null)
-                        root = c;
-                }
-                return root;
-            }
-        }
-
-        public static void ForceUpdateCanvases() { }
     }
 
     public interface ICanvasRaycastFilter
@@ -986,28 +732,11 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
 
         public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
         {
             return blocksRaycasts;
         }
-    }
-
-    public sealed class CanvasRenderer : Component
-    {
-        private Color _color = Color.white;
-        private float _alpha = 1f;
-
-        public bool cull { get; set; }
-        public int absoluteDepth { get { return 0; } }
-        public void SetColor(Color color) { _color = color; }
-        public Color GetColor() { return _color; }
-        public void SetAlpha(float alpha) { _alpha = alpha; }
-        public float GetAlpha() { return _alpha; }
-        public void Clear() { }
-        public void SetMaterial(Material material, int index) { }
-        public void SetTexture(Texture texture) { }
     }
 
     public static class RectTransformUtility
@@ -1035,12 +764,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, 0f));
-            return true;
-        }
-
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
         {
             return cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
@@ -1063,16 +786,6 @@ namespace UnityEngine
         {
             return CalculateRelativeRectTransformBounds(trans, trans);
         }
-
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas)
-        {
-            return point;
-        }
-
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas)
-        {
-            return rectTransform.rect;
-        }
     }
 
     public sealed class Light : Behaviour
@@ -1081,7 +794,6 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
     }
 
     public static class Graphics
@@ -1092,17 +804,6 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
         public static void Blit(Texture source, Material mat) { }
         public static void Blit(Texture source, Material mat, int pass) { }
-    }
-
-    public static class QualitySettings
-    {
-        public static int vSyncCount { get; set; }
-        public static int antiAliasing { get; set; }
-        public static int masterTextureLimit { get; set; }
-        public static int GetQualityLevel() { return 0; }
-        public static void SetQualityLevel(int index) { }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
-        public static string[] names { get { return new[] { "Default" }; } }
     }
 
     public sealed class Font : Object
@@ -1118,7 +819,6 @@ namespace UnityEngine
 
         public Material material { get; set; }
         public string[] fontNames { get; set; } = new string[0];
-        public bool dynamic { get { return true; } }
         public int fontSize { get { return 16; } }
 
         public static Font CreateDynamicFontFromOSFont(string fontname, int size)
@@ -1131,12 +831,6 @@ namespace UnityEngine
             return new Font(fontnames.Length > 0 ? fontnames[0] : "Font") { fontNames = fontnames };
         }
 
-        public static string[] GetOSInstalledFontNames()
-        {
-            return new[] { "Arial" };
-        }
-
-        public bool HasCharacter(char c) { return true; }
         public void RequestCharactersInTexture(string characters) { }
         public void RequestCharactersInTexture(string characters, int size) { }
         public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }

@@ -68,8 +68,7 @@ namespace UnityEngine.SceneManagement
 
     public enum UnloadSceneOptions
     {
-        None,
-        UnloadAllEmbeddedSceneObjects
+        None
     }
 
     /// <summary>The engine's record of one scene (kept after unload, so an old Scene still answers its name).</summary>
@@ -124,16 +123,6 @@ namespace UnityEngine.SceneManagement
             get { var d = Data; return d != null && d.loaded; }
         }
 
-        public bool isDirty
-        {
-            get { return false; }
-        }
-
-        public int rootCount
-        {
-            get { var d = Data; return d == null ? 0 : d.roots.Count; }
-        }
-
         public bool IsValid()
         {
             return Data != null;
@@ -185,16 +174,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount
-        {
-            get { return EngineHost.LoadedScenes.Count; }
-        }
-
-        public static int sceneCountInBuildSettings
-        {
-            get { return EngineHost.BuildSceneCount; }
-        }
-
         public static Scene GetActiveScene()
         {
             return EngineHost.ActiveScene;
@@ -203,14 +182,6 @@ namespace UnityEngine.SceneManagement
         public static bool SetActiveScene(Scene scene)
         {
             return EngineHost.SetActiveScene(scene);
-        }
-
-        public static Scene GetSceneAt(int index)
-        {
-            var list = EngineHost.LoadedScenes;
-            if (index < 0 || index >= list.Count)
-                throw new ArgumentException("The scene index is out of range.");
-            return new Scene(list[index].handle);
         }
 
         public static Scene GetSceneByName(string name)
@@ -223,11 +194,6 @@ namespace UnityEngine.SceneManagement
             return default(Scene);
         }
 
-        public static Scene GetSceneByPath(string scenePath)
-        {
-            return GetSceneByName(scenePath);
-        }
-
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
             foreach (var d in EngineHost.LoadedScenes)
@@ -236,11 +202,6 @@ namespace UnityEngine.SceneManagement
                     return new Scene(d.handle);
             }
             return default(Scene);
-        }
-
-        public static Scene CreateScene(string sceneName)
-        {
-            return EngineHost.CreateEmptyScene(sceneName);
         }
 
         /// <summary>Loads on the next frame (as Unity does).</summary>

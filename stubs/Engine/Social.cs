@@ -72,8 +72,6 @@ namespace UnityEngine.SocialPlatforms
     public enum UserState
     {
         Online,
-        OnlineAndAway,
-        OnlineAndBusy,
         Offline,
         Playing
     }
@@ -86,18 +84,6 @@ namespace UnityEngine.SocialPlatforms
         bool completed { get; }
         bool hidden { get; }
         DateTime lastReportedDate { get; }
-    }
-
-    public interface IAchievementDescription
-    {
-        string id { get; set; }
-        string title { get; }
-    }
-
-    public interface IScore
-    {
-        string leaderboardID { get; set; }
-        long value { get; set; }
     }
 
     public interface ILeaderboard
@@ -149,20 +135,6 @@ namespace UnityEngine.SocialPlatforms.Impl
         public void LoadFriends(Action<bool> callback)
         {
             callback?.Invoke(false);
-        }
-    }
-
-    public class Achievement : IAchievement
-    {
-        public string id { get; set; }
-        public double percentCompleted { get; set; }
-        public bool completed { get { return percentCompleted >= 100.0; } }
-        public bool hidden { get { return false; } }
-        public DateTime lastReportedDate { get; set; }
-
-        public void ReportProgress(Action<bool> callback)
-        {
-            Social.ReportProgress(id, percentCompleted, callback);
         }
     }
 }

@@ -16,23 +16,10 @@ namespace UnityEngine
         private static int _frameCount;
 
         public static float time { get { return (float)s_time; } }
-        public static double timeAsDouble { get { return s_time; } }
-        public static float unscaledTime { get { return (float)s_unscaledTime; } }
         public static float realtimeSinceStartup { get { return (float)s_realtime; } }
-        public static double realtimeSinceStartupAsDouble { get { return s_realtime; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_time - s_levelLoadTime); } }
         public static float deltaTime { get { return _deltaTime; } }
         public static float unscaledDeltaTime { get { return _unscaledDeltaTime; } }
-        public static float smoothDeltaTime { get { return _deltaTime; } }
-        public static float fixedTime { get { return (float)s_time; } }
-        public static float fixedUnscaledTime { get { return (float)s_unscaledTime; } }
-        public static float fixedUnscaledDeltaTime { get { return FrameStep; } }
-        public static float fixedDeltaTime { get; set; } = FrameStep;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get { return _frameCount; } }
-        public static int renderedFrameCount { get { return _frameCount; } }
-        public static float captureDeltaTime { get; set; }
-        public static int captureFramerate { get; set; }
 
         public static float timeScale
         {

@@ -92,11 +92,6 @@ namespace UnityEngine
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public Matrix4x4 localToWorldMatrix
-        {
-            get { return Matrix4x4.TRS(position, rotation, lossyScale); }
-        }
-
         public Vector3 TransformPoint(Vector3 position)
         {
             var p = m_localPosition + m_localRotation * Vector3.Scale(m_localScale, position);
@@ -123,23 +118,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 direction)
         {
             return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            return rotation * Vector3.Scale(lossyScale, vector);
-        }
-
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            var v = Quaternion.Inverse(rotation) * vector;
-            var s = lossyScale;
-            return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
         }
 
         private static float Div(float a, float b)
@@ -213,13 +191,6 @@ namespace UnityEngine
                 rotation = q * rotation;
         }
 
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
         public void LookAt(Transform target)
         {
             if (target != null)
@@ -236,12 +207,6 @@ namespace UnityEngine
             var dir = worldPosition - position;
             if (dir != Vector3.zero)
                 rotation = Quaternion.LookRotation(dir, worldUp);
-        }
-
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
         }
 
         // ---- hierarchy ----
@@ -317,12 +282,6 @@ namespace UnityEngine
             return t;
         }
 
-        [Obsolete]
-        public Transform FindChild(string n)
-        {
-            return Find(n);
-        }
-
         public bool IsChildOf(Transform parent)
         {
             for (var t = this; t != null; t = t.m_parent)
@@ -331,14 +290,6 @@ namespace UnityEngine
                     return true;
             }
             return false;
-        }
-
-        public int GetSiblingIndex()
-        {
-            if (m_parent != null)
-                return m_parent.m_children.IndexOf(this);
-            var scene = m_gameObject.m_scene;
-            return scene == null ? 0 : scene.roots.IndexOf(m_gameObject);
         }
 
         public void SetSiblingIndex(int index)
@@ -367,12 +318,6 @@ namespace UnityEngine
             SetSiblingIndex(int.MaxValue);
         }
 
-        public void DetachChildren()
-        {
-            foreach (var c in m_children.ToArray())
-                c.SetParent(null, true);
-        }
-
         public IEnumerator GetEnumerator()
         {
             // Unity's enumerator walks the live list by index.
@@ -383,20 +328,6 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public enum Edge
-        {
-            Left,
-            Right,
-            Top,
-            Bottom
-        }
-
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
-
         internal Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
         internal Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
         internal Vector2 m_anchoredPosition;
@@ -486,51 +417,6 @@ namespace UnityEngine
                 }
                 return new Rect(-m_pivot.x * size.x, -m_pivot.y * size.y, size.x, size.y);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var parentSize = Vector2.zero;
-            var parentRect = m_parent as RectTransform;
-            if (parentRect != null)
-                parentSize = parentRect.rect.size;
-            var i = (int)axis;
-            var sd = m_sizeDelta;
-            sd[i] = size - parentSize[i] * (m_anchorMax[i] - m_anchorMin[i]);
-            m_sizeDelta = sd;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            var axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            var end = edge == Edge.Top || edge == Edge.Right;
-            var a = end ? 1f : 0f;
-            var min = m_anchorMin; min[axis] = a; m_anchorMin = min;
-            var max = m_anchorMax; max[axis] = a; m_anchorMax = max;
-            var sd = m_sizeDelta; sd[axis] = size; m_sizeDelta = sd;
-            var pos = anchoredPosition;
-            pos[axis] = end ? -inset - size * (1f - m_pivot[axis]) : inset + size * m_pivot[axis];
-            anchoredPosition = pos;
-        }
-
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            var r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (var i = 0; i < 4; i++)
-                fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-        }
-
-        public void ForceUpdateRectTransforms()
-        {
         }
     }
 }

@@ -384,16 +384,6 @@ namespace UnityEngine
             get { return isDone ? 1f : 0f; }
         }
 
-        public float uploadProgress
-        {
-            get { return isDone ? 1f : 0f; }
-        }
-
-        public int bytesDownloaded
-        {
-            get { return isDone ? _result.Bytes.Length : 0; }
-        }
-
         public string url
         {
             get { return _url; }
@@ -462,11 +452,6 @@ namespace UnityEngine
             }
         }
 
-        public Texture2D textureNonReadable
-        {
-            get { return texture; }
-        }
-
         public AudioClip GetAudioClip()
         {
             return new AudioClip();
@@ -477,25 +462,9 @@ namespace UnityEngine
             return new AudioClip();
         }
 
-        public void LoadImageIntoTexture(Texture2D tex)
-        {
-            if (isDone)
-                tex.LoadImage(_result.Bytes);
-        }
-
         public void Dispose()
         {
             _disposed = true;
-        }
-
-        public static string EscapeURL(string s)
-        {
-            return s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+");
-        }
-
-        public static string UnEscapeURL(string s)
-        {
-            return s == null ? null : Uri.UnescapeDataString(s.Replace("+", " "));
         }
     }
 
@@ -515,10 +484,6 @@ namespace UnityEngine
         }
 
         public static bool ready { get { return true; } }
-        public static bool compressionEnabled { get; set; } = true;
-        public static long spaceFree { get { return long.MaxValue; } }
-        public static long spaceOccupied { get { return 0; } }
-        public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
 
         public static bool IsVersionCached(string url, int version)
         {
@@ -558,8 +523,6 @@ namespace UnityEngine
             _loaded.Add(this);
         }
 
-        public bool isStreamedSceneAssetBundle { get { return false; } }
-
         public static AssetBundle LoadFromFile(string path)
         {
             return LoadFromFile(path, 0u, 0ul);
@@ -580,37 +543,9 @@ namespace UnityEngine
             return new AssetBundle(path);
         }
 
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
-        {
-            var r = new AssetBundleCreateRequest(LoadFromFile(path));
-            return r;
-        }
-
-        public static AssetBundle LoadFromMemory(byte[] binary)
-        {
-            return new AssetBundle("memory");
-        }
-
-        public static AssetBundle[] GetAllLoadedAssetBundles()
-        {
-            _loaded.RemoveAll(b => b.m_destroyed);
-            return _loaded.ToArray();
-        }
-
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (var b in _loaded.ToArray())
-                b.Unload(unloadAllObjects);
-        }
-
         public bool Contains(string name)
         {
             return true;
-        }
-
-        public string[] GetAllAssetNames()
-        {
-            return new List<string>(_assets.Keys).ToArray();
         }
 
         public Object LoadAsset(string name)
@@ -737,11 +672,6 @@ namespace UnityEngine
         internal AssetBundleRequest(Func<Object> load) : base(load)
         {
         }
-
-        public Object[] allAssets
-        {
-            get { var a = asset; return a == null ? new Object[0] : new[] { a }; }
-        }
     }
 
     public sealed class AssetBundleCreateRequest : AsyncOperation
@@ -801,11 +731,6 @@ namespace UnityEngine
             return EngineHost.LoadAllResources(path, systemTypeInstance);
         }
 
-        public static T GetBuiltinResource<T>(string path) where T : Object
-        {
-            return (T)EngineHost.LoadResource(path, typeof(T));
-        }
-
         /// <summary>All objects of the type, inactive ones and assets (prefabs, placeholders) included.</summary>
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
@@ -818,10 +743,6 @@ namespace UnityEngine
             foreach (var o in EngineHost.FindAll(typeof(T)))
                 list.Add((T)o);
             return list.ToArray();
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
         }
 
         public static AsyncOperation UnloadUnusedAssets()
