@@ -555,11 +555,6 @@ namespace DG.Tweening
             return Filtered(targetOrId, t => t.Kill(complete));
         }
 
-        public static int KillAll(bool complete = false)
-        {
-            return Filtered(null, t => t.Kill(complete));
-        }
-
         public static int Complete(object targetOrId, bool withCallbacks = false)
         {
             if (targetOrId == null) return 0;
@@ -576,21 +571,6 @@ namespace DG.Tweening
         {
             if (targetOrId == null) return 0;
             return Filtered(targetOrId, t => t.Play());
-        }
-
-        public static bool IsTweening(object targetOrId, bool alsoCheckIfIsPlaying = false)
-        {
-            if (targetOrId == null) return false;
-            int n = 0;
-            Filtered(targetOrId, t => { if (!t.isComplete && (!alsoCheckIfIsPlaying || t.isPlaying)) n++; });
-            return n > 0;
-        }
-
-        public static int TotalPlayingTweens()
-        {
-            int n = 0;
-            Filtered(null, t => { if (t.isPlaying) n++; });
-            return n;
         }
     }
 

@@ -74,24 +74,10 @@ namespace DG.Tweening
             return SetUpdate(t, isIndependentUpdate);
         }
 
-        public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween
-        {
-            if (!Editable(t) || t is Sequence) return t;
-            t.isRelative = isRelative;
-            return t;
-        }
-
         public static T SetId<T>(this T t, object objectId) where T : Tween
         {
             if (t == null || !t.active) return t;
             t.id = objectId;
-            return t;
-        }
-
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween
-        {
-            if (!Editable(t)) return t;
-            t.autoKill = autoKillOnCompletion;
             return t;
         }
 
@@ -108,18 +94,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onPlay = action;
-            return t;
-        }
-
-        public static T OnPause<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onPause = action;
-            return t;
-        }
-
         public static T OnRewind<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active) t.onRewind = action;
@@ -129,12 +103,6 @@ namespace DG.Tweening
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active) t.onUpdate = action;
-            return t;
-        }
-
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onStepComplete = action;
             return t;
         }
 
@@ -157,14 +125,6 @@ namespace DG.Tweening
             return s;
         }
 
-        public static Sequence Prepend(this Sequence s, Tween t)
-        {
-            if (s == null || !s.CanAdd(t)) return s;
-            s.Shift(t.delay + t.FullDuration);
-            s.DoInsert(0f, t);
-            return s;
-        }
-
         public static Sequence Join(this Sequence s, Tween t)
         {
             if (s == null || !s.CanAdd(t)) return s;
@@ -182,24 +142,6 @@ namespace DG.Tweening
         public static Sequence AppendInterval(this Sequence s, float interval)
         {
             if (Editable(s)) s.duration += interval;
-            return s;
-        }
-
-        public static Sequence PrependInterval(this Sequence s, float interval)
-        {
-            if (Editable(s)) s.Shift(interval);
-            return s;
-        }
-
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
-        {
-            if (Editable(s) && callback != null) s.DoInsertCallback(s.duration, callback);
-            return s;
-        }
-
-        public static Sequence PrependCallback(this Sequence s, TweenCallback callback)
-        {
-            if (Editable(s) && callback != null) s.DoInsertCallback(0f, callback);
             return s;
         }
 
@@ -258,12 +200,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static void TogglePause(this Tween t)
-        {
-            if (!Controllable(t)) return;
-            if (t.isPlaying) t.Pause(); else t.Play();
-        }
-
         public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
         {
             if (!Controllable(t)) return;
@@ -312,11 +248,6 @@ namespace DG.Tweening
         {
             if (t == null) return 0f;
             return includeLoops ? t.fullPosition : t.fullPosition - t.completedLoops * t.duration;
-        }
-
-        public static int CompletedLoops(this Tween t)
-        {
-            return t == null ? 0 : t.completedLoops;
         }
 
         public static float Delay(this Tween t)
@@ -591,11 +522,6 @@ namespace DG.Tweening
         public static int DOKill(this Material target, bool complete = false)
         {
             return DOTween.Kill(target, complete);
-        }
-
-        public static int DOComplete(this Component target, bool withCallbacks = false)
-        {
-            return DOTween.Complete(target, withCallbacks);
         }
     }
 }

@@ -34,9 +34,6 @@ namespace UnityEngine.Playables
         public event Action<PlayableDirector> stopped;
 
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
-        public DirectorWrapMode extrapolationMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
-        public DirectorUpdateMode timeUpdateMode { get { return m_TimeUpdateMode; } set { m_TimeUpdateMode = value; } }
-        public double initialTime { get { return m_InitialTime; } set { m_InitialTime = value; } }
         public double duration { get { return m_Duration; } }
         public PlayState state { get { return _state; } }
 

@@ -15,11 +15,7 @@ namespace TMPro
     {
         [SerializeField] protected string m_text = string.Empty;
         [SerializeField] protected float m_fontSize = 36f;
-        [SerializeField] protected float m_fontSizeMin = 18f;
-        [SerializeField] protected float m_fontSizeMax = 72f;
-        [SerializeField] protected bool m_enableAutoSizing;
         [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
-        [SerializeField] protected bool m_isRichText = true;
 
         public virtual string text
         {
@@ -55,34 +51,10 @@ namespace TMPro
             set { m_fontSize = value; }
         }
 
-        public float fontSizeMin
-        {
-            get { return m_fontSizeMin; }
-            set { m_fontSizeMin = value; }
-        }
-
-        public float fontSizeMax
-        {
-            get { return m_fontSizeMax; }
-            set { m_fontSizeMax = value; }
-        }
-
-        public bool enableAutoSizing
-        {
-            get { return m_enableAutoSizing; }
-            set { m_enableAutoSizing = value; }
-        }
-
         public TextAlignmentOptions alignment
         {
             get { return m_textAlignment; }
             set { m_textAlignment = value; }
-        }
-
-        public bool richText
-        {
-            get { return m_isRichText; }
-            set { m_isRichText = value; }
         }
 
         /// <summary>Rough size estimate (half an em per character, 1.2 em per line): no font metrics headless.</summary>
@@ -102,10 +74,6 @@ namespace TMPro
         public float preferredHeight
         {
             get { return m_text.Length == 0 ? 0f : m_text.Split('\n').Length * m_fontSize * 1.2f; }
-        }
-
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
-        {
         }
     }
 

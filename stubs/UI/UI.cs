@@ -63,43 +63,20 @@ namespace UnityEngine.UI
         public virtual void SetNativeSize()
         {
         }
-
-        public virtual void SetAllDirty()
-        {
-        }
-
-        public virtual void SetVerticesDirty()
-        {
-        }
-
-        public virtual void SetMaterialDirty()
-        {
-        }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] private bool m_Maskable = true;
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set { m_Maskable = value; }
-        }
     }
 
     public class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
 
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
         [SerializeField] private Sprite m_Sprite;
         [NonSerialized] private Sprite m_OverrideSprite;
         [SerializeField] private Type m_Type = Type.Simple;
-        [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_PreserveAspect;
 
         public Sprite sprite
         {
@@ -120,23 +97,11 @@ namespace UnityEngine.UI
             set { m_Type = value; }
         }
 
-        public FillMethod fillMethod
-        {
-            get { return m_FillMethod; }
-            set { m_FillMethod = value; }
-        }
-
         /// <summary>Kept within 0..1, as in Unity.</summary>
         public float fillAmount
         {
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
-        }
-
-        public bool preserveAspect
-        {
-            get { return m_PreserveAspect; }
-            set { m_PreserveAspect = value; }
         }
 
         public float minWidth { get { return 0f; } }
@@ -191,9 +156,6 @@ namespace UnityEngine.UI
             set { m_Alignment = value; }
         }
 
-        public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
-
         public float minWidth { get { return 0f; } }
         public float preferredWidth { get { return m_Text.Length * m_FontSize * 0.5f; } }
         public float flexibleWidth { get { return -1f; } }
@@ -211,12 +173,6 @@ namespace UnityEngine.UI
         {
             get { return m_Interactable; }
             set { m_Interactable = value; }
-        }
-
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; }
         }
 
         public Image image
@@ -311,8 +267,6 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler
     {
-        public enum ToggleTransition { None, Fade }
-
         [Serializable]
         public class ToggleEvent : UnityEvent<bool>
         {
@@ -320,7 +274,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private ToggleGroup m_Group;
         [SerializeField] private bool m_IsOn;
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
@@ -456,34 +409,6 @@ namespace UnityEngine.UI
             }
             return true;
         }
-
-        public bool AnyTogglesOn()
-        {
-            return _toggles.Exists(t => t.isOn);
-        }
-
-        public IEnumerable<Toggle> ActiveToggles()
-        {
-            return _toggles.FindAll(t => t.isOn);
-        }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle t in _toggles.ToArray())
-            {
-                if (sendCallback)
-                {
-                    t.isOn = false;
-                }
-                else
-                {
-                    t.SetIsOnWithoutNotify(false);
-                }
-            }
-            m_AllowSwitchOff = old;
-        }
     }
 
     public class Slider : Selectable
@@ -499,7 +424,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private bool m_WholeNumbers;
         [SerializeField] private float m_Value;
-        [SerializeField] private RectTransform m_FillRect;
         [SerializeField] private RectTransform m_HandleRect;
         [SerializeField] private Direction m_Direction = Direction.LeftToRight;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
@@ -535,18 +459,6 @@ namespace UnityEngine.UI
             set { Set(value, true); }
         }
 
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
-
-        public RectTransform fillRect
-        {
-            get { return m_FillRect; }
-            set { m_FillRect = value; }
-        }
-
         public RectTransform handleRect
         {
             get { return m_HandleRect; }
@@ -557,11 +469,6 @@ namespace UnityEngine.UI
         {
             get { return m_OnValueChanged ?? (m_OnValueChanged = new SliderEvent()); }
             set { m_OnValueChanged = value; }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         private void Set(float input, bool sendCallback)
@@ -592,18 +499,12 @@ namespace UnityEngine.UI
         {
         }
 
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField] private string m_Text = string.Empty;
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private ContentType m_ContentType = ContentType.Standard;
         [SerializeField] private Text m_TextComponent;
         [SerializeField] private Graphic m_Placeholder;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 
         /// <summary>Cut to characterLimit; a change invokes onValueChanged.</summary>
         public string text
@@ -624,12 +525,6 @@ namespace UnityEngine.UI
             set { m_ContentType = value; }
         }
 
-        public Text textComponent
-        {
-            get { return m_TextComponent; }
-            set { m_TextComponent = value; }
-        }
-
         public Graphic placeholder
         {
             get { return m_Placeholder; }
@@ -642,17 +537,6 @@ namespace UnityEngine.UI
         {
             get { return m_OnValueChanged ?? (m_OnValueChanged = new OnChangeEvent()); }
             set { m_OnValueChanged = value; }
-        }
-
-        public SubmitEvent onEndEdit
-        {
-            get { return m_OnEndEdit ?? (m_OnEndEdit = new SubmitEvent()); }
-            set { m_OnEndEdit = value; }
-        }
-
-        public void SetTextWithoutNotify(string input)
-        {
-            Set(input, false);
         }
 
         private void Set(string input, bool sendCallback)
@@ -676,28 +560,10 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(input);
             }
         }
-
-        public void ActivateInputField()
-        {
-            isFocused = true;
-        }
-
-        /// <summary>Ends editing: onEndEdit gets the text.</summary>
-        public void DeactivateInputField()
-        {
-            if (!isFocused)
-            {
-                return;
-            }
-            isFocused = false;
-            onEndEdit.Invoke(m_Text);
-        }
     }
 
     public class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
-
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2>
         {
@@ -706,7 +572,6 @@ namespace UnityEngine.UI
         [SerializeField] private RectTransform m_Content;
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
-        [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         private Vector2 _normalizedPosition;
 
@@ -726,12 +591,6 @@ namespace UnityEngine.UI
         {
             get { return m_Vertical; }
             set { m_Vertical = value; }
-        }
-
-        public MovementType movementType
-        {
-            get { return m_MovementType; }
-            set { m_MovementType = value; }
         }
 
         public Vector2 velocity { get; set; }
@@ -762,28 +621,10 @@ namespace UnityEngine.UI
             get { return _normalizedPosition.x; }
             set { normalizedPosition = new Vector2(value, _normalizedPosition.y); }
         }
-
-        public float verticalNormalizedPosition
-        {
-            get { return _normalizedPosition.y; }
-            set { normalizedPosition = new Vector2(_normalizedPosition.x, value); }
-        }
-
-        public void StopMovement()
-        {
-            velocity = Vector2.zero;
-        }
     }
 
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement
     {
-        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
-
-        public TextAnchor childAlignment
-        {
-            get { return m_ChildAlignment; }
-            set { m_ChildAlignment = value; }
-        }
 
         public virtual float minWidth { get { return 0f; } }
         public virtual float preferredWidth { get { return 0f; } }
@@ -792,19 +633,7 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get { return 0f; } }
         public virtual float flexibleHeight { get { return -1f; } }
 
-        public virtual void CalculateLayoutInputHorizontal()
-        {
-        }
-
-        public virtual void CalculateLayoutInputVertical()
-        {
-        }
-
         public virtual void SetLayoutHorizontal()
-        {
-        }
-
-        public virtual void SetLayoutVertical()
         {
         }
     }
@@ -812,39 +641,11 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         [SerializeField] protected float m_Spacing;
-        [SerializeField] protected bool m_ChildForceExpandWidth = true;
-        [SerializeField] protected bool m_ChildForceExpandHeight = true;
-        [SerializeField] protected bool m_ChildControlWidth = true;
-        [SerializeField] protected bool m_ChildControlHeight = true;
 
         public float spacing
         {
             get { return m_Spacing; }
             set { m_Spacing = value; }
-        }
-
-        public bool childForceExpandWidth
-        {
-            get { return m_ChildForceExpandWidth; }
-            set { m_ChildForceExpandWidth = value; }
-        }
-
-        public bool childForceExpandHeight
-        {
-            get { return m_ChildForceExpandHeight; }
-            set { m_ChildForceExpandHeight = value; }
-        }
-
-        public bool childControlWidth
-        {
-            get { return m_ChildControlWidth; }
-            set { m_ChildControlWidth = value; }
-        }
-
-        public bool childControlHeight
-        {
-            get { return m_ChildControlHeight; }
-            set { m_ChildControlHeight = value; }
         }
     }
 
@@ -858,7 +659,6 @@ namespace UnityEngine.UI
 
     public class LayoutElement : UIBehaviour, ILayoutElement
     {
-        [SerializeField] private bool m_IgnoreLayout;
         [SerializeField] private float m_MinWidth = -1f;
         [SerializeField] private float m_MinHeight = -1f;
         [SerializeField] private float m_PreferredWidth = -1f;
@@ -866,7 +666,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_FlexibleWidth = -1f;
         [SerializeField] private float m_FlexibleHeight = -1f;
 
-        public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
         public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
         public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
         public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
@@ -879,10 +678,6 @@ namespace UnityEngine.UI
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
-        {
-        }
-
-        public static void MarkLayoutForRebuild(RectTransform rect)
         {
         }
     }
@@ -909,21 +704,9 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
-
-        [SerializeField] private ScaleMode m_UiScaleMode = ScaleMode.ConstantPixelSize;
         [SerializeField] private float m_ScaleFactor = 1f;
-        [SerializeField] private Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
-        [SerializeField] private ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
-        [SerializeField] private float m_MatchWidthOrHeight;
 
-        public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; } }
         public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); } }
-        public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
-        public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; } }
-        public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour
@@ -933,12 +716,8 @@ namespace UnityEngine.UI
     public class Shadow : BaseMeshEffect
     {
         [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        [SerializeField] private bool m_UseGraphicAlpha = true;
 
         public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
-        public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
-        public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; } }
     }
 
     public class Outline : Shadow

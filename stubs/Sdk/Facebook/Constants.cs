@@ -3,9 +3,7 @@ namespace Facebook.Unity
 {
     public enum HttpMethod
     {
-        GET,
-        POST,
-        DELETE
+        GET
     }
 
     /// <summary>

@@ -5,12 +5,7 @@ namespace UnityEngine.Purchasing
 {
     public enum AppStore
     {
-        NotSpecified,
         GooglePlay,
-        AmazonAppStore,
-        MacAppStore,
-        AppleAppStore,
-        WinRT,
         fake
     }
 
