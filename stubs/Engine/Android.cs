@@ -22,13 +22,6 @@ namespace UnityEngine
 
     public delegate void AndroidJavaRunnable();
 
-    public class AndroidJavaException : Exception
-    {
-        public AndroidJavaException(string message, string javaStackTrace) : base(message)
-        {
-        }
-    }
-
     public class AndroidJavaObject : IDisposable
     {
         internal readonly string m_className;
@@ -101,21 +94,6 @@ namespace UnityEngine
     {
         public AndroidJavaClass(string className) : base(className, true)
         {
-        }
-    }
-
-    public class AndroidJavaProxy
-    {
-        public readonly AndroidJavaClass javaInterface;
-
-        public AndroidJavaProxy(string javaInterface)
-        {
-            this.javaInterface = new AndroidJavaClass(javaInterface);
-        }
-
-        public virtual AndroidJavaObject Invoke(string methodName, object[] args)
-        {
-            return null;
         }
     }
 

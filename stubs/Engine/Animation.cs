@@ -187,32 +187,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class AnimatorOverrideController : RuntimeAnimatorController
-    {
-        public AnimatorOverrideController()
-        {
-        }
-
-        public AnimatorOverrideController(RuntimeAnimatorController controller)
-        {
-            runtimeAnimatorController = controller;
-        }
-
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-
-        public AnimationClip this[string name]
-        {
-            get { return null; }
-            set { }
-        }
-
-        public AnimationClip this[AnimationClip clip]
-        {
-            get { return clip; }
-            set { }
-        }
-    }
-
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }

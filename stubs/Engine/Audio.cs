@@ -128,18 +128,6 @@ namespace UnityEngine
             public MinMaxCurve rateOverDistance { get { return m.rateOverDistance; } set { m.rateOverDistance = value; } }
         }
 
-        public struct Burst
-        {
-            public Burst(float time, short count)
-            {
-                this.time = time;
-                this.count = new MinMaxCurve(count);
-            }
-
-            public float time { get; set; }
-            public MinMaxCurve count { get; set; }
-        }
-
         [Serializable]
         public struct MinMaxCurve
         {

@@ -217,18 +217,4 @@ namespace UnityEngine
         {
         }
     }
-
-    public class MissingReferenceException : Exception
-    {
-        public MissingReferenceException(string message) : base(message)
-        {
-        }
-    }
-
-    public class MissingComponentException : Exception
-    {
-        public MissingComponentException(string message) : base(message)
-        {
-        }
-    }
 }

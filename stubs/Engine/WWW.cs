@@ -674,17 +674,6 @@ namespace UnityEngine
         }
     }
 
-    public sealed class AssetBundleCreateRequest : AsyncOperation
-    {
-        internal AssetBundleCreateRequest(AssetBundle bundle)
-        {
-            assetBundle = bundle;
-            Complete();
-        }
-
-        public AssetBundle assetBundle { get; private set; }
-    }
-
     public static class Resources
     {
         public static Object Load(string path)
