@@ -57,22 +57,9 @@ namespace UnityEngine
             return EngineHost.AnswerJava<T>(m_className, methodName, args);
         }
 
-        public T Get<T>(string fieldName)
-        {
-            return EngineHost.AnswerJava<T>(m_className, fieldName, new object[0]);
-        }
-
-        public void Set<T>(string fieldName, T val)
-        {
-        }
-
         public T GetStatic<T>(string fieldName)
         {
             return EngineHost.AnswerJava<T>(m_className, fieldName, new object[0]);
-        }
-
-        public void SetStatic<T>(string fieldName, T val)
-        {
         }
 
         public IntPtr GetRawObject()
@@ -99,11 +86,7 @@ namespace UnityEngine
 
     public static class AndroidJNIHelper
     {
-        public static bool debug { get; set; }
-
-        public static IntPtr GetMethodID(IntPtr javaClass, string methodName) { return IntPtr.Zero; }
         public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature) { return IntPtr.Zero; }
-        public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature, bool isStatic) { return IntPtr.Zero; }
 
         public static jvalue[] CreateJNIArgArray(object[] args)
         {

@@ -7,15 +7,6 @@ using UnityEngine.Animations;
 
 namespace UnityEngine
 {
-    public enum WrapMode
-    {
-        Once = 1,
-        Loop = 2,
-        PingPong = 4,
-        Default = 0,
-        Clamp = 1
-    }
-
     public enum AnimatorControllerParameterType
     {
         Float = 1,
@@ -51,11 +42,7 @@ namespace UnityEngine
         internal string m_StateName;
 
         public int fullPathHash { get { return m_FullPath; } }
-        [Obsolete]
-        public int nameHash { get { return m_FullPath; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
-        public float length { get { return m_Length; } }
-        public float speed { get { return m_Speed; } }
         public bool loop { get { return m_Loop; } }
 
         public bool IsName(string name)
@@ -69,7 +56,6 @@ namespace UnityEngine
     {
         public string name { get; set; }
         public AnimatorControllerParameterType type { get; set; }
-        public int nameHash { get { return Animator.StringToHash(name); } }
     }
 
     public class Motion : Object
@@ -78,8 +64,6 @@ namespace UnityEngine
 
     public sealed class AnimationClip : Motion
     {
-        public float length { get; set; } = 1f;
-        public WrapMode wrapMode { get; set; }
         public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
     }
 
@@ -215,7 +199,6 @@ namespace UnityEngine
         private RuntimeAnimatorController.State _state;
         [NonSerialized]
         private float _normalizedTime;
-        private bool _playing = true;
 
         public Animator()
         {
@@ -236,13 +219,6 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
         public AnimatorUpdateMode updateMode { get; set; }
-        public Avatar avatar { get; set; }
-        public bool isHuman { get { return false; } }
-
-        public AnimatorControllerParameter[] parameters
-        {
-            get { return _controller == null ? new AnimatorControllerParameter[0] : _controller.m_parameters.ToArray(); }
-        }
 
         /// <summary>Unity's hash of a state or parameter name (CRC-32).</summary>
         public static int StringToHash(string name)
@@ -269,36 +245,13 @@ namespace UnityEngine
         // ---- parameters ----
 
         public void SetBool(string name, bool value) { _bools[name] = value; }
-        public void SetBool(int id, bool value) { _bools[NameOf(id)] = value; }
         public bool GetBool(string name) { bool v; return _bools.TryGetValue(name, out v) && v; }
-        public bool GetBool(int id) { return GetBool(NameOf(id)); }
         public void SetInteger(string name, int value) { _ints[name] = value; }
-        public void SetInteger(int id, int value) { _ints[NameOf(id)] = value; }
         public int GetInteger(string name) { int v; return _ints.TryGetValue(name, out v) ? v : 0; }
-        public int GetInteger(int id) { return GetInteger(NameOf(id)); }
         public void SetFloat(string name, float value) { _floats[name] = value; }
-        public void SetFloat(int id, float value) { _floats[NameOf(id)] = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { _floats[name] = value; }
         public float GetFloat(string name) { float v; return _floats.TryGetValue(name, out v) ? v : 0f; }
-        public float GetFloat(int id) { return GetFloat(NameOf(id)); }
         public void SetTrigger(string name) { _triggers.Add(name); }
-        public void SetTrigger(int id) { _triggers.Add(NameOf(id)); }
         public void ResetTrigger(string name) { _triggers.Remove(name); }
-        public void ResetTrigger(int id) { _triggers.Remove(NameOf(id)); }
-
-        private string NameOf(int id)
-        {
-            foreach (var key in _bools.Keys) if (StringToHash(key) == id) return key;
-            foreach (var key in _ints.Keys) if (StringToHash(key) == id) return key;
-            foreach (var key in _floats.Keys) if (StringToHash(key) == id) return key;
-            foreach (var key in _triggers) if (StringToHash(key) == id) return key;
-            if (_controller != null)
-            {
-                foreach (var p in _controller.m_parameters) if (p.nameHash == id) return p.name;
-                foreach (var t in _controller.m_transitions) if (t.Parameter != null && StringToHash(t.Parameter) == id) return t.Parameter;
-            }
-            return "#" + id;
-        }
 
         // ---- states ----
 
@@ -362,10 +315,7 @@ namespace UnityEngine
             EnterState(s, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
         }
 
-        public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Play(stateName, layer, normalizedTimeOffset); }
-        public void StopPlayback() { _playing = true; }
+        public void StopPlayback() { }
 
         /// <summary>Advances the state machine by deltaTime seconds, as the engine does each frame.</summary>
         public void Update(float deltaTime)
@@ -414,7 +364,7 @@ namespace UnityEngine
 
         private void Step(float deltaTime)
         {
-            if (_controller == null || !_playing)
+            if (_controller == null)
                 return;
             if (_state == null)
             {
@@ -487,22 +437,10 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Avatar : Object
-    {
-        public bool isValid { get { return false; } }
-        public bool isHuman { get { return false; } }
-    }
-
     public sealed class AnimationState
     {
         public string name { get; set; }
         public float time { get; set; }
-        public float normalizedTime { get; set; }
-        public float speed { get; set; } = 1f;
-        public float length { get; set; } = 1f;
-        public float weight { get; set; } = 1f;
-        public bool enabled { get; set; }
-        public WrapMode wrapMode { get; set; }
         public AnimationClip clip { get; set; }
     }
 
@@ -510,18 +448,8 @@ namespace UnityEngine
     public sealed class Animation : Behaviour, System.Collections.IEnumerable
     {
         private readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
-        [NonSerialized]
-        private string _playing;
-        [NonSerialized]
-        private double _endTime;
 
         public AnimationClip clip { get; set; }
-        public WrapMode wrapMode { get; set; }
-
-        public bool isPlaying
-        {
-            get { return _playing != null && (Time.s_time < _endTime || IsLoop(_playing)); }
-        }
 
         public AnimationState this[string name]
         {
@@ -537,14 +465,6 @@ namespace UnityEngine
             }
         }
 
-        public AnimationClip GetClip(string name) { AnimationState s; return _states.TryGetValue(name, out s) ? s.clip : clip != null && clip.name == name ? clip : null; }
-
-        private bool IsLoop(string name)
-        {
-            var c = GetClip(name);
-            return (c != null && c.wrapMode == WrapMode.Loop) || wrapMode == WrapMode.Loop;
-        }
-
         public bool Play()
         {
             return clip != null ? Play(clip.name) : Play(string.Empty);
@@ -552,21 +472,12 @@ namespace UnityEngine
 
         public bool Play(string animation)
         {
-            var c = GetClip(animation) ?? clip;
-            _playing = animation;
-            _endTime = Time.s_time + (c != null ? c.length : 0f);
             return true;
         }
 
         public bool Play(PlayMode mode) { return Play(); }
         public bool Play(string animation, PlayMode mode) { return Play(animation); }
-        public void CrossFade(string animation) { Play(animation); }
-        public void CrossFade(string animation, float fadeLength) { Play(animation); }
-        public bool IsPlaying(string name) { return _playing == name && isPlaying; }
-        public void Stop() { _playing = null; }
-        public void Stop(string name) { if (_playing == name) _playing = null; }
-        public void Rewind() { }
-        public void Rewind(string name) { }
+        public void Stop() { }
 
         public System.Collections.IEnumerator GetEnumerator()
         {
@@ -619,36 +530,7 @@ namespace UnityEngine
             this.keys = keys ?? new Keyframe[0];
         }
 
-        public int length { get { return keys == null ? 0 : keys.Length; } }
-
         public Keyframe this[int index] { get { return keys[index]; } }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            var tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
-        }
-
-        public int AddKey(float time, float value)
-        {
-            return AddKey(new Keyframe(time, value));
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            var list = new List<Keyframe>(keys ?? new Keyframe[0]);
-            var i = 0;
-            while (i < list.Count && list[i].time < key.time)
-                i++;
-            list.Insert(i, key);
-            keys = list.ToArray();
-            return i;
-        }
 
         /// <summary>Hermite interpolation between the keys (clamped outside them).</summary>
         public float Evaluate(float time)
@@ -688,6 +570,5 @@ namespace UnityEngine.Animations
     public struct AnimatorControllerPlayable
     {
         public static AnimatorControllerPlayable Null { get { return default(AnimatorControllerPlayable); } }
-        public bool IsValid() { return false; }
     }
 }

@@ -37,13 +37,9 @@ namespace UnityEngine
         public static string persistentDataPath { get { return EngineHost.EnsureDirectory(EngineHost.PersistentDataPath); } }
         public static string streamingAssetsPath { get { return EngineHost.StreamingAssetsPath; } }
         public static string dataPath { get { return EngineHost.DataPath; } }
-        public static string temporaryCachePath { get { return EngineHost.EnsureDirectory(EngineHost.TemporaryCachePath); } }
         public static RuntimePlatform platform { get { return EngineHost.Platform; } }
         public static SystemLanguage systemLanguage { get { return EngineHost.SystemLanguage; } }
         public static string identifier { get { return EngineHost.Identifier; } }
-        public static string version { get { return EngineHost.Version; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isFocused { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
@@ -182,16 +178,8 @@ namespace UnityEngine
         Menu = 319
     }
 
-    public enum TouchPhase
-    {
-        Moved
-    }
-
     public struct Touch
     {
-        public Vector2 position { get; set; }
-        public float deltaTime { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     /// <summary>No keys and no touches: every query answers "not pressed".</summary>
@@ -199,15 +187,10 @@ namespace UnityEngine
     {
         public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static Vector3 acceleration { get { return Vector3.zero; } }
-        public static Touch[] touches { get { return new Touch[0]; } }
         public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Portrait; } }
 
         public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetKey(string name) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKeyDown(string name) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetKeyUp(string name) { return false; }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
     }

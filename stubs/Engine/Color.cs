@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Color, Color32 and Gradient (engine not rebuilt).
+// Stand-in for Unity's UnityEngine.Color and Color32 (engine not rebuilt).
 using System;
 using System.Collections.Generic;
 
@@ -21,7 +21,6 @@ namespace UnityEngine
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color grey { get { return gray; } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
         public float this[int index]
@@ -68,77 +67,9 @@ namespace UnityEngine
 
         private static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
 
-        public static Color32 Lerp(Color32 x, Color32 y, float t) { return Color.Lerp(x, y, t); }
-
         public bool Equals(Color32 other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
         public override bool Equals(object other) { return other is Color32 c && Equals(c); }
         public override int GetHashCode() { return r | (g << 8) | (b << 16) | (a << 24); }
         public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
-    }
-
-    [Serializable]
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    [Serializable]
-    public struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
-    [Serializable]
-    public class Gradient
-    {
-        public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public Color Evaluate(float time)
-        {
-            var c = EvalColor(time);
-            c.a = EvalAlpha(time);
-            return c;
-        }
-
-        private Color EvalColor(float t)
-        {
-            if (colorKeys == null || colorKeys.Length == 0) return Color.white;
-            var keys = new List<GradientColorKey>(colorKeys);
-            keys.Sort((x, y) => x.time.CompareTo(y.time));
-            if (t <= keys[0].time) return keys[0].color;
-            for (var i = 1; i < keys.Count; i++)
-            {
-                if (t <= keys[i].time)
-                {
-                    var k = (t - keys[i - 1].time) / Math.Max(1E-06f, keys[i].time - keys[i - 1].time);
-                    return Color.Lerp(keys[i - 1].color, keys[i].color, k);
-                }
-            }
-            return keys[keys.Count - 1].color;
-        }
-
-        private float EvalAlpha(float t)
-        {
-            if (alphaKeys == null || alphaKeys.Length == 0) return 1f;
-            var keys = new List<GradientAlphaKey>(alphaKeys);
-            keys.Sort((x, y) => x.time.CompareTo(y.time));
-            if (t <= keys[0].time) return keys[0].alpha;
-            for (var i = 1; i < keys.Count; i++)
-            {
-                if (t <= keys[i].time)
-                {
-                    var k = (t - keys[i - 1].time) / Math.Max(1E-06f, keys[i].time - keys[i - 1].time);
-                    return Mathf.Lerp(keys[i - 1].alpha, keys[i].alpha, k);
-                }
-            }
-            return keys[keys.Count - 1].alpha;
-        }
     }
 }

@@ -160,15 +160,6 @@ namespace UnityEngine
             Finish(routine, false);
         }
 
-        internal static void StopByName(MonoBehaviour owner, string methodName)
-        {
-            foreach (var co in _all.ToArray())
-            {
-                if (co.m_owner == owner && co.m_methodName == methodName)
-                    Finish(co, false);
-            }
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (var co in _all.ToArray())
@@ -339,7 +330,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>MonoBehaviour.Invoke / InvokeRepeating by method name, run by game time after Update.</summary>
+    /// <summary>MonoBehaviour.Invoke by method name, run by game time after Update.</summary>
     internal static class Invokes
     {
         private sealed class Entry
@@ -373,16 +364,6 @@ namespace UnityEngine
         internal static void Clear()
         {
             _entries.Clear();
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            foreach (var e in _entries)
-            {
-                if (ReferenceEquals(e.Owner, owner) && (method == null || e.Method == method))
-                    return true;
-            }
-            return false;
         }
 
         internal static void Run()

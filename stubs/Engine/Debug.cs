@@ -20,8 +20,6 @@ namespace UnityEngine
 
     public interface ILogger : ILogHandler
     {
-        bool logEnabled { get; set; }
-        void Log(object message);
         void Log(LogType logType, object message);
     }
 
@@ -35,8 +33,6 @@ namespace UnityEngine
 
         public ILogHandler logHandler { get; set; }
         public bool logEnabled { get; set; }
-
-        public void Log(object message) { Log(LogType.Log, message); }
 
         public void Log(LogType logType, object message)
         {
@@ -86,44 +82,11 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { _logger.Log(LogType.Log, Text(message)); }
-        public static void Log(object message, Object context) { _logger.Log(LogType.Log, Text(message)); }
         public static void LogWarning(object message) { _logger.Log(LogType.Warning, Text(message)); }
-        public static void LogWarning(object message, Object context) { _logger.Log(LogType.Warning, Text(message)); }
         public static void LogError(object message) { _logger.Log(LogType.Error, Text(message)); }
-        public static void LogError(object message, Object context) { _logger.Log(LogType.Error, Text(message)); }
         public static void LogFormat(string format, params object[] args) { _logger.LogFormat(LogType.Log, null, format, args); }
-        public static void LogFormat(Object context, string format, params object[] args) { _logger.LogFormat(LogType.Log, context, format, args); }
-        public static void LogWarningFormat(string format, params object[] args) { _logger.LogFormat(LogType.Warning, null, format, args); }
-        public static void LogWarningFormat(Object context, string format, params object[] args) { _logger.LogFormat(LogType.Warning, context, format, args); }
         public static void LogErrorFormat(string format, params object[] args) { _logger.LogFormat(LogType.Error, null, format, args); }
-        public static void LogErrorFormat(Object context, string format, params object[] args) { _logger.LogFormat(LogType.Error, context, format, args); }
         public static void LogException(Exception exception) { _logger.LogException(exception, null); }
         public static void LogException(Exception exception, Object context) { _logger.LogException(exception, context); }
-        public static void LogAssertion(object message) { _logger.Log(LogType.Assert, Text(message)); }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-                _logger.Log(LogType.Assert, "Assertion failed");
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-                _logger.Log(LogType.Assert, Text(message));
-        }
-
-        public static void Assert(bool condition, string message)
-        {
-            if (!condition)
-                _logger.Log(LogType.Assert, message);
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 }

@@ -34,7 +34,7 @@ namespace UnityEngine
         /// <summary>Application.dataPath. Default: "Data" beside the program.</summary>
         public static string DataPath { get; set; } = Path.Combine(BaseDirectory, "Data");
 
-        /// <summary>Application.temporaryCachePath (also the WWW cache). Default: "cache" beside the program.</summary>
+        /// <summary>Unity's Application.temporaryCachePath (no script reads it here). Default: "cache" beside the program.</summary>
         public static string TemporaryCachePath { get; set; } = Path.Combine(BaseDirectory, "cache");
 
         /// <summary>
@@ -46,7 +46,6 @@ namespace UnityEngine
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
         public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;
         public static string Identifier { get; set; } = "com.example.game";
-        public static string Version { get; set; } = "1.0";
         public static string DeviceUniqueIdentifier { get; set; } = "headless-device";
         public static string DeviceModel { get; set; } = "Headless";
         /// <summary>SystemInfo.operatingSystem; null: Unity's form for Platform.</summary>
@@ -284,15 +283,6 @@ namespace UnityEngine
             return op;
         }
 
-        internal static bool UnloadNow(Scene scene)
-        {
-            var data = scene.Data;
-            if (data == null || !data.loaded || data.dontDestroyOnLoad || LoadedScenes.Count <= 1)
-                return false;
-            Unload(data, true);
-            return true;
-        }
-
         internal static bool SetActiveScene(Scene scene)
         {
             var data = scene.Data;
@@ -305,16 +295,6 @@ namespace UnityEngine
                 SceneManager.RaiseActiveChanged(old, scene);
             }
             return true;
-        }
-
-        internal static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            var data = scene.Data;
-            if (go == null || data == null || !data.loaded)
-                throw new ArgumentException("Scene is invalid or not loaded.");
-            if (go.m_transform.m_parent != null)
-                throw new ArgumentException("Gameobject is not a root in a scene");
-            MoveRoot(go, data);
         }
 
         /// <summary>Runs the scene operations that are due: sync loads at the frame start, async ones after the coroutines.</summary>

@@ -215,22 +215,6 @@ namespace UnityEngine
             return c;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_components)
-            {
-                if (!c.m_destroyed && (c.GetType().Name == type || c.GetType().FullName == type))
-                    return c;
-            }
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -248,17 +232,6 @@ namespace UnityEngine
             }
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (var c in m_components)
-            {
-                if (type.IsInstanceOfType(c) && !c.m_destroyed)
-                    list.Add(c);
-            }
-            return list.ToArray();
-        }
-
         public T GetComponentInChildren<T>()
         {
             return GetComponentInChildren<T>(false);
@@ -267,11 +240,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
         }
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -309,28 +277,12 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
-        }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
             if (!includeInactive && !activeInHierarchy)
                 return;
             CollectInChildren(this, includeInactive, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            foreach (var c in GetComponentsInChildren<Component>(includeInactive))
-            {
-                if (type.IsInstanceOfType(c))
-                    list.Add(c);
-            }
-            return list.ToArray();
         }
 
         private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> results)
@@ -346,19 +298,9 @@ namespace UnityEngine
                 CollectInChildren(child.m_gameObject, includeInactive, results);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            return GetComponentInParent<T>(false);
-        }
-
         public T GetComponentInParent<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInParent(typeof(T), includeInactive);
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            return GetComponentInParent(type, false);
         }
 
         public Component GetComponentInParent(Type type, bool includeInactive)
@@ -372,27 +314,6 @@ namespace UnityEngine
                     return c;
             }
             return null;
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (var t = m_transform; t != null; t = t.m_parent)
-            {
-                if (!includeInactive && !t.m_gameObject.activeInHierarchy)
-                    continue;
-                foreach (var c in t.m_gameObject.m_components)
-                {
-                    if (c is T x && !c.m_destroyed)
-                        list.Add(x);
-                }
-            }
-            return list.ToArray();
         }
 
         // ---- messages ----
@@ -422,24 +343,6 @@ namespace UnityEngine
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var c in GetComponentsInChildren<MonoBehaviour>(false))
-                Messages.SendWithValue(c, methodName, parameter);
-        }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (var t = m_transform; t != null; t = t.m_parent)
-            {
-                foreach (var c in t.m_gameObject.m_components.ToArray())
-                {
-                    if (c is MonoBehaviour mb && !mb.m_destroyed)
-                        Messages.SendWithValue(mb, methodName, value);
-                }
-            }
         }
 
         // ---- find ----

@@ -38,11 +38,6 @@ namespace UnityEngine
             return found;
         }
 
-        internal static bool Has(Object target, string name)
-        {
-            return Find(target.GetType(), name, 0) != null;
-        }
-
         /// <summary>Calls a parameterless message; an exception is logged and ends only this call.</summary>
         internal static bool Send(Object target, string name)
         {

@@ -33,13 +33,6 @@ namespace UnityEngine
         Linear
     }
 
-    public enum TextureWrapMode
-    {
-        Repeat,
-        Clamp,
-        Mirror
-    }
-
     public enum SpriteMeshType
     {
         Tight
@@ -59,11 +52,6 @@ namespace UnityEngine
         LowerRight
     }
 
-    public enum FontStyle
-    {
-        Normal
-    }
-
     public class Texture : Object
     {
         protected int m_width;
@@ -71,7 +59,6 @@ namespace UnityEngine
 
         public virtual int width { get { return m_width; } set { m_width = value; } }
         public virtual int height { get { return m_height; } set { m_height = value; } }
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     /// <summary>Pixels kept in memory; EncodeToPNG writes a real (uncompressed) PNG of them.</summary>
@@ -97,53 +84,10 @@ namespace UnityEngine
 
         public TextureFormat format { get; private set; }
 
-        public Color GetPixel(int x, int y)
-        {
-            if (m_width == 0 || m_height == 0)
-                return Color.clear;
-            x = Mathf.Clamp(x, 0, m_width - 1);
-            y = Mathf.Clamp(y, 0, m_height - 1);
-            return _pixels[y * m_width + x];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < m_width && y < m_height)
                 _pixels[y * m_width + x] = color;
-        }
-
-        public Color[] GetPixels()
-        {
-            var r = new Color[_pixels.Length];
-            for (var i = 0; i < r.Length; i++)
-                r[i] = _pixels[i];
-            return r;
-        }
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (var j = 0; j < blockHeight; j++)
-            {
-                for (var i = 0; i < blockWidth; i++)
-                    r[j * blockWidth + i] = GetPixel(x + i, y + j);
-            }
-            return r;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            for (var i = 0; i < colors.Length && i < _pixels.Length; i++)
-                _pixels[i] = colors[i];
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (var j = 0; j < blockHeight; j++)
-            {
-                for (var i = 0; i < blockWidth; i++)
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-            }
         }
 
         public void ReadPixels(Rect source, int destX, int destY)
@@ -173,58 +117,9 @@ namespace UnityEngine
         {
         }
 
-        public bool Resize(int width, int height)
-        {
-            m_width = width;
-            m_height = height;
-            _pixels = new Color32[width * height];
-            return true;
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            this.format = format;
-            return Resize(width, height);
-        }
-
-        public bool LoadImage(byte[] data)
-        {
-            return LoadImage(data, false);
-        }
-
-        /// <summary>Reads the size from a PNG or JPEG header; the pixels stay blank.</summary>
-        public bool LoadImage(byte[] data, bool markNonReadable)
-        {
-            if (data == null || data.Length < 24)
-                return false;
-            if (data[0] == 0x89 && data[1] == 0x50 && data[2] == 0x4E && data[3] == 0x47)
-            {
-                var w = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
-                var h = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-                Resize(w, h);
-                return true;
-            }
-            if (data[0] == 0xFF && data[1] == 0xD8)
-            {
-                Resize(8, 8);
-                return true;
-            }
-            return false;
-        }
-
         public byte[] EncodeToPNG()
         {
             return Png.Encode(m_width, m_height, _pixels);
-        }
-
-        public byte[] EncodeToJPG()
-        {
-            return EncodeToPNG();
-        }
-
-        public byte[] EncodeToJPG(int quality)
-        {
-            return EncodeToPNG();
         }
     }
 
@@ -325,28 +220,10 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public bool Create() { return true; }
-        public void Release() { }
-
-        public static RenderTexture GetTemporary(int width, int height)
-        {
-            return new RenderTexture(width, height, 0);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-        {
-            return new RenderTexture(width, height, depthBuffer);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
-        {
-            return new RenderTexture(width, height, depthBuffer, format);
-        }
     }
 
     public sealed class Sprite : Object
     {
-        private Texture2D _texture;
         private Rect _rect;
         private Vector2 _pivot;
         private float _pixelsPerUnit = 100f;
@@ -361,30 +238,12 @@ namespace UnityEngine
             return Create(texture, rect, pivot, 100f, 0u, SpriteMeshType.Tight, Vector4.zero);
         }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, 0u, SpriteMeshType.Tight, Vector4.zero);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
-        {
-            return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-        }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
-            return new Sprite { _texture = texture, _rect = rect, _pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), _pixelsPerUnit = pixelsPerUnit, _border = border };
+            return new Sprite { _rect = rect, _pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), _pixelsPerUnit = pixelsPerUnit, _border = border };
         }
 
-        public Texture2D texture { get { return _texture; } }
         public Rect rect { get { return _rect; } }
-        public Vector2 pivot { get { return _pivot; } }
-        public float pixelsPerUnit { get { return _pixelsPerUnit; } }
         public Vector4 border { get { return _border; } }
 
         public Bounds bounds
@@ -400,7 +259,6 @@ namespace UnityEngine
 
     public sealed class Shader : Object
     {
-        private static readonly Dictionary<string, int> _ids = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
 
         /// <summary>Any named shader exists (no shader assets are needed to hold material values).</summary>
@@ -416,24 +274,7 @@ namespace UnityEngine
             return s;
         }
 
-        internal static string NameOf(int id)
-        {
-            lock (_ids)
-            {
-                foreach (var p in _ids)
-                {
-                    if (p.Value == id)
-                        return p.Key;
-                }
-            }
-            return "#" + id;
-        }
-
         public bool isSupported { get { return true; } }
-        public int renderQueue { get { return 2000; } }
-
-        public static void EnableKeyword(string keyword) { }
-        public static void DisableKeyword(string keyword) { }
     }
 
     /// <summary>Property values kept by name (shared by Material and MaterialPropertyBlock).</summary>
@@ -449,8 +290,6 @@ namespace UnityEngine
             return Values.TryGetValue(name, out v) && v is T t ? t : fallback;
         }
 
-        public bool Has(string name) { return Values.ContainsKey(name); }
-
         public PropertyStore Copy()
         {
             var p = new PropertyStore();
@@ -464,7 +303,6 @@ namespace UnityEngine
     {
         [NonSerialized]
         private PropertyStore _props = new PropertyStore();
-        private readonly HashSet<string> _keywords = new HashSet<string>();
 
         public Material(Shader shader)
         {
@@ -488,28 +326,9 @@ namespace UnityEngine
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
         public void SetFloat(string name, float value) { _props.Set(name, value); }
-        public void SetFloat(int nameID, float value) { _props.Set(Shader.NameOf(nameID), value); }
-        public float GetFloat(string name) { return _props.Get(name, 0f); }
-        public float GetFloat(int nameID) { return GetFloat(Shader.NameOf(nameID)); }
-        public void SetInt(string name, int value) { _props.Set(name, (float)value); }
-        public void SetInt(int nameID, int value) { SetInt(Shader.NameOf(nameID), value); }
-        public int GetInt(string name) { return (int)_props.Get(name, 0f); }
         public void SetColor(string name, Color value) { _props.Set(name, value); }
-        public void SetColor(int nameID, Color value) { _props.Set(Shader.NameOf(nameID), value); }
         public Color GetColor(string name) { return _props.Get(name, Color.white); }
-        public Color GetColor(int nameID) { return GetColor(Shader.NameOf(nameID)); }
-        public void SetVector(string name, Vector4 value) { _props.Set(name, value); }
-        public void SetVector(int nameID, Vector4 value) { _props.Set(Shader.NameOf(nameID), value); }
-        public Vector4 GetVector(string name) { return _props.Get(name, Vector4.zero); }
-        public Vector4 GetVector(int nameID) { return GetVector(Shader.NameOf(nameID)); }
-        public void SetTexture(string name, Texture value) { _props.Set(name, value); }
-        public void SetTexture(int nameID, Texture value) { _props.Set(Shader.NameOf(nameID), value); }
-        public Texture GetTexture(string name) { return _props.Get<Texture>(name, null); }
-        public Texture GetTexture(int nameID) { return GetTexture(Shader.NameOf(nameID)); }
         public bool HasProperty(string name) { return true; }
-        public bool HasProperty(int nameID) { return true; }
-        public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { _keywords.Remove(keyword); }
 
         internal Material CloneForRenderer()
         {
@@ -523,22 +342,9 @@ namespace UnityEngine
     {
         private PropertyStore _props = new PropertyStore();
 
-        public bool isEmpty { get { return _props.Values.Count == 0; } }
-
         public void Clear() { _props.Values.Clear(); }
         public void SetFloat(string name, float value) { _props.Set(name, value); }
-        public void SetFloat(int nameID, float value) { _props.Set(Shader.NameOf(nameID), value); }
-        public float GetFloat(string name) { return _props.Get(name, 0f); }
-        public float GetFloat(int nameID) { return GetFloat(Shader.NameOf(nameID)); }
-        public void SetInt(string name, int value) { _props.Set(name, (float)value); }
         public void SetColor(string name, Color value) { _props.Set(name, value); }
-        public void SetColor(int nameID, Color value) { _props.Set(Shader.NameOf(nameID), value); }
-        public Color GetColor(string name) { return _props.Get(name, Color.clear); }
-        public void SetVector(string name, Vector4 value) { _props.Set(name, value); }
-        public void SetVector(int nameID, Vector4 value) { _props.Set(Shader.NameOf(nameID), value); }
-        public Vector4 GetVector(string name) { return _props.Get(name, Vector4.zero); }
-        public void SetTexture(string name, Texture value) { _props.Set(name, value); }
-        public void SetTexture(int nameID, Texture value) { _props.Set(Shader.NameOf(nameID), value); }
 
         internal void CopyFrom(MaterialPropertyBlock other) { _props = other._props.Copy(); }
     }
@@ -553,7 +359,6 @@ namespace UnityEngine
 
         public bool enabled { get { return _enabled; } set { _enabled = value; } }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
         public int sortingOrder { get; set; }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
@@ -588,20 +393,6 @@ namespace UnityEngine
             }
         }
 
-        public Material[] materials
-        {
-            get
-            {
-                var m = material;
-                return (Material[])_sharedMaterials.Clone();
-            }
-            set
-            {
-                _sharedMaterials = value ?? new Material[0];
-                _instanced = true;
-            }
-        }
-
         public void GetPropertyBlock(MaterialPropertyBlock properties) { properties.CopyFrom(_block); }
         public void SetPropertyBlock(MaterialPropertyBlock properties) { if (properties == null) _block.Clear(); else _block.CopyFrom(properties); }
     }
@@ -610,7 +401,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public Vector2 size { get; set; } = Vector2.one;
     }
 
     public class MeshRenderer : Renderer
@@ -655,7 +445,6 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float depth { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
         public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
@@ -708,17 +497,12 @@ namespace UnityEngine
             var p = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
             return new Ray(p, transform.forward);
         }
-
-        public void Render() { }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public float scaleFactor { get; set; } = 1f;
-        public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Camera worldCamera { get; set; }
     }
 
@@ -741,12 +525,6 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
-        /// <summary>World rectangle of the RectTransform (no camera projection: overlay canvas, pixels = world units).</summary>
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-        {
-            return RectangleContainsScreenPoint(rect, screenPoint, null);
-        }
-
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             if (rect == null)
@@ -763,47 +541,18 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(world);
             return true;
         }
-
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
-        {
-            return cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
-        }
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
-        {
-            var rt = child as RectTransform;
-            if (rt == null)
-                return new Bounds(Vector3.zero, Vector3.zero);
-            var r = rt.rect;
-            var min = root.InverseTransformPoint(child.TransformPoint(new Vector3(r.xMin, r.yMin, 0f)));
-            var max = root.InverseTransformPoint(child.TransformPoint(new Vector3(r.xMax, r.yMax, 0f)));
-            var b = new Bounds(min, Vector3.zero);
-            b.Encapsulate(max);
-            return b;
-        }
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans)
-        {
-            return CalculateRelativeRectTransformBounds(trans, trans);
-        }
     }
 
     public sealed class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
     }
 
     public static class Graphics
     {
-        /// <summary>Copies the size only: nothing is drawn.</summary>
-        public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
-        public static void Blit(Texture source, Material mat) { }
-        public static void Blit(Texture source, Material mat, int pass) { }
     }
 
     public sealed class Font : Object
@@ -819,21 +568,11 @@ namespace UnityEngine
 
         public Material material { get; set; }
         public string[] fontNames { get; set; } = new string[0];
-        public int fontSize { get { return 16; } }
 
         public static Font CreateDynamicFontFromOSFont(string fontname, int size)
         {
             return new Font(fontname) { fontNames = new[] { fontname } };
         }
-
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size)
-        {
-            return new Font(fontnames.Length > 0 ? fontnames[0] : "Font") { fontNames = fontnames };
-        }
-
-        public void RequestCharactersInTexture(string characters) { }
-        public void RequestCharactersInTexture(string characters, int size) { }
-        public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
     }
 
     public class TextAsset : Object
@@ -855,7 +594,6 @@ namespace UnityEngine
         }
 
         public string text { get { return System.Text.Encoding.UTF8.GetString(_bytes); } }
-        public byte[] bytes { get { return (byte[])_bytes.Clone(); } }
 
         public override string ToString()
         {

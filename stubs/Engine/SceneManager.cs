@@ -22,8 +22,6 @@ namespace UnityEngine
             get { return m_progress; }
         }
 
-        public int priority { get; set; }
-
         public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed
@@ -97,49 +95,15 @@ namespace UnityEngine.SceneManagement
             get { return EngineHost.GetSceneData(_handle); }
         }
 
-        public int handle
-        {
-            get { return _handle; }
-        }
-
         public string name
         {
             get { var d = Data; return d == null ? null : d.name; }
             set { var d = Data; if (d != null) d.name = value; }
         }
 
-        public string path
-        {
-            get { var d = Data; return d == null ? null : d.path; }
-        }
-
-        public int buildIndex
-        {
-            get { var d = Data; return d == null ? -1 : d.buildIndex; }
-        }
-
         public bool isLoaded
         {
             get { var d = Data; return d != null && d.loaded; }
-        }
-
-        public bool IsValid()
-        {
-            return Data != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var d = Data;
-            if (d == null || !d.loaded)
-                throw new ArgumentException("The scene is not loaded.");
-            return d.roots.ToArray();
-        }
-
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
         }
 
         public static bool operator ==(Scene lhs, Scene rhs)
@@ -235,16 +199,6 @@ namespace UnityEngine.SceneManagement
             return EngineHost.RequestLoad(sceneName, -1, mode, false);
         }
 
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return EngineHost.RequestLoad(null, sceneBuildIndex, LoadSceneMode.Single, false);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            return EngineHost.RequestLoad(null, sceneBuildIndex, mode, false);
-        }
-
         public static AsyncOperation UnloadSceneAsync(string sceneName)
         {
             return EngineHost.RequestUnload(GetSceneByName(sceneName));
@@ -263,23 +217,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
         {
             return EngineHost.RequestUnload(scene);
-        }
-
-        [Obsolete("Use SceneManager.UnloadSceneAsync.")]
-        public static bool UnloadScene(string sceneName)
-        {
-            return EngineHost.UnloadNow(GetSceneByName(sceneName));
-        }
-
-        [Obsolete("Use SceneManager.UnloadSceneAsync.")]
-        public static bool UnloadScene(Scene scene)
-        {
-            return EngineHost.UnloadNow(scene);
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            EngineHost.MoveGameObjectToScene(go, scene);
         }
 
         internal static void RaiseLoaded(Scene scene, LoadSceneMode mode)

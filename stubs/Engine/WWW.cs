@@ -49,54 +49,6 @@ namespace UnityEngine
         {
             _fields.Add(new KeyValuePair<string, byte[]>(fieldName, Encoding.UTF8.GetBytes(value ?? string.Empty)));
         }
-
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString());
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents)
-        {
-            _fields.Add(new KeyValuePair<string, byte[]>(fieldName, contents ?? new byte[0]));
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName)
-        {
-            AddBinaryData(fieldName, contents);
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-        {
-            AddBinaryData(fieldName, contents);
-        }
-
-        /// <summary>The fields as text (what a request stand-in reads back).</summary>
-        public Dictionary<string, string> GetFields()
-        {
-            var d = new Dictionary<string, string>();
-            foreach (var f in _fields)
-                d[f.Key] = Encoding.UTF8.GetString(f.Value);
-            return d;
-        }
-    }
-
-    public struct Hash128
-    {
-        private readonly string _text;
-
-        public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3)
-        {
-            _text = string.Format("{0:x8}{1:x8}{2:x8}{3:x8}", u32_0, u32_1, u32_2, u32_3);
-        }
-
-        private Hash128(string text)
-        {
-            _text = text;
-        }
-
-        public bool isValid { get { return !string.IsNullOrEmpty(_text); } }
-        public static Hash128 Parse(string hashString) { return new Hash128(hashString); }
-        public override string ToString() { return _text ?? "00000000000000000000000000000000"; }
     }
 
     /// <summary>The result of a fetch (shared by WWW and other request stand-ins).</summary>
@@ -352,11 +304,6 @@ namespace UnityEngine
             return new WWW(url, null, null, true) { _cacheKey = Caching.Key(url, version) };
         }
 
-        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash)
-        {
-            return LoadFromCacheOrDownload(url, hash.GetHashCode());
-        }
-
         private string _cacheKey;
 
         public override bool keepWaiting
@@ -423,11 +370,6 @@ namespace UnityEngine
             }
         }
 
-        public Dictionary<string, string> responseHeaders
-        {
-            get { return isDone ? new Dictionary<string, string>(_result.Headers) : new Dictionary<string, string>(); }
-        }
-
         /// <summary>A bundle of blank placeholders once the download succeeded.</summary>
         public AssetBundle assetBundle
         {
@@ -439,27 +381,6 @@ namespace UnityEngine
                     _bundle = new AssetBundle(_url);
                 return _bundle;
             }
-        }
-
-        public Texture2D texture
-        {
-            get
-            {
-                var t = new Texture2D(2, 2);
-                if (isDone)
-                    t.LoadImage(_result.Bytes);
-                return t;
-            }
-        }
-
-        public AudioClip GetAudioClip()
-        {
-            return new AudioClip();
-        }
-
-        public AudioClip GetAudioClip(bool threeD)
-        {
-            return new AudioClip();
         }
 
         public void Dispose()
@@ -493,21 +414,11 @@ namespace UnityEngine
                 return _cached.Contains(Key(url, version));
         }
 
-        public static bool IsVersionCached(string url, Hash128 hash)
-        {
-            return IsVersionCached(url, hash.GetHashCode());
-        }
-
         public static bool ClearCache()
         {
             lock (_cached)
                 _cached.Clear();
             return true;
-        }
-
-        public static bool CleanCache()
-        {
-            return ClearCache();
         }
     }
 
@@ -528,11 +439,6 @@ namespace UnityEngine
             return LoadFromFile(path, 0u, 0ul);
         }
 
-        public static AssetBundle LoadFromFile(string path, uint crc)
-        {
-            return LoadFromFile(path, crc, 0ul);
-        }
-
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
         {
             if (!File.Exists(path))
@@ -541,16 +447,6 @@ namespace UnityEngine
                 return null;
             }
             return new AssetBundle(path);
-        }
-
-        public bool Contains(string name)
-        {
-            return true;
-        }
-
-        public Object LoadAsset(string name)
-        {
-            return LoadAsset(name, typeof(Object));
         }
 
         public T LoadAsset<T>(string name) where T : Object
@@ -576,19 +472,9 @@ namespace UnityEngine
             return EngineHost.AsType(found, type, EngineHost.PlaceholderDepth);
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name)
-        {
-            return new AssetBundleRequest(() => LoadAsset(name, typeof(Object)));
-        }
-
         public AssetBundleRequest LoadAssetAsync<T>(string name)
         {
             return new AssetBundleRequest(() => LoadAsset(name, typeof(T)));
-        }
-
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
-        {
-            return new AssetBundleRequest(() => LoadAsset(name, type));
         }
 
         public Object[] LoadAllAssets()
@@ -691,28 +577,10 @@ namespace UnityEngine
             return EngineHost.LoadResource(path, systemTypeInstance);
         }
 
-        public static ResourceRequest LoadAsync(string path)
-        {
-            return new ResourceRequest(() => Load(path));
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            return new ResourceRequest(() => Load<T>(path));
-        }
-
         /// <summary>The objects registered under the folder (EngineHost.RegisterResource); no placeholders are made up.</summary>
         public static Object[] LoadAll(string path)
         {
             return LoadAll(path, typeof(Object));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            var list = new List<T>();
-            foreach (var o in LoadAll(path, typeof(T)))
-                list.Add((T)o);
-            return list.ToArray();
         }
 
         public static Object[] LoadAll(string path, Type systemTypeInstance)
@@ -724,14 +592,6 @@ namespace UnityEngine
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
             return EngineHost.FindAll(type);
-        }
-
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object
-        {
-            var list = new List<T>();
-            foreach (var o in EngineHost.FindAll(typeof(T)))
-                list.Add((T)o);
-            return list.ToArray();
         }
 
         public static AsyncOperation UnloadUnusedAssets()

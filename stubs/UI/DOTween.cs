@@ -23,8 +23,6 @@ namespace DG.Tweening
 
     public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
 
-    public enum UpdateType { Normal, Late, Fixed, Manual }
-
     public enum AxisConstraint { None = 0, X = 2, Y = 4, Z = 8, W = 16 }
 
     /// <summary>
@@ -35,7 +33,7 @@ namespace DG.Tweening
         public float timeScale = 1f;
         public object id;
         public object target;
-        public TweenCallback onPlay, onPause, onRewind, onUpdate, onStepComplete, onComplete, onKill;
+        public TweenCallback onUpdate, onComplete, onKill;
 
         internal TweenCallback onStart;
         internal float delay, duration, elapsedDelay, fullPosition;
@@ -45,7 +43,7 @@ namespace DG.Tweening
         internal float easeOvershootOrAmplitude = DOTween.defaultEaseOvershootOrAmplitude;
         internal float easePeriod = DOTween.defaultEasePeriod;
         internal bool autoKill = DOTween.defaultAutoKill;
-        internal bool isIndependentUpdate, isRelative;
+        internal bool isRelative;
         internal bool active = true, isPlaying = true, isSequenced, creationLocked;
         internal bool startupDone, delayComplete, playedOnce, isComplete;
         internal Sequence sequenceParent;
@@ -122,7 +120,6 @@ namespace DG.Tweening
             {
                 playedOnce = true;
                 if (!Fire(onStart)) return;
-                if (!Fire(onPlay)) return;
             }
             bool wasComplete = isComplete;
             float from = fullPosition;
@@ -177,13 +174,6 @@ namespace DG.Tweening
             fullPosition = to;
             isComplete = loops >= 0 && to >= total;
             if (!Fire(onUpdate)) return;
-            if (updateMode)
-            {
-                for (int i = 0; i < steps; i++)
-                {
-                    if (!Fire(onStepComplete)) return;
-                }
-            }
             if (isComplete && !wasComplete)
             {
                 if (!Fire(onComplete)) return;
@@ -223,26 +213,6 @@ namespace DG.Tweening
             {
                 Render(li, a, b, internalCallbacks);
             }
-        }
-
-        /// <summary>Goes back to the start values (no callbacks but OnRewind).</summary>
-        internal void DoRewind(bool includeDelay)
-        {
-            if (startupDone && fullPosition > 0f)
-            {
-                int li = LoopOf(fullPosition);
-                float local = LocalOf(fullPosition, li);
-                Safe(() => RenderLoop(li, local, 0f, false));
-            }
-            fullPosition = 0f;
-            completedLoops = 0;
-            isComplete = false;
-            if (includeDelay)
-            {
-                elapsedDelay = 0f;
-                delayComplete = delay <= 0f;
-            }
-            Fire(onRewind);
         }
 
         internal void DoComplete(bool withCallbacks)
@@ -387,15 +357,6 @@ namespace DG.Tweening
             }
         }
 
-        internal void Shift(float by)
-        {
-            foreach (Item item in _items)
-            {
-                item.position += by;
-            }
-            duration += by;
-        }
-
         internal override void Startup()
         {
             creationLocked = true;
@@ -485,24 +446,23 @@ namespace DG.Tweening
         public static float defaultEasePeriod = 0f;
         public static bool defaultAutoKill = true;
         public static float timeScale = 1f;
-        public static float unscaledTimeScale = 1f;
 
         private static readonly List<Tween> _tweens = new List<Tween>();
 
         static DOTween()
         {
-            FrameHooks.Register(() => Update(Time.deltaTime, Time.unscaledDeltaTime));
+            FrameHooks.Register(() => Update(Time.deltaTime));
         }
 
         /// <summary>Advances every playing stand-alone tween; tweens created meanwhile start next frame.</summary>
-        public static void Update(float deltaTime, float unscaledDeltaTime)
+        public static void Update(float deltaTime)
         {
             Tween[] snapshot = _tweens.ToArray();
             foreach (Tween t in snapshot)
             {
                 if (t.active)
                 {
-                    t.Update(t.isIndependentUpdate ? unscaledDeltaTime * unscaledTimeScale : deltaTime * timeScale);
+                    t.Update(deltaTime * timeScale);
                 }
             }
             _tweens.RemoveAll(t => !t.active || t.isSequenced);
@@ -517,14 +477,6 @@ namespace DG.Tweening
         public static Sequence Sequence()
         {
             return Add(new Sequence());
-        }
-
-        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
-        {
-            float start = 0f, end = endValue;
-            return Add(new ValueTweener(null, duration,
-                rel => { start = getter(); end = rel ? start + endValue : endValue; },
-                e => setter(start + (end - start) * e)));
         }
 
         public static Tweener ToAlpha(DOGetter<Color> getter, DOSetter<Color> setter, float endValue, float duration)
@@ -559,12 +511,6 @@ namespace DG.Tweening
         {
             if (targetOrId == null) return 0;
             return Filtered(targetOrId, t => t.Complete(withCallbacks));
-        }
-
-        public static int Pause(object targetOrId)
-        {
-            if (targetOrId == null) return 0;
-            return Filtered(targetOrId, t => t.Pause());
         }
 
         public static int Play(object targetOrId)

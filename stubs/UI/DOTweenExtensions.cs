@@ -30,15 +30,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetEase<T>(this T t, Ease ease, float amplitude, float period) where T : Tween
-        {
-            if (t == null || !t.active) return t;
-            t.easeType = ease;
-            t.easeOvershootOrAmplitude = amplitude;
-            t.easePeriod = period;
-            return t;
-        }
-
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             if (!Editable(t)) return t;
@@ -62,25 +53,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-        {
-            if (t == null || !t.active) return t;
-            t.isIndependentUpdate = isIndependentUpdate;
-            return t;
-        }
-
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
-        {
-            return SetUpdate(t, isIndependentUpdate);
-        }
-
-        public static T SetId<T>(this T t, object objectId) where T : Tween
-        {
-            if (t == null || !t.active) return t;
-            t.id = objectId;
-            return t;
-        }
-
         public static T SetTarget<T>(this T t, object target) where T : Tween
         {
             if (t == null || !t.active) return t;
@@ -91,18 +63,6 @@ namespace DG.Tweening
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active) t.onStart = action;
-            return t;
-        }
-
-        public static T OnRewind<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onRewind = action;
-            return t;
-        }
-
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onUpdate = action;
             return t;
         }
 
@@ -185,42 +145,8 @@ namespace DG.Tweening
             if (Controllable(t) && !t.isPlaying && !t.isComplete)
             {
                 t.isPlaying = true;
-                t.Fire(t.onPlay);
             }
             return t;
-        }
-
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            if (Controllable(t) && t.isPlaying)
-            {
-                t.isPlaying = false;
-                t.Fire(t.onPause);
-            }
-            return t;
-        }
-
-        public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
-        {
-            if (!Controllable(t)) return;
-            if (changeDelayTo >= 0f) t.delay = changeDelayTo;
-            t.DoRewind(includeDelay);
-            t.isPlaying = true;
-        }
-
-        public static void Rewind(this Tween t, bool includeDelay = true)
-        {
-            if (!Controllable(t)) return;
-            t.DoRewind(includeDelay);
-            t.isPlaying = false;
-        }
-
-        public static void Goto(this Tween t, float to, bool andPlay = false)
-        {
-            if (!Controllable(t)) return;
-            t.delayComplete = true;
-            t.Goto(to, false);
-            if (t.active) t.isPlaying = andPlay && !t.isComplete;
         }
 
         public static bool IsActive(this Tween t)
@@ -228,31 +154,9 @@ namespace DG.Tweening
             return t != null && t.active;
         }
 
-        public static bool IsPlaying(this Tween t)
-        {
-            return t != null && t.active && t.isPlaying;
-        }
-
         public static bool IsComplete(this Tween t)
         {
             return t != null && t.active && t.isComplete;
-        }
-
-        public static float Duration(this Tween t, bool includeLoops = true)
-        {
-            if (t == null) return 0f;
-            return includeLoops ? (t.loops < 0 ? float.PositiveInfinity : t.duration * t.loops) : t.duration;
-        }
-
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            if (t == null) return 0f;
-            return includeLoops ? t.fullPosition : t.fullPosition - t.completedLoops * t.duration;
-        }
-
-        public static float Delay(this Tween t)
-        {
-            return t == null ? 0f : t.delay;
         }
     }
 
@@ -492,11 +396,6 @@ namespace DG.Tweening
             return Alpha(target, () => target.color, c => target.color = c, endValue, duration);
         }
 
-        public static Tweener DOFade(this AudioSource target, float endValue, float duration)
-        {
-            return Float(target, () => target.volume, v => target.volume = v, Mathf.Clamp01(endValue), duration);
-        }
-
         public static Tweener DOFillAmount(this Image target, float endValue, float duration)
         {
             return Float(target, () => target.fillAmount, f => target.fillAmount = f, Mathf.Clamp01(endValue), duration);
@@ -515,11 +414,6 @@ namespace DG.Tweening
         // Kill / complete by target
 
         public static int DOKill(this Component target, bool complete = false)
-        {
-            return DOTween.Kill(target, complete);
-        }
-
-        public static int DOKill(this Material target, bool complete = false)
         {
             return DOTween.Kill(target, complete);
         }

@@ -33,7 +33,6 @@ namespace UnityEngine.Playables
         public event Action<PlayableDirector> paused;
         public event Action<PlayableDirector> stopped;
 
-        public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public double duration { get { return m_Duration; } }
         public PlayState state { get { return _state; } }
 
@@ -64,21 +63,6 @@ namespace UnityEngine.Playables
             played?.Invoke(this);
         }
 
-        public void Pause()
-        {
-            if (_state != PlayState.Playing)
-            {
-                return;
-            }
-            _state = PlayState.Paused;
-            paused?.Invoke(this);
-        }
-
-        public void Resume()
-        {
-            Play();
-        }
-
         /// <summary>Back to the initial time, Paused (Unity reports a stopped director as Paused).</summary>
         public void Stop()
         {
@@ -89,10 +73,6 @@ namespace UnityEngine.Playables
             {
                 stopped?.Invoke(this);
             }
-        }
-
-        public void Evaluate()
-        {
         }
 
         /// <summary>

@@ -9,12 +9,6 @@ namespace UnityEngine.UI
 {
     public interface ILayoutElement
     {
-        float minWidth { get; }
-        float preferredWidth { get; }
-        float flexibleWidth { get; }
-        float minHeight { get; }
-        float preferredHeight { get; }
-        float flexibleHeight { get; }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -104,13 +98,6 @@ namespace UnityEngine.UI
             set { m_FillAmount = Mathf.Clamp01(value); }
         }
 
-        public float minWidth { get { return 0f; } }
-        public float preferredWidth { get { return overrideSprite == null ? 0f : overrideSprite.rect.width; } }
-        public float flexibleWidth { get { return -1f; } }
-        public float minHeight { get { return 0f; } }
-        public float preferredHeight { get { return overrideSprite == null ? 0f : overrideSprite.rect.height; } }
-        public float flexibleHeight { get { return -1f; } }
-
         /// <summary>Sizes the rect to the sprite's pixel size.</summary>
         public override void SetNativeSize()
         {
@@ -129,7 +116,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] private string m_Text = string.Empty;
         [SerializeField] private Font m_Font;
-        [SerializeField] private int m_FontSize = 14;
         [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
 
         public virtual string text
@@ -144,27 +130,14 @@ namespace UnityEngine.UI
             set { m_Font = value; }
         }
 
-        public int fontSize
-        {
-            get { return m_FontSize; }
-            set { m_FontSize = value; }
-        }
-
         public TextAnchor alignment
         {
             get { return m_Alignment; }
             set { m_Alignment = value; }
         }
-
-        public float minWidth { get { return 0f; } }
-        public float preferredWidth { get { return m_Text.Length * m_FontSize * 0.5f; } }
-        public float flexibleWidth { get { return -1f; } }
-        public float minHeight { get { return 0f; } }
-        public float preferredHeight { get { return m_FontSize * 1.2f * m_Text.Split('\n').Length; } }
-        public float flexibleHeight { get { return -1f; } }
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
@@ -200,22 +173,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-        }
-
         public virtual void OnSelect(BaseEventData eventData)
         {
         }
@@ -225,7 +182,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -247,11 +204,6 @@ namespace UnityEngine.UI
             {
                 return;
             }
-            Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
             Press();
         }
 
@@ -425,32 +377,7 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_WholeNumbers;
         [SerializeField] private float m_Value;
         [SerializeField] private RectTransform m_HandleRect;
-        [SerializeField] private Direction m_Direction = Direction.LeftToRight;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { m_MinValue = value; Set(m_Value, true); }
-        }
-
-        public float maxValue
-        {
-            get { return m_MaxValue; }
-            set { m_MaxValue = value; Set(m_Value, true); }
-        }
-
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value, true); }
-        }
-
-        public Direction direction
-        {
-            get { return m_Direction; }
-            set { m_Direction = value; }
-        }
 
         /// <summary>Clamped to minValue..maxValue (rounded with wholeNumbers); a change invokes onValueChanged.</summary>
         public virtual float value
@@ -501,9 +428,7 @@ namespace UnityEngine.UI
 
         [SerializeField] private string m_Text = string.Empty;
         [SerializeField] private int m_CharacterLimit;
-        [SerializeField] private ContentType m_ContentType = ContentType.Standard;
         [SerializeField] private Text m_TextComponent;
-        [SerializeField] private Graphic m_Placeholder;
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         /// <summary>Cut to characterLimit; a change invokes onValueChanged.</summary>
@@ -512,26 +437,6 @@ namespace UnityEngine.UI
             get { return m_Text; }
             set { Set(value, true); }
         }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = Math.Max(0, value); }
-        }
-
-        public ContentType contentType
-        {
-            get { return m_ContentType; }
-            set { m_ContentType = value; }
-        }
-
-        public Graphic placeholder
-        {
-            get { return m_Placeholder; }
-            set { m_Placeholder = value; }
-        }
-
-        public bool isFocused { get; private set; }
 
         public OnChangeEvent onValueChanged
         {
@@ -570,8 +475,6 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] private RectTransform m_Content;
-        [SerializeField] private bool m_Horizontal = true;
-        [SerializeField] private bool m_Vertical = true;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         private Vector2 _normalizedPosition;
 
@@ -580,20 +483,6 @@ namespace UnityEngine.UI
             get { return m_Content; }
             set { m_Content = value; }
         }
-
-        public bool horizontal
-        {
-            get { return m_Horizontal; }
-            set { m_Horizontal = value; }
-        }
-
-        public bool vertical
-        {
-            get { return m_Vertical; }
-            set { m_Vertical = value; }
-        }
-
-        public Vector2 velocity { get; set; }
 
         public ScrollRectEvent onValueChanged
         {
@@ -704,9 +593,6 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        [SerializeField] private float m_ScaleFactor = 1f;
-
-        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); } }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour

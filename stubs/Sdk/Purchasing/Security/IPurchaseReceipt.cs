@@ -6,6 +6,5 @@ namespace UnityEngine.Purchasing.Security
     /// </summary>
     public interface IPurchaseReceipt
     {
-        string productID { get; }
     }
 }
