@@ -43,7 +43,6 @@ namespace UnityEngine
 
         public int fullPathHash { get { return m_FullPath; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
-        public bool loop { get { return m_Loop; } }
 
         public bool IsName(string name)
         {
@@ -64,14 +63,12 @@ namespace UnityEngine
 
     public sealed class AnimationClip : Motion
     {
-        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
     }
 
     public sealed class AnimationEvent
     {
         public string stringParameter { get; set; } = string.Empty;
         public int intParameter { get; set; }
-        public float time { get; set; }
     }
 
     /// <summary>
@@ -279,7 +276,6 @@ namespace UnityEngine
 
         /// <summary>Switches to the state at once when the controller has it (a controller with no states takes any name).</summary>
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
@@ -298,9 +294,6 @@ namespace UnityEngine
             }
             EnterState(s, float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime);
         }
-
-        public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-        public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
 
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
@@ -440,7 +433,6 @@ namespace UnityEngine
     public sealed class AnimationState
     {
         public string name { get; set; }
-        public float time { get; set; }
         public AnimationClip clip { get; set; }
     }
 
@@ -450,20 +442,6 @@ namespace UnityEngine
         private readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
 
         public AnimationClip clip { get; set; }
-
-        public AnimationState this[string name]
-        {
-            get
-            {
-                AnimationState s;
-                if (!_states.TryGetValue(name, out s))
-                {
-                    s = new AnimationState { name = name, clip = clip != null && clip.name == name ? clip : null };
-                    _states[name] = s;
-                }
-                return s;
-            }
-        }
 
         public bool Play()
         {
@@ -475,19 +453,12 @@ namespace UnityEngine
             return true;
         }
 
-        public bool Play(PlayMode mode) { return Play(); }
-        public bool Play(string animation, PlayMode mode) { return Play(animation); }
         public void Stop() { }
 
         public System.Collections.IEnumerator GetEnumerator()
         {
             return _states.Values.GetEnumerator();
         }
-    }
-
-    public enum PlayMode
-    {
-        StopAll = 4
     }
 
     [Serializable]
@@ -530,8 +501,6 @@ namespace UnityEngine
             this.keys = keys ?? new Keyframe[0];
         }
 
-        public Keyframe this[int index] { get { return keys[index]; } }
-
         /// <summary>Hermite interpolation between the keys (clamped outside them).</summary>
         public float Evaluate(float time)
         {
@@ -569,6 +538,5 @@ namespace UnityEngine.Animations
 {
     public struct AnimatorControllerPlayable
     {
-        public static AnimatorControllerPlayable Null { get { return default(AnimatorControllerPlayable); } }
     }
 }

@@ -54,11 +54,6 @@ namespace UnityEngine
             EngineHost.RequestQuit(0);
         }
 
-        public static void Quit(int exitCode)
-        {
-            EngineHost.RequestQuit(exitCode);
-        }
-
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             logMessageReceived?.Invoke(condition, stackTrace, type);
@@ -77,20 +72,10 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
-    public enum ScreenOrientation
-    {
-        Unknown = 0,
-        Portrait = 1,
-        PortraitUpsideDown = 2,
-        LandscapeLeft = 3,
-        LandscapeRight = 4
-    }
-
     public enum DeviceOrientation
     {
         Unknown,
         Portrait,
-        PortraitUpsideDown,
         LandscapeLeft,
         LandscapeRight
     }
@@ -114,7 +99,6 @@ namespace UnityEngine
         public static int height { get { return EngineHost.ScreenHeight; } }
         public static float dpi { get { return 320f; } }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
 
         public static Resolution currentResolution
         {
@@ -176,10 +160,6 @@ namespace UnityEngine
         LeftControl = 306,
         LeftAlt = 308,
         Menu = 319
-    }
-
-    public struct Touch
-    {
     }
 
     /// <summary>No keys and no touches: every query answers "not pressed".</summary>

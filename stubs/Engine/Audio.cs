@@ -26,7 +26,6 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float time { get; set; }
 
         public bool isPlaying
         {
@@ -40,7 +39,6 @@ namespace UnityEngine
             _endTime = Time.s_time + (clip != null ? clip.length / Math.Max(0.01f, Math.Abs(pitch)) : 0f);
         }
 
-        public void Play(ulong delay) { Play(); }
         public void PlayOneShot(AudioClip clip) { }
     }
 
@@ -59,9 +57,7 @@ namespace UnityEngine
         {
             public float duration = 5f;
             public bool loop = true;
-            public bool playOnAwake = true;
             public MinMaxCurve startLifetime = new MinMaxCurve(5f);
-            public MinMaxCurve startDelay = new MinMaxCurve(0f);
             public MinMaxGradient startColor = new MinMaxGradient(Color.white);
             public float simulationSpeed = 1f;
             public bool prewarm;
@@ -95,26 +91,13 @@ namespace UnityEngine
         [Serializable]
         public struct MinMaxCurve
         {
-            private ParticleSystemCurveMode _mode;
             private float _constantMax;
 
             public MinMaxCurve(float constant)
             {
-                _mode = ParticleSystemCurveMode.Constant;
                 _constantMax = constant;
             }
 
-            public MinMaxCurve(float min, float max) : this(max)
-            {
-                _mode = ParticleSystemCurveMode.TwoConstants;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this(multiplier)
-            {
-                _mode = ParticleSystemCurveMode.Curve;
-            }
-
-            public ParticleSystemCurveMode mode { get { return _mode; } set { _mode = value; } }
             public float constant { get { return _constantMax; } set { _constantMax = value; } }
             public float constantMax { get { return _constantMax; } set { _constantMax = value; } }
 
@@ -134,11 +117,6 @@ namespace UnityEngine
                 _colorMax = color;
             }
 
-            public MinMaxGradient(Color min, Color max)
-            {
-                _colorMax = max;
-            }
-
             public Color color { get { return _colorMax; } set { _colorMax = value; } }
 
             public static implicit operator MinMaxGradient(Color color)
@@ -150,8 +128,6 @@ namespace UnityEngine
         public MainModule main { get { return new MainModule { m = _main }; } }
         public EmissionModule emission { get { return new EmissionModule { m = _emission }; } }
         public bool isPaused { get; private set; }
-        public float time { get; set; }
-        public bool loop { get { return _main.loop; } set { _main.loop = value; } }
 
         public void Play() { Play(true); }
 
@@ -212,13 +188,6 @@ namespace UnityEngine
         }
     }
 
-    public enum ParticleSystemCurveMode
-    {
-        Constant,
-        Curve,
-        TwoConstants
-    }
-
     public enum ParticleSystemStopBehavior
     {
         StopEmittingAndClear,
@@ -230,7 +199,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
 
     public sealed class BoxCollider : Collider
@@ -239,20 +207,16 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public Vector2 offset { get; set; }
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
 
         public static implicit operator bool(RaycastHit2D hit)
         {
@@ -264,8 +228,6 @@ namespace UnityEngine
     {
         private int _mask;
 
-        public int value { get { return _mask; } set { _mask = value; } }
-
         public static implicit operator int(LayerMask mask) { return mask._mask; }
         public static implicit operator LayerMask(int intVal) { return new LayerMask { _mask = intVal }; }
     }
@@ -273,28 +235,11 @@ namespace UnityEngine
     /// <summary>No physics scene: rays hit nothing.</summary>
     public static class Physics
     {
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-        {
-            hitInfo = default(RaycastHit);
-            return false;
-        }
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default(RaycastHit);
             return false;
         }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
-        {
-            hitInfo = default(RaycastHit);
-            return false;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction) { return false; }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) { return false; }
-        public static bool Raycast(Ray ray) { return false; }
-        public static bool Raycast(Ray ray, float maxDistance) { return false; }
     }
 
     public class GUIContent
@@ -311,19 +256,7 @@ namespace UnityEngine
             this.text = text;
         }
 
-        public GUIContent(string text, string tooltip)
-        {
-            this.text = text;
-            this.tooltip = tooltip;
-        }
-
-        public GUIContent(Texture image)
-        {
-            this.image = image;
-        }
-
         public string text { get; set; }
-        public string tooltip { get; set; }
         public Texture image { get; set; }
     }
 }

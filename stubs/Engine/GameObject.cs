@@ -94,13 +94,6 @@ namespace UnityEngine
             }
         }
 
-        [Obsolete]
-        public bool active
-        {
-            get { return activeInHierarchy; }
-            set { SetActive(value); }
-        }
-
         public bool isStatic { get; set; }
 
         public int layer { get; set; }
@@ -109,11 +102,6 @@ namespace UnityEngine
         {
             get { return _tag; }
             set { _tag = value ?? "Untagged"; }
-        }
-
-        public Scene scene
-        {
-            get { return m_scene == null ? default(Scene) : new Scene(m_scene.handle); }
         }
 
         public bool CompareTag(string tag)

@@ -27,20 +27,9 @@ namespace UnityEngine
         Default = 7
     }
 
-    public enum RenderTextureReadWrite
-    {
-        Default,
-        Linear
-    }
-
     public enum SpriteMeshType
     {
         Tight
-    }
-
-    public enum LightType
-    {
-        Point
     }
 
     public enum TextAnchor
@@ -78,10 +67,6 @@ namespace UnityEngine
             _pixels = new Color32[m_width * m_height];
         }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain)
-        {
-        }
-
         public TextureFormat format { get; private set; }
 
         public void SetPixel(int x, int y, Color color)
@@ -106,14 +91,6 @@ namespace UnityEngine
         }
 
         public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps)
-        {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
         }
 
@@ -213,11 +190,6 @@ namespace UnityEngine
             this.format = format;
         }
 
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format)
-        {
-        }
-
-        public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
     }
@@ -227,7 +199,6 @@ namespace UnityEngine
         private Rect _rect;
         private Vector2 _pivot;
         private float _pixelsPerUnit = 100f;
-        private Vector4 _border;
 
         public Sprite()
         {
@@ -240,11 +211,10 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
-            return new Sprite { _rect = rect, _pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), _pixelsPerUnit = pixelsPerUnit, _border = border };
+            return new Sprite { _rect = rect, _pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), _pixelsPerUnit = pixelsPerUnit };
         }
 
         public Rect rect { get { return _rect; } }
-        public Vector4 border { get { return _border; } }
 
         public Bounds bounds
         {
@@ -273,8 +243,6 @@ namespace UnityEngine
             }
             return s;
         }
-
-        public bool isSupported { get { return true; } }
     }
 
     /// <summary>Property values kept by name (shared by Material and MaterialPropertyBlock).</summary>
@@ -360,7 +328,6 @@ namespace UnityEngine
         public bool enabled { get { return _enabled; } set { _enabled = value; } }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         public Material sharedMaterial
         {
@@ -545,9 +512,7 @@ namespace UnityEngine
 
     public sealed class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
-        public float range { get; set; } = 10f;
     }
 
     public static class Graphics
@@ -566,7 +531,6 @@ namespace UnityEngine
             SetNameInternal(name);
         }
 
-        public Material material { get; set; }
         public string[] fontNames { get; set; } = new string[0];
 
         public static Font CreateDynamicFontFromOSFont(string fontname, int size)

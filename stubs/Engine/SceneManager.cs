@@ -64,11 +64,6 @@ namespace UnityEngine.SceneManagement
         Additive
     }
 
-    public enum UnloadSceneOptions
-    {
-        None
-    }
-
     /// <summary>The engine's record of one scene (kept after unload, so an old Scene still answers its name).</summary>
     internal sealed class SceneData
     {
@@ -158,35 +153,10 @@ namespace UnityEngine.SceneManagement
             return default(Scene);
         }
 
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            foreach (var d in EngineHost.LoadedScenes)
-            {
-                if (d.buildIndex == buildIndex)
-                    return new Scene(d.handle);
-            }
-            return default(Scene);
-        }
-
         /// <summary>Loads on the next frame (as Unity does).</summary>
         public static void LoadScene(string sceneName)
         {
             EngineHost.RequestLoad(sceneName, -1, LoadSceneMode.Single, true);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            EngineHost.RequestLoad(sceneName, -1, mode, true);
-        }
-
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            EngineHost.RequestLoad(null, sceneBuildIndex, LoadSceneMode.Single, true);
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            EngineHost.RequestLoad(null, sceneBuildIndex, mode, true);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName)
@@ -204,17 +174,7 @@ namespace UnityEngine.SceneManagement
             return EngineHost.RequestUnload(GetSceneByName(sceneName));
         }
 
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex)
-        {
-            return EngineHost.RequestUnload(GetSceneByBuildIndex(sceneBuildIndex));
-        }
-
         public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            return EngineHost.RequestUnload(scene);
-        }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
         {
             return EngineHost.RequestUnload(scene);
         }

@@ -21,22 +21,11 @@ namespace UnityEngine.SocialPlatforms
 {
     public interface IUserProfile
     {
-        string id { get; }
-        UserState state { get; }
-        Texture2D image { get; }
     }
 
     public interface ILocalUser : IUserProfile
     {
-        IUserProfile[] friends { get; }
         bool authenticated { get; }
-    }
-
-    public enum UserState
-    {
-        Online,
-        Offline,
-        Playing
     }
 
     public interface ISocialPlatform
@@ -49,14 +38,10 @@ namespace UnityEngine.SocialPlatforms.Impl
 {
     public class UserProfile : IUserProfile
     {
-        public string id { get; protected set; } = "0";
-        public UserState state { get; protected set; } = UserState.Offline;
-        public Texture2D image { get; protected set; }
     }
 
     public class LocalUser : UserProfile, ILocalUser
     {
-        public IUserProfile[] friends { get { return new IUserProfile[0]; } }
         public bool authenticated { get; private set; }
     }
 }

@@ -268,14 +268,6 @@ namespace UnityEngine
         {
         }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null, false)
-        {
-        }
-
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData, headers, false)
-        {
-        }
-
         private WWW(string url, byte[] postData, Dictionary<string, string> headers, bool bundle)
         {
             _url = url;
@@ -329,11 +321,6 @@ namespace UnityEngine
         public float progress
         {
             get { return isDone ? 1f : 0f; }
-        }
-
-        public string url
-        {
-            get { return _url; }
         }
 
         /// <summary>Null when fine (Unity's rule); the reason otherwise.</summary>
@@ -403,8 +390,6 @@ namespace UnityEngine
             lock (_cached)
                 _cached.Add(key);
         }
-
-        public static bool ready { get { return true; } }
 
         public static bool IsVersionCached(string url, int version)
         {
@@ -570,11 +555,6 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object
         {
             return (T)EngineHost.LoadResource(path, typeof(T));
-        }
-
-        public static Object Load(string path, Type systemTypeInstance)
-        {
-            return EngineHost.LoadResource(path, systemTypeInstance);
         }
 
         /// <summary>The objects registered under the folder (EngineHost.RegisterResource); no placeholders are made up.</summary>

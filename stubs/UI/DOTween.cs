@@ -7,7 +7,6 @@ using UnityEngine;
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public delegate void TweenCallback<in T>(T value);
     public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 
@@ -505,18 +504,6 @@ namespace DG.Tweening
         {
             if (targetOrId == null) return 0;
             return Filtered(targetOrId, t => t.Kill(complete));
-        }
-
-        public static int Complete(object targetOrId, bool withCallbacks = false)
-        {
-            if (targetOrId == null) return 0;
-            return Filtered(targetOrId, t => t.Complete(withCallbacks));
-        }
-
-        public static int Play(object targetOrId)
-        {
-            if (targetOrId == null) return 0;
-            return Filtered(targetOrId, t => t.Play());
         }
     }
 

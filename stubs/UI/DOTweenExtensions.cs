@@ -85,13 +85,6 @@ namespace DG.Tweening
             return s;
         }
 
-        public static Sequence Join(this Sequence s, Tween t)
-        {
-            if (s == null || !s.CanAdd(t)) return s;
-            s.DoInsert(s.lastInsert, t);
-            return s;
-        }
-
         public static Sequence Insert(this Sequence s, float atPosition, Tween t)
         {
             if (s == null || !s.CanAdd(t)) return s;
@@ -152,11 +145,6 @@ namespace DG.Tweening
         public static bool IsActive(this Tween t)
         {
             return t != null && t.active;
-        }
-
-        public static bool IsComplete(this Tween t)
-        {
-            return t != null && t.active && t.isComplete;
         }
     }
 

@@ -36,12 +36,6 @@ namespace UnityEngine.Playables
         public double duration { get { return m_Duration; } }
         public PlayState state { get { return _state; } }
 
-        public double time
-        {
-            get { return _time; }
-            set { _time = Math.Max(0.0, value); }
-        }
-
         public PlayableDirector()
         {
             s_directors.Add(this);

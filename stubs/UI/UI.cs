@@ -140,18 +140,11 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
         [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private Graphic m_TargetGraphic;
 
         public bool interactable
         {
             get { return m_Interactable; }
             set { m_Interactable = value; }
-        }
-
-        public Image image
-        {
-            get { return m_TargetGraphic as Image; }
-            set { m_TargetGraphic = value; }
         }
 
         public Animator animator
@@ -226,7 +219,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private ToggleGroup m_Group;
         [SerializeField] private bool m_IsOn;
-        public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         public ToggleGroup group
@@ -365,8 +357,6 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-
         [Serializable]
         public class SliderEvent : UnityEvent<float>
         {
@@ -419,8 +409,6 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-
         [Serializable]
         public class OnChangeEvent : UnityEvent<string>
         {
@@ -474,15 +462,8 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] private RectTransform m_Content;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         private Vector2 _normalizedPosition;
-
-        public RectTransform content
-        {
-            get { return m_Content; }
-            set { m_Content = value; }
-        }
 
         public ScrollRectEvent onValueChanged
         {

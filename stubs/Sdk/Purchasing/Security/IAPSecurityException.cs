@@ -8,10 +8,6 @@ namespace UnityEngine.Purchasing.Security
     /// </summary>
     public class IAPSecurityException : Exception
     {
-        public IAPSecurityException()
-        {
-        }
-
         public IAPSecurityException(string message) : base(message)
         {
         }
