@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal float m_progress;
         internal bool m_isDone;
-        private Action<AsyncOperation> _completed;
 
         public bool isDone
         {
@@ -24,34 +23,10 @@ namespace UnityEngine
 
         public bool allowSceneActivation { get; set; } = true;
 
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_isDone)
-                    value(this);
-                else
-                    _completed += value;
-            }
-            remove { _completed -= value; }
-        }
-
         internal void Complete()
         {
             m_progress = 1f;
             m_isDone = true;
-            var c = _completed;
-            _completed = null;
-            if (c == null)
-                return;
-            try
-            {
-                c(this);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
         }
     }
 }

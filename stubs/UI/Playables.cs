@@ -30,7 +30,6 @@ namespace UnityEngine.Playables
         [NonSerialized] private double _time;
 
         public event Action<PlayableDirector> played;
-        public event Action<PlayableDirector> paused;
         public event Action<PlayableDirector> stopped;
 
         public double duration { get { return m_Duration; } }

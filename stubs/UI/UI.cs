@@ -7,10 +7,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public interface ILayoutElement
-    {
-    }
-
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
@@ -63,7 +59,7 @@ namespace UnityEngine.UI
     {
     }
 
-    public class Image : MaskableGraphic, ILayoutElement
+    public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
 
@@ -112,7 +108,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Text : MaskableGraphic, ILayoutElement
+    public class Text : MaskableGraphic
     {
         [SerializeField] private string m_Text = string.Empty;
         [SerializeField] private Font m_Font;
@@ -156,14 +152,6 @@ namespace UnityEngine.UI
         public virtual bool IsInteractable()
         {
             return m_Interactable && isActiveAndEnabled;
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject);
-            }
         }
 
         public virtual void OnSelect(BaseEventData eventData)
@@ -493,15 +481,8 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class LayoutGroup : UIBehaviour, ILayoutElement
+    public abstract class LayoutGroup : UIBehaviour
     {
-
-        public virtual float minWidth { get { return 0f; } }
-        public virtual float preferredWidth { get { return 0f; } }
-        public virtual float flexibleWidth { get { return -1f; } }
-        public virtual float minHeight { get { return 0f; } }
-        public virtual float preferredHeight { get { return 0f; } }
-        public virtual float flexibleHeight { get { return -1f; } }
 
         public virtual void SetLayoutHorizontal()
         {
@@ -527,21 +508,13 @@ namespace UnityEngine.UI
     {
     }
 
-    public class LayoutElement : UIBehaviour, ILayoutElement
+    public class LayoutElement : UIBehaviour
     {
         [SerializeField] private float m_MinWidth = -1f;
         [SerializeField] private float m_MinHeight = -1f;
-        [SerializeField] private float m_PreferredWidth = -1f;
-        [SerializeField] private float m_PreferredHeight = -1f;
-        [SerializeField] private float m_FlexibleWidth = -1f;
-        [SerializeField] private float m_FlexibleHeight = -1f;
 
         public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
         public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
-        public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
-        public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
-        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
     }
 
     /// <summary>Layout is not computed headless; the calls are accepted.</summary>
