@@ -22,13 +22,6 @@ namespace UnityEngine
 
     public delegate void AndroidJavaRunnable();
 
-    public class AndroidJavaException : Exception
-    {
-        public AndroidJavaException(string message, string javaStackTrace) : base(message)
-        {
-        }
-    }
-
     public class AndroidJavaObject : IDisposable
     {
         internal readonly string m_className;
@@ -64,22 +57,9 @@ namespace UnityEngine
             return EngineHost.AnswerJava<T>(m_className, methodName, args);
         }
 
-        public T Get<T>(string fieldName)
-        {
-            return EngineHost.AnswerJava<T>(m_className, fieldName, new object[0]);
-        }
-
-        public void Set<T>(string fieldName, T val)
-        {
-        }
-
         public T GetStatic<T>(string fieldName)
         {
             return EngineHost.AnswerJava<T>(m_className, fieldName, new object[0]);
-        }
-
-        public void SetStatic<T>(string fieldName, T val)
-        {
         }
 
         public IntPtr GetRawObject()
@@ -104,57 +84,19 @@ namespace UnityEngine
         }
     }
 
-    public class AndroidJavaProxy
-    {
-        public readonly AndroidJavaClass javaInterface;
-
-        public AndroidJavaProxy(string javaInterface)
-        {
-            this.javaInterface = new AndroidJavaClass(javaInterface);
-        }
-
-        public virtual AndroidJavaObject Invoke(string methodName, object[] args)
-        {
-            return null;
-        }
-    }
-
     public static class AndroidJNIHelper
     {
-        public static bool debug { get; set; }
-
-        public static IntPtr GetMethodID(IntPtr javaClass, string methodName) { return IntPtr.Zero; }
         public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature) { return IntPtr.Zero; }
-        public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature, bool isStatic) { return IntPtr.Zero; }
-        public static IntPtr GetFieldID(IntPtr javaClass, string fieldName) { return IntPtr.Zero; }
 
         public static jvalue[] CreateJNIArgArray(object[] args)
         {
             return new jvalue[args == null ? 0 : args.Length];
         }
-
-        public static void DeleteJNIArgArray(object[] args, jvalue[] jniArgs)
-        {
-        }
     }
 
     public static class AndroidJNI
     {
-        public static int AttachCurrentThread() { return 0; }
-        public static int DetachCurrentThread() { return 0; }
-        public static IntPtr FindClass(string name) { return IntPtr.Zero; }
         public static IntPtr CallObjectMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
-        public static void CallVoidMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { }
-        public static bool CallBooleanMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return false; }
-        public static int CallIntMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return 0; }
-        public static string CallStringMethod(IntPtr obj, IntPtr methodID, jvalue[] args) { return null; }
-        public static IntPtr CallStaticObjectMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) { return IntPtr.Zero; }
-        public static void CallStaticVoidMethod(IntPtr clazz, IntPtr methodID, jvalue[] args) { }
-        public static IntPtr NewStringUTF(string bytes) { return IntPtr.Zero; }
-        public static void DeleteLocalRef(IntPtr obj) { }
-        public static void DeleteGlobalRef(IntPtr obj) { }
-        public static IntPtr ExceptionOccurred() { return IntPtr.Zero; }
-        public static void ExceptionClear() { }
     }
 
     public partial class EngineHost

@@ -23,10 +23,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     /// <summary>A yield whose keepWaiting is polled once per frame (Unity's CustomYieldInstruction).</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -74,36 +70,6 @@ namespace UnityEngine
         public override void Reset()
         {
             _waitUntil = -1f;
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !_predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return _predicate(); }
         }
     }
 
@@ -192,15 +158,6 @@ namespace UnityEngine
                 return;
             }
             Finish(routine, false);
-        }
-
-        internal static void StopByName(MonoBehaviour owner, string methodName)
-        {
-            foreach (var co in _all.ToArray())
-            {
-                if (co.m_owner == owner && co.m_methodName == methodName)
-                    Finish(co, false);
-            }
         }
 
         internal static void StopAll(MonoBehaviour owner)
@@ -373,7 +330,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>MonoBehaviour.Invoke / InvokeRepeating by method name, run by game time after Update.</summary>
+    /// <summary>MonoBehaviour.Invoke by method name, run by game time after Update.</summary>
     internal static class Invokes
     {
         private sealed class Entry
@@ -407,16 +364,6 @@ namespace UnityEngine
         internal static void Clear()
         {
             _entries.Clear();
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            foreach (var e in _entries)
-            {
-                if (ReferenceEquals(e.Owner, owner) && (method == null || e.Method == method))
-                    return true;
-            }
-            return false;
         }
 
         internal static void Run()

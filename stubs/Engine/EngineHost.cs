@@ -34,7 +34,7 @@ namespace UnityEngine
         /// <summary>Application.dataPath. Default: "Data" beside the program.</summary>
         public static string DataPath { get; set; } = Path.Combine(BaseDirectory, "Data");
 
-        /// <summary>Application.temporaryCachePath (also the WWW cache). Default: "cache" beside the program.</summary>
+        /// <summary>Unity's Application.temporaryCachePath (no script reads it here). Default: "cache" beside the program.</summary>
         public static string TemporaryCachePath { get; set; } = Path.Combine(BaseDirectory, "cache");
 
         /// <summary>
@@ -46,9 +46,6 @@ namespace UnityEngine
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
         public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;
         public static string Identifier { get; set; } = "com.example.game";
-        public static string Version { get; set; } = "1.0";
-        public static string ProductName { get; set; } = "Game";
-        public static string CompanyName { get; set; } = "Company";
         public static string DeviceUniqueIdentifier { get; set; } = "headless-device";
         public static string DeviceModel { get; set; } = "Headless";
         /// <summary>SystemInfo.operatingSystem; null: Unity's form for Platform.</summary>
@@ -56,7 +53,6 @@ namespace UnityEngine
         public static bool DebugBuild { get; set; } = true;
         public static int ScreenWidth { get; set; } = 1080;
         public static int ScreenHeight { get; set; } = 1920;
-        public static NetworkReachability InternetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         /// <summary>Answers of the Android Java calls: bundle version (dotted numbers) and version code.</summary>
         public static string AndroidBundleVersion { get; set; } = "1.0";
@@ -110,20 +106,6 @@ namespace UnityEngine
         {
             lock (LogLock)
                 Logs.Clear();
-        }
-
-        public static int CountLogs(LogType type)
-        {
-            lock (LogLock)
-            {
-                var n = 0;
-                foreach (var e in Logs)
-                {
-                    if (e.Type == type)
-                        n++;
-                }
-                return n;
-            }
         }
 
         internal static void WriteLog(LogType type, string message, string stackTrace)
@@ -223,11 +205,6 @@ namespace UnityEngine
             get { return _activeScene == null ? default(Scene) : new Scene(_activeScene.handle); }
         }
 
-        internal static int BuildSceneCount
-        {
-            get { return _buildScenes.Count; }
-        }
-
         /// <summary>
         /// Adds a scene to the build: build runs each time the scene loads and creates its objects
         /// (CreateSceneObject and new GameObject go into it). Build index = registration order.
@@ -243,11 +220,6 @@ namespace UnityEngine
                 }
             }
             _buildScenes.Add(new BuildScene { Name = name, Build = build });
-        }
-
-        public static bool IsSceneInBuild(string name)
-        {
-            return FindBuildScene(name, -1) != null;
         }
 
         private static BuildScene FindBuildScene(string name, int buildIndex)
@@ -311,29 +283,6 @@ namespace UnityEngine
             return op;
         }
 
-        internal static bool UnloadNow(Scene scene)
-        {
-            var data = scene.Data;
-            if (data == null || !data.loaded || data.dontDestroyOnLoad || LoadedScenes.Count <= 1)
-                return false;
-            Unload(data, true);
-            return true;
-        }
-
-        internal static Scene CreateEmptyScene(string name)
-        {
-            foreach (var d in LoadedScenes)
-            {
-                if (d.name == name)
-                    throw new ArgumentException("A scene named '" + name + "' is already loaded.");
-            }
-            var data = NewSceneData(name, -1);
-            data.path = string.Empty;
-            data.loaded = true;
-            LoadedScenes.Add(data);
-            return new Scene(data.handle);
-        }
-
         internal static bool SetActiveScene(Scene scene)
         {
             var data = scene.Data;
@@ -346,16 +295,6 @@ namespace UnityEngine
                 SceneManager.RaiseActiveChanged(old, scene);
             }
             return true;
-        }
-
-        internal static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            var data = scene.Data;
-            if (go == null || data == null || !data.loaded)
-                throw new ArgumentException("Scene is invalid or not loaded.");
-            if (go.m_transform.m_parent != null)
-                throw new ArgumentException("Gameobject is not a root in a scene");
-            MoveRoot(go, data);
         }
 
         /// <summary>Runs the scene operations that are due: sync loads at the frame start, async ones after the coroutines.</summary>
@@ -982,12 +921,6 @@ namespace UnityEngine
         public static void SendApplicationPause(bool paused)
         {
             SendToAll("OnApplicationPause", paused, true);
-        }
-
-        public static void SendApplicationFocus(bool focus)
-        {
-            Application.RaiseFocus(focus);
-            SendToAll("OnApplicationFocus", focus, true);
         }
 
         private static void SendToAll(string message, bool includeNotStarted = false)

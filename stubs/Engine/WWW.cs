@@ -49,54 +49,6 @@ namespace UnityEngine
         {
             _fields.Add(new KeyValuePair<string, byte[]>(fieldName, Encoding.UTF8.GetBytes(value ?? string.Empty)));
         }
-
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString());
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents)
-        {
-            _fields.Add(new KeyValuePair<string, byte[]>(fieldName, contents ?? new byte[0]));
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName)
-        {
-            AddBinaryData(fieldName, contents);
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-        {
-            AddBinaryData(fieldName, contents);
-        }
-
-        /// <summary>The fields as text (what a request stand-in reads back).</summary>
-        public Dictionary<string, string> GetFields()
-        {
-            var d = new Dictionary<string, string>();
-            foreach (var f in _fields)
-                d[f.Key] = Encoding.UTF8.GetString(f.Value);
-            return d;
-        }
-    }
-
-    public struct Hash128
-    {
-        private readonly string _text;
-
-        public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3)
-        {
-            _text = string.Format("{0:x8}{1:x8}{2:x8}{3:x8}", u32_0, u32_1, u32_2, u32_3);
-        }
-
-        private Hash128(string text)
-        {
-            _text = text;
-        }
-
-        public bool isValid { get { return !string.IsNullOrEmpty(_text); } }
-        public static Hash128 Parse(string hashString) { return new Hash128(hashString); }
-        public override string ToString() { return _text ?? "00000000000000000000000000000000"; }
     }
 
     /// <summary>The result of a fetch (shared by WWW and other request stand-ins).</summary>
@@ -316,14 +268,6 @@ namespace UnityEngine
         {
         }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null, false)
-        {
-        }
-
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, postData, headers, false)
-        {
-        }
-
         private WWW(string url, byte[] postData, Dictionary<string, string> headers, bool bundle)
         {
             _url = url;
@@ -352,11 +296,6 @@ namespace UnityEngine
             return new WWW(url, null, null, true) { _cacheKey = Caching.Key(url, version) };
         }
 
-        public static WWW LoadFromCacheOrDownload(string url, Hash128 hash)
-        {
-            return LoadFromCacheOrDownload(url, hash.GetHashCode());
-        }
-
         private string _cacheKey;
 
         public override bool keepWaiting
@@ -382,21 +321,6 @@ namespace UnityEngine
         public float progress
         {
             get { return isDone ? 1f : 0f; }
-        }
-
-        public float uploadProgress
-        {
-            get { return isDone ? 1f : 0f; }
-        }
-
-        public int bytesDownloaded
-        {
-            get { return isDone ? _result.Bytes.Length : 0; }
-        }
-
-        public string url
-        {
-            get { return _url; }
         }
 
         /// <summary>Null when fine (Unity's rule); the reason otherwise.</summary>
@@ -433,11 +357,6 @@ namespace UnityEngine
             }
         }
 
-        public Dictionary<string, string> responseHeaders
-        {
-            get { return isDone ? new Dictionary<string, string>(_result.Headers) : new Dictionary<string, string>(); }
-        }
-
         /// <summary>A bundle of blank placeholders once the download succeeded.</summary>
         public AssetBundle assetBundle
         {
@@ -451,51 +370,9 @@ namespace UnityEngine
             }
         }
 
-        public Texture2D texture
-        {
-            get
-            {
-                var t = new Texture2D(2, 2);
-                if (isDone)
-                    t.LoadImage(_result.Bytes);
-                return t;
-            }
-        }
-
-        public Texture2D textureNonReadable
-        {
-            get { return texture; }
-        }
-
-        public AudioClip GetAudioClip()
-        {
-            return new AudioClip();
-        }
-
-        public AudioClip GetAudioClip(bool threeD)
-        {
-            return new AudioClip();
-        }
-
-        public void LoadImageIntoTexture(Texture2D tex)
-        {
-            if (isDone)
-                tex.LoadImage(_result.Bytes);
-        }
-
         public void Dispose()
         {
             _disposed = true;
-        }
-
-        public static string EscapeURL(string s)
-        {
-            return s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+");
-        }
-
-        public static string UnEscapeURL(string s)
-        {
-            return s == null ? null : Uri.UnescapeDataString(s.Replace("+", " "));
         }
     }
 
@@ -514,12 +391,6 @@ namespace UnityEngine
                 _cached.Add(key);
         }
 
-        public static bool ready { get { return true; } }
-        public static bool compressionEnabled { get; set; } = true;
-        public static long spaceFree { get { return long.MaxValue; } }
-        public static long spaceOccupied { get { return 0; } }
-        public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
-
         public static bool IsVersionCached(string url, int version)
         {
             if (EngineHost.BundlesCached)
@@ -528,21 +399,11 @@ namespace UnityEngine
                 return _cached.Contains(Key(url, version));
         }
 
-        public static bool IsVersionCached(string url, Hash128 hash)
-        {
-            return IsVersionCached(url, hash.GetHashCode());
-        }
-
         public static bool ClearCache()
         {
             lock (_cached)
                 _cached.Clear();
             return true;
-        }
-
-        public static bool CleanCache()
-        {
-            return ClearCache();
         }
     }
 
@@ -558,16 +419,9 @@ namespace UnityEngine
             _loaded.Add(this);
         }
 
-        public bool isStreamedSceneAssetBundle { get { return false; } }
-
         public static AssetBundle LoadFromFile(string path)
         {
             return LoadFromFile(path, 0u, 0ul);
-        }
-
-        public static AssetBundle LoadFromFile(string path, uint crc)
-        {
-            return LoadFromFile(path, crc, 0ul);
         }
 
         public static AssetBundle LoadFromFile(string path, uint crc, ulong offset)
@@ -578,44 +432,6 @@ namespace UnityEngine
                 return null;
             }
             return new AssetBundle(path);
-        }
-
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
-        {
-            var r = new AssetBundleCreateRequest(LoadFromFile(path));
-            return r;
-        }
-
-        public static AssetBundle LoadFromMemory(byte[] binary)
-        {
-            return new AssetBundle("memory");
-        }
-
-        public static AssetBundle[] GetAllLoadedAssetBundles()
-        {
-            _loaded.RemoveAll(b => b.m_destroyed);
-            return _loaded.ToArray();
-        }
-
-        public static void UnloadAllAssetBundles(bool unloadAllObjects)
-        {
-            foreach (var b in _loaded.ToArray())
-                b.Unload(unloadAllObjects);
-        }
-
-        public bool Contains(string name)
-        {
-            return true;
-        }
-
-        public string[] GetAllAssetNames()
-        {
-            return new List<string>(_assets.Keys).ToArray();
-        }
-
-        public Object LoadAsset(string name)
-        {
-            return LoadAsset(name, typeof(Object));
         }
 
         public T LoadAsset<T>(string name) where T : Object
@@ -641,19 +457,9 @@ namespace UnityEngine
             return EngineHost.AsType(found, type, EngineHost.PlaceholderDepth);
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name)
-        {
-            return new AssetBundleRequest(() => LoadAsset(name, typeof(Object)));
-        }
-
         public AssetBundleRequest LoadAssetAsync<T>(string name)
         {
             return new AssetBundleRequest(() => LoadAsset(name, typeof(T)));
-        }
-
-        public AssetBundleRequest LoadAssetAsync(string name, Type type)
-        {
-            return new AssetBundleRequest(() => LoadAsset(name, type));
         }
 
         public Object[] LoadAllAssets()
@@ -737,22 +543,6 @@ namespace UnityEngine
         internal AssetBundleRequest(Func<Object> load) : base(load)
         {
         }
-
-        public Object[] allAssets
-        {
-            get { var a = asset; return a == null ? new Object[0] : new[] { a }; }
-        }
-    }
-
-    public sealed class AssetBundleCreateRequest : AsyncOperation
-    {
-        internal AssetBundleCreateRequest(AssetBundle bundle)
-        {
-            assetBundle = bundle;
-            Complete();
-        }
-
-        public AssetBundle assetBundle { get; private set; }
     }
 
     public static class Resources
@@ -767,33 +557,10 @@ namespace UnityEngine
             return (T)EngineHost.LoadResource(path, typeof(T));
         }
 
-        public static Object Load(string path, Type systemTypeInstance)
-        {
-            return EngineHost.LoadResource(path, systemTypeInstance);
-        }
-
-        public static ResourceRequest LoadAsync(string path)
-        {
-            return new ResourceRequest(() => Load(path));
-        }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object
-        {
-            return new ResourceRequest(() => Load<T>(path));
-        }
-
         /// <summary>The objects registered under the folder (EngineHost.RegisterResource); no placeholders are made up.</summary>
         public static Object[] LoadAll(string path)
         {
             return LoadAll(path, typeof(Object));
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            var list = new List<T>();
-            foreach (var o in LoadAll(path, typeof(T)))
-                list.Add((T)o);
-            return list.ToArray();
         }
 
         public static Object[] LoadAll(string path, Type systemTypeInstance)
@@ -801,27 +568,10 @@ namespace UnityEngine
             return EngineHost.LoadAllResources(path, systemTypeInstance);
         }
 
-        public static T GetBuiltinResource<T>(string path) where T : Object
-        {
-            return (T)EngineHost.LoadResource(path, typeof(T));
-        }
-
         /// <summary>All objects of the type, inactive ones and assets (prefabs, placeholders) included.</summary>
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
             return EngineHost.FindAll(type);
-        }
-
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object
-        {
-            var list = new List<T>();
-            foreach (var o in EngineHost.FindAll(typeof(T)))
-                list.Add((T)o);
-            return list.ToArray();
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
         }
 
         public static AsyncOperation UnloadUnusedAssets()

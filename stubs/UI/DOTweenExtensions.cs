@@ -30,15 +30,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetEase<T>(this T t, Ease ease, float amplitude, float period) where T : Tween
-        {
-            if (t == null || !t.active) return t;
-            t.easeType = ease;
-            t.easeOvershootOrAmplitude = amplitude;
-            t.easePeriod = period;
-            return t;
-        }
-
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             if (!Editable(t)) return t;
@@ -62,39 +53,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-        {
-            if (t == null || !t.active) return t;
-            t.isIndependentUpdate = isIndependentUpdate;
-            return t;
-        }
-
-        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
-        {
-            return SetUpdate(t, isIndependentUpdate);
-        }
-
-        public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween
-        {
-            if (!Editable(t) || t is Sequence) return t;
-            t.isRelative = isRelative;
-            return t;
-        }
-
-        public static T SetId<T>(this T t, object objectId) where T : Tween
-        {
-            if (t == null || !t.active) return t;
-            t.id = objectId;
-            return t;
-        }
-
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween
-        {
-            if (!Editable(t)) return t;
-            t.autoKill = autoKillOnCompletion;
-            return t;
-        }
-
         public static T SetTarget<T>(this T t, object target) where T : Tween
         {
             if (t == null || !t.active) return t;
@@ -105,36 +63,6 @@ namespace DG.Tweening
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
         {
             if (t != null && t.active) t.onStart = action;
-            return t;
-        }
-
-        public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onPlay = action;
-            return t;
-        }
-
-        public static T OnPause<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onPause = action;
-            return t;
-        }
-
-        public static T OnRewind<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onRewind = action;
-            return t;
-        }
-
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onUpdate = action;
-            return t;
-        }
-
-        public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            if (t != null && t.active) t.onStepComplete = action;
             return t;
         }
 
@@ -157,21 +85,6 @@ namespace DG.Tweening
             return s;
         }
 
-        public static Sequence Prepend(this Sequence s, Tween t)
-        {
-            if (s == null || !s.CanAdd(t)) return s;
-            s.Shift(t.delay + t.FullDuration);
-            s.DoInsert(0f, t);
-            return s;
-        }
-
-        public static Sequence Join(this Sequence s, Tween t)
-        {
-            if (s == null || !s.CanAdd(t)) return s;
-            s.DoInsert(s.lastInsert, t);
-            return s;
-        }
-
         public static Sequence Insert(this Sequence s, float atPosition, Tween t)
         {
             if (s == null || !s.CanAdd(t)) return s;
@@ -182,24 +95,6 @@ namespace DG.Tweening
         public static Sequence AppendInterval(this Sequence s, float interval)
         {
             if (Editable(s)) s.duration += interval;
-            return s;
-        }
-
-        public static Sequence PrependInterval(this Sequence s, float interval)
-        {
-            if (Editable(s)) s.Shift(interval);
-            return s;
-        }
-
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
-        {
-            if (Editable(s) && callback != null) s.DoInsertCallback(s.duration, callback);
-            return s;
-        }
-
-        public static Sequence PrependCallback(this Sequence s, TweenCallback callback)
-        {
-            if (Editable(s) && callback != null) s.DoInsertCallback(0f, callback);
             return s;
         }
 
@@ -243,85 +138,13 @@ namespace DG.Tweening
             if (Controllable(t) && !t.isPlaying && !t.isComplete)
             {
                 t.isPlaying = true;
-                t.Fire(t.onPlay);
             }
             return t;
-        }
-
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            if (Controllable(t) && t.isPlaying)
-            {
-                t.isPlaying = false;
-                t.Fire(t.onPause);
-            }
-            return t;
-        }
-
-        public static void TogglePause(this Tween t)
-        {
-            if (!Controllable(t)) return;
-            if (t.isPlaying) t.Pause(); else t.Play();
-        }
-
-        public static void Restart(this Tween t, bool includeDelay = true, float changeDelayTo = -1f)
-        {
-            if (!Controllable(t)) return;
-            if (changeDelayTo >= 0f) t.delay = changeDelayTo;
-            t.DoRewind(includeDelay);
-            t.isPlaying = true;
-        }
-
-        public static void Rewind(this Tween t, bool includeDelay = true)
-        {
-            if (!Controllable(t)) return;
-            t.DoRewind(includeDelay);
-            t.isPlaying = false;
-        }
-
-        public static void Goto(this Tween t, float to, bool andPlay = false)
-        {
-            if (!Controllable(t)) return;
-            t.delayComplete = true;
-            t.Goto(to, false);
-            if (t.active) t.isPlaying = andPlay && !t.isComplete;
         }
 
         public static bool IsActive(this Tween t)
         {
             return t != null && t.active;
-        }
-
-        public static bool IsPlaying(this Tween t)
-        {
-            return t != null && t.active && t.isPlaying;
-        }
-
-        public static bool IsComplete(this Tween t)
-        {
-            return t != null && t.active && t.isComplete;
-        }
-
-        public static float Duration(this Tween t, bool includeLoops = true)
-        {
-            if (t == null) return 0f;
-            return includeLoops ? (t.loops < 0 ? float.PositiveInfinity : t.duration * t.loops) : t.duration;
-        }
-
-        public static float Elapsed(this Tween t, bool includeLoops = true)
-        {
-            if (t == null) return 0f;
-            return includeLoops ? t.fullPosition : t.fullPosition - t.completedLoops * t.duration;
-        }
-
-        public static int CompletedLoops(this Tween t)
-        {
-            return t == null ? 0 : t.completedLoops;
-        }
-
-        public static float Delay(this Tween t)
-        {
-            return t == null ? 0f : t.delay;
         }
     }
 
@@ -561,11 +384,6 @@ namespace DG.Tweening
             return Alpha(target, () => target.color, c => target.color = c, endValue, duration);
         }
 
-        public static Tweener DOFade(this AudioSource target, float endValue, float duration)
-        {
-            return Float(target, () => target.volume, v => target.volume = v, Mathf.Clamp01(endValue), duration);
-        }
-
         public static Tweener DOFillAmount(this Image target, float endValue, float duration)
         {
             return Float(target, () => target.fillAmount, f => target.fillAmount = f, Mathf.Clamp01(endValue), duration);
@@ -586,16 +404,6 @@ namespace DG.Tweening
         public static int DOKill(this Component target, bool complete = false)
         {
             return DOTween.Kill(target, complete);
-        }
-
-        public static int DOKill(this Material target, bool complete = false)
-        {
-            return DOTween.Kill(target, complete);
-        }
-
-        public static int DOComplete(this Component target, bool withCallbacks = false)
-        {
-            return DOTween.Complete(target, withCallbacks);
         }
     }
 }

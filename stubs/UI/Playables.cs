@@ -30,21 +30,10 @@ namespace UnityEngine.Playables
         [NonSerialized] private double _time;
 
         public event Action<PlayableDirector> played;
-        public event Action<PlayableDirector> paused;
         public event Action<PlayableDirector> stopped;
 
-        public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
-        public DirectorWrapMode extrapolationMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
-        public DirectorUpdateMode timeUpdateMode { get { return m_TimeUpdateMode; } set { m_TimeUpdateMode = value; } }
-        public double initialTime { get { return m_InitialTime; } set { m_InitialTime = value; } }
         public double duration { get { return m_Duration; } }
         public PlayState state { get { return _state; } }
-
-        public double time
-        {
-            get { return _time; }
-            set { _time = Math.Max(0.0, value); }
-        }
 
         public PlayableDirector()
         {
@@ -67,21 +56,6 @@ namespace UnityEngine.Playables
             played?.Invoke(this);
         }
 
-        public void Pause()
-        {
-            if (_state != PlayState.Playing)
-            {
-                return;
-            }
-            _state = PlayState.Paused;
-            paused?.Invoke(this);
-        }
-
-        public void Resume()
-        {
-            Play();
-        }
-
         /// <summary>Back to the initial time, Paused (Unity reports a stopped director as Paused).</summary>
         public void Stop()
         {
@@ -92,10 +66,6 @@ namespace UnityEngine.Playables
             {
                 stopped?.Invoke(this);
             }
-        }
-
-        public void Evaluate()
-        {
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ public class StartTests : IDisposable
             Start(300).Server.Dispose();
 
             Assert.IsType<Config.GameUpdateWindow>(WindowsManager.Instance.GetLasOpened());
-            Assert.Equal(0, EngineHost.CountLogs(LogType.Exception));
+            Assert.DoesNotContain(EngineHost.Logs, l => l.Type == LogType.Exception);
             Assert.DoesNotContain(EngineHost.Logs.ToArray(), entry => entry.Message == "---LOAD--- CallCanvas"); // the boot waits for the update
         }
         finally

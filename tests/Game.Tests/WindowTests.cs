@@ -160,7 +160,7 @@ public class WindowTests : IDisposable
             Assert.Equal(0, manager.GetOpenWindowsCount());
             Assert.True(settings == null && language == null);
             Assert.Equal(1, closed);
-            Assert.Equal(0, EngineHost.CountLogs(LogType.Exception));
+            Assert.DoesNotContain(EngineHost.Logs, l => l.Type == LogType.Exception);
         }
         finally
         {
