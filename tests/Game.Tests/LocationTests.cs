@@ -406,11 +406,19 @@ public class LocationTests : IDisposable
             .AddState("stay").AddParameter("swims", AnimatorControllerParameterType.Trigger)
             .AddTransition(null, "swims", "swims", AnimatorConditionMode.If)
             .AddExitTransition("swims", "swims_shake_off").AddExitTransition("swims_shake_off", "swims_end").AddExitTransition("swims_end", "stay");
-        _user.pets.Add(4, "Bunny");
         var rabbit = Rabbit(swims);
-        Holder<BathController>(Bath, new Vector3(3, 0, 0), true, "fbx/helper", "BathBubble");
+        rabbit.gameObject.SetActive(false); // Load leaves a pet the player lacks hidden
+        Holder<FeederController>(RabbitBowl, new Vector3(6, 0, 0), false, "AnimPoint", "feed/grain");
+        Holder<BathController>(Bath, new Vector3(3, 0, 0), false, "fbx/helper", "BathBubble");
         EngineHost.CreateSceneObject("WashingManager", typeof(WashingManager));
         EngineHost.Tick();
+        var done = new List<int>();
+
+        // The quest after the dog's brings the rabbit and its bowl.
+        QuestEffectController.Start(QuestLibrary.Instance.GetItem(QuestLibrary.BUY_RABBIT), () => done.Add(QuestLibrary.BUY_RABBIT));
+        EngineHost.RunUntil(() => done.Count == 1, 600);
+        Assert.True(rabbit.gameObject.activeSelf && _user.pets.IsEnabled(4));
+        Assert.True(Model(RabbitBowl).activeSelf);
         var soot = new Material(Shader.Find("Standard")) { name = "soot" };
         EngineHost.SetField(rabbit, "_questMaterial", soot); // a quest made it dirty
         rabbit.RetrieveQuestMaterial();
@@ -418,13 +426,18 @@ public class LocationTests : IDisposable
         Assert.Same(soot, renderer.material);
         var washed = 0;
         Action<BathController> onWashed = bath => washed++;
+        BathController.OnBathInteractionFinish += onWashed;
 
-        WashingManager.Instance.TakingBath(4, onWashed);
+        // The next puts up the bath and bathes it there.
+        QuestEffectController.Start(QuestLibrary.Instance.GetItem(QuestLibrary.RABBIT_WASH_QUEST), () => done.Add(QuestLibrary.RABBIT_WASH_QUEST));
+        EngineHost.RunUntil(() => done.Count == 2, 600);
+        Assert.True(Model(Bath).activeSelf);
         EngineHost.RunUntil(() => washed > 0, 2000);
         EngineHost.RunSeconds(2f);
         BathController.OnBathInteractionFinish -= onWashed;
 
         Assert.Equal(1, washed);
+        Assert.Equal(new[] { QuestLibrary.BUY_RABBIT, QuestLibrary.RABBIT_WASH_QUEST }, done);
         Assert.Equal(new Vector3(3, 0, 0), rabbit.transform.position);
         Assert.Same(rabbit.defaultMaterial, renderer.material);
         Assert.Null(_decor.Find("decor_" + Bath + "/decor")); // the bath goes away after use
