@@ -28,11 +28,7 @@ public class LocationTests : IDisposable
         EngineHost.ClearLogs();
         EngineHost.CreateSceneObject("WindowsManager", typeof(WindowsManager));
         EngineHost.CreateSceneObject("MessagePanel", typeof(RectTransform), typeof(MessagePanelManager));
-        _ui = EngineHost.CreateSceneObject("LocationUI", null, true, go =>
-        {
-            var hint = EngineHost.CreateSceneObject("QuestHint", go.transform, false, typeof(QuestHint)); // the bubble waits hidden in the HUD
-            EngineHost.SetField(go.GetComponent<LocationUI>(), "_questHint", hint.GetComponent<QuestHint>());
-        }, typeof(LocationUI)).GetComponent<LocationUI>();
+        _ui = CreateLocationUI();
         var camera = EngineHost.CreateSceneObject("Main Camera", typeof(Camera));
         camera.tag = "MainCamera";
         camera.transform.position = new Vector3(0, 1, -20);

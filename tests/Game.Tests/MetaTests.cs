@@ -197,8 +197,7 @@ public class MetaTests : IDisposable
         EngineHost.FillPlaceholders(window);
         EngineHost.CreateSceneObject("WindowsManager", null, true, go => EngineHost.SetField(go.GetComponent<WindowsManager>(), "_skinChests", window.transform), typeof(WindowsManager));
         EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas));
-        EngineHost.CreateSceneObject("LocationUI", null, true, go => // its quest hint waits hidden in the HUD
-            EngineHost.SetField(go.GetComponent<LocationUI>(), "_questHint", EngineHost.CreateSceneObject("QuestHint", go.transform, false, typeof(QuestHint)).GetComponent<QuestHint>()), typeof(LocationUI));
+        CreateLocationUI();
         var shown = WindowsManager.Instance.ShowSkinChestsPanel();
         EngineHost.RunSeconds(1f);
         return ((List<SkinChestController>)EngineHost.GetField(shown, "_skinChests")).Single();

@@ -28,17 +28,33 @@ public static class TestCatalog
         SharedPrefs.isInvoked = false;
         ForgetInternetCheck();
         DeviceInfo.Init();
-        EngineHost.CreateSceneObject("AudioManager", null, true, go =>
-        {
-            foreach (var field in new[] { "musicSourceObject", "soundSourceObject", "specialSoundSourceObject" })
-                EngineHost.SetField(go.GetComponent<AudioManager>(), field, new GameObject(field, typeof(AudioSource)));
-        }, typeof(AudioManager));
+        CreateAudioManager();
         LoadCatalogue(catalogue ?? Catalogue());
         ActiveEventData.Instance.Clear();
         UserData.Instance = new UserData();
         UserData.Instance.Init();
         LogManager.Instance.Init();
         return UserData.Instance;
+    }
+
+    /// <summary>The Load scene's AudioManager with its three sources.</summary>
+    public static void CreateAudioManager()
+    {
+        EngineHost.CreateSceneObject("AudioManager", null, true, go =>
+        {
+            foreach (var field in new[] { "musicSourceObject", "soundSourceObject", "specialSoundSourceObject" })
+                EngineHost.SetField(go.GetComponent<AudioManager>(), field, new GameObject(field, typeof(AudioSource)));
+        }, typeof(AudioManager));
+    }
+
+    /// <summary>The garden's HUD, its quest hint waiting hidden in it.</summary>
+    public static LocationUI CreateLocationUI()
+    {
+        return EngineHost.CreateSceneObject("LocationUI", null, true, go =>
+        {
+            var hint = EngineHost.CreateSceneObject("QuestHint", go.transform, false, typeof(QuestHint));
+            EngineHost.SetField(go.GetComponent<LocationUI>(), "_questHint", hint.GetComponent<QuestHint>());
+        }, typeof(LocationUI)).GetComponent<LocationUI>();
     }
 
     /// <summary>Ends a test: the engine starts empty again and the player's folder is removed.</summary>
