@@ -42,7 +42,6 @@ namespace DG.Tweening
         internal float easeOvershootOrAmplitude = DOTween.defaultEaseOvershootOrAmplitude;
         internal float easePeriod = DOTween.defaultEasePeriod;
         internal bool autoKill = DOTween.defaultAutoKill;
-        internal bool isRelative;
         internal bool active = true, isPlaying = true, isSequenced, creationLocked;
         internal bool startupDone, delayComplete, playedOnce, isComplete;
         internal Sequence sequenceParent;
@@ -280,10 +279,10 @@ namespace DG.Tweening
     /// <summary>A tweener on a value reached through a startup and an apply function (eased progress 0..1).</summary>
     internal sealed class ValueTweener : Tweener
     {
-        private readonly Action<bool> _startup;
+        private readonly Action _startup;
         private readonly Action<float> _apply;
 
-        internal ValueTweener(object target, float duration, Action<bool> startup, Action<float> apply)
+        internal ValueTweener(object target, float duration, Action startup, Action<float> apply)
         {
             this.target = target;
             this.duration = duration;
@@ -293,7 +292,7 @@ namespace DG.Tweening
 
         internal override void Startup()
         {
-            _startup(isRelative);
+            _startup();
         }
 
         internal override void Render(int loop, float a, float b, bool internalCallbacks)
@@ -480,10 +479,7 @@ namespace DG.Tweening
 
         public static Tweener ToAlpha(DOGetter<Color> getter, DOSetter<Color> setter, float endValue, float duration)
         {
-            float start = 0f, end = endValue;
-            return Add(new ValueTweener(null, duration,
-                rel => { start = getter().a; end = rel ? start + endValue : endValue; },
-                e => { Color c = getter(); c.a = start + (end - start) * e; setter(c); }));
+            return ShortcutExtensions.Alpha(null, () => getter(), c => setter(c), endValue, duration);
         }
 
         private static int Filtered(object targetOrId, Action<Tween> action)

@@ -153,34 +153,34 @@ namespace DG.Tweening
     {
         private static Tweener Float(object target, Func<float> get, Action<float> set, float endValue, float duration)
         {
-            float start = 0f, end = endValue;
+            float start = 0f;
             return DOTween.Add(new ValueTweener(target, duration,
-                rel => { start = get(); end = rel ? start + endValue : endValue; },
-                e => set(start + (end - start) * e)));
+                () => start = get(),
+                e => set(start + (endValue - start) * e)));
         }
 
         private static Tweener Vector(object target, Func<Vector3> get, Action<Vector3> set, Vector3 endValue, float duration)
         {
-            Vector3 start = Vector3.zero, end = endValue;
+            Vector3 start = Vector3.zero;
             return DOTween.Add(new ValueTweener(target, duration,
-                rel => { start = get(); end = rel ? start + endValue : endValue; },
-                e => set(e >= 1f ? end : Vector3.LerpUnclamped(start, end, e))));
+                () => start = get(),
+                e => set(e >= 1f ? endValue : Vector3.LerpUnclamped(start, endValue, e))));
         }
 
         private static Tweener Vector2D(object target, Func<Vector2> get, Action<Vector2> set, Vector2 endValue, float duration)
         {
-            Vector2 start = Vector2.zero, end = endValue;
+            Vector2 start = Vector2.zero;
             return DOTween.Add(new ValueTweener(target, duration,
-                rel => { start = get(); end = rel ? start + endValue : endValue; },
-                e => set(e >= 1f ? end : Vector2.LerpUnclamped(start, end, e))));
+                () => start = get(),
+                e => set(e >= 1f ? endValue : Vector2.LerpUnclamped(start, endValue, e))));
         }
 
-        private static Tweener Alpha(object target, Func<Color> get, Action<Color> set, float endValue, float duration)
+        internal static Tweener Alpha(object target, Func<Color> get, Action<Color> set, float endValue, float duration)
         {
-            float start = 0f, end = endValue;
+            float start = 0f;
             return DOTween.Add(new ValueTweener(target, duration,
-                rel => { start = get().a; end = rel ? start + endValue : endValue; },
-                e => { Color c = get(); c.a = start + (end - start) * e; set(c); }));
+                () => start = get().a,
+                e => { Color c = get(); c.a = start + (endValue - start) * e; set(c); }));
         }
 
         /// <summary>Euler tween; Fast takes the shortest way per axis and lands exactly on the end angles.</summary>
@@ -188,11 +188,11 @@ namespace DG.Tweening
         {
             Vector3 start = Vector3.zero, to = Vector3.zero;
             return DOTween.Add(new ValueTweener(target, duration,
-                rel =>
+                () =>
                 {
                     start = get();
                     Vector3 endValue = end();
-                    to = rel || mode == RotateMode.WorldAxisAdd || mode == RotateMode.LocalAxisAdd ? start + endValue : endValue;
+                    to = mode == RotateMode.WorldAxisAdd || mode == RotateMode.LocalAxisAdd ? start + endValue : endValue;
                     if (mode == RotateMode.Fast)
                     {
                         to = new Vector3(start.x + Mathf.DeltaAngle(start.x, to.x), start.y + Mathf.DeltaAngle(start.y, to.y), start.z + Mathf.DeltaAngle(start.z, to.z));
@@ -206,7 +206,7 @@ namespace DG.Tweening
             if (numJumps < 1) numJumps = 1;
             Vector3 start = Vector3.zero;
             Tweener move = new ValueTweener(target, duration,
-                rel => start = get(),
+                () => start = get(),
                 e =>
                 {
                     float f = e * numJumps;
@@ -224,7 +224,7 @@ namespace DG.Tweening
         {
             Vector3 start = Vector3.zero;
             return DOTween.Add(new ValueTweener(target, duration,
-                rel => start = get(),
+                () => start = get(),
                 e =>
                 {
                     if (e >= 1f)
