@@ -33,7 +33,7 @@ public static class GameStart
     private static readonly Regex NotInBuild = new Regex("^Scene '(.+)' couldn't be loaded because it has not been added to the build settings");
 
     /// <summary>
-    /// Runs the start. dataDirectory: the device's storage (persistentDataPath, PlayerPrefs, the cache) and the server's
+    /// Runs the start. dataDirectory: the device's storage (persistentDataPath, PlayerPrefs) and the server's
     /// players; null: "persistent" beside the program. language: the device's language ("en", "ru", "de", "fr", "it",
     /// "es"; a first start takes it). keepServer: leave the server running (the caller disposes it).
     /// </summary>
@@ -43,7 +43,6 @@ public static class GameStart
         var baseDirectory = AppContext.BaseDirectory;
         dataDirectory = Path.GetFullPath(dataDirectory ?? Path.Combine(baseDirectory, "persistent"));
         EngineHost.PersistentDataPath = dataDirectory;
-        EngineHost.TemporaryCachePath = Path.Combine(dataDirectory, "cache");
         EngineHost.StreamingAssetsPath = Path.Combine(baseDirectory, "StreamingAssets");
 
         var result = new Result();

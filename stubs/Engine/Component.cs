@@ -130,7 +130,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            Invokes.Add(this, methodName, time, -1f);
+            Invokes.Add(this, methodName, time);
         }
     }
 

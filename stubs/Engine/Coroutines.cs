@@ -338,15 +338,14 @@ namespace UnityEngine
             public MonoBehaviour Owner;
             public string Method;
             public double Time;
-            public float Repeat;
             public bool Cancelled;
         }
 
         private static readonly List<Entry> _entries = new List<Entry>();
 
-        internal static void Add(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void Add(MonoBehaviour owner, string method, float time)
         {
-            _entries.Add(new Entry { Owner = owner, Method = method, Time = UnityEngine.Time.s_time + Math.Max(0f, time), Repeat = repeat });
+            _entries.Add(new Entry { Owner = owner, Method = method, Time = UnityEngine.Time.s_time + Math.Max(0f, time) });
         }
 
         internal static void Cancel(MonoBehaviour owner, string method)
@@ -378,10 +377,7 @@ namespace UnityEngine
                     _entries.Remove(e);
                     continue;
                 }
-                if (e.Repeat > 0f)
-                    e.Time += e.Repeat;
-                else
-                    _entries.Remove(e);
+                _entries.Remove(e);
                 // As in Unity, invokes go on while the object is inactive or the behaviour disabled.
                 if (!Messages.Send(e.Owner, e.Method))
                     Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Method + " couldn't be called.");

@@ -34,9 +34,6 @@ namespace UnityEngine
         /// <summary>Application.dataPath. Default: "Data" beside the program.</summary>
         public static string DataPath { get; set; } = Path.Combine(BaseDirectory, "Data");
 
-        /// <summary>Unity's Application.temporaryCachePath (no script reads it here). Default: "cache" beside the program.</summary>
-        public static string TemporaryCachePath { get; set; } = Path.Combine(BaseDirectory, "cache");
-
         /// <summary>
         /// Maps the host names the code uses to an address on this machine ("127.0.0.1:8080" or "http://127.0.0.1:8080").
         /// A request to a host that is neither mapped nor local fails as an unreachable host: nothing leaves the machine.
