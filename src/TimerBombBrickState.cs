@@ -105,6 +105,7 @@ public class TimerBombBrickState : IBrickState, IActor
 		if (type == HitType.BOMB)
 			return; // не задетый бомбой, кирпич не взрывается
 
+		_brick.field.level.conditionManager.CountByType(ConditionDataType.TIMER_BOMB);
 		_brick.field.SimpleBlowBrick(_brick, false);
 	}
 

@@ -26,7 +26,7 @@ public class BotTests : IDisposable
     [InlineData(typeof(BotAILogic), 1)]
     [InlineData(typeof(BotAI2Logic), 1)]
     [InlineData(typeof(BotAI3Logic), 1)]
-    [InlineData(typeof(BotAILogic), 4)] // against the clock, with timer bombs
+    [InlineData(typeof(BotAILogic), 4)] // timer bombs: their goal, or a bomb going off
     public void BotPlaysALevelForItsIterations(Type bot, int levelId)
     {
         LuckManager.SetCheckpoints("-default-"); // the game's default: luck from the level's rules
@@ -42,7 +42,7 @@ public class BotTests : IDisposable
         foreach (var r in results)
         {
             Assert.True(r.points > 0 && r.gemsDestroy.Count > 0);
-            Assert.True(r.isWin ? r.turnWon > 0 && r.turnWon <= played.RestrictionCount + 1 : r.turnFailed == played.RestrictionCount && r.failReason == RestrictionType.TURN);
+            Assert.True(r.isWin ? r.turnWon > 0 && r.turnWon <= played.RestrictionCount + 1 : r.failReason == RestrictionType.BOMB || r.turnFailed == played.RestrictionCount && r.failReason == RestrictionType.TURN);
         }
     }
 

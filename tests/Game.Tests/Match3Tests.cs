@@ -318,6 +318,22 @@ public class Match3Tests : IDisposable
     }
 
     [Fact]
+    public void TimerBombBlownByTheHammerCountsTheTimerBombGoal()
+    {
+        var m = new Match3Level(4);
+        PlayOut(m, false, 3); // the generator drops its first bomb
+        var goal = m.Level.ConditionList.OfType<TimerBombConditionData>().Single();
+        var bombCell = m.Field.cells.First(c => c.fixedBrick != null && c.fixedBrick.isTimerBomb);
+        UserData.Instance.boost.AddBoost(12, 1);
+        UseBoost(m, 12);
+        m.HitArea.mouseUpDelegate(bombCell.col * 60, bombCell.row * 60);
+        m.Settle();
+
+        Assert.Equal(1, goal.currentCount);
+        Assert.Empty(Match3Level.Errors());
+    }
+
+    [Fact]
     public void IdlePlayerIsShownAHintAfterTwoHintDelays()
     {
         var m = new Match3Level(1);
