@@ -149,6 +149,11 @@ public class LocationScene : MonoBehaviour
 
         foreach (int decorId in activeDecors)
         {
+            // A styled decor of quests completed without their effects (paid by paws at start) is owned too.
+            if (DecorLibrary.Instance.GetItem(decorId).decorSelect && !UserData.Instance.decor.IsEnabled(decorId))
+            {
+                UserData.Instance.decor.Add(decorId, new Dictionary<int, int>());
+            }
             ShowDecor(decorId, false, decor =>
             {
                 ActivateDecorController(decor);

@@ -264,6 +264,39 @@ public class LocationTests : IDisposable
     }
 
     [Fact]
+    public void LocationLongPressOnAStyledDecorThatTheStartCompletedOpensOneStyleWindow()
+    {
+        _user.money.AddCount(Paw, 4); // the paws of won levels, spent as the Load scene's UserSetting step spends them
+        _user.quest.CompleteQuestsByMoney();
+        var bed = _user.GetActiveDecors(1).Single(id => DecorLibrary.Instance.GetItem(id).decorSelect); // the flower bed
+        Holder<DecorController>(bed, new Vector3(4, 0, 0), false);
+        Windows();
+        foreach (var style in new[] { 1, 2 })
+            EngineHost.RegisterResource("Decor/" + bed + "/preview_" + bed + "_" + style, new Texture2D(8, 8));
+        EngineHost.Tick();
+        _location.Load();
+        EngineHost.RunSeconds(1f);
+
+        // The finger stays down: the long press is reported on each frame.
+        for (var frame = 0; frame < 2; frame++)
+            Raise(typeof(LocationInputManager), "OnFingerHeldSet", new Lean.LeanFinger { Age = 1.5f }, Model(bed));
+        EngineHost.RunSeconds(1f);
+
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<ChangeDecorWindow>());
+        var items = UnityEngine.Object.FindObjectsOfType<ChangeDecorWindowItem>();
+        Assert.Equal(new[] { 1, 2 }, items.Select(c => (int)EngineHost.GetField(c, "_subID")).OrderBy(i => i));
+
+        // The first style is placed, as for any owned decor.
+        ((UnityEngine.UI.Button)EngineHost.GetField(items.Single(c => (int)EngineHost.GetField(c, "_subID") == 1), "_btn")).onClick.Invoke();
+        EngineHost.RunSeconds(1f);
+        ((UnityEngine.UI.Button)EngineHost.GetField(EngineHost.GetField(UnityEngine.Object.FindObjectOfType<ChangeDecorWindow>(), "_confirmPart"), "_confirmBtn")).onClick.Invoke();
+        EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<ChangeDecorWindow>() == null, 600);
+        Assert.Equal(UserDecorData.StyleStatus.Placed, Reload().decor.GetStatus(bed, 1));
+        Assert.Equal(LocationUI.LocationState.Normal, _ui.CurrentLocationState);
+        AssertNoExceptions();
+    }
+
+    [Fact]
     public void LocationQuestEffectsShowThePetAndSwapTheDecorThenCallBack()
     {
         var cat = Cat();
