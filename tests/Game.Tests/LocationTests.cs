@@ -146,6 +146,29 @@ public class LocationTests : IDisposable
         EngineHost.SetField(WindowsManager.Instance, "_changeDecor", Match3Level.Prefab("ChangeDecorWindow", typeof(ChangeDecorWindow)).transform);
     }
 
+    /// <summary>The style window's previews of a styled decor (styles 1 and 2), blank placeholders.</summary>
+    private static void StylePreviews(int decor)
+    {
+        foreach (var style in new[] { 1, 2 })
+            EngineHost.RegisterResource("Decor/" + decor + "/preview_" + decor + "_" + style, new Texture2D(8, 8));
+    }
+
+    private static ChangeDecorWindow StyleWindow()
+    {
+        return UnityEngine.Object.FindObjectOfType<ChangeDecorWindow>();
+    }
+
+    /// <summary>Picks a style in the open style window and confirms it, then waits for the window to close.</summary>
+    private static void ChooseStyle(int style)
+    {
+        EngineHost.RunSeconds(1f);
+        var cell = UnityEngine.Object.FindObjectsOfType<ChangeDecorWindowItem>().Single(c => (int)EngineHost.GetField(c, "_subID") == style);
+        ((UnityEngine.UI.Button)EngineHost.GetField(cell, "_btn")).onClick.Invoke();
+        EngineHost.RunSeconds(1f);
+        ((UnityEngine.UI.Button)EngineHost.GetField(EngineHost.GetField(StyleWindow(), "_confirmPart"), "_confirmBtn")).onClick.Invoke();
+        EngineHost.RunUntil(() => StyleWindow() == null, 600);
+    }
+
     private static void AssertNoExceptions()
     {
         var errors = EngineHost.Logs.Where(l => l.Type == LogType.Exception || l.Type == LogType.Error).ToList();
@@ -228,33 +251,22 @@ public class LocationTests : IDisposable
         Holder<DecorController>(bed, new Vector3(4, 0, 0), false);
         Cat(); // the quest has it play
         Windows();
-        foreach (var style in new[] { 1, 2 })
-            EngineHost.RegisterResource("Decor/" + bed + "/preview_" + bed + "_" + style, new Texture2D(8, 8));
+        StylePreviews(bed);
         _user.money.AddCount(Paw, quest.Price.Count);
         var crystals = _user.money.GetCount(Crystal);
         EngineHost.Tick();
-        Func<ChangeDecorWindow> window = () => UnityEngine.Object.FindObjectOfType<ChangeDecorWindow>();
-        Action<int> choose = style =>
-        {
-            EngineHost.RunSeconds(1f);
-            var cell = UnityEngine.Object.FindObjectsOfType<ChangeDecorWindowItem>().Single(c => (int)EngineHost.GetField(c, "_subID") == style);
-            ((UnityEngine.UI.Button)EngineHost.GetField(cell, "_btn")).onClick.Invoke();
-            EngineHost.RunSeconds(1f);
-            ((UnityEngine.UI.Button)EngineHost.GetField(EngineHost.GetField(window(), "_confirmPart"), "_confirmBtn")).onClick.Invoke();
-            EngineHost.RunUntil(() => window() == null, 600);
-        };
 
         // The quest button pays the quest the paws cover; after its effect the player picks the new decor's style.
         ((UnityEngine.UI.Button)EngineHost.GetField(_ui, "_questButton")).onClick.Invoke();
-        EngineHost.RunUntil(() => window() != null, 1200);
-        choose(1);
+        EngineHost.RunUntil(() => StyleWindow() != null, 1200);
+        ChooseStyle(1);
         EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<QuestWindow>() == null, 600);
         Assert.Equal(UserDecorData.StyleStatus.Placed, _user.decor.GetStatus(bed, 1));
 
         // A long press on it opens the style window; another style is bought and kept.
         Raise(typeof(LocationInputManager), "OnFingerHeldSet", new Lean.LeanFinger { Age = 1.5f }, Model(bed));
-        Assert.NotNull(window());
-        choose(2);
+        Assert.NotNull(StyleWindow());
+        ChooseStyle(2);
 
         Assert.Equal(2, Reload().decor.GetStyle(bed));
         Assert.Equal(crystals - DecorLibrary.Instance.GetItem(bed).Price.GetCrystals(), _user.money.GetCount(Crystal));
@@ -271,8 +283,7 @@ public class LocationTests : IDisposable
         var bed = _user.GetActiveDecors(1).Single(id => DecorLibrary.Instance.GetItem(id).decorSelect); // the flower bed
         Holder<DecorController>(bed, new Vector3(4, 0, 0), false);
         Windows();
-        foreach (var style in new[] { 1, 2 })
-            EngineHost.RegisterResource("Decor/" + bed + "/preview_" + bed + "_" + style, new Texture2D(8, 8));
+        StylePreviews(bed);
         EngineHost.Tick();
         _location.Load();
         EngineHost.RunSeconds(1f);
@@ -283,14 +294,9 @@ public class LocationTests : IDisposable
         EngineHost.RunSeconds(1f);
 
         Assert.Single(UnityEngine.Object.FindObjectsOfType<ChangeDecorWindow>());
-        var items = UnityEngine.Object.FindObjectsOfType<ChangeDecorWindowItem>();
-        Assert.Equal(new[] { 1, 2 }, items.Select(c => (int)EngineHost.GetField(c, "_subID")).OrderBy(i => i));
+        Assert.Equal(new[] { 1, 2 }, UnityEngine.Object.FindObjectsOfType<ChangeDecorWindowItem>().Select(c => (int)EngineHost.GetField(c, "_subID")).OrderBy(i => i));
 
-        // The first style is placed, as for any owned decor.
-        ((UnityEngine.UI.Button)EngineHost.GetField(items.Single(c => (int)EngineHost.GetField(c, "_subID") == 1), "_btn")).onClick.Invoke();
-        EngineHost.RunSeconds(1f);
-        ((UnityEngine.UI.Button)EngineHost.GetField(EngineHost.GetField(UnityEngine.Object.FindObjectOfType<ChangeDecorWindow>(), "_confirmPart"), "_confirmBtn")).onClick.Invoke();
-        EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<ChangeDecorWindow>() == null, 600);
+        ChooseStyle(1); // placed, as for any owned decor
         Assert.Equal(UserDecorData.StyleStatus.Placed, Reload().decor.GetStatus(bed, 1));
         Assert.Equal(LocationUI.LocationState.Normal, _ui.CurrentLocationState);
         AssertNoExceptions();

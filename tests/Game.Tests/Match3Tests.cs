@@ -243,6 +243,15 @@ public class Match3Tests : IDisposable
         m.Settle();
     }
 
+    /// <summary>A hammer bought and struck on one cell, then frames until rest.</summary>
+    private static void Hammer(Match3Level m, CellData cell)
+    {
+        UserData.Instance.boost.AddBoost(12, 1);
+        UseBoost(m, 12);
+        m.HitArea.mouseUpDelegate(cell.col * 60, cell.row * 60);
+        m.Settle();
+    }
+
     [Fact]
     public void SwappedColourBombBlowsEveryBrickOfTheOtherColour()
     {
@@ -309,10 +318,7 @@ public class Match3Tests : IDisposable
         var shellCell = m.Field.cells.First(c => c.elements.Any(e => e is ShellCED));
         var shell = shellCell.elements.OfType<ShellCED>().Single();
         var layers = shell.level;
-        UserData.Instance.boost.AddBoost(12, 1);
-        UseBoost(m, 12);
-        m.HitArea.mouseUpDelegate(shellCell.col * 60, shellCell.row * 60);
-        m.Settle();
+        Hammer(m, shellCell);
         Assert.True(layers > 1 ? shell.level == layers - 1 : !shellCell.elements.Contains(shell));
         Assert.Equal(0, UserData.Instance.boost.GetCount(12));
     }
@@ -324,10 +330,7 @@ public class Match3Tests : IDisposable
         PlayOut(m, false, 3); // the generator drops its first bomb
         var goal = m.Level.ConditionList.OfType<TimerBombConditionData>().Single();
         var bombCell = m.Field.cells.First(c => c.fixedBrick != null && c.fixedBrick.isTimerBomb);
-        UserData.Instance.boost.AddBoost(12, 1);
-        UseBoost(m, 12);
-        m.HitArea.mouseUpDelegate(bombCell.col * 60, bombCell.row * 60);
-        m.Settle();
+        Hammer(m, bombCell);
 
         Assert.Equal(1, goal.currentCount);
         Assert.Empty(Match3Level.Errors());
