@@ -211,6 +211,9 @@ namespace UnityEngine
             if (!_resources.TryGetValue(path, out found) || found == null)
             {
                 var leaf = path.Substring(path.LastIndexOf('/') + 1);
+                // An untyped load answers the file's main asset: a decor's style preview is a texture, the rest are prefabs.
+                if (type == typeof(Object) && leaf.StartsWith("preview_", StringComparison.Ordinal))
+                    type = typeof(Texture2D);
                 if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
                     found = Cloner.NewAssetGameObject(leaf);
                 else

@@ -146,13 +146,6 @@ public class LocationTests : IDisposable
         EngineHost.SetField(WindowsManager.Instance, "_changeDecor", Match3Level.Prefab("ChangeDecorWindow", typeof(ChangeDecorWindow)).transform);
     }
 
-    /// <summary>The style window's previews of a styled decor (styles 1 and 2), blank placeholders.</summary>
-    private static void StylePreviews(int decor)
-    {
-        foreach (var style in new[] { 1, 2 })
-            EngineHost.RegisterResource("Decor/" + decor + "/preview_" + decor + "_" + style, new Texture2D(8, 8));
-    }
-
     private static ChangeDecorWindow StyleWindow()
     {
         return UnityEngine.Object.FindObjectOfType<ChangeDecorWindow>();
@@ -251,7 +244,6 @@ public class LocationTests : IDisposable
         Holder<DecorController>(bed, new Vector3(4, 0, 0), false);
         Cat(); // the quest has it play
         Windows();
-        StylePreviews(bed);
         _user.money.AddCount(Paw, quest.Price.Count);
         var crystals = _user.money.GetCount(Crystal);
         EngineHost.Tick();
@@ -283,7 +275,6 @@ public class LocationTests : IDisposable
         var bed = _user.GetActiveDecors(1).Single(id => DecorLibrary.Instance.GetItem(id).decorSelect); // the flower bed
         Holder<DecorController>(bed, new Vector3(4, 0, 0), false);
         Windows();
-        StylePreviews(bed);
         EngineHost.Tick();
         _location.Load();
         EngineHost.RunSeconds(1f);
