@@ -210,14 +210,7 @@ namespace UnityEngine
             Object found;
             if (!_resources.TryGetValue(path, out found) || found == null)
             {
-                var leaf = path.Substring(path.LastIndexOf('/') + 1);
-                // An untyped load answers the file's main asset: a decor's style preview is a texture, the rest are prefabs.
-                if (type == typeof(Object) && leaf.StartsWith("preview_", StringComparison.Ordinal))
-                    type = typeof(Texture2D);
-                if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-                    found = Cloner.NewAssetGameObject(leaf);
-                else
-                    found = Cloner.CreatePlaceholder(type, leaf, PlaceholderDepth);
+                found = Cloner.NewAsset(type, path.Substring(path.LastIndexOf('/') + 1));
                 if (found == null)
                     return null;
                 _resources[path] = found;
@@ -449,10 +442,7 @@ namespace UnityEngine
             Object found;
             if (!_assets.TryGetValue(name, out found) || found == null)
             {
-                if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-                    found = Cloner.NewAssetGameObject(name);
-                else
-                    found = Cloner.CreatePlaceholder(type, name, EngineHost.PlaceholderDepth);
+                found = Cloner.NewAsset(type, name);
                 if (found == null)
                     return null;
                 _assets[name] = found;
