@@ -122,13 +122,7 @@ public static class GameStart
         // Main carries MainBehavior: both persist (Main.Start, SingletonBehavior.Awake).
         EngineHost.CreateSceneObject("Main", typeof(Main), typeof(MainBehavior));
         EngineHost.CreateSceneObject("LibraryManager", typeof(LibraryManager));
-        EngineHost.CreateSceneObject("AudioManager", null, true, go =>
-        {
-            var audio = go.GetComponent<AudioManager>();
-            audio.musicSourceObject = AudioSourceChild(go, "Music");
-            audio.soundSourceObject = AudioSourceChild(go, "Sound");
-            audio.specialSoundSourceObject = AudioSourceChild(go, "SpecialSound");
-        }, typeof(AudioManager));
+        BuildAudioManager();
         EngineHost.CreateSceneObject("WindowsManager", null, true, go =>
         {
             // The windows the boot itself opens: the update window (the server's version is newer) and the download retry.
@@ -154,6 +148,19 @@ public static class GameStart
             EngineHost.SetField(go.GetComponent<LoadScene>(), "_progressText", Text(go, "ProgressText"));
             EngineHost.SetField(go.GetComponent<LoadScene>(), "_userIdText", Text(go, "UserIdText"));
         }, typeof(LoadScene));
+    }
+
+    /// <summary>The Load scene's AudioManager with its three sources; the music's source loops (the code never sets it).</summary>
+    public static void BuildAudioManager()
+    {
+        EngineHost.CreateSceneObject("AudioManager", null, true, go =>
+        {
+            var audio = go.GetComponent<AudioManager>();
+            audio.musicSourceObject = AudioSourceChild(go, "Music");
+            audio.musicSourceObject.GetComponent<AudioSource>().loop = true;
+            audio.soundSourceObject = AudioSourceChild(go, "Sound");
+            audio.specialSoundSourceObject = AudioSourceChild(go, "SpecialSound");
+        }, typeof(AudioManager));
     }
 
     private static GameObject AudioSourceChild(GameObject parent, string name)

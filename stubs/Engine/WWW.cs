@@ -210,7 +210,7 @@ namespace UnityEngine
             Object found;
             if (!_resources.TryGetValue(path, out found) || found == null)
             {
-                found = Cloner.NewAsset(type, path.Substring(path.LastIndexOf('/') + 1));
+                found = Cloner.NewAsset(type, path);
                 if (found == null)
                     return null;
                 _resources[path] = found;

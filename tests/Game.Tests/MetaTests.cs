@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static TestCatalog;
 
@@ -265,6 +266,29 @@ public class MetaTests : IDisposable
         Assert.All(raised, t => Assert.Equal(2, t.priority));
         Assert.Equal(SettingsLibrary.Instance.client.petPhraseDelay, raised[0].delay);
         Assert.Equal("Hooray, you won!", PhraseLibrary.Instance.GetItemByPetId(Cat).GetTextByTrigger(raised[0].triggerId));
+    }
+
+    [Fact]
+    public void MetaMusicFollowsTheScenes()
+    {
+        var music = ((GameObject)EngineHost.GetField(AudioManager.Instance, "musicSourceObject")).GetComponent<AudioSource>();
+        foreach (var name in new[] { "Loader", "LocationUI", "Level" })
+            EngineHost.RegisterScene(name, scene => { });
+
+        // As SceneLoader loads the garden: the loader (no song), then the garden's HUD.
+        SceneManager.LoadSceneAsync("Loader", LoadSceneMode.Additive);
+        EngineHost.RunFrames(2);
+        Assert.Null(music.clip);
+        SceneManager.LoadSceneAsync("LocationUI", LoadSceneMode.Additive);
+        EngineHost.RunFrames(300);
+        Assert.Equal("map_theme_sketch_1_1", music.clip.name);
+        Assert.True(music.isPlaying);
+        Assert.Equal(1f, music.volume); // faded in
+
+        SceneManager.LoadSceneAsync("Level", LoadSceneMode.Additive);
+        EngineHost.RunFrames(2);
+        Assert.Equal("game_theme_sketch_1_1", music.clip.name);
+        Assert.True(music.isPlaying);
     }
 
     [Fact]

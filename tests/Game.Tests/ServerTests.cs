@@ -354,7 +354,7 @@ public class ServerTests : IDisposable
             EngineHost.SetField(go.GetComponent<NewBankWindow>(), "_bankSingleItemsCount", 1);
             EngineHost.SetField(go.GetComponent<NewBankWindow>(), "_mainLayoutSingleItems", new[] { card.GetComponent<NewBankWindowItem>() });
         }, typeof(NewBankWindow));
-        TestCatalog.CreateAudioManager();
+        GameStart.BuildAudioManager();
         EngineHost.CreateSceneObject("WindowsManager", null, true,
             go => EngineHost.SetField(go.GetComponent<WindowsManager>(), "_bank", bank.transform), typeof(WindowsManager));
         EngineHost.CreateSceneObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(CanvasScaler));

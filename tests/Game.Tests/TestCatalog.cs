@@ -28,23 +28,13 @@ public static class TestCatalog
         SharedPrefs.isInvoked = false;
         ForgetInternetCheck();
         DeviceInfo.Init();
-        CreateAudioManager();
+        GameStart.BuildAudioManager();
         LoadCatalogue(catalogue ?? Catalogue());
         ActiveEventData.Instance.Clear();
         UserData.Instance = new UserData();
         UserData.Instance.Init();
         LogManager.Instance.Init();
         return UserData.Instance;
-    }
-
-    /// <summary>The Load scene's AudioManager with its three sources.</summary>
-    public static void CreateAudioManager()
-    {
-        EngineHost.CreateSceneObject("AudioManager", null, true, go =>
-        {
-            foreach (var field in new[] { "musicSourceObject", "soundSourceObject", "specialSoundSourceObject" })
-                EngineHost.SetField(go.GetComponent<AudioManager>(), field, new GameObject(field, typeof(AudioSource)));
-        }, typeof(AudioManager));
     }
 
     /// <summary>The garden's HUD, its quest hint waiting hidden in it.</summary>
