@@ -74,6 +74,7 @@ public class AfterOpenFreeSkinChest : TutorialStep
             button.gameObject.AddComponent<CanvasGroup>();
             var canvasGroup = button.GetComponent<CanvasGroup>();
             canvasGroup.blocksRaycasts = false;
+            _canvasGroups.Add(canvasGroup);
         }
         // Unsubscribing before subscribing keeps a single ShowBubble handler if Preparations runs
         // more than once.
