@@ -11,7 +11,9 @@ public class AnimatorStateMove: StateMachineBehaviour
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, UnityEngine.Animations.AnimatorControllerPlayable controller)
     {
         animator.transform.parent.localPosition = startPosition;
-        animator.transform.parent.DOLookAt(endPosition, 0.1f);
+        Transform grandParent = animator.transform.parent.parent;
+        Vector3 lookTarget = grandParent != null ? grandParent.TransformPoint(endPosition) : endPosition;
+        animator.transform.parent.DOLookAt(lookTarget, 0.1f);
         animator.transform.parent.DOLocalMove(endPosition, duration).SetEase(Ease.Linear).OnComplete(() =>
         {
             animator.Play(nextStateName);
