@@ -56,6 +56,7 @@ public class AssetDownloadWindow : WindowController
         _okBtnText.text = Localization.Instance.locale.windows.assetDownload.btnText;
 
         _progressText.text = string.Empty;
+        _okBtn.onClick.RemoveListener(OnOkClick);
         _okBtn.onClick.AddListener(OnOkClick);
 
         _progress.SetActive(false);
