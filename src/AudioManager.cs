@@ -307,7 +307,7 @@ public class AudioManager : MonoBehaviour
 
         if (audioClip != null)
         {
-            // Ducks music down to 0.25 until the sound ends, then restores it. Every custom
+            // Ducks music down to 0.25 until the sound ends, then restores it. Every other custom
             // source, ambient loops included, is faded out and destroyed.
             if (needSetFadingBackground)
             {
@@ -320,7 +320,10 @@ public class AudioManager : MonoBehaviour
 
                 FadeMusic(true, 0.25f, onFadingEnd);
 				
+                bool keepCustom = customAudioSource && _customSources.TryGetValue(audioName, out var kept) && kept == customAudioSource;
+                if (keepCustom) _customSources.Remove(audioName);
                 ClearCustomSounds();
+                if (keepCustom) _customSources.Add(audioName, customAudioSource);
             }
             else if(!src)
             {
