@@ -10,7 +10,7 @@ public class BailerBrickViewState : BaseBrickViewState
     {
         base.Load(brick, view);
 
-        // The colour is captured once here. The sprite path is built from it, e.g. colour 3 loads
+        // The colour is captured here and refreshed on colour change. The sprite path is built from it, e.g. colour 3 loads
         // "Pictures/Flower/bailer_3".
         ColorId = _brick.color.id;
         AddIdleState(view);
@@ -99,6 +99,7 @@ public class BailerBrickViewState : BaseBrickViewState
 
     public override void OnColorChanged()
     {
+        ColorId = _brick.color.id;
         CommitBrickColor(_anim);
     }
 
