@@ -107,7 +107,7 @@ public class BankWindow : WindowController
                 break;
         }
 
-        SetAllListeners(hasOfferClosed);
+        SetAllListeners(!hasOfferClosed);
     }
 
     public override void Load(params object[] options)
