@@ -99,7 +99,10 @@ public class BankWindowItem : MonoBehaviour
         // All buttons are disabled before the async connection check, so a second tap cannot start
         // a second purchase.
         _bankWindow.RemoveAllListeneres();
-        _anim.Play("click");
+        if (_anim != null)
+        {
+            _anim.Play("click");
+        }
 
         DeviceInfo.CheckInternet(OnInternetSuccess, OnInternetFail);
     }
