@@ -47,12 +47,9 @@ public class BaseMatchData
         {
             _field.fallManager.AddCellFallLock(cell);
         }
-        foreach (var cell in cells)
-        {
-            cell.TakeHit(1, color);
-        }
+        BlowCells();
 
-        // Side cells take hit kind 2, match cells kind 1.
+        // Side cells take hit kind 2, match cells are hit through BlowCells.
         foreach (var cell in sideCells)
         {
             cell.TakeHit(2, color);
