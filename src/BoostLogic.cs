@@ -263,7 +263,10 @@ public class BoostLogic : IBoostLogic
         // If the drag never reached a different cell, the release is ignored.
         if (_secondCell == null || _secondCell == _firstCell)
         {
-            _fieldSpace.mouseDragDelegate -= OnGloveFieldMouseUp;
+            _fieldSpace.mouseDragDelegate -= OnGloveFieldMouseMove;
+            _fieldSpace.mouseUpDelegate   -= OnGloveFieldMouseUp;
+            _fieldSpace.mouseDownDelegate += OnGloveFieldMouseDown;
+            _secondCell = null;
             return;
         }
         
