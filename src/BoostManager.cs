@@ -73,7 +73,7 @@ public class BoostManager {
 	/// </summary>
 	public bool TryProcessMachete(CellData cell) {
 		if (cell == null || cell.fixedBrick == null || !(cell.fixedBrick.State is ITransformableBrick) ||
-		    cell.hasFly || cell.hasWeb || cell.hasSpiderLeg) {
+		    cell.coversBricks || cell.hasFly || cell.hasWeb || cell.hasSpiderLeg) {
 			return false;
 		}
 
