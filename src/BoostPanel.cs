@@ -273,7 +273,7 @@ public class BoostPanel : MonoBehaviour
 
         // The last empty slot stays hidden until this arrival would bring the counter to the level
         // total. It reads the next queued increment without removing it.
-        if (list.Count == 1 && colInBagText + queueOfTextIterator.Peek() < _levelData.TotalCrystalCount)
+        if (list.Count == 1 && colInBagText + (queueOfTextIterator.Count > 0 ? queueOfTextIterator.Peek() : 0) < _levelData.TotalCrystalCount)
         {
             return;
         }
