@@ -422,7 +422,7 @@ public class BotAI2Logic : IInputLogic {
 	}
 
 	public bool ContinueAfterFail {
-		get;
-		set;
+		get { return _continueAfterFail; }
+		set { _continueAfterFail = value; }
 	}
 }
