@@ -297,9 +297,9 @@ public class BotAILogic : IInputLogic
 
 				if (cell.fixedBrick.State is RuneBrickState)
 				{
-					for (int row = cell.row; row < potentials[cell.col].Count; ++row)
+					for (int row = cell.row; row < 8; ++row)
 					{
-						potentials[cell.col][row] += 3;
+						potentials[row][cell.col] += 3;
 					}
 				}
 
