@@ -96,6 +96,7 @@ public class BotGameMainFlow
           MainBehavior.Instance.updateDelegate += OnUpdate;
 
           _startTime = DateTime.Now;
+          _startLevel = _startTime;
           // Conditions are set before Load, in the same order TryPlayNext uses for each later run.
           _level.SetConditions(_libItem);
           _level.Load(_libItem);
@@ -110,9 +111,6 @@ public class BotGameMainFlow
 
      protected virtual void OnUpdate()
      {
-          // Reset every frame, so playTime is measured from the start of the frame in which the
-          // result is recorded, not from the start of the run.
-          _startLevel = DateTime.Now;
           // Advances the simulation up to MAX_CALC_TIME steps per frame, each by TIME_DELTA.
           for (int i = 0; i < MAX_CALC_TIME; i++)
           {
@@ -178,6 +176,7 @@ public class BotGameMainFlow
                _level.Load(_libItem);
                _logic.Start();
                _resultsRecorded = false;
+               _startLevel = DateTime.Now;
 
                // The counter now names the run about to start. For example, run 3 of 10 reports
                // 0.3.
