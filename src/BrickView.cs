@@ -193,6 +193,11 @@ public sealed class BrickView : MonoBehaviour
         {
             _state.OnHintStart();
         }
+        if (_onHide_Hint != null)
+        {
+            MainBehavior.Instance.StopCoroutine(_onHide_Hint);
+        }
+        _onHide_Hint = HideHint();
         MainBehavior.Instance.StartCoroutine(_onHide_Hint);
     }
 
