@@ -543,6 +543,15 @@ public sealed class CellData
     /// </summary>
     public void OnElementTransferedOut(BaseCellElementData element)
     {
+        if (element.blocksBricks)
+        {
+            _brickBlockers--;
+            if (_brickBlockers == 0)
+            {
+                blocksBricks = false;
+            }
+        }
+
         elements.Remove(element);
 
         if (listener != null)
