@@ -88,16 +88,16 @@ public class ChangeDecorWindow : WindowController
     private void PreloadAssets()
     {
         var decor = DecorLibrary.Instance.GetItem(_decorId);
-        // Previews fill assets in arrival order, which can differ from examples order when some
-        // are downloaded. With zero examples the completion branch never runs and nothing is
-        // shown.
+        // Previews fill assets at their examples index, whatever order they arrive in. With zero
+        // examples the completion branch never runs and nothing is shown.
         var count = decor.examples.Length;
         var loadCount = 0;
         var assets = new UnityEngine.Object[count];
 
-        Action<UnityEngine.Object> onLoadedPreview = o =>
+        Action<int, UnityEngine.Object> onLoadedPreview = (index, o) =>
         {
-            assets[loadCount++] = o;
+            assets[index] = o;
+            loadCount++;
 
             if (loadCount == count)
             {
@@ -124,18 +124,19 @@ public class ChangeDecorWindow : WindowController
 
         for (var i = 0; i < count; i++)
         {
+            var index = i;
             // For decor 5 and example 2 this looks up "Decor/5/preview_5_2". Otherwise
             // "preview_5_2.png" is downloaded from the decor bundle.
             var prev = DLCManager.GetObjectInResouces("Decor/" + _decorId + "/preview_" + _decorId + "_" + decor.examples[i]);
             if (prev != null)
             {
-                onLoadedPreview(prev);
+                onLoadedPreview(index, prev);
             }
             else
             {
                 DLCManager.DownloadDecorAssetBundle(decor, 0, "preview_" + _decorId + "_" + decor.examples[i] + ".png", o =>
                 {
-                    onLoadedPreview(o);
+                    onLoadedPreview(index, o);
                 });
             }
         }
