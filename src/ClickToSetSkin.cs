@@ -105,6 +105,7 @@ public class ClickToSetSkin : TutorialStep
     {
         if (_skinButton == null)
         {
+            InputUtility.UnlockSpecialUi();
             Complete();
             return;
         }
