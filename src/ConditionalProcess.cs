@@ -163,7 +163,7 @@ public sealed class ConditionalProcess : IAsyncProcess
             foreach (ConditionalProcessItem item in _items)
             {
 
-					foreach (KeyValuePair<string,bool> pair in item.requiredNames) {
+					foreach (KeyValuePair<string,bool> pair in item.requiredNames ?? new Dictionary<string, bool>()) {
 
 						if (_itemsByName[pair.Key] == null)
 						{
@@ -198,7 +198,7 @@ public sealed class ConditionalProcess : IAsyncProcess
                     currentName = pair.Key;
 
                     // check required names
-                    foreach (KeyValuePair<string, bool> pair2 in _itemsByName[pair.Key].requiredNames) {
+                    foreach (KeyValuePair<string, bool> pair2 in _itemsByName[pair.Key].requiredNames ?? new Dictionary<string, bool>()) {
                         if (!prevTaskDict.ContainsKey(pair2.Key))
                         {
                             // required process is not processed yet
@@ -250,7 +250,7 @@ public sealed class ConditionalProcess : IAsyncProcess
 
     private bool TestCanExecuteItem(ConditionalProcessItem targetItem)
     {
-        foreach (KeyValuePair<string, bool> pair in targetItem.requiredNames)
+        foreach (KeyValuePair<string, bool> pair in targetItem.requiredNames ?? new Dictionary<string, bool>())
         {
             ConditionalProcessItem requiredItem = _itemsByName[pair.Key];
             if (!requiredItem.isDone)
