@@ -674,12 +674,12 @@ public class DLCManager
 
     public static bool HasDecorInResources(int decorId)
     {
-        return DecorLibrary.Instance.GetItem(decorId).isLocal;
+        return DecorLibrary.Instance.GetItem(decorId)?.isLocal == true;
     }
 
     public static bool HasPetInResources(int id)
     {
-        return PetLibrary.Instance.GetItem(id).isLocal;
+        return PetLibrary.Instance.GetItem(id)?.isLocal == true;
     }
 
     public static Object GetObjectInResouces(string path)
