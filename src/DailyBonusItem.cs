@@ -171,6 +171,8 @@ public class DailyBonusItem : MonoBehaviour
 			{
 				if (!_isSkip)
 				{
+					_canSkip = false;
+					_button.interactable = false;
 					_endAnimCallback(_dropSprite, _dropCount, this);
 				}
 			});
