@@ -86,6 +86,9 @@ public class DecorController : MonoBehaviour {
         if (WindowsManager.Instance != null) {
             WindowsManager.Instance.OnFingerUp -= OnFingerUp;
         }
+        if (_locationUI != null) {
+            _locationUI.OnLocationStateChanged -= ActivateSign;
+        }
     }
 
     private void ActivateSign(LocationUI.LocationState state) {
