@@ -458,7 +458,7 @@ public class EffectsManager
 
 		for (int i = 0; i < targetCells.Count && targetCells.Count > 0; i++)
 		{
-			_field.fallManager.SetCellLockTimeout(targetCells[i], delay + 10, "hit individual dart");
+			_field.fallManager.SetCellLockTimeout(targetCells[i], times[i] + 10, "hit individual dart");
 		}
 		if (_listener != null)
 		{
@@ -728,6 +728,14 @@ public class EffectsManager
 				if (needComet)
 				{
 					LevelScreen.Instance.ShowCometFromFlask(cell, callback);
+				}
+				else
+				{
+					callback();
+					if (onFinish != null)
+					{
+						onFinish(cell.fixedBrick);
+					}
 				}
 				
 				cell.fixedBrick.WinEffect = true;
