@@ -105,7 +105,7 @@ public class EventDataItem : ISpecialOfferListener
             // Checked before completed, so a new iteration clears the completion of the previous
             // one.
             CheckIteration();
-            if (CurrentEventSave.completed)
+            if (CurrentEventSave == null || CurrentEventSave.completed)
             {
                 return false;
             }
