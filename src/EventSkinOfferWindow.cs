@@ -76,6 +76,11 @@ public class EventSkinOfferWindow : WindowController
         SetText();
         ChangeShowingData();
 
+        if (_offerItem == null)
+        {
+            return;
+        }
+
         _closeBtn.onClick.AddListener(Close);
         _buyBtn.onClick.AddListener(OnBuy);
         _completeButton.onClick.AddListener(OnCompleteDrop);
@@ -228,7 +233,7 @@ public class EventSkinOfferWindow : WindowController
             if (product == null || product.metadata.localizedPriceString == string.Empty)
             {
                 Debug.LogWarning("FirstPaySpecialOffer: проблема с товаром в магазине");
-                Close();
+                _offerItem = null;
                 return;
             }
 
@@ -240,7 +245,7 @@ public class EventSkinOfferWindow : WindowController
         if (_newPrice.text.Equals(string.Empty))
         {
             Debug.LogWarning("EventSkinOfferWindow: цены нет");
-            Close();
+            _offerItem = null;
             return;
         }
     }
