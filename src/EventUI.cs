@@ -413,6 +413,11 @@ public class EventUI : MonoBehaviour
                         OnStartAnimDone();
                     TryShowOffers();
                 }
+                else
+                {
+                    TryShowFirstPaySpecialOffer();
+                    TryShowHalloweenButton();
+                }
             });
     }
 
