@@ -185,7 +185,7 @@ public class FailSpecialOfferData : ISpecialOfferListener
                     _currentKarma = 0;
                 }
 
-                newOfferItem = GetNewFailOffer(); //transfer to offer within the same targeting
+                newOfferItem = GetNewFailOffer() ?? newOfferItem; //transfer to offer within the same targeting
                 OfferItem = newOfferItem;
 
                 if (_currentTargeting != OfferItem.targeting)
@@ -268,7 +268,7 @@ public class FailSpecialOfferData : ISpecialOfferListener
                 }
             }
 
-            if (!result)
+            if (_endActionCounted && TimeOfAction(false) > 0)
             {
                 _endActionCounted = false;
                 UserData.Instance.Save();
