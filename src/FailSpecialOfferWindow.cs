@@ -334,7 +334,7 @@ public class FailSpecialOfferWindow : WindowController
             DropData dd = _offerItem.drop.Find(o => o.data.currency != null && o.data.currency.Length > 0);
             if (dd != null)
             {
-                imSet = dd.data.currency.First(o => o.currency == Currencies.Currency.CRYSTALS);
+                imSet = dd.data.currency.FirstOrDefault(o => o.currency == Currencies.Currency.CRYSTALS);
                 if (imSet != null)
                 {
                     _crystalCount.text = imSet.count.ToString();
