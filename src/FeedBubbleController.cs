@@ -41,13 +41,15 @@ public class FeedBubbleController : MonoBehaviour {
 
     private Sequence _timeAnim;
 
+    private Coroutine _appearanceLoop;
+
 
     private void Start() {
         SetInputCamera();
 
         _btn.onClick.AddListener(OnClick);
 
-        StartCoroutine(AppearanceLoop());
+        _appearanceLoop = StartCoroutine(AppearanceLoop());
         if (OnLoaded != null) {
             OnLoaded();
         }
@@ -170,6 +172,11 @@ public class FeedBubbleController : MonoBehaviour {
         IsHiding = false;
 
         _placer.ChangeTarget(toy.ReminderPoint);
+
+        if (_appearanceLoop != null) {
+            StopCoroutine(_appearanceLoop);
+        }
+        _appearanceLoop = StartCoroutine(AppearanceLoop());
 
         _canvasGroup.DOKill();
         _canvasGroup.DOFade(1, 0.5f);
