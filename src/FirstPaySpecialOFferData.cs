@@ -305,6 +305,10 @@ public class FirstPaySpecialOFferData : ISpecialOfferListener
         }
 
         var maxValue = ((FirstPayOfferPet[])System.Enum.GetValues(typeof(FirstPayOfferPet))).Cast<FirstPayOfferPet>().Max();
+        if (NextPet > maxValue)
+        {
+            NextPet = FirstPayOfferPet.Bird;
+        }
         var oldNextPet = NextPet;
         OfferItem = null;
        _offerItems = BankLibrary.Instance.GetItemsWithDrop()
