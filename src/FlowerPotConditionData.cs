@@ -58,7 +58,7 @@ public class FlowerPotConditionData : BaseConditionData
         currentCount++;
     }
 
-    public override float CompletePercentage => (float)currentCount / (float)_targetCount;
+    public override float CompletePercentage => (float)currentCount / (float)TargetCount;
     public int CurrentFlowerStage => _currentFlowerStage;
 
     public override string GetName()
