@@ -250,6 +250,28 @@ public class GameroomSettingsWindow : WindowController
             .DOScale(new Vector3(0.95f, 0.95f, 0.95f), 0.15f).SetEase(Ease.OutBack));
         seq.Insert(elementsVisibilityDuration + 0.5f, _closeBtn.transform.parent.DOScale(Vector3.one, 0.1f)
             .SetEase(Ease.OutBack));
+
+        seq.Insert(elementsVisibilityDuration, _rateBtn.transform.parent.GetComponent<CanvasGroup>()
+            .DOFade(1, 0.2f).SetEase(Ease.OutBack));
+        seq.Insert(elementsVisibilityDuration, _rateBtn.transform.parent
+            .DOScale(new Vector3(0.9f, 0.9f, 0.9f), 0.2f).SetEase(Ease.OutBack));
+        seq.Insert(elementsVisibilityDuration + 0.2f, _rateBtn.transform.parent
+            .DOScale(new Vector3(1.05f, 1.05f, 1.05f), 0.15f).SetEase(Ease.OutBack));
+        seq.Insert(elementsVisibilityDuration + 0.35f, _rateBtn.transform.parent
+            .DOScale(new Vector3(0.95f, 0.95f, 0.95f), 0.15f).SetEase(Ease.OutBack));
+        seq.Insert(elementsVisibilityDuration + 0.5f, _rateBtn.transform.parent.DOScale(Vector3.one, 0.1f)
+            .SetEase(Ease.OutBack));
+
+        seq.Insert(elementsVisibilityDuration, _likeButton.transform.parent.GetComponent<CanvasGroup>()
+            .DOFade(1, 0.2f).SetEase(Ease.OutBack));
+        seq.Insert(elementsVisibilityDuration, _likeButton.transform.parent
+            .DOScale(new Vector3(0.9f, 0.9f, 0.9f), 0.2f).SetEase(Ease.OutBack));
+        seq.Insert(elementsVisibilityDuration + 0.2f, _likeButton.transform.parent
+            .DOScale(new Vector3(1.05f, 1.05f, 1.05f), 0.15f).SetEase(Ease.OutBack));
+        seq.Insert(elementsVisibilityDuration + 0.35f, _likeButton.transform.parent
+            .DOScale(new Vector3(0.95f, 0.95f, 0.95f), 0.15f).SetEase(Ease.OutBack));
+        seq.Insert(elementsVisibilityDuration + 0.5f, _likeButton.transform.parent.DOScale(Vector3.one, 0.1f)
+            .SetEase(Ease.OutBack));
     }
 
     private void SwitchMusic()
