@@ -123,6 +123,7 @@ namespace Garmerel.Components.Animation
 		public void FadeIn(Action action = null)
 		{
 			timer = 0f;
+			isPingPong = false;
 			isFadeOut = false;
 			isFadeIn = true;
 		}
@@ -130,6 +131,7 @@ namespace Garmerel.Components.Animation
 		public void FadeOut(Action action = null)
 		{
 			timer = 0f;
+			isPingPong = false;
 			isFadeIn = false;
 			isFadeOut = true;
 		}
