@@ -94,6 +94,7 @@ namespace Garmerel.Components.Animation
 					_isPingPong = false;
 					_isPingPongStopped = false;
 					if (_image != null) _image.color = from;
+					if (_sprite != null) _sprite.color = from;
 				} else {
 					float time = _curve.Evaluate (_timer);
 					_timer += Time.deltaTime;
