@@ -50,17 +50,16 @@ namespace Garmerel.Components.Animation
                         transform.localPosition = startPosition;
 
                         transform.localPosition = transform.localPosition + UnityEngine.Random.insideUnitSphere * force;
-                        // A duration of 2 gives a divisor of 0.02, so a 0.02 s frame removes the
-                        // whole remaining 1.
-                        value -= Time.deltaTime / (duration / 100);
+                        // Each move stands for frameDivider frames of elapsed time, so value
+                        // runs out after about duration seconds.
+                        value -= Time.deltaTime * frameDivider / duration;
                     }
                     else
                     {
                         transform.localPosition = startPosition;
                         isShake = false;
 
-                        // Execute does not set enabled, so a finished Shake has to be re-enabled
-                        // before it runs again.
+                        // Execute re-enables a finished Shake before it runs again.
                         this.enabled = false;
                       
                         if(OnEnd != null)
@@ -77,6 +76,7 @@ namespace Garmerel.Components.Animation
         {
             value = 1f;
             isShake = true;
+            this.enabled = true;
         }
 
         public void Pause()
