@@ -38,6 +38,7 @@ public class GetIdleBoost : TutorialStep
 		ProgressPanel.OnBoostChosen -= AfterApplyButtonShowed;
 		EndTurnManager.OnSwapMade -= OnPlayerTurn;
 		LevelRoundFlow.LevelFailed -= OnLevelFailed;
+		LevelRoundFlow.LevelComplete -= OnLevelComplete;
 		ClearForRestart();
 		LevelScreen.Instance.OnLevelReplay += OnLevelReplay;
 	}
