@@ -268,7 +268,11 @@ public class KettleController : DecorController, ITeaPartyTreats
     {
         // The copy is made while the original is still active, so it starts visible; the original
         // is hidden only afterwards.
-        Transform copyTreatPart = CopyTreatPart(petId);
+        Transform copyTreatPart = GetCopyTreatPart(petId);
+        if (copyTreatPart == null)
+        {
+            copyTreatPart = CopyTreatPart(petId);
+        }
         ForPet(petId).gameObject.SetActive(false);
 
         yield return new WaitForSeconds(1.25f);
