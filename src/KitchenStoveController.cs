@@ -227,7 +227,14 @@ public class KitchenStoveController : DecorController, ITeaPartyTreats
 
     private IEnumerator MoveTreatPartToPetEnumerator(PetController pet)
     {
-        Transform copyTreatPart = CopyTreatPart(pet.PetId);
+        Transform copyTreatPart = GetCopyTreatPart(pet.PetId);
+        if (copyTreatPart != null)
+        {
+            copyTreatPart.DOKill();
+            copyTreatPart.GetComponent<SpriteRenderer>().DOKill();
+            RemoveCopyTreatPart(pet.PetId);
+        }
+        copyTreatPart = CopyTreatPart(pet.PetId);
         ForPet(pet.PetId).gameObject.SetActive(false);
 
         yield return new WaitForSeconds(1.25f);
