@@ -406,9 +406,8 @@ public class LevelScreen : MonoBehaviour, ICanShowMoneyPanel
         if (!_superLVLTurnPanel.gameObject.activeSelf)
             return;
 
-        // Adds to the sequence created by the last ShowUI, HideUI or ClearViews, so one of them
-        // must have run first.
-        _uiSequence.Insert(0.5f, _superLVLTurnPanel.GetComponent<RectTransform>().DOAnchorPosX(-171 + _iphoneXReposition.rightPanelsOffsetForShowIphoneX, 0.5f).SetEase(Ease.OutBack, 2f));
+        // Runs as its own tween, independent of the sequence used by ShowUI, HideUI and ClearViews.
+        _superLVLTurnPanel.GetComponent<RectTransform>().DOAnchorPosX(-171 + _iphoneXReposition.rightPanelsOffsetForShowIphoneX, 0.5f).SetEase(Ease.OutBack, 2f).SetDelay(0.5f);
     }
 
     private void TryShowMoneyBoxTurnPanel()
@@ -416,7 +415,7 @@ public class LevelScreen : MonoBehaviour, ICanShowMoneyPanel
         if (!MoneyBoxOfferActive)
             return;
 
-        _uiSequence.Insert(0.5f, _moneyBoxTurnPanel.GetComponent<RectTransform>().DOAnchorPosX(-200 + _iphoneXReposition.rightPanelsOffsetForShowIphoneX, 0.7f).SetEase(Ease.OutBack, 2f)).SetDelay(2);
+        _moneyBoxTurnPanel.GetComponent<RectTransform>().DOAnchorPosX(-200 + _iphoneXReposition.rightPanelsOffsetForShowIphoneX, 0.7f).SetEase(Ease.OutBack, 2f).SetDelay(2);
     }
 
     private void ShowProgressPanel()
