@@ -257,6 +257,7 @@ public class LibraryManager : SingletonBehavior<LibraryManager>
         // Extraction here runs whatever the stored version is, because the local file may hold
         // another language.
         yield return StartCoroutine(CopyFromStreamingAssets());
+        _callback = null;
         yield return StartCoroutine(LoadLibrary());
         
         if (callback != null)
