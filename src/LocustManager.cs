@@ -82,7 +82,7 @@ public class LocustManager : BaseGenerator {
         // swappable, or that sits on row 0, goes first.
         if (merelyHungryX && merelyHungryY || cellX.row != cellY.row)
         {
-            return cellX.row > cellY.row ? 1 : -1;
+            return cellX.row.CompareTo(cellY.row);
         }
         if (!merelyHungryX && merelyHungryY)
         {
@@ -96,7 +96,7 @@ public class LocustManager : BaseGenerator {
         var nextCellY = swapManager.GetNextLocustPathCell(cellY);
         // Locusts with no next path cell sort last. After that the shorter path to a receiver
         // wins, with a missing path counted as longest.
-        if (nextCellX == null) { return 1; }
+        if (nextCellX == null) { return nextCellY == null ? 0 : 1; }
         if (nextCellY == null) { return -1; }
         var pathToReceiverXCount = x.pathToReceiver != null ? x.pathToReceiver.Count : int.MaxValue;
         var pathToReceiverYCount = y.pathToReceiver != null ? y.pathToReceiver.Count : int.MaxValue;
