@@ -64,30 +64,31 @@ public class LuckManager
     private void RefreshCurrentSettings()
     {
         _settings = null;
+        var checkpointsString = CheckpointsString;
 
         // An empty checkpoint string leaves _settings null, and that switches luck off.
         // CheckpointsString is static and shared by every instance.
-        if (string.IsNullOrEmpty(CheckpointsString))
+        if (string.IsNullOrEmpty(checkpointsString))
         {
             return;
         }
 
         // "-default-" is rebuilt from the level rules as "checkpoint,winRate" pairs joined by ';'.
         // The trailing ';' is trimmed so Split yields no empty pair.
-        if (CheckpointsString == "-default-")
+        if (checkpointsString == "-default-")
         {
-            CheckpointsString = string.Empty;
+            checkpointsString = string.Empty;
             if (_level.rulesManager.Rule != null)
             {
                 foreach (var rule in _level.rulesManager.Rule)
                 {
-                    CheckpointsString += rule.fields.checkpoints + "," + rule.fields.winRate + ";";
+                    checkpointsString += rule.fields.checkpoints.ToString(CultureInfo.InvariantCulture) + "," + rule.fields.winRate.ToString(CultureInfo.InvariantCulture) + ";";
                 }
             }
-            CheckpointsString = CheckpointsString.TrimEnd(';');
+            checkpointsString = checkpointsString.TrimEnd(';');
         }
 
-        if (string.IsNullOrEmpty(CheckpointsString))
+        if (string.IsNullOrEmpty(checkpointsString))
         {
             return;
         }
@@ -97,7 +98,7 @@ public class LuckManager
             _settings = _settingsList[0];
         }
 
-        if (_settings == null && !string.IsNullOrEmpty(CheckpointsString))
+        if (_settings == null && !string.IsNullOrEmpty(checkpointsString))
         {
             _settings = new LuckSettings();
         }
@@ -106,9 +107,9 @@ public class LuckManager
         {
             _checkpoints.Clear();
             var pairs = Array.Empty<string>();
-            if (!string.IsNullOrEmpty(CheckpointsString))
+            if (!string.IsNullOrEmpty(checkpointsString))
             {
-                pairs = CheckpointsString.Split(';');
+                pairs = checkpointsString.Split(';');
             }
             foreach (var pair in pairs)
             {
