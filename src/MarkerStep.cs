@@ -89,6 +89,7 @@ public class MarkerStep : TutorialStep
 	private void OnLevelFailed(LevelLibItem levelLib)
 	{
 		LevelRoundFlow.LevelFailed -= OnLevelFailed;
+		LevelRoundFlow.LevelComplete -= OnLevelComplete;
 		ClearForRestart();
 		LevelScreen.Instance.OnLevelReplay += OnLevelReplay;
 	}
