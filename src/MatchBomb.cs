@@ -39,6 +39,7 @@ public class MatchBomb : TutorialStep
 	private void OnLevelFailed(LevelLibItem levelLib)
 	{
 		LevelRoundFlow.LevelFailed -= OnLevelFailed;
+		LevelRoundFlow.LevelComplete -= OnLevelComplete;
 		ClearForRestart();
 		LevelScreen.Instance.OnLevelReplay += OnLevelReplay;
 	}
