@@ -166,6 +166,7 @@ public class MobileBombExplosionWindow : WindowController
     private void OnFreeBoostSuccessAsked()
     {
         _useBoost = true;
+        UserData.Instance.levelProgress.ReturnLevelFail(winStreakBuffer, failStreakBuffer);
         Debug.Log("Take FB additional turns");
         Close();
     }
