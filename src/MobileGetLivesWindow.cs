@@ -43,6 +43,7 @@ public class MobileGetLivesWindow : WindowController
 	private int _totalPrice;
 	private Action _onCloseCallback;
 	private bool _canShowLoginRewards;
+	private bool _livesTimerRunning;
 
 	public override void Load(object[] options)
 	{
@@ -153,6 +154,10 @@ public class MobileGetLivesWindow : WindowController
 
 	private void OnLivesChange()
 	{
+		if (_livesTimerRunning)
+		{
+			return;
+		}
 		_descriptionText.text = UserData.Instance.lives.GetTimeToNextAutoIncrement().ToString();
 		UpdateLivesTimer();
 	}
@@ -177,10 +182,12 @@ public class MobileGetLivesWindow : WindowController
 
 			int time = livesData.GetTimeToNextAutoIncrement();
 			_descriptionText.text = time.SecondsToTime(false, false, true);
+			_livesTimerRunning = true;
 			this.Invoke(1, UpdateLivesTimer);
 		}
 		else
 		{
+			_livesTimerRunning = false;
 			_descriptionText.gameObject.SetActive(false);
 			_buyCount.text = livesData.GetCount().ToString();
 			_title.text = Localization.Instance.locale.windows.getLives.titleFull;
