@@ -72,6 +72,9 @@ public class MyPetsWindow : WindowController
 
     private void SetPet()
     {
+        LoadPetAvatar();
+        LoadPetFruits();
+        SetPetLikesText();
         LoadPetBoosts();
     }
 
