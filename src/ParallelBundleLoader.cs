@@ -48,7 +48,7 @@ public class ParallelBundleLoader
         }
 
         _index = 0;
-        for (int i = 0; i < maxParallelCount; i++)
+        for (int i = 0; i < maxParallelCount && _index < _loadables.Count; i++)
         {
             LoadAsset(_loadables[_index]);
             _index++;
