@@ -104,6 +104,7 @@ public class PetBoostPanelController : ButtonPanelController
             return;
         }
 
+        _petFruitIcon.gameObject.SetActive(true);
         _petFruitIcon.overrideSprite = sprite;
         var petAspect = _petFruitIcon.GetComponent<ImageAspectController>();
         petAspect.Setup();
