@@ -195,6 +195,7 @@ public class PetItem : MonoBehaviour, IScrollBarElement
             // finish after the drop.
             if (forced)
             {
+                _main.DOKill();
                 _main.anchoredPosition = new Vector2(_main.anchoredPosition.x, 0);
             }
             else
