@@ -23,7 +23,7 @@ namespace PetPanelNS
 
         public void SetTarget(PetItem item)
         {
-            _infoPanel.DOKill(true);
+            _infoPanel.transform.DOKill(true);
             if (_hideCoroutine != null)
             {
                 // Stops the pending auto-hide so it cannot close the hint for the new target.
