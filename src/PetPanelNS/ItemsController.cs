@@ -187,6 +187,11 @@ namespace PetPanelNS
             // sorts first.
             _libItemList.Sort(delegate (PetSkinLibItem a, PetSkinLibItem b)
             {
+                if (a.id == b.id)
+                {
+                    return 0;
+                }
+
                 if (UserData.Instance.pets.GetSkin(a.pet) == a.id)
                 {
                     return -1;
