@@ -270,7 +270,7 @@ public class ProgressPanel : MonoBehaviour
 
             LogManager.Instance.Table.AddFreeBoostBuy(_predefinedBoost.id, 0, _priceForLog, _levelData.RealTurnsLeft, _levelData.conditionManager.GetIds(), _levelData.conditionManager.GetPercentages());
             Progress(true);
-            _levelData.totalHardSpend += _price.GetCrystals();
+            _levelData.totalHardSpend += crystalsSpent;
             Garmerel.Server.RequestSync.Default();
         }
         else
