@@ -161,7 +161,7 @@ public class QuestEffectController
                 if (toy != null)
                 {
                     if (toy is FeederController) (toy as FeederController).TryFeed();
-                    if (toy is TeaPartyController) (toy as TeaPartyController).InteractWithPetByQuest(_questLib);
+                    else if (toy is TeaPartyController) (toy as TeaPartyController).InteractWithPetByQuest(_questLib);
                     else toy.InteractWithPet();
                 }
             }
@@ -591,12 +591,24 @@ public class QuestEffectController
 
     static void QuestPlacePets(Action callback)
     {
-        // With no pets to place, the pet side reports completion immediately. Otherwise each pet
-        // reports once.
+        // With no pets to place, the pet side reports completion immediately. Otherwise it
+        // reports once every pet has reported.
         if (_questLib.place.pets.Length == 0 && callback != null)
         {
             callback();
         }
+
+        Action onAllPets = callback;
+        int petCount = _questLib.place.pets.Length;
+        int petsReported = 0;
+        callback = () =>
+        {
+            petsReported++;
+            if (petsReported == petCount && onAllPets != null)
+            {
+                onAllPets();
+            }
+        };
 
         foreach (int id in _questLib.place.pets)
         {
