@@ -519,10 +519,10 @@ public class SceneLoader
 
 	private static IEnumerator LoadLoaderEnumerator(System.Action action, bool needUnloadResources = true)
 	{
-		// When a loader already exists, the action is never invoked.
-		if(LoaderIsEnable())
+		// While a loader already exists, wait for it to close before showing a new one.
+		while(LoaderIsEnable())
 		{
-			yield break;
+			yield return _waitForFrame;
 		}
 
 		Main.SetCloseOnBackKeyState(true);
