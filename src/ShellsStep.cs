@@ -136,6 +136,7 @@ public class ShellsStep : TutorialStep
 			_tweenSequence1.Kill(true);
 		}
 		InputUtility.UnlockFruitField();
+		LevelRoundFlow.LevelFailed -= OnLevelFailed;
 		base.Complete();
 	}
 }
