@@ -47,6 +47,8 @@ public class SkinChestsWindow : WindowController
     
     private Action _closeCallback;
 
+    private readonly List<float> _chestPlaceY = new List<float>();
+
     private bool wasShowedSoft;
     private bool wasShowedHard;
 
@@ -72,6 +74,7 @@ public class SkinChestsWindow : WindowController
             var skinChestTransform = skinChest.transform;
             // Chests start 1000 units above their place; Show slides them down and CloseAnimation
             // lifts them by 1100.
+            _chestPlaceY.Add(skinChestTransform.localPosition.y);
             skinChestTransform.localPosition = new Vector3(skinChestTransform.localPosition.x, skinChestTransform.localPosition.y + 1000, skinChestTransform.localPosition.z);
             skinChest.Load(this);
         }
@@ -112,7 +115,7 @@ public class SkinChestsWindow : WindowController
             // Inserted at 0 but staggered by delay. With 3 chests, moves start at 0.1, 0.25 and
             // 0.4 s and each lasts 0.3 s. A chest's Show runs only after its own move.
             sequence
-                .Insert(0, skinChest.transform.DOLocalMoveY(skinChest.transform.position.y, 0.3f).SetDelay(i * 0.15f + 0.1f)
+                .Insert(0, skinChest.transform.DOLocalMoveY(_chestPlaceY[i], 0.3f).SetDelay(i * 0.15f + 0.1f)
                     .SetEase(Ease.OutBack).OnComplete(() =>
                     {
                         skinChest.Show();
