@@ -72,7 +72,7 @@ public class SlingshotBoost : TutorialStep
         LevelRoundFlow.LevelFailed -= OnLevelFailed;
         LevelRoundFlow.LevelFailed += OnLevelFailed;
 
-        // The lock is released only in OnBoostReady.
+        // The lock is released in OnBoostReady, or in Show when the button is missing.
         InputUtility.LockFruitField();
 
         if (LevelScreen.Instance.IsStartAnimDone)
@@ -137,6 +137,7 @@ public class SlingshotBoost : TutorialStep
         var uiElement = GameObject.Find(_data.uiElementName);
         if (uiElement == null)
         {
+            InputUtility.UnlockFruitField();
             Complete();
             return;
         }
