@@ -146,34 +146,41 @@ public class TVController : ToyController
                 if (pet.currentToy.DecorId == DecorId)
                 {
                     // Returning here ends Consume before any pet is seated or counted.
+                    EndParty();
                     return;
                 }
                 if (this.PetController.currentToy is FeederController)
                 {
+                    EndParty();
                     return;
                 }
                 if (this.PetController.currentToy is BathController)
                 {
+                    EndParty();
                     return;
                 }
 
                 if (this.PetController.currentToy is UmbrellaController)
                 {
+                    EndParty();
                     return;
                 }
 
                 if (this.PetController.currentToy is TrainController)
                 {
+                    EndParty();
                     return;
                 }
                 
                 if (this.PetController.currentToy is TeaPartyController)
                 {
+                    EndParty();
                     return;
                 }
                 
                 if (this.PetController.currentToy is TVController)
                 {
+                    EndParty();
                     return;
                 }
                 
