@@ -268,6 +268,14 @@ public class TeaPartyController : ToyController
         // The integer Random.Range excludes the upper bound, so with 2 available treats randomId
         // is 0 or 1.
         int randomId = Random.Range(0, availableTreats);
+        if (!KettleTreat.Avaible)
+        {
+            randomId++;
+        }
+        if (!CookieTreat.Avaible && randomId >= 1)
+        {
+            randomId++;
+        }
         switch (randomId)
         {
             case 0:
@@ -312,26 +320,32 @@ public class TeaPartyController : ToyController
             {
                 if (petController.currentToy.DecorId == DecorId)
                 {
+                    EndParty();
                     return;
                 }
-                if (PetController.currentToy is FeederController)
+                if (petController.currentToy is FeederController)
                 {
+                    EndParty();
                     return;
                 }
-                if (PetController.currentToy is BathController)
+                if (petController.currentToy is BathController)
                 {
+                    EndParty();
                     return;
                 }
-                if (PetController.currentToy is UmbrellaController)
+                if (petController.currentToy is UmbrellaController)
                 {
+                    EndParty();
                     return;
                 }
-                if (PetController.currentToy is TrainController)
+                if (petController.currentToy is TrainController)
                 {
+                    EndParty();
                     return;
                 }
-                if (PetController.currentToy is TeaPartyController)
+                if (petController.currentToy is TeaPartyController)
                 {
+                    EndParty();
                     return;
                 }
                 petController.currentToy.EndAnimation();
