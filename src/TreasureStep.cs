@@ -36,11 +36,11 @@ public class TreasureStep : TutorialStep
 	{
 		if (scene.name == LEVEL_SCENE_NAME && scene.isLoaded)
 		{
-			// Unsubscribes before checking the level. If the loaded level is not LevelId, the step
-			// stays hidden and does not listen for later loads.
-			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= SceneLoaded;
+			// Unsubscribes only once the loaded level is LevelId. Otherwise the step keeps
+			// listening for later loads.
 			if (LevelScreen.Instance.Level.LibItem.order == LevelId)
 			{
+				UnityEngine.SceneManagement.SceneManager.sceneLoaded -= SceneLoaded;
 				// The bubble and pulses must wait for the level's start animation.
 				if (LevelScreen.Instance.IsStartAnimDone)
 				{
@@ -88,6 +88,7 @@ public class TreasureStep : TutorialStep
 	private void OnLevelFailed(LevelLibItem levelLib)
 	{
 		LevelRoundFlow.LevelFailed -= OnLevelFailed;
+		LevelRoundFlow.LevelComplete -= OnLevelComplete;
 		ClearForRestart();
 		// After a failure, replay and then the start animation start this step afresh.
 		LevelScreen.Instance.OnLevelReplay += OnLevelReplay;
