@@ -311,7 +311,8 @@ public class TutorialManager
 
   public TutorialStep GetStep(string name, UserTutorialData.EStory eStory = UserTutorialData.EStory.MainStory)
   {
-    return GetStory(eStory).GetStep(_mainStory.GetStepIndexByName(name) + 1);
+    var story = GetStory(eStory);
+    return story.GetStep(story.GetStepIndexByName(name) + 1);
   }
 
   public bool IsFeedingStepComplete
