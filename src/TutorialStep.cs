@@ -135,13 +135,16 @@ public abstract class TutorialStep
 
       WindowsManager.Instance.OnWindowBeginShow -= OnWindowShow;
 
-      // Progress is saved before the analytics checks and onComplete, so both already see this
-      // step as saved.
+      bool isMainStoryFirst = EStory == UserTutorialData.EStory.MainStory
+          && TutorialManager.Instance.IsMainStoryFirst()
+          && TutorialManager.Instance.GetStoryStepIndex(Name) == 0;
+
+      // Progress is saved before onComplete, so it already sees this step as saved.
       SaveStep();
 
       LogManager.Instance.Table.AddTutorial(order);
 
-      if (TutorialManager.Instance.IsMainStoryFirst())
+      if (isMainStoryFirst)
       {
         FacebookEventManager.LogFirstTutorStepFinished();
         AppsFlyerHelper.LogFirstTutorStepFinished();
