@@ -231,6 +231,7 @@ public class UseBird : TutorialStep
         // Clear runs once at the swap and again here at the turn end, so it must stay harmless on
         // a second call. The Unity null check skips arrows already destroyed.
         Clear();
+        LevelRoundFlow.LevelFailed -= OnLevelFailed;
 
         base.Complete();
     }
