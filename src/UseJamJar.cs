@@ -198,6 +198,7 @@ public class UseJamJar : TutorialStep
 	/// </summary>
 	public override void Complete()
 	{
+		LevelRoundFlow.LevelFailed -= OnLevelFailed;
 		Clear();
 		base.Complete();
 	}
