@@ -29,9 +29,9 @@ public class UserBulbulatorData
     public bool CheckNeedShowBulbulatorWindow()
     {
         // True on the first trigger level and every _interval levels after it. With _lvlCount 5
-        // and _interval 3 that is 5, 8, 11. C# % keeps the sign, so 2 - 5 = -3 also gives 0. An
-        // _interval of 0 throws.
-        return (LastLevelFinishedOrder - _lvlCount) % _interval == 0;
+        // and _interval 3 that is 5, 8, 11. Levels below the first trigger level never match. An
+        // _interval of 0 throws from the first trigger level on.
+        return LastLevelFinishedOrder >= _lvlCount && (LastLevelFinishedOrder - _lvlCount) % _interval == 0;
     }
 
     public void LoadBulbulatorData(BulbulatorSaveData save)
