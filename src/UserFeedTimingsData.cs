@@ -252,7 +252,8 @@ public class UserFeedTimingsData
 
     public int GetTimeToNextAutoIncrement()
     {
-        int elapsedTime = Mathf.Max(0, ZalmeNex.DorbeVan.GetTimestamp() - LastPlayTime);
+        int lastPlayTime = LastPlayTime > int.MinValue ? LastPlayTime : 0;
+        int elapsedTime = Mathf.Max(0, ZalmeNex.DorbeVan.GetTimestamp() - lastPlayTime);
 
         return Mathf.Max(0, SettingsLibrary.Instance.client.InteractionDropCooldown - elapsedTime);
     }
