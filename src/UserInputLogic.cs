@@ -354,6 +354,7 @@ public class UserInputLogic : IInputLogic
         }
 
         swapSourceCell = null;
+        _hasBeenSwaped = false;
 
         if (feedbackCell != null && feedbackCell.HasFeedback)
         {
