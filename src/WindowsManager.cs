@@ -587,13 +587,14 @@ public class WindowsManager : MonoBehaviour
 
     /// <summary>
     /// Destroys the windows directly instead of going through RemoveOpened, so OnWindowClosed,
-    /// OnAllWindowsClose and the close sound never fire here. Curtain counts are given back only
-    /// for non-Panel entries of _openedWindows.
+    /// OnAllWindowsClose and the close sound never fire here. Curtain counts are given back for
+    /// every popup and for non-Panel entries of _openedWindows.
     /// </summary>
     public void DestroyAll()
     {
         foreach (var window in _openedPopups)
         {
+            RemoveCurtain();
             Destroy(window.gameObject);
         }
         foreach (var window in _openedWindows)
