@@ -941,6 +941,7 @@ public sealed class FieldData
                         {
                             id = ids[i]
                         });
+                        bricks[randomID] = shufflableCells[randomID].fixedBrick;
                     }
                 }
             }
