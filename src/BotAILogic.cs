@@ -508,8 +508,5 @@ public class BotAILogic : IInputLogic
 		}
 	}
 
-	/// <summary>
-	/// TryComplete reads the _continueAfterFail field, not this property.
-	/// </summary>
-	public bool ContinueAfterFail { get; set; }
+	public bool ContinueAfterFail { get { return _continueAfterFail; } set { _continueAfterFail = value; } }
 }
