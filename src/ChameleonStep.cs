@@ -96,6 +96,7 @@ public class ChameleonStep : TutorialStep
     private void OnLevelFailed(LevelLibItem levelLib)
     {
         LevelRoundFlow.LevelFailed -= OnLevelFailed;
+        LevelRoundFlow.LevelComplete -= OnLevelComplete;
         ClearForRestart();
         LevelScreen.Instance.OnLevelReplay += OnLevelReplay;
     }

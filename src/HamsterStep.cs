@@ -84,6 +84,7 @@ public class HamsterStep : TutorialStep
 	private void OnLevelFailed(LevelLibItem levelLib)
 	{
 		LevelRoundFlow.LevelFailed -= OnLevelFailed;
+		LevelRoundFlow.LevelComplete -= OnLevelComplete;
 		ClearForRestart();
 		// Replay, then the start animation, starts this step again.
 		LevelScreen.Instance.OnLevelReplay += OnLevelReplay;

@@ -76,6 +76,7 @@ public class MatchJamJar2 : TutorialStep
 	void OnLevelFailed(LevelLibItem levelLib)
 	{
 		LevelRoundFlow.LevelFailed -= OnLevelFailed;
+		LevelRoundFlow.LevelComplete -= OnLevelComplete;
 		ClearForRestart();
 		LevelScreen.Instance.OnLevelReplay += OnLevelReplay;
 	}

@@ -93,6 +93,7 @@ public class PortalStep : TutorialStep
     private void OnLevelFailed(LevelLibItem levelLib)
     {
         LevelRoundFlow.LevelFailed -= OnLevelFailed;
+        LevelRoundFlow.LevelComplete -= OnLevelComplete;
         ClearForRestart();
         LevelScreen.Instance.OnLevelReplay += OnLevelReplay;
     }

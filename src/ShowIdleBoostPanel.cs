@@ -121,6 +121,7 @@ public class ShowIdleBoostPanel : TutorialStep
 	void OnLevelFailed(LevelLibItem levelLib)
 	{
 		LevelRoundFlow.LevelFailed -= OnLevelFailed;
+		LevelRoundFlow.LevelComplete -= OnLevelComplete;
 		ClearForRestart();
 		LevelScreen.Instance.OnLevelReplay += OnLevelReplay;
 	}
