@@ -142,6 +142,7 @@ public class ClickOnNewSkin : TutorialStep
     {
         if (_skinButton == null)
         {
+            InputUtility.UnlockSpecialUi();
             Complete();
             return;
         }
