@@ -459,7 +459,7 @@ public class SceneLoader
 	/// </summary>
 	private static IEnumerator LoadIntroLoaderEnumerator(System.Action action)
 	{
-		if (LoaderIsEnable()) yield break;
+		while (LoaderIsEnable()) yield return _waitForFrame;
 
 		Main.SetCloseOnBackKeyState(true);
 		yield return _waitForFrame;
