@@ -149,36 +149,36 @@ public class TVController : ToyController
                     EndParty();
                     return;
                 }
-                if (this.PetController.currentToy is FeederController)
+                if (pet.currentToy is FeederController)
                 {
                     EndParty();
                     return;
                 }
-                if (this.PetController.currentToy is BathController)
-                {
-                    EndParty();
-                    return;
-                }
-
-                if (this.PetController.currentToy is UmbrellaController)
+                if (pet.currentToy is BathController)
                 {
                     EndParty();
                     return;
                 }
 
-                if (this.PetController.currentToy is TrainController)
+                if (pet.currentToy is UmbrellaController)
+                {
+                    EndParty();
+                    return;
+                }
+
+                if (pet.currentToy is TrainController)
                 {
                     EndParty();
                     return;
                 }
                 
-                if (this.PetController.currentToy is TeaPartyController)
+                if (pet.currentToy is TeaPartyController)
                 {
                     EndParty();
                     return;
                 }
                 
-                if (this.PetController.currentToy is TVController)
+                if (pet.currentToy is TVController)
                 {
                     EndParty();
                     return;
