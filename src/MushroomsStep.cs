@@ -39,10 +39,11 @@ public class MushroomsStep : TutorialStep
     {
         if (scene.name == LEVEL_SCENE_NAME && scene.isLoaded)
         {
-            // One-shot. It detaches on the first level-scene load whatever level that is.
-            SceneManager.sceneLoaded -= SceneLoaded;
+            // Detaches only once the loaded level is LevelId. Otherwise it keeps listening for
+            // later loads.
             if (LevelScreen.Instance.Level.LibItem.order == LevelId)
             {
+                SceneManager.sceneLoaded -= SceneLoaded;
                 if (LevelScreen.Instance.IsStartAnimDone)
                 {
                     Preparations();
