@@ -218,8 +218,8 @@ public class FailSpecialOfferWindow : WindowController
 
     /// <summary>
     /// Options: [0] BankLibItem, [1] Action callback, [2] optional string[] with title, bubble and
-    /// complete title at 0..2, [3] optional event flag, [4] optional bank type. A null item closes
-    /// at once.
+    /// complete title at 0..2, [3] optional event flag, [4] optional bank type. A null item leaves
+    /// the window unloaded, and Show closes it.
     /// </summary>
     public override void Load(object[] options)
     {
@@ -227,7 +227,6 @@ public class FailSpecialOfferWindow : WindowController
         _callback = (Action)options[1];
         if (item == null)
         {
-            Close();
             return;
         }
 
@@ -286,6 +285,10 @@ public class FailSpecialOfferWindow : WindowController
             ? localinfo[2]
             : Localization.Instance.locale.windows.failSpecialOffer.completeTitle;
         ChangeShowingData();
+        if (_offerItem == null)
+        {
+            return;
+        }
 
         _closeBtn.onClick.AddListener(Close);
         _buyBtn.onClick.AddListener(OnBuy);
@@ -311,6 +314,11 @@ public class FailSpecialOfferWindow : WindowController
     public override void Show()
     {
         base.Show();
+        if (_offerItem == null)
+        {
+            Close();
+            return;
+        }
         ShowAnimForElement(_closeBtn.gameObject, 0.45f, null, true);
         PlayIdle();
     }
@@ -356,7 +364,7 @@ public class FailSpecialOfferWindow : WindowController
             if ((offerStoreData == null) || (offerStoreData.metadata.localizedPriceString == string.Empty))
             {
                 Debug.LogWarning("FailSpecialOffer: проблема с товаром в магазине");
-                Close();
+                _offerItem = null;
                 return;
             }
 
@@ -367,7 +375,7 @@ public class FailSpecialOfferWindow : WindowController
         if (_newPrice.text.Equals(string.Empty))
         {
             Debug.LogWarning("FailSpecialOffer: цены нет");
-            Close();
+            _offerItem = null;
             return;
         }
 

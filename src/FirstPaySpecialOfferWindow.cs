@@ -116,6 +116,10 @@ public class FirstPaySpecialOfferWindow : WindowController
         base.Load();
         SetText();
         ChangeShowingData();
+        if (_offerItem == null)
+        {
+            return;
+        }
         _closeBtn.onClick.AddListener(Close);
         _buyBtn.onClick.AddListener(OnBuy);
         _completeButton.onClick.AddListener(OnCompleteDrop);
@@ -361,7 +365,7 @@ public class FirstPaySpecialOfferWindow : WindowController
             if (item == null || item.metadata.localizedPriceString == string.Empty)
             {
                 Debug.LogWarning("FirstPaySpecialOffer: проблема с товаром в магазине");
-                Close();
+                _offerItem = null;
                 return;
             }
             _newPrice.text = item.metadata.localizedPriceString;
@@ -371,7 +375,7 @@ public class FirstPaySpecialOfferWindow : WindowController
         if (_newPrice.text.Equals(string.Empty))
         {
             Debug.LogWarning("FirstPaySpecialOffer: цены нет");
-            Close();
+            _offerItem = null;
             return;
         }
 

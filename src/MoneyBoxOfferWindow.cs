@@ -102,6 +102,8 @@ public class MoneyBoxOfferWindow : WindowController
         SetText();
         _crystalHintObject.transform.localScale = Vector3.zero;
         ChangeShowingData();
+        if (_offerItem == null)
+            return;
         _closeBtn.onClick.AddListener(Close);
         _completeButton.onClick.AddListener(OnCompleteDrop);
         // Only stages 2 and 3 (half or full) get a buy listener. Lower stages show a grayed button
@@ -292,7 +294,7 @@ public class MoneyBoxOfferWindow : WindowController
             if (product == null || product.metadata.localizedPriceString == string.Empty)
             {
                 UnityEngine.Debug.LogWarning("MoneyBoxOffer: проблема с товаром в магазине");
-                Close();
+                _offerItem = null;
                 return;
             }
 
@@ -303,7 +305,7 @@ public class MoneyBoxOfferWindow : WindowController
         if (_newPrice.text.Equals(string.Empty))
         {
             UnityEngine.Debug.LogWarning("MoneyBoxOffer: цены нет");
-            Close();
+            _offerItem = null;
             return;
         }
 
