@@ -31,6 +31,7 @@ public class GameroomGetLivesWindow : WindowController
     private int         _livesToBuy;
     private int         _totalPrice;
     private Action        _onCloseCallback;
+    private bool        _livesTimerRunning;
     
     #region Overrides of WindowController
 
@@ -99,6 +100,10 @@ public class GameroomGetLivesWindow : WindowController
 
         private void OnLivesChange()
     {
+        if (_livesTimerRunning)
+        {
+            return;
+        }
         _descriptionText.text = UserData.Instance.lives.GetTimeToNextAutoIncrement().ToString();
         UpdateLivesTimer();
     }
@@ -110,10 +115,12 @@ public class GameroomGetLivesWindow : WindowController
             int nextTime = UserData.Instance.lives.GetTimeToNextAutoIncrement();
             _descriptionText.text = nextTime.SecondsToTime(false, false, true, true);
             // Repeats once a second while lives are not full; the chain stops once they are.
+            _livesTimerRunning = true;
             this.Invoke(1, UpdateLivesTimer);
         }
         else
         {
+            _livesTimerRunning = false;
             _descriptionText.gameObject.SetActive(false);
         }
 
