@@ -284,6 +284,56 @@ public class Match3Tests : IDisposable
     }
 
     [Fact]
+    public void GloveTappedOnOneCellWaitsForTheNextDrag()
+    {
+        var m = new Match3Level(2);
+        var tapped = m.Cell(0, 0);
+        var (a, b) = (m.Cell(5, 1), m.Cell(5, 2));
+        var (brickTapped, brickB) = (tapped.fixedBrick, b.fixedBrick);
+        UseBoost(m, 7);
+        m.HitArea.mouseDownDelegate(0, 0);
+        m.HitArea.mouseUpDelegate(0, 0);
+        m.Drag(a, b);
+
+        Assert.Same(brickTapped, tapped.fixedBrick);
+        Assert.True(a.fixedBrick == brickB || m.Level.TotalBrickBlow > 0);
+    }
+
+    [Fact]
+    public void DartsKeepTheirCellsLockedUntilEachDartLands()
+    {
+        var m = new Match3Level(2);
+        m.Level.boostManager.ProcessDarts(); // the darts boost's action (BoostLogic)
+        EngineHost.RunSeconds(0.5f); // the darts fly at 0.2 s and land 320, 400 and 500 ms later
+        Assert.Equal(SettingsLibrary.Instance.client.dartsNum, m.Field.cells.Count(c => c.fallLockCount > 0));
+    }
+
+    [Fact]
+    public void TapAfterADragSwapSelectsTheTappedCell()
+    {
+        var m = new Match3Level(2);
+        var move = m.Moves.First();
+        m.Drag(move.primarySwapCell, move.secondarySwapCell);
+        var cell = m.Field.cells.First(c => c.isEnabled && c.fixedBrick != null && c.fixedBrick.AllowsSwap && c.AllowsSwap);
+        m.HitArea.mouseDownDelegate(cell.col * 60, cell.row * 60);
+        m.HitArea.mouseUpDelegate(cell.col * 60, cell.row * 60);
+        Assert.Same(cell, EngineHost.GetField(m.Logic.UserInputLogic, "clickSourceCell"));
+    }
+
+    [Fact]
+    public void FogMovedToAnotherCellFreesTheCellItLeft()
+    {
+        var m = new Match3Level(1);
+        var (from, to) = (m.Cell(0, 0), m.Cell(0, 1));
+        var fog = new FogCED();
+        fog.Init(from, m.Field, new CEDParamStruct { id = 10 });
+        from.AddElement(fog);
+        to.TransferElementFrom(from, typeof(FogCED)); // as the rotator moves fog where no brick arrives
+        Assert.False(from.blocksBricks);
+        Assert.True(to.blocksBricks);
+    }
+
+    [Fact]
     public void StartBoostsAddTurnsAndPlaceTheirBricks()
     {
         var m = new Match3Level(1, 1, 1, 8);
