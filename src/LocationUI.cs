@@ -249,10 +249,10 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
 
     /// <summary>
     /// The play button and the quest panel always slide out; each flag sends one more group away:
-    /// backShager the money panels, ink the lives and settings, tips the left buttons (daily bonus,
-    /// news, achievements, events, ads), shop the pets button, buf the offer buttons.
+    /// hideMoneyPanels the money panels, hideLivesAndSettings the lives and settings, hideLeftButtons the left buttons (daily bonus,
+    /// news, achievements, events, ads), hidePetsButton the pets button, hideOfferButtons the offer buttons.
     /// </summary>
-    public void HideUI(bool backShager = false, bool ink = false, bool tips = false, bool shop = false, bool buf = false)
+    public void HideUI(bool hideMoneyPanels = false, bool hideLivesAndSettings = false, bool hideLeftButtons = false, bool hidePetsButton = false, bool hideOfferButtons = false)
     {
         IsUiVisible = false;
 
@@ -261,17 +261,17 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
         SlideY(sq, 0f, Rect(_questButton), BOTTOM_HIDDEN_Y, HIDE_TIME, false);
         SlideY(sq, 0f, Rect(_changeLocationButton), BOTTOM_HIDDEN_Y, HIDE_TIME, false);
 
-        if (backShager)
+        if (hideMoneyPanels)
         {
             HideHardMoneyPanel();
             HideSoftMoneyPanel();
         }
-        if (ink)
+        if (hideLivesAndSettings)
         {
             SlideX(sq, 0.1f, _livesPanel, TOP_LEFT_HIDDEN_X, HIDE_TIME, false);
             SlideX(sq, 0.1f, Rect(_settingsButton), SETTINGS_HIDDEN_X, HIDE_TIME, false);
         }
-        if (tips)
+        if (hideLeftButtons)
         {
             SlideX(sq, 0.1f, Rect(_dailyBonusButton), LEFT_HIDDEN_X, HIDE_TIME, false);
             SlideX(sq, 0.1f, Rect(_newsButton), LEFT_HIDDEN_X, HIDE_TIME, false);
@@ -279,11 +279,11 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
             SlideX(sq, 0.1f, Rect(_eventButton), LEFT_HIDDEN_X, HIDE_TIME, false);
             SlideX(sq, 0.1f, Rect(_adsButton), LEFT_HIDDEN_X, HIDE_TIME, false);
         }
-        if (shop)
+        if (hidePetsButton)
         {
             SlideY(sq, 0f, Rect(_petsButton), BOTTOM_HIDDEN_Y, HIDE_TIME, false);
         }
-        if (buf)
+        if (hideOfferButtons)
         {
             SlideX(sq, 0.2f, Rect(_birdSpecialOfferButton), RIGHT_HIDDEN_X, SHOW_TIME, false);
             SlideX(sq, 0.2f, Rect(_halloweenButton), RIGHT_HIDDEN_X, SHOW_TIME, false);

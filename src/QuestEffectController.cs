@@ -134,7 +134,7 @@ public class QuestEffectController
             LocationUI ui = GameObject.FindObjectOfType<LocationUI>();
             if (ui != null)
             {
-                ui.HideUI(backShager: true, ink: true, tips: true, shop: true, buf: true);
+                ui.HideUI(hideMoneyPanels: true, hideLivesAndSettings: true, hideLeftButtons: true, hidePetsButton: true, hideOfferButtons: true);
             }
 
             // Wash quests need at least one entry in place.skins; the first one picks the pet to
@@ -613,7 +613,7 @@ public class QuestEffectController
         foreach (int id in _questLib.place.pets)
         {
             // Assumes a LocationUI exists in the scene. The UI stays hidden until the pet appears.
-            GameObject.FindObjectOfType<LocationUI>().HideUI(backShager: true, ink: true, tips: true, shop: true, buf: true);
+            GameObject.FindObjectOfType<LocationUI>().HideUI(hideMoneyPanels: true, hideLivesAndSettings: true, hideLeftButtons: true, hidePetsButton: true, hideOfferButtons: true);
             string oldName = UserData.Instance.petsOldNames.GetName(id);
             // A pet that had a name earlier gets it back; otherwise it gets the library default.
             UserData.Instance.pets.Add(id, String.IsNullOrEmpty(oldName) ? PetLibrary.Instance.GetItem(id).defaultName : oldName, true);
