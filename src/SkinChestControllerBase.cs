@@ -383,7 +383,7 @@ public class SkinChestControllerBase : MonoBehaviour
 #endif
             for (int j = 0; j < all.Length; j++)
             {
-                DropData.Data.DropDataSkinPet asdddddd = all[j];
+                DropData.Data.DropDataSkinPet skinPetDrop = all[j];
 
                 var skinItem = PetSkinLibrary.Instance.GetItem(all[j].id);
                 if (skinItem == null)
@@ -398,7 +398,7 @@ public class SkinChestControllerBase : MonoBehaviour
                         continue;
                     }
 
-                    temp.Add(asdddddd);
+                    temp.Add(skinPetDrop);
                 }
             }
 
