@@ -23,7 +23,7 @@ public class BotAnalyticFlow
 	bool _willDoTwoAttempts;
 	bool _predict;
 	bool _visualize;
-	BotAnalytics bra;
+	BotAnalytics _currentAnalytics;
 
 	public System.TimeSpan ElapsedTime
 	{
@@ -55,7 +55,7 @@ public class BotAnalyticFlow
 	void StartNext()
 	{
 		// The first flag is true whenever _logic is BotAI3Logic, which Play always sets.
-		bra = new BotAnalytics(_logic == typeof(BotAI3Logic), _predict);
+		_currentAnalytics = new BotAnalytics(_logic == typeof(BotAI3Logic), _predict);
 		_attemptNum = 0;
 		_willDoTwoAttempts = false;
 		LevelLibItem item = LevelLibrary.Instance.GetItem(_ids[_nextIndex]);
@@ -95,8 +95,8 @@ public class BotAnalyticFlow
 	void OnLevelComplete(List<BotResult> results, LevelLibItem libItem)
 	{
 		_nextIndex++;
-		bra.LoadResults(results, libItem, 1);
-		_results.Add(bra);
+		_currentAnalytics.LoadResults(results, libItem, 1);
+		_results.Add(_currentAnalytics);
 
 		// Stops after the last id or when a break was requested, and clears the break flag for the
 		// next run.
@@ -115,7 +115,7 @@ public class BotAnalyticFlow
 	void OnFirstAttemptComplete(List<BotResult> results, LevelLibItem libItem)
 	{
 		_attemptNum++;
-		bra.LoadResults(results, libItem, 0);
+		_currentAnalytics.LoadResults(results, libItem, 0);
 		// The luck settings only decide whether a second attempt runs; they are not passed to it.
 		LuckSettings ls = GetLuckiestSettings(_ids[_nextIndex]);
 
