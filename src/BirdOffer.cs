@@ -445,9 +445,9 @@ public class BirdOffer : MonoBehaviour
     private void SetDrop()
     {
         // With no entry holding currency, _drop stays null and no crystals are given.
-        List<DropData> test = SettingsLibrary.Instance.client.birdSpecialOffer.birdReward.ToList();
-        if (test == null) return;
-        _drop = test.Find(o => o.data.currency != null && o.data.currency.Length > 0);
+        List<DropData> rewards = SettingsLibrary.Instance.client.birdSpecialOffer.birdReward.ToList();
+        if (rewards == null) return;
+        _drop = rewards.Find(o => o.data.currency != null && o.data.currency.Length > 0);
     }
 
     private int GetRandomCrystalCount()
