@@ -1040,9 +1040,9 @@ public class EffectsManager
 		return result;
 	}
 
-	private void TakeHitForSideCells(CellData neib, ColorLibItem color = null)
+	private void TakeHitForSideCells(CellData centerCell, ColorLibItem color = null)
 	{
-		List<CellData> cells = GetSideHitCells(neib);
+		List<CellData> cells = GetSideHitCells(centerCell);
 		foreach (CellData cell in cells)
 		{
 			cell.TakeHit(2, color);
