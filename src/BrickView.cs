@@ -102,7 +102,7 @@ public sealed class BrickView : MonoBehaviour
             // Hidden until 0.1 s passes or the brick falls 44.444443 below its spawn y. Spawned at
             // floatRow -1 (y 60), it reappears once y < 15.56.
             _rowOfGenerated = yPos - 44.444443f;             
-            recChanger(GetCurrentBrick(), false);
+            SetRenderersEnabled(GetCurrentBrick(), false);
             // The method is called by name, so renaming it breaks this call silently.
             Invoke("BackFadeFromGenerator",0.1f);
             _stateAfterGenerated = 0;
@@ -115,22 +115,22 @@ public sealed class BrickView : MonoBehaviour
     void BackFadeFromGenerator()
     {
         _stateAfterGenerated = 1;
-        recChanger(GetCurrentBrick(), true);
+        SetRenderersEnabled(GetCurrentBrick(), true);
     }
 
     // Включение/отключение рендера кирпилча
-    void recChanger(Transform t, bool val)
+    void SetRenderersEnabled(Transform root, bool enabled)
     {
-        if (t.childCount > 0)
+        if (root.childCount > 0)
         {
-            foreach (Transform ts in t)
+            foreach (Transform child in root)
             {
-                recChanger(ts, val);
+                SetRenderersEnabled(child, enabled);
             }
         }
-        if (t.gameObject.GetComponent<Renderer>() != null)
+        if (root.gameObject.GetComponent<Renderer>() != null)
         {
-            t.gameObject.GetComponent<Renderer>().enabled = val;
+            root.gameObject.GetComponent<Renderer>().enabled = enabled;
         }
     }
 
