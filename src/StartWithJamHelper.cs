@@ -23,20 +23,20 @@ public class StartWithJamHelper : TutorialStep
         };
 
         // Boost buttons 3, 2 and 8 are made non-interactive. Any that are not found are skipped.
-        var f = GameObject.Find("LevelStartBoostButton_3");
-        var f2 = GameObject.Find("LevelStartBoostButton_2");
-        var f3 = GameObject.Find("LevelStartBoostButton_8");
-        if (f != null)
+        var pieButton = GameObject.Find("LevelStartBoostButton_3");
+        var boomerangButton = GameObject.Find("LevelStartBoostButton_2");
+        var colorBombButton = GameObject.Find("LevelStartBoostButton_8");
+        if (pieButton != null)
         {
-            f.GetComponent<Button>().interactable = false;
+            pieButton.GetComponent<Button>().interactable = false;
         }
-        if (f2 != null)
+        if (boomerangButton != null)
         {
-            f2.GetComponent<Button>().interactable = false;
+            boomerangButton.GetComponent<Button>().interactable = false;
         }
-        if (f3 != null)
+        if (colorBombButton != null)
         {
-            f3.GetComponent<Button>().interactable = false;
+            colorBombButton.GetComponent<Button>().interactable = false;
         }
         // Closing the start window with its button sends the player back to JamHelper.
         LevelStartWindow.OnCloseByButton += OnAllWindowsClosed;
