@@ -14,10 +14,10 @@ public class FourMatchData : BaseMatchData
 	/// </summary>
 	public static FourMatchData TryCreate(CellData mainCell, CellData leftCell1, CellData leftCell2, CellData rightCell1, CellData rightCell2, CellData topCell1, CellData topCell2, CellData bottomCell1, CellData bottomCell2)
 	{
-		bool flag = leftCell1 != null && rightCell2 != null;
-		bool flag2 = topCell1 != null && bottomCell2 != null;
+		bool horizontalLine = leftCell1 != null && rightCell2 != null;
+		bool verticalLine = topCell1 != null && bottomCell2 != null;
 		FourMatchData result = null;
-		if (flag || flag2)
+		if (horizontalLine || verticalLine)
 		{
 			result = new FourMatchData();
 			List<CellData> cells = result.cells;
@@ -26,7 +26,7 @@ public class FourMatchData : BaseMatchData
 			int num = 1;
 			// The horizontal line wins when both axes qualify; cells stays main, then the three
 			// neighbours along one axis.
-			if (flag)
+			if (horizontalLine)
 			{
 				cells.Insert(num++, leftCell1);
 				cells.Insert(num++, rightCell1);

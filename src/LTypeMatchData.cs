@@ -13,12 +13,12 @@ public class LTypeMatchData : BaseMatchData
 	/// </summary>
 	public static LTypeMatchData TryCreate(CellData mainCell, CellData leftCell1, CellData leftCell2, CellData rightCell1, CellData rightCell2, CellData topCell1, CellData topCell2, CellData bottomCell1, CellData bottomCell2)
 	{
-		bool flag = leftCell2 != null && topCell2 != null;
-		bool flag2= leftCell2 != null && bottomCell2 != null;
-		bool flag3 = rightCell2 != null && topCell2 != null;
-		bool flag4 = rightCell2 != null && bottomCell2 != null;
+		bool leftTopCorner = leftCell2 != null && topCell2 != null;
+		bool leftBottomCorner= leftCell2 != null && bottomCell2 != null;
+		bool rightTopCorner = rightCell2 != null && topCell2 != null;
+		bool rightBottomCorner = rightCell2 != null && bottomCell2 != null;
 		LTypeMatchData result = null;
-		if (flag || flag2 || flag3 || flag4)
+		if (leftTopCorner || leftBottomCorner || rightTopCorner || rightBottomCorner)
 		{
 			result = new LTypeMatchData();
 			List<CellData> cells = result.cells;
@@ -28,21 +28,21 @@ public class LTypeMatchData : BaseMatchData
 			// When several corners qualify, the first in the order left-top, left-bottom,
 			// right-top, right-bottom is used. Each branch adds five cells: main, both first
 			// neighbours, then both second neighbours.
-			if (flag)
+			if (leftTopCorner)
 			{
 				cells.Insert(num++, leftCell1);
 				cells.Insert(num++, topCell1);
 				cells.Insert(num++, leftCell2);
 				cells.Insert(num, topCell2);
 			}
-			else if(flag2)
+			else if(leftBottomCorner)
 			{
 				cells.Insert(num++, leftCell1);
 				cells.Insert(num++, bottomCell1);
 				cells.Insert(num++, leftCell2);
 				cells.Insert(num, bottomCell2);
 			}
-			else if (flag3)
+			else if (rightTopCorner)
 			{
 				cells.Insert(num++, rightCell1);
 				cells.Insert(num++, topCell1);

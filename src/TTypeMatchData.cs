@@ -11,12 +11,12 @@ public class TTypeMatchData : BaseMatchData
 	{
 		// Each flag is a T: a full line of three through the main cell across one axis, plus a
 		// second cell along the stem. Returns null when none qualify.
-		bool flag = leftCell2 != null && topCell1 != null && bottomCell1 != null;
-		bool flag2= rightCell2 != null && topCell1 != null && bottomCell1 != null;
-		bool flag3 = topCell2 != null && leftCell1 != null && rightCell1 != null;
-		bool flag4 = bottomCell2 != null && leftCell1 != null && rightCell1 != null;
+		bool leftStem = leftCell2 != null && topCell1 != null && bottomCell1 != null;
+		bool rightStem= rightCell2 != null && topCell1 != null && bottomCell1 != null;
+		bool topStem = topCell2 != null && leftCell1 != null && rightCell1 != null;
+		bool bottomStem = bottomCell2 != null && leftCell1 != null && rightCell1 != null;
 		TTypeMatchData result = null;
-		if (flag || flag2 || flag3 || flag4)
+		if (leftStem || rightStem || topStem || bottomStem)
 		{
 			result = new TTypeMatchData();
 			List<CellData> cells = result.cells;
@@ -26,21 +26,21 @@ public class TTypeMatchData : BaseMatchData
 			// When several T shapes qualify, the left, right, top, bottom order decides which one
 			// is used. Each branch adds main, then the stem's first neighbour, then the crossbar
 			// pair, then the stem's far cell.
-			if (flag)
+			if (leftStem)
 			{
 				cells.Insert(num++, leftCell1);
 				cells.Insert(num++, topCell1);
 				cells.Insert(num++, bottomCell1);
 				cells.Insert(num, leftCell2);
 			}
-			else if(flag2)
+			else if(rightStem)
 			{
 				cells.Insert(num++, rightCell1);
 				cells.Insert(num++, topCell1);
 				cells.Insert(num++, bottomCell1);
 				cells.Insert(num, rightCell2);
 			}
-			else if (flag3)
+			else if (topStem)
 			{
 				cells.Insert(num++, topCell1);
 				cells.Insert(num++, leftCell1);

@@ -10,10 +10,10 @@ public class ThreeMatchData : BaseMatchData
 	/// </summary>
 	public static ThreeMatchData TryCreate(CellData mainCell, CellData leftCell1, CellData leftCell2, CellData rightCell1, CellData rightCell2, CellData topCell1, CellData topCell2, CellData bottomCell1, CellData bottomCell2)
 	{
-		bool flag = leftCell1 != null && rightCell1 != null;
-		bool flag2 = topCell1 != null && bottomCell1 != null;
+		bool horizontalLine = leftCell1 != null && rightCell1 != null;
+		bool verticalLine = topCell1 != null && bottomCell1 != null;
 		ThreeMatchData result = null;
-		if (flag || flag2)
+		if (horizontalLine || verticalLine)
 		{
 			result = new ThreeMatchData();
 			List<CellData> cells = result.cells;
@@ -21,7 +21,7 @@ public class ThreeMatchData : BaseMatchData
 			cells.Insert(0, mainCell);
 			int num = 1;
 			// The horizontal line is taken first when both axes qualify.
-			if (flag)
+			if (horizontalLine)
 			{
 				cells.Insert(num++, leftCell1);
 				cells.Insert(num, rightCell1);
