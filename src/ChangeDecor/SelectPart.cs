@@ -68,24 +68,24 @@ namespace ChangeDecor
 				UnityEngine.Object.Destroy(i.gameObject);
 			}
 			_items.Clear();
-			int num = _assets.Length;
+			int styleCount = _assets.Length;
 			// Side panels take half the width by which the items overflow the strip. Example: 4
 			// items = 1100 wide on an 800-wide strip gives (1100 - 800) / 2 = 150 each.
-			float num2 = (275 * num - _itemsBG.sizeDelta.x) / 2f;
-			_leftBG.sizeDelta = new Vector2(num2, _leftBG.sizeDelta.y);
-			_rightBG.sizeDelta = new Vector2(num2, _rightBG.sizeDelta.y);
-			int num3 = 0;
+			float sidePanelWidth = (275 * styleCount - _itemsBG.sizeDelta.x) / 2f;
+			_leftBG.sizeDelta = new Vector2(sidePanelWidth, _leftBG.sizeDelta.y);
+			_rightBG.sizeDelta = new Vector2(sidePanelWidth, _rightBG.sizeDelta.y);
+			int itemX = 0;
 			// Style IDs are 1-based; the texture for style j is at _assets[j - 1].
-			for (int j = 1; j <= num; j++)
+			for (int j = 1; j <= styleCount; j++)
 			{
 				Transform transform = UnityEngine.Object.Instantiate(_itemPrefab, _leftBG, false);
 				// Items sit 275 apart, the same step as ITEM_WIDTH.
-				transform.localPosition += new Vector3((float)num3, 0f, 0f);
+				transform.localPosition += new Vector3((float)itemX, 0f, 0f);
 				ChangeDecorWindowItem component = transform.GetComponent<ChangeDecorWindowItem>();
 				// On first show every style is shown as active, whatever its saved status.
 				UserDecorData.StyleStatus status = (isFirstShow ? UserDecorData.StyleStatus.Placed : ((UserDecorData.StyleStatus)UserData.Instance.decor.GetStatus(_decorID, j)));
 				component.Load(j, status, OnSelected, (Texture2D)_assets[j - 1], _price, currencySprite);
-				num3 += 275;
+				itemX += 275;
 				_items.Add(transform);
 			}
 		}
