@@ -71,7 +71,7 @@ namespace ChangeDecor
 			int styleCount = _assets.Length;
 			// Side panels take half the width by which the items overflow the strip. Example: 4
 			// items = 1100 wide on an 800-wide strip gives (1100 - 800) / 2 = 150 each.
-			float sidePanelWidth = (275 * styleCount - _itemsBG.sizeDelta.x) / 2f;
+			float sidePanelWidth = (ITEM_WIDTH * styleCount - _itemsBG.sizeDelta.x) / 2f;
 			_leftBG.sizeDelta = new Vector2(sidePanelWidth, _leftBG.sizeDelta.y);
 			_rightBG.sizeDelta = new Vector2(sidePanelWidth, _rightBG.sizeDelta.y);
 			int itemX = 0;
@@ -85,7 +85,7 @@ namespace ChangeDecor
 				// On first show every style is shown as active, whatever its saved status.
 				UserDecorData.StyleStatus status = (isFirstShow ? UserDecorData.StyleStatus.Placed : ((UserDecorData.StyleStatus)UserData.Instance.decor.GetStatus(_decorID, j)));
 				component.Load(j, status, OnSelected, (Texture2D)_assets[j - 1], _price, currencySprite);
-				itemX += 275;
+				itemX += ITEM_WIDTH;
 				_items.Add(transform);
 			}
 		}
@@ -104,14 +104,14 @@ namespace ChangeDecor
 			// once.
 			if (forced)
 			{
-				_itemsBG.anchoredPosition = new Vector2(_itemsBG.localPosition.x, 0f);
+				_itemsBG.anchoredPosition = new Vector2(_itemsBG.localPosition.x, SHOWN_Y);
 				if (callback != null)
 				{
 					callback();
 				}
 				return;
 			}
-			_itemsBG.DOAnchorPosY(0f, 0.2f).OnComplete(delegate
+			_itemsBG.DOAnchorPosY(SHOWN_Y, 0.2f).OnComplete(delegate
 			{
 				if (callback != null)
 				{
@@ -124,14 +124,14 @@ namespace ChangeDecor
 		{
 			if (forced)
 			{
-				_itemsBG.anchoredPosition = new Vector2(_itemsBG.localPosition.x, -320f);
+				_itemsBG.anchoredPosition = new Vector2(_itemsBG.localPosition.x, HIDDEN_Y);
 				if (callback != null)
 				{
 					callback();
 				}
 				return;
 			}
-			_itemsBG.DOAnchorPosY(-320f, 0.2f).OnComplete(delegate
+			_itemsBG.DOAnchorPosY(HIDDEN_Y, 0.2f).OnComplete(delegate
 			{
 				if (callback != null)
 				{
