@@ -130,14 +130,14 @@ public class BoostPanel : MonoBehaviour
         // 1.4s. The excepted item is left where it is.
         float beginDelay = exceptBoost == -1 ? 0.7f : 0;
         _showUiSequence = DOTween.Sequence();
-        float b = 0;
-        foreach (BoostPanelItem b1 in _boosts)
+        float itemDelay = 0;
+        foreach (BoostPanelItem item in _boosts)
         {
-            if(b1.Boost.id == exceptBoost)
+            if(item.Boost.id == exceptBoost)
                 continue;
             
-            _showUiSequence.Insert(beginDelay + b, b1.GetComponent<RectTransform>().DOAnchorPosX(_iphoneXReposition.leftPanelsOffsetForShowIphoneX, 0.5f).SetEase(Ease.OutBack, 2));
-            b += 0.1f;
+            _showUiSequence.Insert(beginDelay + itemDelay, item.GetComponent<RectTransform>().DOAnchorPosX(_iphoneXReposition.leftPanelsOffsetForShowIphoneX, 0.5f).SetEase(Ease.OutBack, 2));
+            itemDelay += 0.1f;
         }
         LevelScreen.Instance.OnBoostsAnimDone += EnableInput;
 
@@ -157,17 +157,17 @@ public class BoostPanel : MonoBehaviour
         if (_uiSequence != null) _uiSequence.Kill();
         if (_showUiSequence != null) _showUiSequence.Kill();
         _uiSequence = DOTween.Sequence();
-        float b = 0;
-        foreach (BoostPanelItem b1 in _boosts)
+        float itemDelay = 0;
+        foreach (BoostPanelItem item in _boosts)
         {
-            if(b1.Boost.id == exceptBoost)
+            if(item.Boost.id == exceptBoost)
                 continue;
-            b1.GetComponent<Button>().interactable = false;
+            item.GetComponent<Button>().interactable = false;
 
 
-            _uiSequence.Insert(0.2f + b, b1.GetComponent<RectTransform>().DOAnchorPosX(-300 - _iphoneXReposition.leftPanelsOffsetForShowIphoneX, 0.3f));
+            _uiSequence.Insert(0.2f + itemDelay, item.GetComponent<RectTransform>().DOAnchorPosX(-300 - _iphoneXReposition.leftPanelsOffsetForShowIphoneX, 0.3f));
             
-            b += 0.1f;
+            itemDelay += 0.1f;
         }
         
         _uiSequence.OnComplete(() =>
@@ -310,10 +310,10 @@ public class BoostPanel : MonoBehaviour
     {
         UserData.Instance.boost.onBoostChange -= UpdateBoosts;
 
-        // Each item finishes sliding at 0.2 + b + 0.3 = 0.5 + b, the same moment its destroy delay
+        // Each item finishes sliding at 0.2 + itemDelay + 0.3 = 0.5 + itemDelay, the same moment its destroy delay
         // ends.
         Sequence s = DOTween.Sequence();
-        float b = 0;
+        float itemDelay = 0;
 
         if (bag != null)
         {
@@ -323,9 +323,9 @@ public class BoostPanel : MonoBehaviour
         foreach (BoostPanelItem boost in _boosts)
         {
             BoostPanelItem bp = boost;
-            s.Insert(0.2f + b, boost.GetComponent<RectTransform>().DOAnchorPosX(-300, 0.3f));
-            StartCoroutine(DestroyBoost(bp, 0.5f + b));
-            b += 0.1f;
+            s.Insert(0.2f + itemDelay, boost.GetComponent<RectTransform>().DOAnchorPosX(-300, 0.3f));
+            StartCoroutine(DestroyBoost(bp, 0.5f + itemDelay));
+            itemDelay += 0.1f;
         }
 
         // The coroutines keep their own item references, so the list can be emptied right away.
