@@ -322,9 +322,8 @@ public class BoostPanel : MonoBehaviour
 
         foreach (BoostPanelItem boost in _boosts)
         {
-            BoostPanelItem bp = boost;
             s.Insert(0.2f + itemDelay, boost.GetComponent<RectTransform>().DOAnchorPosX(-300, 0.3f));
-            StartCoroutine(DestroyBoost(bp, 0.5f + itemDelay));
+            StartCoroutine(DestroyBoost(boost, 0.5f + itemDelay));
             itemDelay += 0.1f;
         }
 
