@@ -32,18 +32,18 @@ public class FountainConditionPanelItem : MonoBehaviour, IConditionItem {
 
     private class IntTuple {
         public IntTuple(int firstValue, int secondValue) {
-            _f = firstValue;
-            _s = secondValue;
+            _first = firstValue;
+            _second = secondValue;
         }
         public int Second {
-            get { return _s; }
-            set { _s = value; }
+            get { return _second; }
+            set { _second = value; }
         }
         public int First {
-            get { return _f; }
-            set { _f = value; }
+            get { return _first; }
+            set { _first = value; }
         }
-        private int _f, _s;
+        private int _first, _second;
     }
 
     private static readonly Vector3          JUG_FLIGHT_OFFSET       = new Vector3(65, -15);
