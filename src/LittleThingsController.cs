@@ -31,7 +31,7 @@ public class LittleThingsController : MonoBehaviour
 
     bool _doubleThing;
 
-    public void Show(Transform objHead, Vector3 objVector, Transform obj = null, int rC = 2, bool doubleThing = false, Action onEnd = null)
+    public void Show(Transform objHead, Vector3 objVector, Transform obj = null, int repeatCount = 2, bool doubleThing = false, Action onEnd = null)
     {
         _doubleThing = doubleThing;
 
@@ -55,11 +55,11 @@ public class LittleThingsController : MonoBehaviour
         _curPos = obj == null ? objVector : new Vector3(objHead.position.x, obj.position.y, objHead.position.z);
         transform.position = _curPos;
 
-        _repeatCount = rC;
+        _repeatCount = repeatCount;
 
         if (_doubleThing)
         {
-            // For example, rC = 2 with two effects means waiting for 4 "end" events.
+            // For example, repeatCount = 2 with two effects means waiting for 4 "end" events.
             _repeatCount *= 2;
         }
 
