@@ -85,7 +85,7 @@ public class VisualizeDrop
         set { _keysTarget = value; }
     }
 
-    public void Load(HorizontalLayoutGroup lG, List<DropData> d, Action closeCallback = null,
+    public void Load(HorizontalLayoutGroup layoutGroup, List<DropData> d, Action closeCallback = null,
         GameObject container = null,
         DropItem dropItemPrefab = null)
     {
@@ -93,7 +93,7 @@ public class VisualizeDrop
         // This is Unity's null check, so a missing or destroyed container falls back to the scene
         // object named DropItems.
         _containerUI = container ? container : GameObject.Find("DropItems");
-        _layoutGroup = lG;
+        _layoutGroup = layoutGroup;
 
         // The caller's list is held by reference, not copied.
         _drops = d;
@@ -102,12 +102,12 @@ public class VisualizeDrop
         GetAllDrop();
     }
 
-    public void Load(HorizontalLayoutGroup lG, DropData d, Action closeCallback = null, GameObject container = null,
+    public void Load(HorizontalLayoutGroup layoutGroup, DropData d, Action closeCallback = null, GameObject container = null,
         DropItem dropItemPrefab = null)
     {
         _ballisticsContainer = GameObject.Find("BallisticsItems");
         _containerUI = container ? container : GameObject.Find("DropItems");
-        _layoutGroup = lG;
+        _layoutGroup = layoutGroup;
 
         // This overload appends to the drops of earlier loads instead of replacing them. A
         // DropData already present is not added twice.
