@@ -448,7 +448,7 @@ public class VisualizeDrop
             // wasCrystals decides who calls _closeCallback: with crystals, ProduceItemsCrtn calls
             // it after the flights land; without, the wait below calls it.
             bool wasCrystals = false;
-            int iterat = 0;
+            int rewardIndex = 0;
 
             //наши крутые кристаллы
 
@@ -456,7 +456,7 @@ public class VisualizeDrop
             GameObject keysTarget = _keysTarget;
             foreach (DropItem d in _dropItems)
             {
-                // Tiles with no count text or no CanvasGroup are skipped without advancing iterat.
+                // Tiles with no count text or no CanvasGroup are skipped without advancing rewardIndex.
                 if (d.TextCount == null)
                 {
                     continue;
@@ -470,11 +470,11 @@ public class VisualizeDrop
 
                 grp.DOFade(0, 0.5f);
 
-                // iterat pairs this tile with _reward by position.
-                if (_reward[iterat].ID == 2 && d.Data.GetCurrencyCount(2) > 0)
+                // rewardIndex pairs this tile with _reward by position.
+                if (_reward[rewardIndex].ID == 2 && d.Data.GetCurrencyCount(2) > 0)
                 {
                     wasCrystals = true;
-                    _crystalReward += d.Data.GetCurrencyCount(_reward[iterat].ID);
+                    _crystalReward += d.Data.GetCurrencyCount(_reward[rewardIndex].ID);
                     d.transform.DOKill();
 
                     if (crystalsTarget == null)
@@ -493,7 +493,7 @@ public class VisualizeDrop
                     });
                 }
 
-                else if (_reward[iterat].ID == 1 && d.Data.GetCurrencyCount(1) > 0)
+                else if (_reward[rewardIndex].ID == 1 && d.Data.GetCurrencyCount(1) > 0)
                 {
                     d.transform.DOKill();
                     d.transform.DOScale(0.4f, 0.7f);
@@ -513,9 +513,9 @@ public class VisualizeDrop
                         UserData.Instance.money.onMoneyChange(1, 0.01f);
                     }
                 }
-                else if (_reward[iterat].ID == 3 && d.Data.GetCurrencyCount(3) > 0)
+                else if (_reward[rewardIndex].ID == 3 && d.Data.GetCurrencyCount(3) > 0)
                 {
-                    _keysReward += d.Data.GetCurrencyCount(_reward[iterat].ID);
+                    _keysReward += d.Data.GetCurrencyCount(_reward[rewardIndex].ID);
                     d.transform.DOKill();
 
                     if (keysTarget == null)
@@ -558,7 +558,7 @@ public class VisualizeDrop
                     }
                 }
 
-                iterat++;
+                rewardIndex++;
             }
 
             // With no crystals, the close callback runs 0.7 s later, matching the 0.7 s tweens
