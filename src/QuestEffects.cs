@@ -315,9 +315,9 @@ public class QuestEffects
             decorCollection.transform.Find("decor_" + 72).GetComponent<NightDecorController>()
         };
 
-        foreach (var niight in lightings)
+        foreach (var light in lightings)
         {
-            MainBehavior.Instance.StartCoroutine(ElectricityQuestCoroutine(niight));
+            MainBehavior.Instance.StartCoroutine(ElectricityQuestCoroutine(light));
         }
     }
 
