@@ -54,8 +54,8 @@ public class FieldBGView : MonoBehaviour
     public void Clear()
     {
         // Removes every child object that carries a SpriteRenderer, including nested ones.
-        SpriteRenderer[] su = transform.GetComponentsInChildren<SpriteRenderer>();
-        foreach (var i in su)
+        SpriteRenderer[] renderers = transform.GetComponentsInChildren<SpriteRenderer>();
+        foreach (var i in renderers)
         {
             Destroy(i.gameObject);
         }
