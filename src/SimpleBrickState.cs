@@ -92,7 +92,7 @@ public class SimpleBrickState : IBrickState, ITransformableBrick
 
 		// The listener is copied first because Clear nulls it. If the switch clears this state,
 		// the copy still gets the notification.
-		var tmp = listener;
+		var listenerBeforeSwitch = listener;
 
 		var state = new LineBrickState();
 
@@ -106,8 +106,8 @@ public class SimpleBrickState : IBrickState, ITransformableBrick
 
 		_brick.SwitchState(state);
 
-		if (tmp != null)
-			tmp.OnBrickStateTransformedToLine();
+		if (listenerBeforeSwitch != null)
+			listenerBeforeSwitch.OnBrickStateTransformedToLine();
 
 		AudioManager.Instance.PlaySound("match4_app", false, 0.05f);
 	}
@@ -118,7 +118,7 @@ public class SimpleBrickState : IBrickState, ITransformableBrick
 		if (_brick == null)
 			return;
 
-		var tmp = listener;
+		var listenerBeforeSwitch = listener;
 
 		var state = new BombBrickState();
 
@@ -126,8 +126,8 @@ public class SimpleBrickState : IBrickState, ITransformableBrick
 
 		_brick.SwitchState(state);
 
-		if (tmp != null)
-			tmp.OnBrickStateTransformedToBomb();
+		if (listenerBeforeSwitch != null)
+			listenerBeforeSwitch.OnBrickStateTransformedToBomb();
 
 		AudioManager.Instance.PlaySound("match_3ex", false, 0.05f);
 	}
@@ -138,7 +138,7 @@ public class SimpleBrickState : IBrickState, ITransformableBrick
 		if (_brick == null)
 			return;
 
-		var tmp = listener;
+		var listenerBeforeSwitch = listener;
 
 		var state = new ColorBombBrickState();
 
@@ -146,15 +146,15 @@ public class SimpleBrickState : IBrickState, ITransformableBrick
 
 		_brick.SwitchState(state);
 
-		if (tmp != null)
-			tmp.OnBrickStateTransformedToColorBomb();
+		if (listenerBeforeSwitch != null)
+			listenerBeforeSwitch.OnBrickStateTransformedToColorBomb();
 
 		AudioManager.Instance.PlaySound("match_3ex", false, 0.05f);
 	}
 
 	public void TransformToBoomerang()
 	{
-		var tmp = listener;
+		var listenerBeforeSwitch = listener;
 
 		var state = new BoomerangBrickState();
 
@@ -162,15 +162,15 @@ public class SimpleBrickState : IBrickState, ITransformableBrick
 
 		_brick.SwitchState(state);
 
-		if (tmp != null)
-			tmp.OnBrickStateTransformedToBoomerang();
+		if (listenerBeforeSwitch != null)
+			listenerBeforeSwitch.OnBrickStateTransformedToBoomerang();
 
 		AudioManager.Instance.PlaySound("match_3ex", false, 0.05f);
 	}
 
 	public void TransformToPie()
 	{
-		var tmp = listener;
+		var listenerBeforeSwitch = listener;
 
 		var state = new PieBrickState();
 
@@ -178,8 +178,8 @@ public class SimpleBrickState : IBrickState, ITransformableBrick
 
 		_brick.SwitchState(state);
 
-		if (tmp != null)
-			tmp.OnBrickStateTransformedToPie();
+		if (listenerBeforeSwitch != null)
+			listenerBeforeSwitch.OnBrickStateTransformedToPie();
 
 		AudioManager.Instance.PlaySound("match_3ex", false, 0.05f);
 	}
