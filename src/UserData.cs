@@ -601,7 +601,7 @@ public class UserData
             case TargetingLibrary.ConditionType.lastSeenHour:
             {
                 long now = ZalmeNex.PFExtension.GetTimestampInMilliseconds();
-                DateTime dateTime = ((long) _lastSeen/1000).TimestampToDateTime();
+                DateTime dateTime = (_lastSeen/1000).TimestampToDateTime();
 
                 long diff = (_lastSeen - now) / (long) 60000 / (long) 60;
                 Debug.LogFormat("ConditionType.lastSeenHour: lastSeen {0} ({3}) now {1} = {2} condition <={4}", _lastSeen, now, diff, dateTime, condition.lastSeenHour);
@@ -612,7 +612,7 @@ public class UserData
             case TargetingLibrary.ConditionType.creation:
             {
                 long now = ZalmeNex.PFExtension.GetTimestampInMilliseconds();
-                DateTime dateTime = ((long) _creation/1000).TimestampToDateTime();
+                DateTime dateTime = (_creation/1000).TimestampToDateTime();
                 // Whole days since account creation. Example: 3 days 5 hours gives 3.
                 long diff = (now - _creation) / (long) 60000 / (long) 60 / (long) 24;
                 Debug.LogFormat("ConditionType.creation: create {0} ({2}) now {1} = {3} condition [{4}:{5}]", _creation, now, dateTime, diff, condition.creation.lt, condition.creation.gt);
@@ -622,7 +622,7 @@ public class UserData
             case TargetingLibrary.ConditionType.lastSeenRelative:
             {
                 long now = ZalmeNex.PFExtension.GetTimestampInMilliseconds();
-                DateTime dateTime = ((long) _lastSeen/1000).TimestampToDateTime();
+                DateTime dateTime = (_lastSeen/1000).TimestampToDateTime();
 
                 // Whole days between creation and last seen, not relative to now. Example:
                 // created, then last seen 10 days 20 hours later, gives 10.
