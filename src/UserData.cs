@@ -603,7 +603,7 @@ public class UserData
                 long now = ZalmeNex.PFExtension.GetTimestampInMilliseconds();
                 DateTime dateTime = (_lastSeen/1000).TimestampToDateTime();
 
-                long diff = (_lastSeen - now) / (long) 60000 / (long) 60;
+                long diff = (_lastSeen - now) / 60000 / 60;
                 Debug.LogFormat("ConditionType.lastSeenHour: lastSeen {0} ({3}) now {1} = {2} condition <={4}", _lastSeen, now, diff, dateTime, condition.lastSeenHour);
 
                 return diff <= condition.lastSeenHour;
@@ -614,7 +614,7 @@ public class UserData
                 long now = ZalmeNex.PFExtension.GetTimestampInMilliseconds();
                 DateTime dateTime = (_creation/1000).TimestampToDateTime();
                 // Whole days since account creation. Example: 3 days 5 hours gives 3.
-                long diff = (now - _creation) / (long) 60000 / (long) 60 / (long) 24;
+                long diff = (now - _creation) / 60000 / 60 / 24;
                 Debug.LogFormat("ConditionType.creation: create {0} ({2}) now {1} = {3} condition [{4}:{5}]", _creation, now, dateTime, diff, condition.creation.lt, condition.creation.gt);
                 return diff >= condition.creation.gt && diff <= condition.creation.lt;
             }
@@ -626,7 +626,7 @@ public class UserData
 
                 // Whole days between creation and last seen, not relative to now. Example:
                 // created, then last seen 10 days 20 hours later, gives 10.
-                long diff = (_lastSeen - _creation) / (long) 60000 / (long) 60 / (long) 24;
+                long diff = (_lastSeen - _creation) / 60000 / 60 / 24;
                 Debug.LogFormat("ConditionType.lastSeenRelative: lastSeen {0} ({3}) now {1} = {2} condition >={4}", _lastSeen, now, diff, dateTime, condition.lastSeenRelative);
 
                 return diff >= condition.lastSeenRelative;
