@@ -39,7 +39,7 @@ public class Main : MonoBehaviour
         DontDestroyOnLoad(this);
 
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
-        Application.targetFrameRate = (int) 60;
+        Application.targetFrameRate = 60;
 
         Garmerel.Server.Server.isTry = Debug.isDebugBuild;
 
