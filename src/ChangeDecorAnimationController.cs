@@ -24,7 +24,7 @@ public class ChangeDecorAnimationController {
 
         // A skinned mesh takes priority, so sprites under the same decor are never animated when
         // one exists.
-        if ((bool) mesh) {
+        if (mesh) {
             ChangeDecorAnimationController._mesh = mesh;
 
             if (ChangeDecorAnimationController._mesh.material.HasProperty("_LuminanceOffset")) {
