@@ -10,8 +10,7 @@ public class AmazonReceipt
         {
             // Parses the private Payload JSON with JsonUtility on every read, so each access
             // returns a new AmazonPayload instance.
-            AmazonPayload origin = UnityEngine.JsonUtility.FromJson<AmazonPayload>(Payload);
-            return origin;
+            return UnityEngine.JsonUtility.FromJson<AmazonPayload>(Payload);
         }
     }
     [UnityEngine.SerializeField] private string Payload;

@@ -164,8 +164,7 @@ public class BotAnalyticFlow
 
 				if (lss.Count > 0)
 				{
-					LuckSettings result = lss[0];
-					return result;
+					return lss[0];
 				}
 			}
 		}

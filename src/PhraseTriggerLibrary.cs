@@ -427,7 +427,6 @@ public class PhraseTriggerLibrary : BaseLibrary
     public PhraseTriggerLibItem FindItemForLongSilence()
     {
         // Reads entry 7 directly rather than through the cached list.
-        var trigger = GetItem(7);
-        return trigger;
+        return GetItem(7);
     }
 }

@@ -435,8 +435,7 @@ public class TeaPartyController : ToyController
 
     public override bool CanShowPetReminder()
     {
-        bool result = UserData.Instance.quest.IsCompleted(87);
-        return result;
+        return UserData.Instance.quest.IsCompleted(87);
     }
 
     void EndParty()
