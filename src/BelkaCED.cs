@@ -24,7 +24,7 @@ public class BelkaCED : BaseCellElementData
 			int r = i / SIZE_COLS + _parentCell.row;
 			int c = i % SIZE_COLS + _parentCell.col;
 			CellData cell = _field.GetCell(r, c);
-			BaseCellElementData bko = _field.SpawnCellElement(cell, new CEDParamStruct { id = 1005 });
+			BaseCellElementData bko = _field.SpawnCellElement(cell, new CEDParamStruct { id = CellElementLibrary.ID_BELKA_BODY });
 			_bodies.Add((BelkaBodyCED)bko);
 		}
 
