@@ -6,5 +6,5 @@ public enum eBoost
     /// <summary>
     /// The extra turns (BoostLibrary.ID_EXTRA_TURNS).
     /// </summary>
-    MAGIC_HAND = 15
+    MAGIC_HAND = BoostLibrary.ID_EXTRA_TURNS
 }
