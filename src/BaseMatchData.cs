@@ -52,7 +52,7 @@ public class BaseMatchData
         // Side cells take hit kind 2, match cells are hit through BlowCells.
         foreach (var cell in sideCells)
         {
-            cell.TakeHit(2, color);
+            cell.TakeHit(HitType.BOMB, color);
         }
         
         var paramObj = GetTransformBrickParameterObject();

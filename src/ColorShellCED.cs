@@ -23,7 +23,7 @@ public sealed class ColorShellCED : BaseCellElementData
     {
         // Type 2 never affects the shell. Type 3 hits any colour; type 1 needs a matching colour,
         // compared by reference.
-        if (hitType == 2)
+        if (hitType == HitType.BOMB)
         {
             return false;
         }

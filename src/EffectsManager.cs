@@ -1045,7 +1045,7 @@ public class EffectsManager
 		List<CellData> cells = GetSideHitCells(centerCell);
 		foreach (CellData cell in cells)
 		{
-			cell.TakeHit(2, color);
+			cell.TakeHit(HitType.BOMB, color);
 		}
 	}
 	

@@ -365,7 +365,7 @@ public class WebCED : BaseCellElementData, ICellFallModifier {
 
     public override bool TakeHit(int hitType, ColorLibItem hitColor = null) {
         // Hits of type 2 are absorbed without effect but still report as handled.
-        if (hitType == 2) {
+        if (hitType == HitType.BOMB) {
             return true;
         }
 

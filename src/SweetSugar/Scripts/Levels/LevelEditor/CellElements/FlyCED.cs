@@ -165,7 +165,7 @@ namespace SweetSugar.Scripts.Levels.LevelEditor.CellElements
 		public override bool TakeHit(int hitType, ColorLibItem hitColor)
 		{
 			// Hit type 2 leaves the fly in place but still reports the hit as taken.
-			if (hitType != 2)
+			if (hitType != HitType.BOMB)
 			{
 				if (listener != null)
 				{

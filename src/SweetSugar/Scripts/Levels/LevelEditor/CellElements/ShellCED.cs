@@ -15,7 +15,7 @@ namespace SweetSugar.Scripts.Levels.LevelEditor.CellElements
 		public override bool TakeHit(int hitType, ColorLibItem hitColor)
 		{
 			// Hit type 2 does not affect the shell and is reported as not taken.
-			if (hitType == 2)
+			if (hitType == HitType.BOMB)
 			{
 				return false;
 			}

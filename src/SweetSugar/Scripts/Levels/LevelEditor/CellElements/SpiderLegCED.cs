@@ -45,7 +45,7 @@ namespace SweetSugar.Scripts.Levels.LevelEditor.CellElements
 
 		public override bool TakeHit(int hitType, ColorLibItem hitColor)
 		{
-			if (hitType == 2)
+			if (hitType == HitType.BOMB)
 			{
 				return false;
 			}
