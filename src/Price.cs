@@ -20,13 +20,13 @@ public class Price
 	public Price(PriceData[] data)
 	{
 		foreach (var d in data) {
-			if (d.Id == 1) {
+			if (d.Id == MoneyType.Paw) {
 				_paw = d.Count;
 			}
-			if (d.Id == 2) {
+			if (d.Id == MoneyType.Crystal) {
 				_crystal = d.Count;
 			}
-			if (d.Id == 3) {
+			if (d.Id == MoneyType.Key) {
 				_key = d.Count;
 			}
 		}

@@ -471,7 +471,7 @@ public class VisualizeDrop
                 grp.DOFade(0, 0.5f);
 
                 // rewardIndex pairs this tile with _reward by position.
-                if (_reward[rewardIndex].ID == 2 && d.Data.GetCurrencyCount(2) > 0)
+                if (_reward[rewardIndex].ID == MoneyType.Crystal && d.Data.GetCurrencyCount(MoneyType.Crystal) > 0)
                 {
                     wasCrystals = true;
                     _crystalReward += d.Data.GetCurrencyCount(_reward[rewardIndex].ID);
@@ -493,7 +493,7 @@ public class VisualizeDrop
                     });
                 }
 
-                else if (_reward[rewardIndex].ID == 1 && d.Data.GetCurrencyCount(1) > 0)
+                else if (_reward[rewardIndex].ID == MoneyType.Paw && d.Data.GetCurrencyCount(MoneyType.Paw) > 0)
                 {
                     d.transform.DOKill();
                     d.transform.DOScale(0.4f, 0.7f);
@@ -513,7 +513,7 @@ public class VisualizeDrop
                         UserData.Instance.money.onMoneyChange(1, 0.01f);
                     }
                 }
-                else if (_reward[rewardIndex].ID == 3 && d.Data.GetCurrencyCount(3) > 0)
+                else if (_reward[rewardIndex].ID == MoneyType.Key && d.Data.GetCurrencyCount(MoneyType.Key) > 0)
                 {
                     _keysReward += d.Data.GetCurrencyCount(_reward[rewardIndex].ID);
                     d.transform.DOKill();
