@@ -115,7 +115,7 @@ public class BathController : ToyController
 
         // Pet 4 does not walk. It shrinks to zero, jumps to the start point at ground height, then
         // grows back.
-        if (PetController.PetId == 4)
+        if (PetController.PetId == PetLibrary.RABBIT)
         {
             PetController.transform.DOScale(0, 0.15f).OnComplete(() =>
             {

@@ -392,7 +392,7 @@ public class KettleController : DecorController, ITeaPartyTreats
         // enabled pet.
         foreach (int petId in UserData.Instance.pets.GetAllEnabled())
         {
-            if (petId == 2 || petId == 3 || petId == 4)
+            if (petId == PetLibrary.CAT || petId == PetLibrary.DOG || petId == PetLibrary.RABBIT)
             {
                 ResetForPet(petId);
             }

@@ -364,7 +364,7 @@ public class KitchenStoveController : DecorController, ITeaPartyTreats
         // pet.
         foreach (int petId in UserData.Instance.pets.GetAllEnabled())
         {
-            if (petId == 2 || petId == 3 || petId == 4)
+            if (petId == PetLibrary.CAT || petId == PetLibrary.DOG || petId == PetLibrary.RABBIT)
             {
                 ResetForPet(petId);
             }
