@@ -10,7 +10,7 @@ public class QuestEffects
 	{
 		// Ids 16, 184 and 197 match several checks here (hairdryer and cat hairdryer, travel and
 		// rocking chair, travel and bee), so more than one effect can apply to one quest.
-		return questLib.id == 15 || questLib.id == 127 || questLib.id == 217;
+		return questLib.id == QuestLibrary.CAT_WASH_QUEST || questLib.id == QuestLibrary.DOG_WASH_QUEST || questLib.id == QuestLibrary.RABBIT_WASH_QUEST;
 	}
 
 	public static bool IsTrainTurnOn(QuestLibItem questLib)
@@ -20,27 +20,27 @@ public class QuestEffects
 
     public static bool IsHamsterFeeder(QuestLibItem questLib)
 	{
-		return questLib.id == 74;
+		return questLib.id == QuestLibrary.HOUSE_HAMSTER_FEEDER_QUEST;
 	}
 
     public static bool IsTravel(QuestLibItem questLib)
 	{
-		return questLib.id == 184 || questLib.id == 197 || questLib.id == 190;
+		return questLib.id == QuestLibrary.DOG_TRAVEL || questLib.id == QuestLibrary.CAT_TRAVEL || questLib.id == QuestLibrary.RABBIT_TRAVEL;
     }
 
 	public static bool IsBalloonTakeOff(QuestLibItem questLib)
 	{
-		return questLib.id == 247;
+		return questLib.id == QuestLibrary.BALLOON_2;
 	}
 
 	public static bool IsHairdryer(QuestLibItem questLib)
 	{
-		return questLib.id == 16 || questLib.id == 128 || questLib.id == 218;
+		return questLib.id == QuestLibrary.CAT_HAIRDRYER_QUEST || questLib.id == QuestLibrary.DOG_HAIRDRYER_QUEST || questLib.id == QuestLibrary.RABBIT_HAIRDRYER_QUEST;
 	}
 
 	public static bool IsDirtyOven(QuestLibItem questLib)
 	{
-		return questLib.id == 12;
+		return questLib.id == QuestLibrary.DIRTY_OVEN;
 	}
 
 	public static bool IsChangeLocationQuest(QuestLibItem questLib)
@@ -51,17 +51,17 @@ public class QuestEffects
 
 	public static bool IsDogBrokeFence(QuestLibItem questLib)
 	{
-		return questLib.id == 136;
+		return questLib.id == QuestLibrary.DOG_BROKE_FENCE;
 	}
 
 	public static bool IsDogBiteMouse(QuestLibItem questLib)
 	{
-		return questLib.id == 79;
+		return questLib.id == QuestLibrary.HOUSE_DOG_BITE_MOUSE;
 	}
 
 	public static bool IsButtefliesPlaceQuest(QuestLibItem questLib)
 	{
-		return questLib.id == 4;
+		return questLib.id == QuestLibrary.PLACE_BUTTERFLIES;
 	}
 
 	public static bool IsHamsterHideAndSeekQuest(QuestLibItem questLib)
@@ -71,52 +71,52 @@ public class QuestEffects
 
 	public static bool IsRabbitFall(QuestLibItem questLib)
 	{
-		return questLib.id == 230;
+		return questLib.id == QuestLibrary.RABBIT_FALL;
 	}
 
 	public static bool IsCatHairdryer(QuestLibItem questLib)
 	{
-		return questLib.id == 16;
+		return questLib.id == QuestLibrary.CAT_HAIRDRYER_QUEST;
 	}
 
 	public static bool IsTeaParty(QuestLibItem questLib)
 	{
-		return questLib.id == 87;
+		return questLib.id == QuestLibrary.HOUSE_TEAPARTY;
 	}
 
 	public static bool IsChangeLocationAfterBrush(QuestLibItem questLib)
 	{
-		return questLib.id == 57;
+		return questLib.id == QuestLibrary.PAINT_KITCHEN_WALLPAPER;
 	}
 
 	public static bool IsStorm(QuestLibItem questLib)
 	{
-		return questLib.id == 102;
+		return questLib.id == QuestLibrary.STORM;
 	}
 
 	public static bool IsFallingCornice(QuestLibItem questLib)
 	{
-		return questLib.id == 106;
+		return questLib.id == QuestLibrary.HOUSE_FALLING_CORNICE;
 	}
 
 	public static bool IsSecondRoomOpen(QuestLibItem questLib)
 	{
-		return questLib.id == 132;
+		return questLib.id == QuestLibrary.HOUSE_SECOND_ROOM_OPEN;
 	}
 
 	public static bool IsLampsOnFireplace(QuestLibItem questLib)
 	{
-		return questLib.id == 174;
+		return questLib.id == QuestLibrary.HOUSE_LAMPS_ON_FIREPLACE;
 	}
 
 	public static bool IsFireInFireplace(QuestLibItem questLib)
 	{
-		return questLib.id == 182;
+		return questLib.id == QuestLibrary.HOUSE_FIRE_IN_FIREPLACE;
 	}
 
 	public static bool IsRockingChair(QuestLibItem questLib)
 	{
-		return questLib.id == 184;
+		return questLib.id == QuestLibrary.HOUSE_ROCKING_CHAIR;
 	}
 
 	public static bool IsBrushDecor(int decorId)
@@ -126,12 +126,12 @@ public class QuestEffects
 
 	public static bool IsBrushQuest(QuestLibItem questLib)
 	{
-		return questLib.id == 49 || questLib.id == 57 || questLib.id == 155;
+		return questLib.id == QuestLibrary.PAINT_DOG_HOUSE || questLib.id == QuestLibrary.PAINT_KITCHEN_WALLPAPER || questLib.id == QuestLibrary.PAINT_ROOM_WALLPAPER;
 	}
 
     public static bool IsWateringCanQuest(QuestLibItem questLib)
 	{
-		return questLib.id == 209 || questLib.id == 210 || questLib.id == 211;
+		return questLib.id == QuestLibrary.WATER_PLANTS_1 || questLib.id == QuestLibrary.WATER_PLANTS_2 || questLib.id == QuestLibrary.WATER_PLANTS_3;
 	}
 
     public static bool IsWateringCanDecor(int decorId)
@@ -141,12 +141,12 @@ public class QuestEffects
 
     public static bool IsCatFindQuest(QuestLibItem questLib)
 	{
-		return questLib.id == 159;
+		return questLib.id == QuestLibrary.CAT_FIND;
 	}
 
     public static bool IsBeeToPetsQuest(QuestLibItem questLib)
 	{
-		return questLib.id == 197;
+		return questLib.id == QuestLibrary.BEE_TO_PETS;
     }
 
     public static bool IsFadingPlantsQuest(QuestLibItem questLib)
@@ -305,7 +305,7 @@ public class QuestEffects
 
     internal static void TurnOnElectricity(QuestLibItem questLib)
     {
-        if (questLib.id != 167)
+        if (questLib.id != QuestLibrary.GARDEN_ELECTRICITY_QUEST)
             return;
 
         GameObject decorCollection = GameObject.Find("Decor");
@@ -376,7 +376,7 @@ public class QuestEffects
 
 	public static bool DryCatWithOven(QuestLibItem questLib)
 	{
-		if (questLib.id != 24)
+		if (questLib.id != QuestLibrary.DRY_CAT_WITH_OVEN)
 			return false;
 
         LocationUI locationUI = UnityEngine.Object.FindObjectOfType<LocationUI>();
@@ -526,7 +526,7 @@ public class QuestEffects
 
 	public static bool StormPlace(QuestLibItem questLib)
 	{
-		if (questLib.id != 102)
+		if (questLib.id != QuestLibrary.STORM)
 			return false;
 
 		GameObject decorCollection = GameObject.Find("Decor");
@@ -637,7 +637,7 @@ public class QuestEffects
 
 	public static bool BallonPlaceDecor(QuestLibItem questLib, Action callback)
 	{
-		if (questLib.id != 247)
+		if (questLib.id != QuestLibrary.BALLOON_2)
 			return false;
 
 		GameObject decorCollection = GameObject.Find("Decor");
@@ -672,7 +672,7 @@ public class QuestEffects
 
 	public static bool ShipPlaceDecor(QuestLibItem questLib, Action callback)
 	{
-		if (questLib.id != 250)
+		if (questLib.id != QuestLibrary.SHIP)
 			return false;
 
 		GameObject decorCollection = GameObject.Find("Decor");
@@ -697,12 +697,12 @@ public class QuestEffects
 
 	public static bool IsFloodBegin(QuestLibItem questLib)
 	{
-		return questLib.id == 21;
+		return questLib.id == QuestLibrary.ROOF_FLOOD_BEGIN;
 	}
 
 	public static bool IsNewPet(QuestLibItem questLib)
 	{
-		if (questLib.id == 1 || questLib.id == 52 || questLib.id == 95 || questLib.id == 72)
+		if (questLib.id == QuestLibrary.BUY_CAT || questLib.id == QuestLibrary.BUY_DOG || questLib.id == QuestLibrary.BUY_RABBIT || questLib.id == QuestLibrary.BUY_HAMSTER)
 			return true;
 		return false;
 	}
@@ -716,7 +716,7 @@ public class QuestEffects
 
 	public static bool DogProdigyPlaceSkin(QuestLibItem questLib, int skinId)
 	{
-		if (questLib.id != 169)
+		if (questLib.id != QuestLibrary.DOG_PRODIGY_QUEST)
 			return false;
 		PetController controller = GetPetForQuest(skinId);
 		controller.ShowSpray(1);
@@ -839,7 +839,7 @@ public class QuestEffects
 
     public static bool OvenSmokeRemove(QuestLibItem questLib)
     {
-        if (questLib.id == 13)
+        if (questLib.id == QuestLibrary.CLEAN_OVEN)
         {
             GameObject decorCollection = GameObject.Find("Decor");
             Transform oven = decorCollection.transform.Find("decor_" + 118);
@@ -1080,7 +1080,7 @@ public class QuestEffects
 
 	public static bool WelcomeToSecondRoom(QuestLibItem questLib)
 	{
-		if (questLib.id != 132)
+		if (questLib.id != QuestLibrary.HOUSE_SECOND_ROOM_OPEN)
 			return false;
 
 		MainBehavior.Instance.StartCoroutine(WelcomeToSecondRoomEnumerator());

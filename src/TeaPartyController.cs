@@ -435,7 +435,7 @@ public class TeaPartyController : ToyController
 
     public override bool CanShowPetReminder()
     {
-        return UserData.Instance.quest.IsCompleted(87);
+        return UserData.Instance.quest.IsCompleted(QuestLibrary.HOUSE_TEAPARTY);
     }
 
     void EndParty()
