@@ -121,7 +121,7 @@ public class QuestEffects
 
 	public static bool IsBrushDecor(int decorId)
 	{
-		return decorId == 74 || decorId == 31 || decorId == 138 || decorId == 139 || decorId == 255 || decorId == 256;
+		return decorId == DecorLibrary.UNPAINTED_DOG_HOUSE || decorId == DecorLibrary.PAINTED_DOG_HOUSE || decorId == DecorLibrary.UNPAINTED_KITCHEN_WALLPAPER || decorId == DecorLibrary.PAINTED_KITCHEN_WALLPAPER || decorId == DecorLibrary.UNPAINTED_ROOM_WALLPAPER || decorId == DecorLibrary.PAINTED_ROOM_WALLPAPER;
 	}
 
 	public static bool IsBrushQuest(QuestLibItem questLib)
@@ -136,7 +136,7 @@ public class QuestEffects
 
     public static bool IsWateringCanDecor(int decorId)
     {
-        return decorId == 81 || decorId == 82 || decorId == 83 || decorId == 8 || decorId == 20 || decorId == 23;
+        return decorId == DecorLibrary.WITHERED_PLANT_1 || decorId == DecorLibrary.WITHERED_PLANT_2 || decorId == DecorLibrary.WITHERED_PLANT_3 || decorId == DecorLibrary.WATERED_PLANT_1 || decorId == DecorLibrary.WATERED_PLANT_2 || decorId == DecorLibrary.WATERED_PLANT_3;
     }
 
     public static bool IsCatFindQuest(QuestLibItem questLib)
@@ -311,8 +311,8 @@ public class QuestEffects
         GameObject decorCollection = GameObject.Find("Decor");
         List<NightDecorController> lightings = new List<NightDecorController>()
         {
-            decorCollection.transform.Find("decor_" + 30).GetComponent<NightDecorController>(),
-            decorCollection.transform.Find("decor_" + 72).GetComponent<NightDecorController>()
+            decorCollection.transform.Find("decor_" + DecorLibrary.LEFT_ARK_LAMP).GetComponent<NightDecorController>(),
+            decorCollection.transform.Find("decor_" + DecorLibrary.RIGHT_ARK_LAMP).GetComponent<NightDecorController>()
         };
 
         foreach (var light in lightings)
@@ -552,7 +552,7 @@ public class QuestEffects
 		});
         locationUI.HideUI(true, true, true, true, true);
 
-        UmbrellaController umbrella = decorCollection.transform.Find("decor_" + 109).GetComponent<UmbrellaController>();
+        UmbrellaController umbrella = decorCollection.transform.Find("decor_" + DecorLibrary.UMBRELLA).GetComponent<UmbrellaController>();
 		int completed = 0;
 
 		foreach (int petId in UserData.Instance.pets.GetAllEnabled())
@@ -643,7 +643,7 @@ public class QuestEffects
 		GameObject decorCollection = GameObject.Find("Decor");
 		LocationScene.Instance.ShowDecor(91, false, delegate (GameObject decor)
 		{
-			Transform balloon = decorCollection.transform.Find("decor_" + 91).Find("decor").Find("balloon");
+			Transform balloon = decorCollection.transform.Find("decor_" + DecorLibrary.BALLOON).Find("decor").Find("balloon");
 
 			// The parent is disabled while the balloon is put into its start pose, so it is never
 			// drawn at its final pose first.
@@ -678,7 +678,7 @@ public class QuestEffects
 		GameObject decorCollection = GameObject.Find("Decor");
 		LocationScene.Instance.ShowDecor(242, false, delegate (GameObject decor)
 		{
-			Transform ship = decorCollection.transform.Find("decor_" + 242).Find("decor").Find("242");
+			Transform ship = decorCollection.transform.Find("decor_" + DecorLibrary.SHIP).Find("decor").Find("242");
 
             // Same approach as the balloon: hidden while moved to the start point, then slid back
             // to its placed position over 3 s before callback, which must not be null.
@@ -815,7 +815,7 @@ public class QuestEffects
 			// Decor 23 becomes 78 2 s into action 78, and the camera moves to the fence 0.6 s in.
 			MainBehavior.Instance.Invoke(2.4f, delegate
 			{
-				Transform fence = decorCollection.transform.Find("decor_" + 23);
+				Transform fence = decorCollection.transform.Find("decor_" + DecorLibrary.FENCE);
 				LocationScene.Instance.CheckForNewDecors(delegate
 				{
 					LockInput();
@@ -961,7 +961,7 @@ public class QuestEffects
 		if (decorCollection == null)
 			return;
 
-		Transform mouse = decorCollection.transform.Find("decor_" + 19);
+		Transform mouse = decorCollection.transform.Find("decor_" + DecorLibrary.CAT_MOUSE);
 		if (mouse == null)
 			return;
 
@@ -1061,7 +1061,7 @@ public class QuestEffects
 		yield return new WaitForSeconds(0.5f);
 
 		GameObject decorCollection = GameObject.Find("Decor");
-		Transform cornice = decorCollection.transform.Find("decor_" + 144);
+		Transform cornice = decorCollection.transform.Find("decor_" + DecorLibrary.OLD_CORNICE);
 		MoveCameraToDecor(144, delegate
 		{
 			cornice.GetComponentInChildren<Animator>().Play("play");
