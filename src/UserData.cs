@@ -469,7 +469,7 @@ public class UserData
     }
     #endregion
 
-    #region CheckTaргeting
+    #region CheckTargeting
 
     public bool CheckTargeting(BankLibItem bank)
     {
