@@ -115,13 +115,13 @@ namespace Garmerel.Native.Crossplatform
         {
             get
             {
-                string macAddress = GetAndroidMacAddress1();
+                string macAddress = GetAndroidMacAddressFromNetworkInterfaces();
                 if (!string.IsNullOrEmpty(macAddress))
                     return macAddress;
 
-                macAddress = GetAndroidMacAddress2();
+                macAddress = GetAndroidMacAddressFromWlan0File();
                 if (string.IsNullOrEmpty(macAddress))
-                    macAddress = GetAndroidMacAddress3();
+                    macAddress = GetAndroidMacAddressFromWifiManager();
 
                 return macAddress;
             }
@@ -266,7 +266,7 @@ namespace Garmerel.Native.Crossplatform
         /// Takes the first interface whose address is non-empty and doesn't start with "0000". Any
         /// exception yields an empty string.
         /// </summary>
-        private static string GetAndroidMacAddress1()
+        private static string GetAndroidMacAddressFromNetworkInterfaces()
         {
             string macAddress = string.Empty;
 
@@ -295,7 +295,7 @@ namespace Garmerel.Native.Crossplatform
         /// <summary>
         /// On any exception the result is empty or null, and the caller treats both alike.
         /// </summary>
-        private static string GetAndroidMacAddress2()
+        private static string GetAndroidMacAddressFromWlan0File()
         {
             string macAddress = string.Empty;
             try
@@ -312,7 +312,7 @@ namespace Garmerel.Native.Crossplatform
             return macAddress;
         }
 
-        private static string GetAndroidMacAddress3()
+        private static string GetAndroidMacAddressFromWifiManager()
         {
             string macAddress = string.Empty;
 
