@@ -300,10 +300,10 @@ namespace Garmerel.Native.Crossplatform
             string macAddress = string.Empty;
             try
             {
-                StreamReader mNET0 = new StreamReader("/sys/class/net/wlan0/address");
-                macAddress = mNET0.ReadLine();
+                StreamReader reader = new StreamReader("/sys/class/net/wlan0/address");
+                macAddress = reader.ReadLine();
                 macAddress = macAddress.Replace(":", string.Empty);
-                mNET0.Close();
+                reader.Close();
             }
             catch
             {
