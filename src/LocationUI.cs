@@ -249,8 +249,8 @@ public class LocationUI : MonoBehaviour, ICanShowMoneyPanel
 
     /// <summary>
     /// The play button and the quest panel always slide out; each flag sends one more group away:
-    /// hideMoneyPanels the money panels, hideLivesAndSettings the lives and settings, hideLeftButtons the left buttons (daily bonus,
-    /// news, achievements, events, ads), hidePetsButton the pets button, hideOfferButtons the offer buttons.
+    /// the money panels, the lives and settings, the left buttons (daily bonus, news, achievements,
+    /// events, ads), the pets button, the offer buttons.
     /// </summary>
     public void HideUI(bool hideMoneyPanels = false, bool hideLivesAndSettings = false, bool hideLeftButtons = false, bool hidePetsButton = false, bool hideOfferButtons = false)
     {

@@ -143,8 +143,8 @@ public class TeaPartyController : ToyController
     public override void TapHandler()
     {
         Debug.Log(transform.name);
-        // Taps do nothing until quest 87 is completed. The same quest gates the pet reminder.
-        if (!UserData.Instance.quest.IsCompleted(87))
+        // Taps do nothing until the tea party quest is completed. The same quest gates the pet reminder.
+        if (!UserData.Instance.quest.IsCompleted(QuestLibrary.HOUSE_TEAPARTY))
         {
             return;
         }

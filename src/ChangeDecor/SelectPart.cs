@@ -80,7 +80,7 @@ namespace ChangeDecor
 			{
 				Transform transform = UnityEngine.Object.Instantiate(_itemPrefab, _leftBG, false);
 				// Items sit 275 apart, the same step as ITEM_WIDTH.
-				transform.localPosition += new Vector3((float)itemX, 0f, 0f);
+				transform.localPosition += new Vector3(itemX, 0f, 0f);
 				ChangeDecorWindowItem component = transform.GetComponent<ChangeDecorWindowItem>();
 				// On first show every style is shown as active, whatever its saved status.
 				UserDecorData.StyleStatus status = (isFirstShow ? UserDecorData.StyleStatus.Placed : ((UserDecorData.StyleStatus)UserData.Instance.decor.GetStatus(_decorID, j)));
