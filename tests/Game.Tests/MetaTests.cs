@@ -177,6 +177,20 @@ public class MetaTests : IDisposable
         Assert.Empty(EngineHost.Logs.Where(l => l.Type == LogType.Exception || l.Type == LogType.Error).Select(l => l.Message + l.StackTrace));
     }
 
+    [Fact]
+    public void MetaSkinChestsSlideBackToTheirPlaceOnEveryShow()
+    {
+        var chest = ShowSkinChests(13); // the prefab's chest sits at y 0, and Load raises it by 1000
+        Assert.Equal(0f, chest.transform.localPosition.y, 3);
+
+        // A window opened over the shop closes: WindowsManager.ShowLastOpened shows it again.
+        var window = chest.GetComponentInParent<SkinChestsWindow>();
+        window.Hide();
+        window.Show();
+        EngineHost.RunSeconds(1f);
+        Assert.Equal(0f, chest.transform.localPosition.y, 3);
+    }
+
     /// <summary>The skin chests window (WindowsManager.ShowSkinChestsPanel) with one chest of the given market item, shown.</summary>
     private static SkinChestController ShowSkinChests(int marketId)
     {
