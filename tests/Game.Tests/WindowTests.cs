@@ -171,6 +171,29 @@ public class WindowTests : IDisposable
     }
 
     [Fact]
+    public void ShowLoaderOverAShownLoaderRunsItsActionOnceTheFirstIsGone()
+    {
+        EngineHost.RegisterScene("Loader", scene => BuildLoaderScene());
+        try
+        {
+            int first = 0, second = 0;
+            SceneLoader.ShowLoader(() => first++, false);
+            EngineHost.RunSeconds(1f);
+            SceneLoader.ShowLoader(() => second++, false); // asked while the first loader is still up
+            SceneLoader.HideLoader(null);
+            EngineHost.RunSeconds(2f);
+
+            Assert.Equal(1, first);
+            Assert.Equal(1, second);
+        }
+        finally
+        {
+            var scenes = (System.Collections.IList)typeof(EngineHost).GetField("_buildScenes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            scenes.RemoveAt(scenes.Count - 1);
+        }
+    }
+
+    [Fact]
     public void BackKeyClosesTheTopWindow()
     {
         var manager = LoadSceneWindows();
