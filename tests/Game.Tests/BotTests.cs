@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -44,6 +45,8 @@ public class BotTests : IDisposable
             Assert.True(r.points > 0 && r.gemsDestroy.Count > 0);
             Assert.True(r.isWin ? r.turnWon > 0 && r.turnWon <= played.RestrictionCount + 1 : r.failReason == RestrictionType.BOMB || r.turnFailed == played.RestrictionCount && r.failReason == RestrictionType.TURN);
         }
+        // The next level draws its luck from its own rules, not from this one's.
+        Assert.Equal("-default-", typeof(LuckManager).GetField("CheckpointsString", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
     }
 
     [Fact]
