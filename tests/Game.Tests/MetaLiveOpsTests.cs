@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using GameServerStandIn;
 using UnityEngine;
 using Xunit;
@@ -140,6 +141,12 @@ public class MetaLiveOpsTests : IDisposable
         Assert.Equal(FirstPayOfferPet.Kitty, UserData.Instance.firstPaySpecialOffer.CurrentPet);
         Assert.True(UserData.Instance.firstPaySpecialOffer.KittyPurchased);
         Assert.False(UserData.Instance.firstPaySpecialOffer.IsActive); // no other pet on offer
+
+        // As saved after the rabbit's offer, the next pet is past the last: the search wraps and ends.
+        UserData.Instance.firstPaySpecialOffer.NextPet = FirstPayOfferPet.Rabbit + 1;
+        var isActive = Task.Run(() => UserData.Instance.firstPaySpecialOffer.IsActive);
+        Assert.True(isActive.Wait(TimeSpan.FromSeconds(5)));
+        Assert.False(isActive.Result);
     }
 
     [Fact]
