@@ -288,21 +288,30 @@ public class MetaTests : IDisposable
         var music = ((GameObject)EngineHost.GetField(AudioManager.Instance, "musicSourceObject")).GetComponent<AudioSource>();
         foreach (var name in new[] { "Loader", "LocationUI", "Level" })
             EngineHost.RegisterScene(name, scene => { });
+        try
+        {
+            // As SceneLoader loads the garden: the loader (no song), then the garden's HUD.
+            SceneManager.LoadSceneAsync("Loader", LoadSceneMode.Additive);
+            EngineHost.RunFrames(2);
+            Assert.Null(music.clip);
+            SceneManager.LoadSceneAsync("LocationUI", LoadSceneMode.Additive);
+            EngineHost.RunFrames(300);
+            Assert.Equal("map_theme_sketch_1_1", music.clip.name);
+            Assert.True(music.isPlaying);
+            Assert.Equal(1f, music.volume); // faded in
 
-        // As SceneLoader loads the garden: the loader (no song), then the garden's HUD.
-        SceneManager.LoadSceneAsync("Loader", LoadSceneMode.Additive);
-        EngineHost.RunFrames(2);
-        Assert.Null(music.clip);
-        SceneManager.LoadSceneAsync("LocationUI", LoadSceneMode.Additive);
-        EngineHost.RunFrames(300);
-        Assert.Equal("map_theme_sketch_1_1", music.clip.name);
-        Assert.True(music.isPlaying);
-        Assert.Equal(1f, music.volume); // faded in
-
-        SceneManager.LoadSceneAsync("Level", LoadSceneMode.Additive);
-        EngineHost.RunFrames(2);
-        Assert.Equal("game_theme_sketch_1_1", music.clip.name);
-        Assert.True(music.isPlaying);
+            SceneManager.LoadSceneAsync("Level", LoadSceneMode.Additive);
+            EngineHost.RunFrames(2);
+            Assert.Equal("game_theme_sketch_1_1", music.clip.name);
+            Assert.True(music.isPlaying);
+        }
+        finally
+        {
+            // The build outlives EngineHost.Reset, and the boot's tests need the Loader scene missing.
+            var scenes = (System.Collections.IList)typeof(EngineHost).GetField("_buildScenes", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            for (var i = 0; i < 3; i++)
+                scenes.RemoveAt(scenes.Count - 1);
+        }
     }
 
     [Fact]
