@@ -320,10 +320,7 @@ public class AudioManager : MonoBehaviour
 
                 FadeMusic(true, 0.25f, onFadingEnd);
 				
-                bool keepCustom = customAudioSource && _customSources.TryGetValue(audioName, out var kept) && kept == customAudioSource;
-                if (keepCustom) _customSources.Remove(audioName);
-                ClearCustomSounds();
-                if (keepCustom) _customSources.Add(audioName, customAudioSource);
+                ClearCustomSounds(except: customAudioSource);
             }
             else if(!src)
             {
@@ -345,7 +342,7 @@ public class AudioManager : MonoBehaviour
         }
     }
 
-    private void ClearCustomSounds(bool withFade = true)
+    private void ClearCustomSounds(bool withFade = true, AudioSource except = null)
     {
         Action<AudioSource> onCustomSourceFadingDownEnd = source =>
         {
@@ -356,6 +353,7 @@ public class AudioManager : MonoBehaviour
         var allCustomSources = _customSources.ToDictionary(d => d.Key, d => d.Value);
         foreach (var source in allCustomSources)
         {
+            if (except != null && source.Value == except) continue;
             if (withFade) StartCoroutine(PlayFading(source.Value, true, 0f, () => onCustomSourceFadingDownEnd(source.Value)));
             else onCustomSourceFadingDownEnd(source.Value);
 
