@@ -470,15 +470,12 @@ public sealed class CellData
         _hitLockCount--;
     }
 
-    public void RemoveElement(BaseCellElementData element)
+    /// <summary>
+    /// The flag drops only when the last blocking element leaves; two blockers need two
+    /// removals.
+    /// </summary>
+    private void DropBrickBlocker(BaseCellElementData element)
     {
-        if (element == null)
-        {
-            return;
-        }
-
-        // The flag drops only when the last blocking element leaves; two blockers need two
-        // removals.
         if (element.blocksBricks)
         {
             _brickBlockers--;
@@ -487,6 +484,16 @@ public sealed class CellData
                 blocksBricks = false;
             }
         }
+    }
+
+    public void RemoveElement(BaseCellElementData element)
+    {
+        if (element == null)
+        {
+            return;
+        }
+
+        DropBrickBlocker(element);
 
         // Clear runs last so OnRemovedFromCell, the listener and the fall manager all see the
         // element intact.
@@ -543,14 +550,7 @@ public sealed class CellData
     /// </summary>
     public void OnElementTransferedOut(BaseCellElementData element)
     {
-        if (element.blocksBricks)
-        {
-            _brickBlockers--;
-            if (_brickBlockers == 0)
-            {
-                blocksBricks = false;
-            }
-        }
+        DropBrickBlocker(element);
 
         elements.Remove(element);
 
