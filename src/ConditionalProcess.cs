@@ -115,10 +115,6 @@ public sealed class ConditionalProcess : IAsyncProcess
         {
             throw new Exception("item not found by name: " + targetItemName);
         }
-        if (targetItem.requiredNames == null)
-        {
-            targetItem.requiredNames = new Dictionary<string, bool>();
-        }
         return targetItem.requiredNames;
     }
 
@@ -163,7 +159,7 @@ public sealed class ConditionalProcess : IAsyncProcess
             foreach (ConditionalProcessItem item in _items)
             {
 
-					foreach (KeyValuePair<string,bool> pair in item.requiredNames ?? new Dictionary<string, bool>()) {
+					foreach (KeyValuePair<string,bool> pair in item.requiredNames) {
 
 						if (_itemsByName[pair.Key] == null)
 						{
@@ -198,7 +194,7 @@ public sealed class ConditionalProcess : IAsyncProcess
                     currentName = pair.Key;
 
                     // check required names
-                    foreach (KeyValuePair<string, bool> pair2 in _itemsByName[pair.Key].requiredNames ?? new Dictionary<string, bool>()) {
+                    foreach (KeyValuePair<string, bool> pair2 in _itemsByName[pair.Key].requiredNames) {
                         if (!prevTaskDict.ContainsKey(pair2.Key))
                         {
                             // required process is not processed yet
@@ -250,7 +246,7 @@ public sealed class ConditionalProcess : IAsyncProcess
 
     private bool TestCanExecuteItem(ConditionalProcessItem targetItem)
     {
-        foreach (KeyValuePair<string, bool> pair in targetItem.requiredNames ?? new Dictionary<string, bool>())
+        foreach (KeyValuePair<string, bool> pair in targetItem.requiredNames)
         {
             ConditionalProcessItem requiredItem = _itemsByName[pair.Key];
             if (!requiredItem.isDone)

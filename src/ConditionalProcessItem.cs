@@ -4,7 +4,7 @@ public sealed class ConditionalProcessItem
 {
     public string name;
     public IAsyncProcess process;
-    public Dictionary<string, bool> requiredNames;
+    public Dictionary<string, bool> requiredNames = new Dictionary<string, bool>();
     public bool isExecuted;
     public bool isDone;
     public int weight;
