@@ -307,10 +307,7 @@ public class MetaTests : IDisposable
         }
         finally
         {
-            // The build outlives EngineHost.Reset, and the boot's tests need the Loader scene missing.
-            var scenes = (System.Collections.IList)typeof(EngineHost).GetField("_buildScenes", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-            for (var i = 0; i < 3; i++)
-                scenes.RemoveAt(scenes.Count - 1);
+            RemoveLastScenes(3);
         }
     }
 

@@ -107,6 +107,17 @@ public static class TestCatalog
         return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
     }
 
+    /// <summary>
+    /// Takes the last scenes a test registered out of the build again: the build outlives
+    /// EngineHost.Reset, and the boot's tests need the Loader scene missing.
+    /// </summary>
+    public static void RemoveLastScenes(int count)
+    {
+        var scenes = (System.Collections.IList)typeof(EngineHost).GetField("_buildScenes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        for (var i = 0; i < count; i++)
+            scenes.RemoveAt(scenes.Count - 1);
+    }
+
     /// <summary>Raises a static event of the game as its owner does.</summary>
     public static void Raise(Type owner, string eventName, params object[] args)
     {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Garmerel.Log;
 using Garmerel.Log.Node;
 using Garmerel.Log.Widget;
@@ -164,9 +163,7 @@ public class WindowTests : IDisposable
         }
         finally
         {
-            // The build outlives EngineHost.Reset, and the boot's tests need the Loader scene missing.
-            var scenes = (System.Collections.IList)typeof(EngineHost).GetField("_buildScenes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            scenes.RemoveAt(scenes.Count - 1);
+            RemoveLastScenes(1);
         }
     }
 
@@ -188,8 +185,7 @@ public class WindowTests : IDisposable
         }
         finally
         {
-            var scenes = (System.Collections.IList)typeof(EngineHost).GetField("_buildScenes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            scenes.RemoveAt(scenes.Count - 1);
+            RemoveLastScenes(1);
         }
     }
 
