@@ -186,16 +186,16 @@ public class BunnyController : PetController
                 Fly();
                 break;
             case 12:
-                Hunt();
-                break;
-            case 13:
-                Spin();
-                break;
-            case 14:
                 Tumble();
                 break;
-            case 15:
+            case 13:
+                Hunt();
+                break;
+            case 14:
                 HeadSpin();
+                break;
+            case 15:
+                Spin();
                 break;
             // Unknown ids fall back to standing.
             default:

@@ -318,19 +318,19 @@ public class DogController : PetController {
         switch (id)
         {
             case AnimationLibrary.ANIMATION_6:
-                Dance();
-                break;
-            case AnimationLibrary.ANIMATION_7:
                 RunInCircle();
                 break;
-            case AnimationLibrary.ANIMATION_8:
-                Die();
-                break;
-            case AnimationLibrary.ANIMATION_9:
+            case AnimationLibrary.ANIMATION_7:
                 FrontPaws();
                 break;
-            case AnimationLibrary.ANIMATION_10:
+            case AnimationLibrary.ANIMATION_8:
                 BackPaws();
+                break;
+            case AnimationLibrary.ANIMATION_9:
+                Dance();
+                break;
+            case AnimationLibrary.ANIMATION_10:
+                Die();
                 break;
             case STAY:
                 Stay();
