@@ -577,6 +577,16 @@ public class FallManager
     {
         if (portals.Count == 0) return;
 
+        LinkedListNode<BrickData> currentNode;
+        currentNode = _field.brickList.First;
+        while (currentNode != null)
+        {
+            // Clears each brick's portal history before the portals reopen, so the falls that
+            // reopening triggers see lastPassedPortal and passedPortalCount fresh.
+            currentNode.Value.ResetPortalInfo();
+            currentNode = currentNode.Next;
+        }
+
         for (int i = 0; i < portals.Count; i++)
         {
             PortalData portal = portals[i];
@@ -585,16 +595,6 @@ public class FallManager
                 portal.isClosed = false;
                 UpdateCellBrickSourceType(portal.outCell);
             }
-        }
-
-        LinkedListNode<BrickData> currentNode;
-        currentNode = _field.brickList.First;
-        while (currentNode != null)
-        {
-            // Clears each brick's portal history, so lastPassedPortal and passedPortalCount start
-            // fresh after portals reopen.
-            currentNode.Value.ResetPortalInfo();
-            currentNode = currentNode.Next;
         }
     }
 
