@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using Garmerel.Native.Crossplatform;
@@ -174,7 +175,11 @@ public class ServerTests : IDisposable
         Assert.True(EngineHost.RunUntil(() => _server.CountRequests("stat.log") == 1, 600));
         EngineHost.RunFrames(5);
 
-        Assert.Contains("\"session_id\":4242", _server.Received.Find(r => r.Method == "stat.log").Fields["message"]);
+        var message = _server.Received.Find(r => r.Method == "stat.log").Fields["message"];
+        Assert.Contains("\"session_id\":4242", message);
+        // Each log list goes under a type of its own (skin chests apart from chests).
+        var types = JsonNode.Parse(message).AsArray().Select(m => (string)m["type"]).ToList();
+        Assert.Equal(types.Count, types.Distinct().Count());
         // A failed upload would have written the batch to LogTable.bin for the next try.
         var file = Path.Combine(Application.persistentDataPath, "LogTable.bin");
         Assert.True(!File.Exists(file) || !File.ReadAllText(file).Contains("4242"));

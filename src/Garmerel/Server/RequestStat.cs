@@ -212,7 +212,7 @@ namespace Garmerel.Server
             
             var skinChest = new ActionMessage()
             {
-                type = "chest",
+                type = "skin_chest",
                 data = _log.skinChest
             };
 
