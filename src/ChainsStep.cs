@@ -45,9 +45,9 @@ public class ChainsStep : TutorialStep
 		{
 			return;
 		}
-		SceneManager.sceneLoaded -= SceneLoaded;
 		if (LevelScreen.Instance.Level.LibItem.order == 10)
 		{
+			SceneManager.sceneLoaded -= SceneLoaded;
 			if (LevelScreen.Instance.IsStartAnimDone)
 			{
 				Preparations();

@@ -37,11 +37,11 @@ public class GroundStep : TutorialStep
     {
         if (scene.name == LEVEL_SCENE_NAME && scene.isLoaded)
         {
-            // One-shot. The handler detaches on the first level-scene load even when that level is
-            // not this one, so a later load of the right level will not start the step.
-            SceneManager.sceneLoaded -= SceneLoaded;
+            // Detaches only once the loaded level is LevelId. Otherwise it keeps listening for
+            // later loads.
             if (LevelScreen.Instance.Level.LibItem.order == LevelId)
             {
+                SceneManager.sceneLoaded -= SceneLoaded;
                 if (LevelScreen.Instance.IsStartAnimDone)
                 {
                     Preparations();

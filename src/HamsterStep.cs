@@ -40,9 +40,9 @@ public class HamsterStep : TutorialStep
 	{
 		if (scene.name == LEVEL_SCENE_NAME && scene.isLoaded)
 		{
-			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= SceneLoaded;
 			if (LevelScreen.Instance.Level.LibItem.order == LevelId)
 			{
+				UnityEngine.SceneManagement.SceneManager.sceneLoaded -= SceneLoaded;
 				if (LevelScreen.Instance.IsStartAnimDone)
 				{
 					Preparations();

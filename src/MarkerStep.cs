@@ -43,9 +43,9 @@ public class MarkerStep : TutorialStep
 	{
 		if (scene.name == LEVEL_SCENE_NAME && scene.isLoaded)
 		{
-			SceneManager.sceneLoaded -= SceneLoaded;
 			if (LevelScreen.Instance.Level.LibItem.order == LevelId)
 			{
+				SceneManager.sceneLoaded -= SceneLoaded;
 				if (LevelScreen.Instance.IsStartAnimDone)
 				{
 					Preparations();
