@@ -65,8 +65,9 @@ public class LittleThingsController : MonoBehaviour
 
         _onEffectEnd = onEnd;
 
-        // Only renderers that are active now are faded.
-        _renderers = gameObject.GetComponentsInChildren<SpriteRenderer>(false);
+        // Inactive renderers are taken too: the object itself may still be inactive until the
+        // SetActive below.
+        _renderers = gameObject.GetComponentsInChildren<SpriteRenderer>(true);
 
         foreach (var item in _renderers)
         {
