@@ -218,11 +218,11 @@ public class SkinChestControllerBase : MonoBehaviour
         List<DropData> itemDropData = null;
         if (MarketLibItem != null)
         {
-            itemDropData = MarketLibItem.drop.ToList().DeepClone();
+            itemDropData = MarketLibItem.drop?.ToList().DeepClone();
         }
         else if (BankLibItem != null)
         {
-            itemDropData = BankLibItem.drop.ToList().DeepClone();
+            itemDropData = BankLibItem.drop?.ToList().DeepClone();
         }
 
         if(itemDropData == null)
