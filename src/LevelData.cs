@@ -848,9 +848,12 @@ public sealed class LevelData
                 {
                     LevelScreen.boostPanel.AddInQueueOfTextBag(1);
                 }
-                for (int i = 0; i < _bonusCrystalCount; i++)
+                if (LevelScreen.MoneyBoxTurnPanel != null)
                 {
-                    LevelScreen.MoneyBoxTurnPanel.AddInQueueOfTextBag(1);
+                    for (int i = 0; i < _bonusCrystalCount; i++)
+                    {
+                        LevelScreen.MoneyBoxTurnPanel.AddInQueueOfTextBag(1);
+                    }
                 }
             }
 
