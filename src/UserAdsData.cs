@@ -30,9 +30,9 @@ public class UserAdsData
             // the configured level.
             if (SettingsLibrary.Instance.client.unityAds.adsEnabled && SettingsLibrary.Instance.client.unityAds.levelEnabled <= UserData.Instance.levelProgress.GetCurrentLevelOrder())
             {
-                // Below the daily cap ads are always allowed; the date only matters once the cap
-                // is reached.
-                if (ShowsCounter >= _maxShowsDaily)
+                // With no show counted ads are allowed; after a show the date decides, and on the
+                // same day the daily cap.
+                if (ShowsCounter > 0)
                 {
                     var lastShow = GarmeRel.DateTimeExtension.FromSecondsTimeStamp(new System.DateTime(), LastShowTime);
                     var currentDate = GarmeRel.DateTimeExtension.FromSecondsTimeStamp(new System.DateTime(), PFExtension.GetTimestampSimple());
@@ -46,7 +46,7 @@ public class UserAdsData
                         return true;
                     }
                     
-                    return false;
+                    return ShowsCounter < _maxShowsDaily;
                 }
                 return true;
             }
