@@ -743,7 +743,8 @@ public sealed class LevelData
         }
 
         int delay = 125;
-        int restrictionCount = _leftTurnCount;
+        // A time-restricted level spends its whole seconds left, one second a step.
+        int restrictionCount = isTimeRestricted ? LeftTime : _leftTurnCount;
         frozenTimeLeft = 0;
         // Spend steps fit into 1500 ms after a 125 ms start: 5 moves give a step of 300 and events
         // at 125, 425, 725, 1025 and 1325. Zero moves divide by 1 and schedule no spend events.

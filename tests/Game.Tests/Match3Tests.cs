@@ -39,6 +39,8 @@ public sealed class Match3Level
         var prefabs = new List<GameObject> { brickView, Prefab("BallisticGameObject", typeof(BallisticGameObject)) };
         foreach (var name in PoolNames)
             prefabs.Add(Art(name));
+        foreach (Transform trail in prefabs.Find(p => p.name == "Flask_trail").transform)
+            trail.gameObject.AddComponent<ParticleSystem>(); // the comet's trails
         for (var color = 1; color <= 6; color++)
             foreach (var kind in new[] { "brick_", "bomb_", "timer_bomb_", "sprawler_" })
                 prefabs.Add(Art(kind + color));
@@ -59,7 +61,9 @@ public sealed class Match3Level
             EngineHost.SetField(screen, "_conditionPanel", Panel<ConditionPanel>(go, Prefab("ConditionPanelItem", typeof(ConditionPanelItem))));
             var boostItem = Prefab("BoostPanelItem", typeof(BoostPanelItem), typeof(Button));
             Prefab("Text", typeof(Text)).transform.SetParent(((GameObject)EngineHost.GetField(boostItem.GetComponent<BoostPanelItem>(), "_counter")).transform, false);
-            EngineHost.SetField(screen, "_boostPanel", Panel<BoostPanel>(go, boostItem));
+            var boostPanel = Panel<BoostPanel>(go, boostItem);
+            EngineHost.SetField(boostPanel, "bagChild", EngineHost.CreateSceneObject("bagChild", boostPanel.transform, true, typeof(Animator)).transform); // the bag's animated part
+            EngineHost.SetField(screen, "_boostPanel", boostPanel);
         }, typeof(RectTransform), typeof(LevelScreen)).GetComponent<LevelScreen>();
         Settle();
     }
@@ -384,6 +388,18 @@ public class Match3Tests : IDisposable
 
         Assert.Equal(1, goal.currentCount);
         Assert.Empty(Match3Level.Errors());
+
+        // The goal done, the seconds left are spent on special bricks.
+        while (!goal.IsDone && !m.Logic.isFinished)
+        {
+            PlayOut(m, false, 1);
+            var bomb = m.Field.cells.FirstOrDefault(c => c.fixedBrick != null && c.fixedBrick.isTimerBomb);
+            if (bomb != null)
+                Hammer(m, bomb);
+        }
+        EngineHost.RunUntil(() => m.Logic.isFinished, 6000);
+        Assert.True(m.Logic.isSuccess);
+        Assert.Equal(0, m.Level.LeftTime);
     }
 
     [Fact]
@@ -496,7 +512,7 @@ public class Match3Tests : IDisposable
         m.Drag(m.Cell(0, 3), m.Cell(0, 2));
 
         Assert.True(m.Stable);
-        Assert.Equal(19, m.Level.LeftTurnCount);
+        Assert.Equal(19, m.Level.TurnsLeft); // one turn taken (the count before the final effects, if the swap won the level)
         Assert.DoesNotContain(m.Field.cells, c => c.fixedBrick != null && (c.fixedBrick.State is LineBrickState || c.fixedBrick.State is BombBrickState));
         Assert.Empty(Match3Level.Errors());
     }
