@@ -80,10 +80,12 @@ public class OfferTimer : MonoBehaviour
                 if (_specialOfferListener.TimeOfAction(false) <= 0)
                     _onTimeEnded?.Invoke();
 
-                // The loop runs on another object, so this component may already be destroyed.
+                // The loop has ended, so a later Show starts it again, also when the timer never
+                // showed. The loop runs on another object, so this component may already be
+                // destroyed.
+                _started = false;
                 if (this != null && _timer != null && _timer.activeSelf)
                 {
-                    _started = false;
                     _timer.SetActive(false);
                 }
 
