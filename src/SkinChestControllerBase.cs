@@ -595,7 +595,14 @@ public class SkinChestControllerBase : MonoBehaviour
             yield return _waitFor5;
             if (IsFreeEnabled())
             {
-                _priceText.text = MarketLibItem.Price.Count.ToString();
+                // The free chest is ready again: the free label, the button and its click, as a
+                // ready free chest has from Initialize and Show.
+                _priceText.text = Localization.Instance.locale.windows.skinChests.free;
+                _buyBtn.interactable = true;
+                if (onBuyListener != null)
+                {
+                    AddListeners(onBuyListener);
+                }
                 yield break;
             }
 
@@ -636,11 +643,12 @@ public class SkinChestControllerBase : MonoBehaviour
     public void AddListeners(UnityAction onClick)
     {
         RemoveListeners();
+        // Kept also while a free chest waits, so the timer can attach it once the chest is free.
+        onBuyListener = onClick;
         if (CanBuyWithoutSkin || IsSkinAvaible)
         {
             if (!IsFree || IsFreeEnabled())
             {
-                onBuyListener = onClick;
                 BuyButton.onClick.AddListener(onBuyListener);
             }
         }
