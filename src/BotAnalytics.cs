@@ -116,7 +116,7 @@ public class BotAnalyticFlow
 	{
 		_attemptNum++;
 		_currentAnalytics.LoadResults(results, libItem, 0);
-		// The luck settings only decide whether a second attempt runs; they are not passed to it.
+		// The second attempt runs with the luckiest settings in place of the rules' ones.
 		LuckSettings ls = GetLuckiestSettings(_ids[_nextIndex]);
 
 		// With no second attempt, the same results are also loaded as attempt 1.
@@ -126,7 +126,7 @@ public class BotAnalyticFlow
 		}
 		else
 		{
-			BotGameMainFlow.Instance.Load(_ids[_nextIndex], -1, -1, _iters, OnLevelComplete, OnProgress, _logic);
+			BotGameMainFlow.Instance.Load(_ids[_nextIndex], -1, -1, _iters, OnLevelComplete, OnProgress, _logic, ls);
 			BotGameMainFlow.Instance.Start();
 		}
 	}

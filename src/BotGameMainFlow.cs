@@ -38,6 +38,7 @@ public class BotGameMainFlow
      private IInputLogic _botLogic;
      private bool _resultsRecorded;
      private bool _infinitePlay;
+     private LuckSettings _luckSettings;
 
      public virtual void Load(int levelId, 
           int maxTime,
@@ -45,7 +46,8 @@ public class BotGameMainFlow
           int numIterations,
           Action<List<BotResult>,LevelLibItem> onCompleteCallback, 
           Action<float, int, int, List<BotResult>> onProgressCallback,
-          Type logic)
+          Type logic,
+          LuckSettings luckSettings = null)
      {
           _onProgressCallback = onProgressCallback;
           _numIterations = numIterations;
@@ -57,6 +59,8 @@ public class BotGameMainFlow
           _infinitePlay = maxTurns > 0;
           _levelId = levelId;
           _botLogicClass = logic;
+          // Given luck settings replace the ones the level's rules give, on every run.
+          _luckSettings = luckSettings;
      }
 
      public virtual void Start()
@@ -100,6 +104,10 @@ public class BotGameMainFlow
           // Conditions are set before Load, in the same order TryPlayNext uses for each later run.
           _level.SetConditions(_libItem);
           _level.Load(_libItem);
+          if (_luckSettings != null)
+          {
+               _level.luckManager.LoadBotLuck(_luckSettings);
+          }
           _logic.Start();
          
 
@@ -174,6 +182,10 @@ public class BotGameMainFlow
 
                _level.SetConditions(_libItem);
                _level.Load(_libItem);
+               if (_luckSettings != null)
+               {
+                    _level.luckManager.LoadBotLuck(_luckSettings);
+               }
                _logic.Start();
                _resultsRecorded = false;
                _startLevel = DateTime.Now;
