@@ -344,7 +344,7 @@ public class CatController : PetController
     {
         // Faces forward first.
         RotateTo(Vector3.zero);
-        animators.SetInteger("repeatCount", AnimationLibrary.Instance.GetItem(2).animationLoops);
+        animators.SetInteger("repeatCount", AnimationLibrary.Instance.GetItem(AnimationLibItem.CAT_BUTTERFLY).animationLoops);
         animators.Play("butterfly");
 
         // butterfly_1 stays hidden until bf_1 enters its "buttfly" state. Each butterfly object
